@@ -1,0 +1,25 @@
+using TaldaVo.Common;
+using System.Windows;
+using TaldaVo.CommunicationModules.Media;
+using System.Windows.Threading;
+using System.Runtime.CompilerServices;
+using TaldaVo.ConnectLink.Common.Auxiliary;
+using TaldaVo.ConnectLink.Common.Networking;
+using TaldaVo.ConnectLink.Common.RestServices;
+
+namespace TaldaVo.ConnectLink.Common.JobLocation
+{
+    /// <summary>
+    /// Provides a common interface for communication between workspace objects and their parent tab container.
+    /// </summary>
+    public interface IWorkspaceLoadProgress
+    {
+        /// <summary>
+        /// Called whenever the workspace's load progress has changed.
+        /// </summary>
+        /// <param name="sender">The workspace whose load progress has changed.</param>
+        /// <param name="value">The number of jobs that have loaded.</param>
+        /// <param name="total">The total number of jobs to load.</param>
+        bool JobLoadProgress(WorkSpace sender, int value, int total);
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorveZo.Hqx.Service.Engine.Tasks
+{
+	public class ThreadTaskResumeData
+	{
+	}
+}

@@ -1,0 +1,173 @@
+using TorveZo.Hqx.Service.Engine.Data;
+using TorveZo.SuruDeviceAuthentication;
+using System.Threading.Tasks;
+using System.Web.Http;
+
+// ReSharper disable CheckNamespace
+namespace TorveZo.Hqx.Service.WebApi.Controllers
+  // ReSharper restore CheckNamespace
+{
+  /// <summary>
+  /// Interface for the suru mobile application
+  /// </summary>
+  public class SuruController : ApiController
+  {
+    /// <summary>
+    /// Signup a user.
+    /// </summary>
+    /// <param name="signupInfo">The signup info.</param>
+    [HttpPost]
+    [ActionName("Signup")]
+    public async void Signup([FromBody]SuruSignupInfo signupInfo)
+    {
+      // The method is async void, so the response may already be sent before the await finishes,
+      // and setting the status in the catch may not reach the client.
+      try
+      {
+        // The token is handed to the engine only after sign-up succeeds. A failed sign-up stores
+        // nothing.
+        var token = await EngineData.Instance.SuruDeviceAuthentication.SignUp(signupInfo);
+        EngineData.Instance.TokenReceived(token);
+      }
+      catch
+      {
+        // Any sign-up failure is reported as 404, whatever the cause was.
+        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+      }
+    }
+
+    /// <summary>
+    /// Login.
+    /// </summary>
+    /// <param name="loginInfo">The login info.</param>
+    [HttpPost]
+    [ActionName("Login")]
+    public async void Login([FromBody]SuruLoginInfo loginInfo)
+    {
+      try
+      {
+        // A null loginInfo throws on the Identifier access and is reported the same way as a
+        // rejected login.
+        await EngineData.Instance.SuruDeviceAuthentication.Login(loginInfo.Identifier);
+      }
+      catch
+      {
+        // A failed login is reported as 401 Unauthorized, unlike the other actions here, which use
+        // 404.
+        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.Unauthorized);
+      }
+    }
+
+    /// <summary>
+    /// Logout.
+    /// </summary>
+    [HttpGet]
+    [ActionName("Logout")]
+    public async void Logout()
+    {
+      // Logout has no try/catch. An exception thrown after the await escapes an async void method
+      // and is not caught here.
+      await EngineData.Instance.SuruDeviceAuthentication.Logout();
+    }
+
+    /// <summary>
+    /// Gets the products.
+    /// </summary>
+    [HttpGet]
+    [ActionName("GetAllProducts")]
+    public async Task<System.Collections.Generic.List<SuruProductInfo.SuruProductCategory>> GetAllProducts()
+    {
+      // Stays null on failure, so the body is null together with the 404.
+      System.Collections.Generic.List<SuruProductInfo.SuruProductCategory> output = null;
+
+      try
+      {
+        // This action returns a Task, so it is awaited properly, unlike the async void actions.
+        output = await EngineData.Instance.SuruDeviceAuthentication.GetAllProducts();
+      }
+      catch
+      {
+        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+      }
+
+      return output;
+    }
+
+    /// <summary>
+    /// Registers the product.
+    /// </summary>
+    /// <param name="productInfo">The product info.</param>
+    [HttpPost]
+    [ActionName("RegisterProduct")]
+    public async void RegisterProduct([FromBody]RegisterProductInfo productInfo)
+    {
+      try
+      {
+        // All fields are passed through unchecked, and a null body is reported as 404.
+        await EngineData.Instance.SuruDeviceAuthentication.RegisterProduct(productInfo.Email, productInfo.Nickname, productInfo.Product, productInfo.Serial, productInfo.Version);
+      }
+      catch
+      {
+        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+      }
+    }
+
+    /// <summary>
+    /// Registers the device.
+    /// </summary>
+    /// <param name="deviceInfo">The device info.</param>
+    [HttpPost]
+    [ActionName("RegisterDevice")]
+    public async void RegisterDevice([FromBody]RegisterDeviceInfo deviceInfo)
+    {
+      try
+      {
+        // Device registration returns a token, which is passed to the engine just as in Signup.
+        var token = await EngineData.Instance.SuruDeviceAuthentication.RegisterDevice(deviceInfo.Email, deviceInfo.Product, deviceInfo.Identifier, deviceInfo.Serial, deviceInfo.Version, deviceInfo.Nickname, deviceInfo.Platform);
+        EngineData.Instance.TokenReceived(token);
+      }
+      catch
+      {
+        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+      }
+    }
+
+    /// <summary>
+    /// Updates the registered product.
+    /// </summary>
+    /// <param name="productInfo">The product info.</param>
+    [HttpPut]
+    [ActionName("UpdateProduct")]
+    public async void UpdateRegisteredProducts([FromBody]UpdateProductInfo productInfo)
+    {
+      try
+      {
+        // Only the nickname and version are updated. The product is identified by Id.
+        await EngineData.Instance.SuruDeviceAuthentication.UpdateRegisteredProduct(productInfo.Id, productInfo.Nickname, productInfo.Version);
+      }
+      catch
+      {
+        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+      }
+    }
+
+    /// <summary>
+    /// Unregisteres the product.
+    /// </summary>
+    /// <param name="productInfo">The product info.</param>
+    [HttpDelete]
+    [ActionName("UnregisterProduct")]
+    public async void UnregisterProduct([FromBody]UpdateProductInfo productInfo)
+    {
+      try
+      {
+        // The body is read on a DELETE request and only its Id is used.
+        await EngineData.Instance.SuruDeviceAuthentication.UnregisterProduct(productInfo.Id);
+      }
+      catch
+      {
+        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+      }
+    }
+  }
+}

@@ -1,0 +1,181 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Owin.FileSystems;
+using Microsoft.Owin.StaticFiles;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using Owin;
+using TorveZo.Hqx.Service.Engine.Tasks;
+using System.Web.Http;
+using TorveZo.Hqx.Service.WebApi.DataModels;
+using TorveZo.Hqx.Service.WebApi.SSE;
+using TorveZo.Hqx.Service.Engine.Data;
+
+namespace TorveZo.Hqx.Service.WebApi
+{
+    class ServerInitializer
+    {
+        public void Configuration(IAppBuilder appBuilder)
+        {
+            // Configure Web API for self-host. 
+            var config = new HttpConfiguration();
+            config.Routes.MapHttpRoute(
+                name: "Default",
+                routeTemplate: "api/",
+                defaults: new { controller = "Station", id = RouteParameter.Optional }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "DummyTask",
+                routeTemplate: "api/task/dummytask/{taskId}",
+                defaults: new { controller = "DummyTask", taskId = RouteParameter.Optional }
+            );
+            config.Routes.MapHttpRoute(
+                name: "DummyTaskCommands",
+                routeTemplate: "api/task/dummytask/{taskId}/{command}",
+                defaults: new { controller = "DummyTask" }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "YouTubeUploadTask",
+                routeTemplate: "api/task/youtubeuploadtask/{taskId}",
+                defaults: new { controller = "YouTubeUploadTask", taskId = RouteParameter.Optional }
+            );
+            config.Routes.MapHttpRoute(
+                name: "YouTubeUploadTaskCommands",
+                routeTemplate: "api/task/youtubeuploadtask/{taskId}/{command}",
+                defaults: new { controller = "YoutTubeUploadTask" }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "YouTubeRetrieveTask",
+                routeTemplate: "api/task/youtuberetrievetask/{taskId}",
+                defaults: new { controller = "YouTubeRetrieveTask", taskId = RouteParameter.Optional }
+            );
+            config.Routes.MapHttpRoute(
+                name: "YouTubeRetrieveTaskCommands",
+                routeTemplate: "api/task/youtuberetrievetask/{taskId}/{command}",
+                defaults: new { controller = "YouTubeRetrieveTask" }
+            );
+            
+            config.Routes.MapHttpRoute(
+                name: "FtpUploadTask",
+                routeTemplate: "api/task/ftpuploadtask/{taskId}",
+                defaults: new { controller = "FtpUploadTask", taskId = RouteParameter.Optional }
+            );
+            config.Routes.MapHttpRoute(
+                name: "FtpUploadTaskCommands",
+                routeTemplate: "api/task/ftpuploadtask/{taskId}/{command}",
+                defaults: new { controller = "FtpUploadTask" }
+            );
+            config.Routes.MapHttpRoute(
+                name: "UpdateCheckTask",
+                routeTemplate: "api/task/updatechecktask/{taskId}",
+                defaults: new { controller = "UpdateCheckTask", taskId = RouteParameter.Optional }
+            );
+            config.Routes.MapHttpRoute(
+                name: "UpdateCheckTaskCommands",
+                routeTemplate: "api/task/updatechecktask/{taskId}/{command}",
+                defaults: new { controller = "UpdateCheckTask" }
+            );
+			config.Routes.MapHttpRoute(
+				name: "FileDownloadTask",
+				routeTemplate: "api/task/filedownloadtask/{taskId}",
+				defaults: new { controller = "FileDownloadTask", taskId = RouteParameter.Optional }
+			);
+			config.Routes.MapHttpRoute(
+				name: "FileDownloadTaskCommands",
+				routeTemplate: "api/task/filedownloadtask/{taskId}/{command}",
+				defaults: new { controller = "FileDownloadTask" }
+			);
+
+            config.Routes.MapHttpRoute(
+                name: "DropBoxUploadTask",
+                routeTemplate: "api/task/dropboxuploadtask/{taskId}",
+                defaults: new { controller = "DropBoxUploadTask", taskId = RouteParameter.Optional }
+            );
+            config.Routes.MapHttpRoute(
+                name: "DropBoxUploadTaskCommands",
+                routeTemplate: "api/task/dropboxuploadtask/{taskId}/{command}",
+                defaults: new { controller = "DropBoxUploadTask" }
+            );
+
+	        config.Routes.MapHttpRoute(
+		        name: "GoogleDriveUploadTask",
+		        routeTemplate: "api/task/googledriveuploadtask/{taskId}",
+		        defaults: new { controller = "GoogleDriveUploadTask", taskId = RouteParameter.Optional }
+	        );
+	        config.Routes.MapHttpRoute(
+		        name: "GoogleDriveUploadTaskCommands",
+		        routeTemplate: "api/task/googledriveuploadtask/{taskId}/{command}",
+		        defaults: new {controller = "GoogleDriveUploadTask"}
+	            );
+
+			config.Routes.MapHttpRoute(
+                name: "Task",
+                routeTemplate: "api/task/{taskId}",
+                defaults: new { controller = "Task", taskId = RouteParameter.Optional }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "TaskCommands",
+                routeTemplate: "api/task/{taskId}/{command}",
+                defaults: new { controller = "Task" }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "Device",
+                routeTemplate: "api/device/{deviceId}",
+                defaults: new { controller = "Device", deviceId = RouteParameter.Optional }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "DeviceCommands",
+                routeTemplate: "api/device/{deviceId}/{command}",
+                defaults: new { controller = "Device" }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "TaskProperties",
+                routeTemplate: "api/task/{taskId}/properties/{propertyName}/{propertyObject}",
+                defaults: new { controller = "Task", propertyObject = RouteParameter.Optional }
+            );
+
+			config.Routes.MapHttpRoute(
+                name: "Suru",
+                routeTemplate: "api/suru/{action}",
+                defaults: new { controller = "Suru" }
+            );
+
+            config.Formatters.JsonFormatter.SerializerSettings.TypeNameHandling = TypeNameHandling.Auto;
+            ((DefaultContractResolver)config.Formatters.JsonFormatter.SerializerSettings.ContractResolver).IgnoreSerializableAttribute = true;
+            
+            appBuilder.UseWebApi(config);
+
+            var assemblyDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            if (string.IsNullOrEmpty(assemblyDirectory))
+                return;
+            var dllLocation = Path.Combine(assemblyDirectory, "www");
+            //only supports reading files from file system
+            var fileSystem = new PhysicalFileSystem(dllLocation);
+            var options = new StaticFileOptions
+            {
+                RequestPath = new Microsoft.Owin.PathString("/www"),
+                FileSystem = fileSystem
+            };
+            options.OnPrepareResponse = delegate(StaticFileResponseContext context)
+            {
+                context.OwinContext.Response.Headers.Append("Cache-Control", "no-cache");
+            };
+            appBuilder.UseStaticFiles(options);
+            
+            WebApiServer.Instance.SseServer = new SubscriberServer("api/events");
+
+            appBuilder.Run(context =>
+            {
+                return WebApiServer.Instance.SseServer.Invoke(context);
+            });
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace TorveZo.Hqx.Service.WebApi.DataModels
+{
+    /// <summary>
+    /// The device families known here.
+    /// </summary>
+    public enum DeviceType
+    {
+        Drive,
+        SSDP
+        
+    }
+}

@@ -1,0 +1,12 @@
+namespace TorveZo.Hqx.Service.WebApi.DataModels
+{
+    /// <summary>
+    /// Kind of change in a TaskEvent.
+    /// </summary>
+    public enum TaskEventCode
+    {
+        Added,
+        Removed,
+        StatusUpdated      
+    }
+}

@@ -1,0 +1,19 @@
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+
+namespace UploadService.Utils
+{
+    public class CheckInternet
+    {
+        [DllImport("wininet.dll")]
+        private extern static bool InternetGetConnectedState(out int Description, int ReservedValue);
+        /// <summary>
+        /// Uses the WinINet connected state; the connection description flags are ignored.
+        /// </summary>
+        public static bool IsConnectedToInternet()
+        {
+            int Desc;
+            return InternetGetConnectedState(out Desc, 0);
+        }
+    }
+}
