@@ -115,4 +115,13 @@ namespace GMFBridgeLib {
                              [In()] [MarshalAs(UnmanagedType.IUnknown)] object pRenderGraphSourceFilter,
                              [In()] int bIsDiscontinuity);
     }
+
+    /// <summary>
+    /// The coclass interface: "new GMFBridgeController()" creates a GMFBridgeControllerClass.
+    /// </summary>
+    [ComImport()]
+    [Guid("1CD80D64-817E-4BEB-A711-A705F7CDFADB")]
+    [CoClass(typeof(GMFBridgeControllerClass))]
+    public interface GMFBridgeController : IGMFBridgeController2, _IGMFBridgeEvents_Event {
+    }
 }

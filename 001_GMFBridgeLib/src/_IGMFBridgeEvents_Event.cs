@@ -2,6 +2,7 @@ namespace GMFBridgeLib {
 
 
     /// <summary>Event interface</summary>
+    [System.Runtime.InteropServices.ComEventInterface(typeof(_IGMFBridgeEvents), typeof(_IGMFBridgeEvents_EventProvider))]
     public interface _IGMFBridgeEvents_Event {
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace GMFBridgeLib {
 		}
 		
 		public void Dispose() {
-			this.Finalize();
+			this.Release();
 			// Finalization is suppressed so that cleanup does not run a second time.
 			System.GC.SuppressFinalize(this);
 		}
