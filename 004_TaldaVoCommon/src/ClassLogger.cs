@@ -100,6 +100,24 @@ namespace TaldaVo.Common
         }
 
         /// <summary>
+        /// Logs the same text for developers and users.
+        /// </summary>
+        public void CreateLogEntry(ErrorSeverity severity, string methodName, string message)
+        {
+            CreateLogEntry(severity, methodName, message, message);
+        }
+
+        public void CreateLogEntry(Exception exception, string methodName, string message)
+        {
+            CreateLogEntry(exception, methodName, message, message);
+        }
+
+        public void CreateLogEntry(Exception exception, string methodName)
+        {
+            CreateLogEntry(exception, methodName, exception.Message);
+        }
+
+        /// <summary>
         /// Always logs at Error severity, whatever the exception is.
         /// </summary>
         public void CreateLogEntry(Exception exception, string methodName, string developerMessage, string userMessage)

@@ -6,7 +6,7 @@ namespace TaldaVo.Common
     /// Severity is settable, so a handler can change the value the raiser reads after the event
     /// returns.
     /// </summary>
-    public class ErrorSeverityEventArgs : EventArgs
+    public class ErrorSeverityEventArgs : System.EventArgs
     {
         private ErrorSeverity m_severity;
 

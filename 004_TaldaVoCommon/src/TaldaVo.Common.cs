@@ -71,6 +71,11 @@ namespace TaldaVo.Common
             get { return float.MinValue; }
         }
 
+        public static float FloatPointInfinity
+        {
+            get { return float.PositiveInfinity; }
+        }
+
         public static int InvalidInt
         {
             get { return Int32.MinValue; }
@@ -413,7 +418,7 @@ namespace TaldaVo.Common
             return portNames;
         }
 
-        public static string GetStringValue(string value)
+        public static string GetStringValue(this string value)
         {
             string retValue;
             if (string.IsNullOrEmpty(value))
@@ -1028,7 +1033,7 @@ namespace TaldaVo.Common.Exceptions
 }
 namespace TaldaVo.Common
 {
-    public class DoubleEventArgs : EventArgs
+    public class DoubleEventArgs : System.EventArgs
     {
         #region Class Variables
 

@@ -1,0 +1,10 @@
+namespace TaldaVo.Common
+{
+    /// <summary>
+    /// An object that can check its own values.
+    /// </summary>
+    public interface IValidation
+    {
+        ValidationResult Validate();
+    }
+}
