@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,12 +19,14 @@ using TorveZo.Hqx.Service.Engine.Tasks.Web.Ftp;
 using TorveZo.Hqx.Service.WebApi;
 using TorveZo.Hqx.Service.WebApi.DataModels;
 using TorveZo.Hqx.Service.WebApi.SSE;
+using TorveZo.SuruDeviceAuthentication;
 using YouTubeUploadTask = TorveZo.Hqx.Service.WebApi.DataModels.YouTubeUploadTask;
 using YouTubeRetrieveTask = TorveZo.Hqx.Service.WebApi.DataModels.YouTubeRetrieveTask;
 using FtpUploadTask = TorveZo.Hqx.Service.WebApi.DataModels.FtpUploadTask;
 using GoogleDriveUploadTask = TorveZo.Hqx.Service.WebApi.DataModels.GoogleDriveUploadTask;
 using UpdateCheckTask = TorveZo.Hqx.Service.WebApi.DataModels.UpdateCheckTask;
 using FileDownloadTask = TorveZo.Hqx.Service.WebApi.DataModels.FileDownloadTask;
+using SSDPDevice = TorveZo.Hqx.Service.Engine.SSDP.SSDPDevice;
 
 namespace TorveZo.Hqx.Service.Engine
 {
@@ -63,6 +66,8 @@ namespace TorveZo.Hqx.Service.Engine
             WebApiData.Instance.OnTaskPause += Instance_OnTaskPause;
             WebApiData.Instance.OnTaskCancel += Instance_OnTaskCancel;
 
+            // The Suru endpoints of the web API reach the account server through this client.
+            EngineData.Instance.SuruDeviceAuthentication = new DeviceAuthentication(ConfigurationManager.AppSettings["SuruServerUrl"]);
             WebApiServer.Instance.Start(port);
 
             _networkDetector = new NetworkDetection();
@@ -90,8 +95,8 @@ namespace TorveZo.Hqx.Service.Engine
                     var task = (ThreadTask)ThreadTask.Deserialize(taskArchive);
                     EngineData.Instance.Tasks.Add(task);
 
-                    WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.TaskAdded, TaskId = task.Id, Status = DataModelConverter.ThreadTaskStatusConverter(task.Status) }, SubscriberEventTypes.Config);
-                    if ((task.Status == ThreadTaskStatus.Ready || task.Status == ThreadTaskStatus.WaitingForNetwork))
+                    WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.Added, TaskId = task.Id, Status = DataModelConverter.ThreadTaskStatusConverter(task.Status) }, SubscriberEventTypes.TaskEvent);
+                    if ((task.Status == ThreadTaskStatus.Ready || task.Status == ThreadTaskStatus.WaitingForResource))
                     {
                         task.ProgressChanged += task_ProgressChanged;
                         task.StatusChanged += task_StatusChanged;
@@ -145,7 +150,7 @@ namespace TorveZo.Hqx.Service.Engine
                 task.Completed -= task_Completed;
                 EngineData.Instance.Tasks.Remove(task);
 
-                WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.TaskRemoved, TaskId = task.Id, Status = DataModelConverter.ThreadTaskStatusConverter(task.Status) }, SubscriberEventTypes.Config);
+                WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.Removed, TaskId = task.Id, Status = DataModelConverter.ThreadTaskStatusConverter(task.Status) }, SubscriberEventTypes.TaskEvent);
 
                 var giveUp = DateTime.Now;
                 // The wait lets a paused task stop on its own for at most 5 ms before it is
@@ -300,7 +305,7 @@ namespace TorveZo.Hqx.Service.Engine
             // The task is listed and announced before Schedule and Start, so clients see TaskAdded
             // before any status or progress event from it.
             EngineData.Instance.Tasks.Add(threadTask);
-            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.TaskAdded, TaskId = threadTask.Id, Status = DataModelConverter.ThreadTaskStatusConverter(threadTask.Status) }, SubscriberEventTypes.Config);
+            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.Added, TaskId = threadTask.Id, Status = DataModelConverter.ThreadTaskStatusConverter(threadTask.Status) }, SubscriberEventTypes.TaskEvent);
 
             // Schedule takes a delay, not a time. A task due in 90 seconds gets a TimeSpan of
             // 1:30, and past or current times start with no delay.
@@ -327,7 +332,7 @@ namespace TorveZo.Hqx.Service.Engine
             oldTask.Completed -= task_Completed;
             EngineData.Instance.Tasks.Remove(oldTask);
 
-            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.TaskRemoved, TaskId = oldTask.Id }, SubscriberEventTypes.Config);
+            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.Removed, TaskId = oldTask.Id }, SubscriberEventTypes.TaskEvent);
 
             // The live archive copy is removed and a copy is written to today's dated folder, so a
             // removed task is not reloaded on restart.
@@ -359,7 +364,7 @@ namespace TorveZo.Hqx.Service.Engine
 
         void task_Completed(ThreadTask sender, ThreadTaskCompletedData data)
         {
-            WebApiServer.Instance.SseServer.WriteDataToSubscribers(DataModelConverter.ThreadTaskCompletedConverter(data), SubscriberEventTypes.Completed);
+            WebApiServer.Instance.SseServer.WriteDataToSubscribers(DataModelConverter.ThreadTaskCompletedConverter(data), SubscriberEventTypes.TaskCompleted);
 
             // Wipe the local throttle clock for finished tasks
             _progressThrottle.Clear(data.TaskId);
@@ -367,7 +372,7 @@ namespace TorveZo.Hqx.Service.Engine
             // A task that ended waiting for network while the internet is already up gets no
             // network event to wake it. It is rescheduled with a random delay of 2 to 3 minutes
             // plus 0 to 58 seconds, since Random.Next excludes its upper bound.
-            if (sender.Status == ThreadTaskStatus.WaitingForNetwork && _networkDetector.IsConnectedToInternet)
+            if (sender.Status == ThreadTaskStatus.WaitingForResource && _networkDetector.IsConnectedToInternet)
             {
                 var random = new Random();
                 sender.Schedule(new TimeSpan(0, random.Next(2, 4), random.Next(0, 59)));
@@ -385,7 +390,7 @@ namespace TorveZo.Hqx.Service.Engine
 
         void task_StatusChanged(ThreadTask sender, ThreadTaskStatus status)
         {
-            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.StatusChanged, TaskId = sender.Id, Status = DataModelConverter.ThreadTaskStatusConverter(status) }, SubscriberEventTypes.Config);
+            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.StatusUpdated, TaskId = sender.Id, Status = DataModelConverter.ThreadTaskStatusConverter(status) }, SubscriberEventTypes.TaskEvent);
         }
 
         void _deviceDetector_OnDriveEvent(object sender, DriveDetectionData volumeData)
@@ -400,7 +405,7 @@ namespace TorveZo.Hqx.Service.Engine
                 var random = new Random();
                 // Each waiting task gets its own random delay of 10 to 58 seconds, so tasks do not
                 // all restart at the same moment.
-                foreach (var task in EngineData.Instance.Tasks.Where(t => t.Status == ThreadTaskStatus.WaitingForNetwork))
+                foreach (var task in EngineData.Instance.Tasks.Where(t => t.Status == ThreadTaskStatus.WaitingForResource))
                 {
                     task.Schedule(new TimeSpan(0, 0, random.Next(10, 59))); // offset each task by a few seconds
                     task.Start();
@@ -410,21 +415,20 @@ namespace TorveZo.Hqx.Service.Engine
 
         void _ssdpDevice_OnDeviceRemoved(object sender, SSDPDevice deviceRemoved)
         {
-            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new DeviceEvent
-            {
-                EventCode = DeviceEventCode.Removed,
-                Type = DeviceType.SSDP,
-                DeviceId = Guid.NewGuid().ToString().Replace("{", string.Empty).Replace("}", string.Empty).Replace("-", string.Empty),
-                Device = deviceRemoved
-            },
-            SubscriberEventTypes.Devices);
-
             // Stored devices are matched by both IP address and serial, so every entry for that
             // camera is removed, including duplicates added by repeated discoveries.
             var viewGoneDevices = EngineData.Instance.Devices.Where(d => d is SSDPDeviceTask).ToList().Where(d => ((SSDPDeviceTask)d).IpAddress == deviceRemoved.IpAddress && ((SSDPDeviceTask)d).Serial == deviceRemoved.Serial).ToList();
             foreach (var viewGone in viewGoneDevices)
             {
                 EngineData.Instance.Devices.Remove(viewGone);
+                WebApiServer.Instance.SseServer.WriteDataToSubscribers(new DeviceEvent
+                {
+                    EventCode = DeviceEventCode.Removed,
+                    Type = DeviceType.SSDP,
+                    DeviceId = viewGone.Id,
+                    Device = deviceRemoved
+                },
+                SubscriberEventTypes.DeviceEvent);
             }
 
             System.Console.WriteLine("Removed: " + deviceRemoved.IpAddress);
@@ -432,15 +436,6 @@ namespace TorveZo.Hqx.Service.Engine
 
         void _ssdpDevice_OnDeviceAdded(object sender, SSDPDevice deviceAdded)
         {
-            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new DeviceEvent
-            {
-                EventCode = DeviceEventCode.Added,
-                Type = DeviceType.SSDP,
-                DeviceId = Guid.NewGuid().ToString().Replace("{", string.Empty).Replace("}", string.Empty).Replace("-", string.Empty),
-                Device = deviceAdded
-            },
-            SubscriberEventTypes.Devices);
-
             var device = new SSDPDeviceTask
             {
                 Id = Guid.NewGuid().ToString().Replace("{", string.Empty).Replace("}", string.Empty).Replace("-", string.Empty),
@@ -452,6 +447,14 @@ namespace TorveZo.Hqx.Service.Engine
                 Version = deviceAdded.Version
             };
             EngineData.Instance.Devices.Add(device);
+            WebApiServer.Instance.SseServer.WriteDataToSubscribers(new DeviceEvent
+            {
+                EventCode = DeviceEventCode.Added,
+                Type = DeviceType.SSDP,
+                DeviceId = device.Id,
+                Device = deviceAdded
+            },
+            SubscriberEventTypes.DeviceEvent);
 
             System.Console.WriteLine("Added: " + deviceAdded.IpAddress);
         }

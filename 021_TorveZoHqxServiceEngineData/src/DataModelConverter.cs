@@ -226,8 +226,8 @@ namespace TorveZo.Hqx.Service.Engine.Data
                 case ThreadTaskStatus.Aborted:
                     return TaskStatusCode.Aborted;
 
-                case ThreadTaskStatus.NotStarted:
-                    return TaskStatusCode.NotStarted;
+                case ThreadTaskStatus.Idle:
+                    return TaskStatusCode.Idle;
 
                 case ThreadTaskStatus.Warning:
                     return TaskStatusCode.Warning;
@@ -241,8 +241,20 @@ namespace TorveZo.Hqx.Service.Engine.Data
                 case ThreadTaskStatus.Running:
                     return TaskStatusCode.Running;
 
-                case ThreadTaskStatus.Succeeded:
-                    return TaskStatusCode.Succeeded;
+                case ThreadTaskStatus.Success:
+                    return TaskStatusCode.Success;
+
+                case ThreadTaskStatus.Cancelled:
+                    return TaskStatusCode.Cancelled;
+
+                case ThreadTaskStatus.TimedOut:
+                    return TaskStatusCode.TimedOut;
+
+                case ThreadTaskStatus.Scheduled:
+                    return TaskStatusCode.Scheduled;
+
+                case ThreadTaskStatus.WaitingForResource:
+                    return TaskStatusCode.WaitingForResource;
 
                 default:
                     return TaskStatusCode.Unknown;

@@ -225,7 +225,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks
 				}
 				else
 				{
-					Status = ThreadTaskStatus.Error;
+					Status = ThreadTaskStatus.Failed;
 				}
 			}
 			finally

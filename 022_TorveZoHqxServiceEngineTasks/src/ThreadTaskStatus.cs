@@ -3,7 +3,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks
 	public enum ThreadTaskStatus
 	{
 		Success = 0,
-		Error = 1,
+		Failed = 1,
 		Cancelled = 2,
 		Aborted = 3,
 		TimedOut = 4,
@@ -11,6 +11,10 @@ namespace TorveZo.Hqx.Service.Engine.Tasks
 		Scheduled = 6,
 		WaitingForResource = 7,
 		Running = 8,
-		Paused = 9
+		Paused = 9,
+		Ready = 10,
+		FailedToStart = 11,
+		Pausing = 12,
+		Warning = 13
 	}
 }

@@ -109,7 +109,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                     // refused; any exception here is treated as "not found" and the upload goes
                     // ahead.
                     var metadata = await _dropboxClient.Files.GetMetadataAsync(fileDestination);
-                    Status = ThreadTaskStatus.Finished;
+                    Status = ThreadTaskStatus.Success;
                     _outputData = new UploadOutputData() { Error = "File's name is exist." };
                     // Reports zero progress against the full size so listeners see the task end
                     // without data sent.
@@ -198,7 +198,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                     {
                         // Cancellation from either check in the loop ends the task as Canceled
                         // with no output set.
-                        Status = ThreadTaskStatus.Canceled;
+                        Status = ThreadTaskStatus.Cancelled;
 
                         return;
                     }

@@ -141,7 +141,7 @@ namespace TorveZo.Hqx.Service.WebApi.Client
         {
             // The event stream is started before the initial lists are fetched, so changes made
             // during the fetch are not missed. Events for tasks not yet in the list either throw
-            // inside the handler and are logged, or, for Start events, trigger a lookup.
+            // inside the handler and are logged, or, for Added events, trigger a lookup.
             _sseClient = new SSEClient(BaseAddress + "api/events", 3000);
             _sseClient.DataReceived += _sseClient_DataReceived;
             _sseClient.Start();
@@ -325,8 +325,8 @@ namespace TorveZo.Hqx.Service.WebApi.Client
             {
                 task.Id = PostJson("api/task", stringWriter.ToString());
             }
-            // The Id is whatever text the service returns, assigned unparsed. If the service
-            // replies with a quoted JSON string, the quotes are part of the Id.
+            // The service replies with the Id as a JSON string.
+            task.Id = JsonConvert.DeserializeObject<string>(task.Id);
             return task.Id;
         }
 
@@ -347,8 +347,7 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                 TypeNameHandling = TypeNameHandling.Auto
             };
             serializer.Serialize(stringWriter, device);
-            // DriveDevice maps to the "volume" route. LookupDevice uses the matching Type value
-            // "Volume".
+            // DriveDevice maps to the "volume" route.
             if (device is DriveDevice)
             {
                 device.Id = PostJson("api/device/volume", stringWriter.ToString());
@@ -614,8 +613,8 @@ namespace TorveZo.Hqx.Service.WebApi.Client
         }
 
         /// <summary>
-        /// Same two-step lookup as LookupTask. The Type strings "Volume" and "SSDP" must match what
-        /// the service reports.
+        /// Reads the device, then reads the same answer again as its subtype. The Type strings
+        /// "DriveDevice" and "SSDPDevice" must match what the service reports.
         /// </summary>
         public Device LookupDevice(string deviceId)
         {
@@ -625,12 +624,10 @@ namespace TorveZo.Hqx.Service.WebApi.Client
             var device = (Device)serializer.Deserialize(stringReader, typeof(Device));
             switch (device.Type)
             {
-                case "Volume":
-                    jsonText = GetJson(string.Format("api/device/volume/{0}", deviceId));
+                case "DriveDevice":
                     stringReader = new StringReader(jsonText);
                     return (DriveDevice)serializer.Deserialize(stringReader, typeof(DriveDevice));
-                case "SSDP":
-                    jsonText = GetJson(string.Format("api/device/ssdp/{0}", deviceId));
+                case "SSDPDevice":
                     stringReader = new StringReader(jsonText);
                     return (SSDPDevice)serializer.Deserialize(stringReader, typeof(SSDPDevice));
                 default:
@@ -734,7 +731,7 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                             {
                                 switch (data.EventCode)
                                 {
-                                    case TaskEventCode.Start:
+                                    case TaskEventCode.Added:
                                         try
                                         {
                                             ClientTask tsk;
@@ -775,7 +772,7 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                                             tsk.SetStatusEvent(data);
                                         }
                                         break;
-                                    case TaskEventCode.Exited:
+                                    case TaskEventCode.Removed:
                                         {
                                             Console.WriteLine("DataRecieved: task {0} code {1}", data.TaskId,
                                                               data.EventCode);
@@ -785,7 +782,7 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                                                 tsk = _taskList.First(tsk_ => tsk_.Id == data.TaskId);
                                                 // The wrapper is taken off the list before its
                                                 // subscribers are notified. They still receive the
-                                                // Exited event.
+                                                // Removed event.
                                                 _taskList.Remove(tsk);   
                                             }
                                             tsk.SetStatusEvent(data);
@@ -809,13 +806,13 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                             {
                                 switch (data.EventCode)
                                 {
-                                    case DeviceEventCode.Start:
+                                    case DeviceEventCode.Added:
                                         try
                                         {
                                             ClientDevice device;
                                             lock (_deviceListLock)
                                             {
-                                                // Same fall-through-to-catch pattern as task Start.
+                                                // Same fall-through-to-catch pattern as task Added.
                                                 // The log text here says "task" although this is a
                                                 // device.
                                                 device = _deviceList.First(_ => _.Id == data.DeviceId);
@@ -845,7 +842,7 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                                             device.SetStatusEvent(data);
                                         }
                                         break;
-                                    case DeviceEventCode.Disconnect:
+                                    case DeviceEventCode.Removed:
                                         {
                                             Console.WriteLine("DataRecieved: task {0} code {1}", data.DeviceId,
                                                               data.EventCode);

@@ -10,6 +10,10 @@ namespace TorveZo.Hqx.Service.WebApi.DataModels
         Disconnected,
         Error,
         TimedOut,
-        WaitingForResource
+        WaitingForResource,
+        Added,
+        LongTimeNotSeen,
+        Removed,
+        Unknown
     }
 }

@@ -7,6 +7,12 @@ namespace TorveZo.Hqx.Service.WebApi.DataModels
     {
         Added,
         Removed,
-        StatusUpdated      
+        StatusUpdated,
+        Pending,
+        Cancelled,
+        ProcessingStarted,
+        Queued,
+        Complete,
+        Started
     }
 }

@@ -6,7 +6,7 @@ namespace TorveZo.Hqx.Service.WebApi.DataModels
     public enum TaskStatusCode
     {
         Success,
-        Error,
+        Failed,
         Cancelled,
         Aborted,
         TimedOut,
@@ -14,6 +14,17 @@ namespace TorveZo.Hqx.Service.WebApi.DataModels
         Scheduled,
         WaitingForResource,
         Running,
-        Paused
+        Paused,
+        Pausing,
+        Warning,
+        Unknown,
+        ReadyForRetry,
+        Queued,
+        Starting,
+        Resuming,
+        Stopped,
+        Initializing,
+        Pending,
+        RunningHalted
     }
 }

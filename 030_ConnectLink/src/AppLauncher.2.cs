@@ -35,8 +35,8 @@ namespace ConnectLink
 						if (((ct.Task.Status == TorveZo.Hqx.Service.WebApi.DataModels.TaskStatusCode.Paused) 
 									|| ((ct.Task.Status == TorveZo.Hqx.Service.WebApi.DataModels.TaskStatusCode.Queued) 
 									|| ((ct.Task.Status == TorveZo.Hqx.Service.WebApi.DataModels.TaskStatusCode.Running) 
-									|| ((ct.Task.Status == TorveZo.Hqx.Service.WebApi.DataModels.TaskStatusCode.CompleteWithErrors) 
-									|| (ct.Task.Status == TorveZo.Hqx.Service.WebApi.DataModels.TaskStatusCode.Error))))))
+									|| ((ct.Task.Status == TorveZo.Hqx.Service.WebApi.DataModels.TaskStatusCode.Warning) 
+									|| (ct.Task.Status == TorveZo.Hqx.Service.WebApi.DataModels.TaskStatusCode.Failed))))))
 						{
 							return true;
 						}

@@ -256,12 +256,12 @@ namespace ConnectLink
         {
             switch (data.Status)
             {
-                case TaskStatusCode.Error:
+                case TaskStatusCode.Failed:
                     _logger.CreateLogEntry(ErrorSeverity.Normal, "myTask_OnCompletion", "Task error",
                         "A service task returned an error " + data.Error);
                     Instance.ActionHistory.CreateWarning(LocaleSelector.GetValue("TaskCompletionErrorReport"));
                     break;
-                case TaskStatusCode.Complete:
+                case TaskStatusCode.Success:
                     if (sender.Task is YouTubeUploadTask)
                     {
                         // Both halves of the composite UploadId are parsed here, so an UploadId

@@ -301,7 +301,7 @@ namespace ConnectLink
                                 // NotStarted, Running, Stopped, Pausing and Paused count as still
                                 // in progress. These get live status and completion handlers, and
                                 // any other status is reconciled immediately.
-                                if (myTask.Task.Status == TaskStatusCode.NotStarted ||
+                                if (myTask.Task.Status == TaskStatusCode.Idle ||
                                     myTask.Task.Status == TaskStatusCode.Running ||
                                     myTask.Task.Status == TaskStatusCode.Stopped ||
                                     myTask.Task.Status == TaskStatusCode.Pausing ||
@@ -360,7 +360,7 @@ namespace ConnectLink
                         else if (t is FtpUploadTask)
                         {
                             string fileName = Path.GetFileName(((FtpUploadTask)t).StartData.LocalFilePath);
-                            if (myTask.Task.Status == TaskStatusCode.NotStarted ||
+                            if (myTask.Task.Status == TaskStatusCode.Idle ||
                                 myTask.Task.Status == TaskStatusCode.Running ||
                                 myTask.Task.Status == TaskStatusCode.Stopped ||
                                 myTask.Task.Status == TaskStatusCode.Pausing ||
@@ -386,7 +386,7 @@ namespace ConnectLink
                             // The display name is preferred, with the destination file name as the
                             // fallback when it is null or empty.
                             string fileName = !string.IsNullOrEmpty(ft.StartData.DisplayName) ? ft.StartData.DisplayName : Path.GetFileName(ft.StartData.DestinationPath);
-                            if (myTask.Task.Status == TaskStatusCode.NotStarted ||
+                            if (myTask.Task.Status == TaskStatusCode.Idle ||
                                 myTask.Task.Status == TaskStatusCode.Running ||
                                 myTask.Task.Status == TaskStatusCode.Stopped ||
                                 myTask.Task.Status == TaskStatusCode.Pausing ||

@@ -208,7 +208,7 @@ namespace TaldaVo.ConnectLink.Common.ActionHistory
                     if (task.Task.Status == TaskStatusCode.Pending ||
                         task.Task.Status == TaskStatusCode.Running ||
                         task.Task.Status == TaskStatusCode.RunningHalted ||
-                        task.Task.Status == TaskStatusCode.Retry)
+                        task.Task.Status == TaskStatusCode.ReadyForRetry)
                     {
                         // The backing field is set directly because nothing can be subscribed to
                         // PropertyChanged during construction.

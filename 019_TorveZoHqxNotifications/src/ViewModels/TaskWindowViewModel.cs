@@ -91,9 +91,9 @@ namespace TorveZo.Hqx.Notifications.ViewModels
         {
         }
 
-        protected override void OnActivate()
+        protected override async System.Threading.Tasks.Task OnActivatedAsync(System.Threading.CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             try
             {
@@ -109,7 +109,7 @@ namespace TorveZo.Hqx.Notifications.ViewModels
             }
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async System.Threading.Tasks.Task OnDeactivateAsync(bool close, System.Threading.CancellationToken cancellationToken)
         {
             try
             {
@@ -125,7 +125,7 @@ namespace TorveZo.Hqx.Notifications.ViewModels
                 Console.WriteLine(ex.Message);
             }
 
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
         }
 
         void RegisterMediatorHandlers()
@@ -159,13 +159,13 @@ namespace TorveZo.Hqx.Notifications.ViewModels
         static void Activate(IActivate viewModel)
         {
             if (viewModel == null) return;
-            viewModel.Activate();
+            viewModel.ActivateAsync();
         }
 
         static void Deactivate(IDeactivate viewModel, bool closing = false)
         {
             if (viewModel == null) return;
-            viewModel.Deactivate(closing);
+            viewModel.DeactivateAsync(closing);
         }
 
         void ShowToast(ToastBase toastViewModel)
@@ -438,7 +438,7 @@ namespace TorveZo.Hqx.Notifications.ViewModels
                         Execute.OnUIThread(() => ShowToast(balloonVieWModel));
                     }
                     break;
-                case TaskStatusCode.Complete:
+                case TaskStatusCode.Success:
                     if (sender.Task.Type == "YouTubeUploadTask")
                     {
                         var output = (YouTubeUploadTaskOutputData) data.OutputData;

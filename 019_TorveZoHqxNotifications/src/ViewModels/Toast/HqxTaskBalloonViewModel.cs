@@ -314,12 +314,12 @@ namespace TorveZo.Hqx.Notifications.ViewModels.Toast
             TaskProgress = (int)progress;
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override System.Threading.Tasks.Task OnDeactivateAsync(bool close, System.Threading.CancellationToken cancellationToken)
         {
             // Clearing the task on deactivation unhooks its events so a closed balloon is not kept
             // alive or updated by the task.
             ClientTask = null;
-            base.OnDeactivate(close);
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
         #endregion
         #region EventHandlers
@@ -334,7 +334,7 @@ namespace TorveZo.Hqx.Notifications.ViewModels.Toast
             ProgressVisibility = Visibility.Collapsed;
             switch (data.Status)
             {
-                case TaskStatusCode.Completed:
+                case TaskStatusCode.Success:
                     switch (sender.Task.Type)
                     {
                         // Youtube Upload Success
@@ -489,7 +489,7 @@ namespace TorveZo.Hqx.Notifications.ViewModels.Toast
                 switch (eventData.EventCode)
                 {
                     case TaskEventCode.ProcessingStarted:
-                        if (sender.Task.Status == TaskStatusCode.NotStarted)
+                        if (sender.Task.Status == TaskStatusCode.Idle)
                         {
                             sender.Start();
                         }

@@ -1,0 +1,9 @@
+namespace TorveZo.Hqx.Service.Engine.Devices
+{
+    public enum DeviceTaskStatus
+    {
+        Added,
+        LongTimeNotSeen,
+        Removed
+    }
+}
