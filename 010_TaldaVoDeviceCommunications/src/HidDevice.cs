@@ -432,7 +432,7 @@ namespace TaldaVo.DeviceCommunications
             }
         }
 
-        public sealed override void Dispose()
+        public void Dispose()
         {
             this.Dispose(true);
             GC.SuppressFinalize(this);

@@ -4,12 +4,9 @@ using System.ServiceModel;
 
 using TaldaVo.Common;
 using TaldaVo.Data.Base;
-using TaldaVo.Data.Locator;
 using TaldaVo.Data.Hardware;
-using TaldaVo.Data.Obsolete;
 using TaldaVo.Data.General;
 using TaldaVo.Data.Calibration;
-using TaldaVo.Data.Obsolete.DatabaseItems;
 using TaldaVo.WebServiceInterfaces;
 
 

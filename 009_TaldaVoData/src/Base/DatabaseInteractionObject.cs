@@ -106,7 +106,7 @@ namespace TaldaVo.Data.Base
         protected static void OpenConnection(IDbConnection connection)
         {
             //only attempt to open the connection if it is not open.
-            if (connection.State != ConnectionState.Open)
+            if (connection.State != System.Data.ConnectionState.Open)
             {
                 // Both failure kinds are wrapped in DatabaseConnectionException so callers catch
                 // one type for any failure to open.

@@ -4,8 +4,6 @@ using System.Data;
 using System.Data.Common;
 
 using TaldaVo.Common.Exceptions;
-using TaldaVo.Common.Logging;
-using TaldaVo.Data.Exceptions;
 
 namespace TaldaVo.Data.Base
 {

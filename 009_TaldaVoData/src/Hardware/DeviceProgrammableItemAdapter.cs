@@ -3,9 +3,7 @@ using System.Data;
 using System.Diagnostics.CodeAnalysis;
 
 using TaldaVo.Common.Exceptions;
-using TaldaVo.Common.Logging;
 using TaldaVo.Data.Base;
-using TaldaVo.Data.Exceptions;
 
 namespace TaldaVo.Data.Hardware
 {

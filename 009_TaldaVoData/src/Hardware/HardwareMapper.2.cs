@@ -3,7 +3,6 @@ using System.Data;
 using TaldaVo.Common;
 using TaldaVo.Common.Exceptions;
 using TaldaVo.Data.Base;
-using TaldaVo.Data.Exceptions;
 
 namespace TaldaVo.Data.Hardware
 {

@@ -4,9 +4,7 @@ using System.Data;
 using System.Diagnostics.CodeAnalysis;
 
 using TaldaVo.Common.Exceptions;
-using TaldaVo.Common.Logging;
 using TaldaVo.Data.Base;
-using TaldaVo.Data.Exceptions;
 using TaldaVo.Data.Properties;
 
 namespace TaldaVo.Data.Hardware

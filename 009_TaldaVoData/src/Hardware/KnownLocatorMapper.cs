@@ -2,7 +2,6 @@ using System.Data;
 
 using TaldaVo.Common;
 using TaldaVo.Common.Exceptions;
-using TaldaVo.Common.Logging;
 using TaldaVo.Data.Base;
 using TaldaVo.Data.Properties;
 

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using TaldaVo;
 using TaldaVo.Data.Tests;
 using TaldaVo.Data;
-using TaldaVo.Diagnostics;
 
 namespace TaldaVo.Data.Tests
 {

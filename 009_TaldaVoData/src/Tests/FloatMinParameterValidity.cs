@@ -45,12 +45,11 @@ namespace TaldaVo.Data.Tests
         }
 
         /// <summary>
-        /// Note the comparison direction: this accepts values at or below MinimumValue, while
-        /// CurrentValueIsValid accepts values at or above it.
+        /// Like CurrentValueIsValid, this accepts values at or above MinimumValue.
         /// </summary>
         public override Boolean IsValidValue(Single value)
         {
-            return (value <= MinimumValue);
+            return (value >= MinimumValue);
         }
 
         public override Boolean CurrentValueIsValid()
@@ -59,15 +58,15 @@ namespace TaldaVo.Data.Tests
         }
 
         /// <summary>
-        /// Builds the message from CurrentValue; for example, with a minimum of 2.5, a value of 3
-        /// yields the "greater than" text and 2 yields "No error".
+        /// Builds the message from CurrentValue; for example, with a minimum of 2.5, a value of 2
+        /// yields the "less than" text and 3 yields "No error".
         /// </summary>
         private void SetErrorMessage()
         {
             String message = String.Empty;
-            if (CurrentValue > MinimumValue)
+            if (CurrentValue < MinimumValue)
             {
-                message = String.Format("The current value {0} is greater than the minimum allowed value of {1}",
+                message = String.Format("The current value {0} is less than the minimum allowed value of {1}",
                                         CurrentValue, MinimumValue);
             }
             else

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using TaldaVo.Common;
 using TaldaVo.Data.Base;
-using TaldaVo.Data.ProcessControl;
 
 namespace TaldaVo.Data.Tests
 {

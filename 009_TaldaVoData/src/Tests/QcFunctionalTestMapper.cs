@@ -3,9 +3,7 @@ using System.Data;
 
 using TaldaVo.Common;
 using TaldaVo.Common.Exceptions;
-using TaldaVo.Common.Logging;
 using TaldaVo.Data.Base;
-using TaldaVo.Data.Exceptions;
 using TaldaVo.Data.Properties;
 
 namespace TaldaVo.Data.Tests

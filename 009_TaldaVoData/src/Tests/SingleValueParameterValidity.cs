@@ -35,6 +35,12 @@ namespace TaldaVo.Data.Tests
             get { return m_validValue; }
         }
 
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("ValidValue", m_validValue);
+            base.GetObjectData(info, context);
+        }
+
         /// <summary>
         /// Only refreshes the error message, because validity is computed on demand from
         /// CurrentValueString.

@@ -6,9 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using TaldaVo.Common;
 using TaldaVo.Common.Exceptions;
-using TaldaVo.Common.Logging;
 using TaldaVo.Data.Base;
-using TaldaVo.Data.Exceptions;
 
 namespace TaldaVo.Data.Tests
 {

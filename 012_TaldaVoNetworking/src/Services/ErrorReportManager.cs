@@ -1,5 +1,4 @@
 using TaldaVo.Common;
-using TaldaVo.Common.Xml;
 using TaldaVo.Data;
 using TaldaVo.Data.General;
 using TaldaVo.Data.ReportingSystems;

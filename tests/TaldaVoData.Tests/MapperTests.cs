@@ -1,0 +1,72 @@
+using System;
+using System.Data;
+using System.Linq;
+using TaldaVo.Data.Hardware;
+using TaldaVo.Data.Tests;
+using Xunit;
+
+namespace TaldaVo.Data.UnitTests
+{
+    public class MapperTests
+    {
+        /// <summary>A row as the stored procedures return it, with the given column values in order.</summary>
+        private static DataRow Row(params object[] columnsAndValues)
+        {
+            DataTable table = new DataTable();
+            for (int i = 0; i < columnsAndValues.Length; i += 2)
+            {
+                object value = columnsAndValues[i + 1];
+                table.Columns.Add((string)columnsAndValues[i], value == DBNull.Value ? typeof(string) : value.GetType());
+            }
+            return table.Rows.Add(Enumerable.Range(0, columnsAndValues.Length / 2).Select(i => columnsAndValues[2 * i + 1]).ToArray());
+        }
+
+        [Theory]
+        [InlineData("RangedValidity", "4.5", true, "No error")]
+        [InlineData("MaxValidity", "6", false, "greater than the maximum")]
+        [InlineData("MinValidity", "0.5", false, "less than the minimum")]
+        [InlineData("SingleValidity", "OK", true, "No error")]
+        [InlineData("FixedList", "C", false, "")]
+        [InlineData("AnyValue", "anything", true, "")]
+        public void ExpectedResultRowsJudgeValuesByTheirValidityType(string validityType, string value, bool valid, string message)
+        {
+            DataRow row = Row("ExpectedResultId", 11, "ExpectedResultName", "Depth", "ExpectedResultDescription", "Depth in mm",
+                "ListNumberOfValues", 2, "ListNumberOfValuesExact", true,
+                "ValidityId", 5, "ValidityTypeId", 3, "ValidityTypeName", validityType, "ValidityTypeDescription", DBNull.Value,
+                "RangedValidityMin", 1f, "RangedValidityMax", 5f, "SingleValidityValue", "OK", "FixedListValidityValue", "A, B",
+                "DataClassificationId", 1, "DataClassificationName", "Result", "DataClassificationDescription", DBNull.Value,
+                "DataFormatId", 2, "DataFormatName", "Float", "DataFormatDescription", DBNull.Value,
+                "DataFormatAssembly", "mscorlib", "DataFormatDataType", "System.Single");
+
+            ExpectedResult result = new ExpectedResultMapper().Read(row);
+            result.SetCurrentValue(value, 1);
+            result.SetCurrentValue(value, 2);
+
+            Assert.Equal(valid, result.CurrentValuesAreValid());
+            Assert.Contains(message, result.GetErrorMessage());
+            Assert.Equal("System.Single", result.DataFormat.DataType);
+        }
+
+        [Fact]
+        public void FirmwareRowsMapToAFirmwareAndItsVersion()
+        {
+            DataRow row = Row("FirmwareId", 7, "FirmwareName", "LT1000", "FirmwareDescription", DBNull.Value,
+                "FirmwareTypeId", 2, "FirmwareTypeName", "Package", "FirmwareTypeDescription", DBNull.Value,
+                "FirmwareVersionId", 31, "FirmwareVersionName", "LT1000 3", "FirmwareVersionDescription", DBNull.Value,
+                "FirmwareVersionNumber", 3, "FileName", "lt1000-3.pkg", "NetworkFolderPath", DBNull.Value,
+                "HardwareCompatibility", DBNull.Value, "UserManualName", "manual.pdf", "VersionInfoFileRtf", DBNull.Value,
+                "VersionInfoFilePdf", DBNull.Value, "Visibility", "public", "Date", 636000000000000000L);
+
+            Firmware firmware = new FirmwareMapper().Read(row);
+            FirmwareVersion version = new FirmwareVersionMapper().Read(row);
+            firmware.AddVersion(version);
+
+            Assert.Equal("Package", firmware.FirmwareTypeName);
+            Assert.Same(version, firmware.GetVersion(3));
+            Assert.Equal(31, version.ItemId);
+            Assert.Equal("lt1000-3.pkg", version.FileName);
+            Assert.Equal("public", version.Visibility);
+            Assert.Equal(636000000000000000L, version.TimeStamp);
+        }
+    }
+}
