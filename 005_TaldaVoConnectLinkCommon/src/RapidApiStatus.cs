@@ -7,13 +7,7 @@ using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json.Linq;
-using TaldaVo.ConnectLink.Common.Services.YouTube;
-using TaldaVo.ConnectLink.Common.Auxiliary;
-using TaldaVo.ConnectLink.Common.RestServices;
-using TorveZo.Hqx.RestApi.DataModels.Jobs;
 using System.Diagnostics.CodeAnalysis;
-using TorveZo.Hqx.RestApi.DataModels.Users;
-using TaldaVo.ConnectLink.Common.Updates;
 using TaldaVo.Networking;
 
 namespace TaldaVo.ConnectLink.Common

@@ -7,10 +7,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TaldaVo.ConnectLink.Common.Auxiliary;
-using TaldaVo.ConnectLink.Common.RestServices;
-using TaldaVo.ConnectLink.Common.Services.YouTube;
-using TaldaVo.ConnectLink.Common.Updates;
 using TaldaVo.Networking;
 
 namespace TaldaVo.ConnectLink.Common

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Drawing;
-using HQXHelper.Types;
-using TaldaVo.ConnectLink.Common.Auxiliary;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Threading;
@@ -54,7 +52,13 @@ namespace TaldaVo.ConnectLink.Common
         Residential,
         Commercial,
         Government,
-        Inspector
+        Inspector,
+        Customer,
+        User,
+        RegisteredUser,
+        Business,
+        DefaultInspector,
+        Other
     }
 
     public enum ListSortPriority
@@ -199,14 +203,21 @@ namespace TaldaVo.ConnectLink.Common
     public enum BookmarkSortType
     {
         Distance,
-        Time
+        Time,
+        Created,
+        DateAccessed
     }
 
     public enum BookmarkSource
     {
         OriginalJob,
         JobEdit,
-        UserAdded
+        UserAdded,
+        Unknown,
+        Recorded,
+        VideoClip,
+        File,
+        HandHeldLive
     }
 
     /// <summary>
@@ -325,11 +336,16 @@ namespace TaldaVo.ConnectLink.Common
         VeryHigh
     }
 
+    /// <summary>
+    /// How mail is sent (EmailSettings.Type): Default opens the user's mail program, Gmail and Smtp
+    /// send through a mail server. Pop1 is the name the settings page gives the Smtp choice.
+    /// </summary>
     public enum EmailType
     {
-        mapiMail,
-        gMail,
-        smtpMail
+        Default,
+        Gmail,
+        Smtp,
+        Pop1 = Smtp
     }
 
     public enum FilterField

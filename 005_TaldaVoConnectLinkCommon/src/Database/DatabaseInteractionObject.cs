@@ -6,6 +6,7 @@ using System.Data.Common;
 using System.Data.SqlClient;
 using TaldaVo.Common;
 using TaldaVo.Common.Exceptions;
+using ConnectionState = System.Data.ConnectionState;
 
 
 namespace TaldaVo.ConnectLink.Common.Database

@@ -10,7 +10,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
 using TaldaVo.Common;
-using TaldaVo.Common.Database;
 using TaldaVo.Common.Exceptions;
 using TaldaVo.ConnectLink.Common.Database.Adapters;
 using TaldaVo.ConnectLink.Common.Database.Writers;
@@ -87,6 +86,11 @@ namespace TaldaVo.ConnectLink.Common.Database
         /// </summary>
         /// <param name="databaseFile">The Database file name.</param>
         /// <param name="failIfMissing">Fail the database connection if the data source doesn't exist.</param>
+        public JobConnector(String databaseFile)
+            : this(databaseFile, false)
+        {
+        }
+
         public JobConnector(String databaseFile, bool failIfMissing)
         {
             InitializeDatabase(databaseFile, failIfMissing, false);
@@ -150,7 +154,7 @@ namespace TaldaVo.ConnectLink.Common.Database
             }
 
             //If we're here, things need to be updated. First, find the scripts directory...
-            string scriptsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Scripts";
+            string scriptsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + "Scripts";
             // The Scripts folder beside the assembly is tried first, then the one under the
             // current working directory; the upgrade needs one of them to exist.
             if (!Directory.Exists(scriptsPath))
@@ -457,6 +461,28 @@ namespace TaldaVo.ConnectLink.Common.Database
         /// Removes the specified jobs from the Database File.
         /// </summary>
         /// <param name="jobs">List of Jobs to remove</param>
+        public void RemoveBookmarks(List<Bookmark> bookmarks)
+        {
+            if (bookmarks == null || bookmarks.Count == 0)
+                return;
+
+            using (var rse = new RawSqlExecuter(DatabaseType.SqliteClient, ConnectionString, null))
+            {
+                rse.ExecuteTransactionalAction(() => RemoveBookmarks(bookmarks, rse.Connection));
+            }
+        }
+
+        public void RemoveUnloadedSegments(List<Segment> segments)
+        {
+            if (segments == null || segments.Count == 0)
+                return;
+
+            using (var rse = new RawSqlExecuter(DatabaseType.SqliteClient, ConnectionString, null))
+            {
+                rse.ExecuteTransactionalAction(() => RemoveUnloadedSegments(segments, rse.Connection));
+            }
+        }
+
         public void RemoveJobs(List<Job> jobs)
         {
             if (jobs == null || jobs.Count == 0)

@@ -46,7 +46,7 @@ namespace TaldaVo.ConnectLink.Common.Database
         /// <summary>
         /// The static constructor runs after msInstance is built by the private constructor. It
         /// then fills in the default path and connection string, creating the data folder if
-        /// needed.
+        /// needed, and creates or upgrades the schema.
         /// </summary>
         static SqliteDatabaseConnection()
         {
@@ -62,6 +62,7 @@ namespace TaldaVo.ConnectLink.Common.Database
             // With failifmissing=False, the first connection creates the file if it does not
             // exist.
             msInstance.mConnectionString = string.Format("data source=\"{0}\";failifmissing=False", msInstance.mDatabase);
+            msInstance.CheckDatabase();
         }
 
         public SqliteDatabaseConnection(string databasePath, bool failIfMissing, bool checkVersion)
@@ -89,7 +90,7 @@ namespace TaldaVo.ConnectLink.Common.Database
         public void CheckDatabase()
         {
             //find the current database version number and apply updates as necessary
-            string scriptsDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Scripts";
+            string scriptsDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + "Scripts";
             
             if(!Directory.Exists(scriptsDir))
             {//This path for development
@@ -239,7 +240,7 @@ namespace TaldaVo.ConnectLink.Common.Database
         {
             if (contacts == null || contacts.Count == 0) { return; }
 
-            using (ContactWriter writer = new ContactWriter(DatabaseType.SqliteClient, this.ConnectionString, contacts))
+            using (ContactWriter writer = new ContactWriter(DatabaseType.SqliteClient, this.ConnectionString, contacts, null))
             {
                 writer.Execute();
             }
@@ -268,7 +269,7 @@ namespace TaldaVo.ConnectLink.Common.Database
                 addresses.Add(contact.OtherAddress);
             }
 
-            using (AddressesWriter writer = new AddressesWriter(DatabaseType.SqliteClient, ConnectionString, addresses))
+            using (AddressesWriter writer = new AddressesWriter(DatabaseType.SqliteClient, ConnectionString, addresses, null))
             {
                 writer.Execute();
             }
@@ -288,12 +289,12 @@ namespace TaldaVo.ConnectLink.Common.Database
                 addresses.Add(contact.OtherAddress);
             }
 
-            using (AddressesWriter writer = new AddressesWriter(DatabaseType.SqliteClient, ConnectionString, addresses))
+            using (AddressesWriter writer = new AddressesWriter(DatabaseType.SqliteClient, ConnectionString, addresses, null))
             {
                 writer.ExecuteDelete();
             }
 
-            using (ContactWriter writer = new ContactWriter(DatabaseType.SqliteClient, ConnectionString, contacts))
+            using (ContactWriter writer = new ContactWriter(DatabaseType.SqliteClient, ConnectionString, contacts, null))
             {
                 writer.ExecuteDelete();
             }

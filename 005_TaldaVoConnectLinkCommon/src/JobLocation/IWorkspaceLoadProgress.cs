@@ -1,11 +1,7 @@
 using TaldaVo.Common;
 using System.Windows;
-using TaldaVo.CommunicationModules.Media;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
-using TaldaVo.ConnectLink.Common.Auxiliary;
-using TaldaVo.ConnectLink.Common.Networking;
-using TaldaVo.ConnectLink.Common.RestServices;
 
 namespace TaldaVo.ConnectLink.Common.JobLocation
 {

@@ -137,11 +137,11 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
 
         public WorkSpace GetLogWorkspace()
         {
-            foreach (WorkSpace w in m_workspaces)
+            foreach (WorkSpace ws in m_workspaces)
             {
-                if (w.Type == WorkspaceType.DataLog)
+                if (ws.Type == WorkspaceType.DataLog)
                 {
-                    return w;
+                    return ws;
                 }
             }
 

@@ -84,7 +84,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
                 Directory.CreateDirectory(segment.Path);
             }
 
-            DatabaseFilePath = location + "\\" + WorkSpace.JobDbFileName;
+            DatabaseFilePath = Path.Combine(location, WorkSpace.JobDbFileName);
 
             UniqueId = GuidUtility.Create(GuidUtility.UrlNamespace, job.DataLogFile.Name);
         }

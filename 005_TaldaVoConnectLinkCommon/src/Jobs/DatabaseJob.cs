@@ -87,7 +87,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
                 Directory.CreateDirectory(segment.Path);
             }
 
-            DatabaseFilePath = folderPath + "\\" + JobLocation.WorkSpace.JobDbFileName;
+            DatabaseFilePath = Path.Combine(folderPath, JobLocation.WorkSpace.JobDbFileName);
         }
 
         public void AddUserVideoCaptureBookmark(Bookmark videoBookmark, Segment segment, DateTime startTime,
@@ -237,7 +237,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
 
             // The database path is set before cloning, and the job file is written to the source
             // job's folder.
-            DatabaseFilePath = job.AbsoluteFolderPath + "\\" + JobLocation.WorkSpace.JobDbFileName;
+            DatabaseFilePath = Path.Combine(job.AbsoluteFolderPath, JobLocation.WorkSpace.JobDbFileName);
 
 
             //Clone all the data here.

@@ -100,7 +100,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
                         
                         // add the actual video
                         newlyMovedVideoFiles.Add(fileName);
-                        segment.AddBookmark(bookmark, addToCounts: false, addToDatabase: true);
+                        segment.AddBookmark(bookmark, false, true);
                     }
                     // add an image bookmark from the video at the requested timestamp
                     foreach (TimeSpan t in title.Bookmarks)
@@ -120,7 +120,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
                         bm.RelativeVideoFilePath = destFileName;
                         bm.RelativeImageFilePath = imageFileName;
 
-                        segment.AddBookmark(bm, addToCounts: false, addToDatabase: true);
+                        segment.AddBookmark(bm, false, true);
                     }
                 }
             }

@@ -1594,7 +1594,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
             dst.RelativeAudioFilePath = src.RelativeAudioFilePath;
             dst.AutoLogFrameNumber = src.AutoLogFrameNumber;
             // The cached thumbnail is not shared and is left for the copy to reload.
-            dst.ThumbImageFileSource = null;
+            dst.ClearThumbImageFileSource();
 
             dst.IsVideoClip = src.IsVideoClip;
             dst.Priority = src.Priority;

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Threading;
 using TaldaVo.Common;
-using TaldaVo.Common.Data;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Video;

@@ -56,7 +56,7 @@ namespace TaldaVo.ConnectLink.Common.Locale
         /// </summary>
         public static readonly DependencyProperty UpdateBindingsProperty =
             DependencyProperty.RegisterAttached("UpdateBindings", typeof(bool), typeof(LocaleSelector),
-            new FrameworkPropertyMetadata(false, new PropertyChangedCallback(UpdateBindingsPropertyChanged)));
+            new PropertyMetadata(false, new PropertyChangedCallback(UpdateBindingsPropertyChanged)));
 
         /// <summary>
         /// Holds weak references, so registering an element does not keep a closed window or
@@ -3064,6 +3064,12 @@ namespace TaldaVo.ConnectLink.Common.Locale
                 return;
             }
 
+            // The element work is a method of its own, so this one runs where WPF is absent.
+            RefreshUpdateBindings();
+        }
+
+        private void RefreshUpdateBindings()
+        {
             List<WeakReference> deadReferences = new List<WeakReference>();
             ClassLogger logger = new ClassLogger(LoggingLibrary.HqGeneralLogging, "LocaleSelector");
 

@@ -48,10 +48,10 @@ namespace TaldaVo.ConnectLink.Common.Mapping
 
         /// <summary>
         /// The image is kept out of both binary and XML serialization and is rebuilt on demand from
-        /// the location.
+        /// the location. Held as object so that the class loads where WPF imaging is absent.
         /// </summary>
         [NonSerialized]
-        private BitmapImage _mapImage;
+        private object _mapImage;
 
         public string Location
         {
@@ -208,13 +208,19 @@ namespace TaldaVo.ConnectLink.Common.Mapping
                     }
                 }
 
-                return _mapImage;
+                return (BitmapImage)_mapImage;
             }
             set
             {
                 _mapImage = value;
                 OnPropertyChanged("MapImage");
             }
+        }
+
+        public bool ShowDetails
+        {
+            get { return _showDetails; }
+            set { _showDetails = value; OnPropertyChanged("ShowDetails"); }
         }
 
         public bool ShowMap

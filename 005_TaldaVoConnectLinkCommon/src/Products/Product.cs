@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Xml.Serialization;
-using TaldaVo.ConnectLink.Common.Labeling;
-using TaldaVo.ConnectLink.Common.Registration;
 
 namespace TaldaVo.ConnectLink.Common.Products
 {

@@ -331,6 +331,8 @@ namespace TaldaVo.ConnectLink.Common.Registration {
                 if (responseStream == null) return;
                 StreamReader readStream = new StreamReader(responseStream, mEncoding);
                 String responseString = readStream.ReadToEnd();
+                // Closing the reply frees its connection for the next request.
+                response.Close();
 
                 // The type string picks the parser. A type that matches none of these branches
                 // raises no event but is still removed from the list.

@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
+using ZipFile = ICSharpCode.SharpZipLib.Zip.ZipFile;
 using System.Windows;
 
 namespace TaldaVo.ConnectLink.Common.Streams
@@ -226,7 +227,7 @@ namespace TaldaVo.ConnectLink.Common.Streams
 				CopyStreamEventArgs args = new CopyStreamEventArgs(e.Name, wrapper.Tag, wrapper.TotalSize, totalSoFar);
 				wrapper.Handler(this, args);
 
-				if (args.CopyFileAction != CopyProgressCallbackResult.Continue)
+				if (args.CopyFileAction != CopyFileAction.Continue)
 				{
 					wrapper.Canceled = true;
 					e.ContinueRunning = false;
@@ -448,7 +449,7 @@ namespace TaldaVo.ConnectLink.Common.Streams
 						CopyStreamEventArgs args = new CopyStreamEventArgs(this.Name, mWrapper.Tag, mWrapper.TotalSize, totalSoFar);
 						mWrapper.Handler(this, args);
 
-						if (args.CopyFileAction != CopyProgressCallbackResult.Continue)
+						if (args.CopyFileAction != CopyFileAction.Continue)
 						{
 							mWrapper.Canceled = true;
 							throw new Exception("Canceled");

@@ -653,7 +653,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                         m_totalItemsToProcess++;
                 }
                 //If we are adding the report overview to the disc, increment number of items to process
-                if (OverviewDisplay != TaldaVo.ConnectLink.Common.Video.DVDOverview.Neither)
+                if (OverviewDisplay != TaldaVo.ConnectLink.Common.DVDOverview.Neither)
                 {
                     m_totalItemsToProcess++;
                 }
@@ -731,7 +731,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                 string overviewIntroductionImageFile = null;
                 // One overview image and video are made here and reused for both the Begin and the
                 // End placement, so Both adds the same file twice.
-                if (OverviewDisplay != TaldaVo.ConnectLink.Common.Video.DVDOverview.Neither)
+                if (OverviewDisplay != TaldaVo.ConnectLink.Common.DVDOverview.Neither)
                 {
                     //The intro video for the Overview
                     overviewIntroductionImageFile = Path.ChangeExtension(Path.Combine(m_tempDir, GenerateTempFileNameWithoutExtension()), ".jpg");
@@ -751,7 +751,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                     }
                     m_itemsProcessed++;
 
-                    if (OverviewDisplay == TaldaVo.ConnectLink.Common.Video.DVDOverview.Begin || OverviewDisplay == TaldaVo.ConnectLink.Common.Video.DVDOverview.Both)
+                    if (OverviewDisplay == TaldaVo.ConnectLink.Common.DVDOverview.Beginning || OverviewDisplay == TaldaVo.ConnectLink.Common.DVDOverview.Both)
                     {
                         DvdFeature df = ReportMakerMode == DvdReportMakerMode.Full ?
                         m_dvdBuilder.AppendFeature(overviewIntroductionVideo, DvdFeatureType.Video, -1, overviewIntroductionImageFile, null, m_job) :
@@ -856,7 +856,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                                 // silent slide above is always made as DVD_NTSC.
                                 m_transcoder.MixVideoAudio(transcodedSlide,
                                     selBook.AudioFilePath,
-                                    DvdBuilder.DvdTvFormat == DvdBuilder.DvdVideoTvFormat.NTSC ? Transcoder.FormatType.DVD_NTSC : Transcoder.FormatType.DVD_PAL,
+                                    DvdBuilder.DvdTvFormat == DvdTvFormat.NTSC ? Transcoder.FormatType.DVD_NTSC : Transcoder.FormatType.DVD_PAL,
                                     formattedAudio,
                                     VideoBitRate
                                     );
@@ -1146,7 +1146,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                 }
                 //Add report ending portion to the report, if so requested
 
-                if (OverviewDisplay == TaldaVo.ConnectLink.Common.Video.DVDOverview.End || OverviewDisplay == TaldaVo.ConnectLink.Common.Video.DVDOverview.Both)
+                if (OverviewDisplay == TaldaVo.ConnectLink.Common.DVDOverview.End || OverviewDisplay == TaldaVo.ConnectLink.Common.DVDOverview.Both)
                 {
                     // The End overview is added only when the overview image path was set above,
                     // which requires OverviewDisplay other than Neither.

@@ -1778,7 +1778,9 @@ namespace TaldaVo.ConnectLink.Common.Video
         public enum FormatType
         {
             Unknown, VideoCodec_Copy, MPEG4, MPEG2, MotionJPEG, MotionJPEG_NoPixelFormat, DVD_NTSC, DVD_PAL, H_264, FLASH, 
-            MP2_Audio, MP3_Audio, WAV_Audio, PCM_ALAW_Audio, ADPCM_MS, AC3, AAC, MSMPEG4V2, WMV
+            MP2_Audio, MP3_Audio, WAV_Audio, PCM_ALAW_Audio, ADPCM_MS, AC3, AAC, MSMPEG4V2, WMV,
+            // DvdBuilder's names for the DVD-compliant MPEG-2 outputs of its TV format.
+            NtscVideo = DVD_NTSC, PalVideo = DVD_PAL, ImageToVobRaw_NTSC = DVD_NTSC, ImageToVobRaw_PAL = DVD_PAL
         };
 
         public enum MediaFileType

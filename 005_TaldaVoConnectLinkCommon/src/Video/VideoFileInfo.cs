@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 
-using Transcoder;
+using static TaldaVo.ConnectLink.Common.Video.Transcoder;
 
 namespace TaldaVo.ConnectLink.Common.Video
 {
@@ -225,7 +225,7 @@ namespace TaldaVo.ConnectLink.Common.Video
 
                     // The format name comes from the enum's ToString, so the text shown is the
                     // member name, not a localized string.
-                    if (info.FormatType != StreamType.Unknown)
+                    if (info.FormatType != FormatType.Unknown)
                     {
                         return info.FormatType.ToString();
                     }
@@ -245,7 +245,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                 {
                     StreamInfo info = AudioStreams[0];
 
-                    if (info.FormatType != StreamType.Unknown)
+                    if (info.FormatType != FormatType.Unknown)
                     {
                         return info.FormatType.ToString();
                     }

@@ -7,12 +7,12 @@ namespace TorveZo.Hqx.Notifications.ViewModels
         public void Confirm()
         {
             // true becomes the dialog result when shown as a dialog.
-            TryClose(true);
+            TryCloseAsync(true);
         }
 
         public void Cancel()
         {
-            TryClose(false);
+            TryCloseAsync(false);
         }
     }
 }

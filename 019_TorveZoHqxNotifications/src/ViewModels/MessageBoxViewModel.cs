@@ -30,7 +30,7 @@ namespace TorveZo.Hqx.Notifications.ViewModels
 
         public void CloseWindow()
         {
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

@@ -527,7 +527,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix {
 
   [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "3.0.0.0")]
   [System.Diagnostics.DebuggerStepThroughAttribute()]
-  [System.Runtime.Serialization.DataContractAttribute(Name = "TaldaVo.ConnectLink.Common.Services.Galberix.AuthorizationToken", Namespace = "http://schemas.datacontract.org/2004/07/RidgeTool.BusinessInterfaces.Public")]
+  [System.Runtime.Serialization.DataContractAttribute(Name = "TaldaVo.ConnectLink.Common.Services.Galberix.AuthorizationToken", Namespace = "http://schemas.datacontract.org/2004/07/ZalvoRa.BusinessInterfaces.Public")]
   public partial class AuthorizationToken : object, System.Runtime.Serialization.IExtensibleDataObject {
 
     private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
@@ -568,7 +568,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix {
 
   [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "3.0.0.0")]
   [System.Diagnostics.DebuggerStepThroughAttribute()]
-  [System.Runtime.Serialization.DataContractAttribute(Name = "TaldaVo.ConnectLink.Common.Services.Galberix.SimpleJob", Namespace = "http://schemas.datacontract.org/2004/07/RidgeTool.BusinessInterfaces.Public")]
+  [System.Runtime.Serialization.DataContractAttribute(Name = "TaldaVo.ConnectLink.Common.Services.Galberix.SimpleJob", Namespace = "http://schemas.datacontract.org/2004/07/ZalvoRa.BusinessInterfaces.Public")]
   public partial class SimpleJob : object, System.Runtime.Serialization.IExtensibleDataObject {
 
     private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
@@ -729,7 +729,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix {
 
   [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "3.0.0.0")]
   [System.Diagnostics.DebuggerStepThroughAttribute()]
-  [System.Runtime.Serialization.DataContractAttribute(Name = "TaldaVo.ConnectLink.Common.Services.Galberix.SimpleJobFilter", Namespace = "http://schemas.datacontract.org/2004/07/RidgeTool.BusinessInterfaces.Public")]
+  [System.Runtime.Serialization.DataContractAttribute(Name = "TaldaVo.ConnectLink.Common.Services.Galberix.SimpleJobFilter", Namespace = "http://schemas.datacontract.org/2004/07/ZalvoRa.BusinessInterfaces.Public")]
   public partial class SimpleJobFilter : object, System.Runtime.Serialization.IExtensibleDataObject {
 
     private System.Runtime.Serialization.ExtensionDataObject extensionDataField;

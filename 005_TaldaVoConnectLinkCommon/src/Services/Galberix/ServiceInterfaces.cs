@@ -5,11 +5,8 @@ using System.ServiceModel;
 using System.Timers;
 using System.Windows.Threading;
 using Newtonsoft.Json;
-using TaldaVo.ConnectLink.Common.Auxiliary;
 using TaldaVo.ConnectLink.Common.JobLocation;
 using TaldaVo.ConnectLink.Common.Services.Rest;
-using TaldaVo.ConnectLink.Common.Services.YouTube;
-using TaldaVo.ConnectLink.Common.Updates;
 using TaldaVo.Networking;
 
 namespace TaldaVo.ConnectLink.Common.Services.Galberix

@@ -13,7 +13,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest {
         /// <summary>
         /// Constructor
         /// </summary>
-        public OtrsFeature() : base("http://hq.support.example/otrs/Service/OtrsFeatureService.pl") { }
+        public OtrsFeature() : base(Utilities.OtrsFeatureServiceAddress) { }
 
         /// <summary>
         /// This sends a feature to Otrs 

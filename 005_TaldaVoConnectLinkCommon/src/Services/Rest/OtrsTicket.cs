@@ -18,7 +18,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
         #region Service Interface
 
         public OtrsTicket()
-            : base("http://hq.support.example/otrs/Service/OtrsService.pl")
+            : base(Utilities.OtrsServiceAddress)
         {
         }
 

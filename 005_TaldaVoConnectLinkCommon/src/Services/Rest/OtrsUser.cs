@@ -9,7 +9,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest {
         /// <summary>
         /// Constructor
         /// </summary>
-        public OtrsUser() : base ( "http://hq.support.example/otrs/Service/OtrsService.pl" ) { }
+        public OtrsUser() : base ( Utilities.OtrsServiceAddress ) { }
 
         /// <summary>
         /// This queries the HQ to determine if the specified user id exsist.

@@ -1,9 +1,7 @@
 using System;
 using System.Drawing.Imaging;
-using TaldaVo.ConnectLink.Common.Services.YouTube;
 using System.Windows.Threading;
 using System.Windows;
-using TaldaVo.ConnectLink.Common.Auxiliary;
 using System.Web;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;

@@ -60,9 +60,9 @@ namespace System.IO
 
         logger.CreateLogEntry(ErrorSeverity.None, MethodBase.GetCurrentMethod().Name, string.Format("Users access to {0} - {1}", path, error), "");
 
-        // Throws if the path has no backslash, and this throw is not caught here, so the caller
-        // sees it instead of the swallowed original error.
-        string parent = path.Remove(path.LastIndexOf('\\'));
+        // Throws if the path has no directory separator, and this throw is not caught here, so the
+        // caller sees it instead of the swallowed original error.
+        string parent = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
 
         UserFileAccessRights error2 = new UserFileAccessRights(parent);
 

@@ -312,9 +312,9 @@ namespace System.IO
             if (String.IsNullOrEmpty(src) || String.IsNullOrEmpty(dst))
                 throw new ArgumentException("Invalid src/dst for copy oepration");
 
-            // Only these three option bits are accepted; any other bit set in options is rejected
+            // Only these four option bits are accepted; any other bit set in options is rejected
             // before any file is touched.
-            if ((options & ~(CopyFileOptions.FailIfDestinationExists | CopyFileOptions.Restartable | CopyFileOptions.AllowDecryptedDestination)) != 0)
+            if ((options & ~(CopyFileOptions.FailIfDestinationExists | CopyFileOptions.Restartable | CopyFileOptions.AllowDecryptedDestination | CopyFileOptions.NoBuffering)) != 0)
                 throw new ArgumentOutOfRangeException("options");
 
             FileInfo sourceInfo = new FileInfo(src);

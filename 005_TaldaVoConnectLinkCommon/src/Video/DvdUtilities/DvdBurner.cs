@@ -9,7 +9,7 @@ using Microsoft.Win32;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Properties;
+using IMAPI2.Interop;
 using System.Reflection;
 
 namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
@@ -336,10 +336,10 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
                                 iex.HRESULT, 
                                 Environment.NewLine);
                         logger.CreateLogEntry(
-                            messageText: msgText,
-                            messageCaption: "A DVD burner drive is reporting errors.",
-                            loglevel: ErrorSeverity.Error,
-                            categoryName: MethodInfo.GetCurrentMethod().Name);
+                            developerMessage: msgText,
+                            userMessage: "A DVD burner drive is reporting errors.",
+                            severity: ErrorSeverity.Error,
+                            methodName: MethodInfo.GetCurrentMethod().Name);
                     }
 
                     // Hide DvdBurnerNotPresent status results, don't return them.
@@ -672,10 +672,10 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
                         Environment.NewLine);
 
                     m_logger.CreateLogEntry(
-                            messageText: msgText,
-                            messageCaption: "A DVD burner drive is reporting errors during write.",
-                            loglevel: ErrorSeverity.Error,
-                            categoryName: MethodInfo.GetCurrentMethod().Name);
+                            developerMessage: msgText,
+                            userMessage: "A DVD burner drive is reporting errors during write.",
+                            severity: ErrorSeverity.Error,
+                            methodName: MethodInfo.GetCurrentMethod().Name);
 
                     discData.Update -= new DiscFormat2Data_EventHandler(discWriteData_Update);
                     discRecorder.ReleaseExclusiveAccess();
@@ -836,10 +836,10 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
                         Environment.NewLine);
 
                     m_logger.CreateLogEntry(
-                            messageText: msgText,
-                            messageCaption: "A DVD burner drive is reporting errors during write.",
-                            loglevel: ErrorSeverity.Error,
-                            categoryName: MethodInfo.GetCurrentMethod().Name);
+                            developerMessage: msgText,
+                            userMessage: "A DVD burner drive is reporting errors during write.",
+                            severity: ErrorSeverity.Error,
+                            methodName: MethodInfo.GetCurrentMethod().Name);
                     discData.Update -= new DiscFormat2Data_EventHandler(discWriteData_Update);
                     discRecorder.ReleaseExclusiveAccess();
                     throw iex;

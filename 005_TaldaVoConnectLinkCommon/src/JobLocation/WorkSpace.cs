@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using TaldaVo.ConnectLink.Common.Jobs;
+
+namespace TaldaVo.ConnectLink.Common.JobLocation
+{
+    /// <summary>
+    /// A folder that holds job folders (a "workspace"), on a local or external drive. Every job
+    /// of every workspace is indexed in the application's jobs.jdb3; each job also keeps its own
+    /// job database in its folder. Live workspaces are registered so a folder can be mapped
+    /// back to its workspace.
+    /// </summary>
+    public class WorkSpace : INotifyPropertyChanged
+    {
+        public const string JobDbFileName = "job.jdb3";
+        public const string DataLogWorkspaceName = "DataLogs";
+
+        private static readonly List<WorkSpace> msWorkSpaces = new List<WorkSpace>();
+        private static readonly object msLock = new object();
+
+        private readonly ObservableCollection<Job> mJobs = new ObservableCollection<Job>();
+        private string mName;
+        private WorkspaceType mType;
+        private WorkspaceStatus mStatus = WorkspaceStatus.Online;
+
+        /// <summary>
+        /// Told how far a load of this workspace's jobs has come; may stop it by returning false.
+        /// </summary>
+        public static IWorkspaceLoadProgress LoaderProgress { get; set; }
+
+        private WorkSpace(DirectoryInfo info, string driveId, string driveName, WorkspaceType type)
+        {
+            Location = info.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            DriveId = driveId ?? string.Empty;
+            DriveName = driveName ?? string.Empty;
+            mName = info.Name;
+            mType = type;
+        }
+
+        #region Properties
+        public string Location { get; private set; }
+        public string DriveId { get; private set; }
+        public string DriveName { get; private set; }
+
+        /// <summary>
+        /// The job index that this workspace's jobs are saved to.
+        /// </summary>
+        public string DatabaseName
+        {
+            get { return Path.Combine(Utilities.GetAppStoragePath(), "jobs.jdb3"); }
+        }
+
+        public string Name
+        {
+            get { return mName; }
+            set { mName = value; OnPropertyChanged("Name"); }
+        }
+
+        public WorkspaceType Type
+        {
+            get { return mType; }
+            set { mType = value; OnPropertyChanged("Type"); }
+        }
+
+        public WorkspaceStatus Status
+        {
+            get { return mStatus; }
+            set { mStatus = value; OnPropertyChanged("Status"); }
+        }
+
+        public ObservableCollection<Job> Jobs
+        {
+            get { return mJobs; }
+        }
+        #endregion
+
+        #region Creation and lookup
+        public static WorkSpace CreateWorkSpace(DirectoryInfo info, string volumeId, string volumeName)
+        {
+            return CreateWorkSpace(info, volumeId, volumeName, null, false, WorkspaceType.Default);
+        }
+
+        /// <summary>
+        /// Returns the registered workspace of the folder, or registers a new one. The jobs of the
+        /// given list that live in the folder are attached to it; with loadJobs, the job folders
+        /// found on disk that the list lacks are read from their own job database too.
+        /// </summary>
+        public static WorkSpace CreateWorkSpace(DirectoryInfo info, string volumeId, string volumeName, List<Job> allJobs, bool loadJobs, WorkspaceType type)
+        {
+            WorkSpace workspace;
+            lock (msLock)
+            {
+                workspace = FindRegistered(info.FullName);
+                if (workspace == null)
+                {
+                    workspace = new WorkSpace(info, volumeId, volumeName, type);
+                    msWorkSpaces.Add(workspace);
+                }
+            }
+
+            if (allJobs != null)
+            {
+                foreach (Job job in allJobs.Where(j => workspace.Contains(j.AbsoluteFolderPath)))
+                    workspace.AddJob(job);
+            }
+
+            if (loadJobs && Directory.Exists(workspace.Location))
+                workspace.LoadJobsFromDisk();
+
+            return workspace;
+        }
+
+        public static WorkSpace CreateExternalWorkspace(DirectoryInfo info, string volumeId, string volumeName)
+        {
+            WorkSpace workspace = CreateWorkSpace(info, volumeId, volumeName, null, true, WorkspaceType.External);
+            workspace.Status = WorkspaceStatus.Removable;
+            return workspace;
+        }
+
+        /// <summary>
+        /// The registered workspace whose folder is the given one, or null.
+        /// </summary>
+        public static WorkSpace FindWorkSpace(DirectoryInfo info)
+        {
+            if (info == null)
+                return null;
+            lock (msLock)
+                return FindRegistered(info.FullName);
+        }
+
+        public static List<WorkSpace> FindWorkSpacesOfType(WorkspaceType type)
+        {
+            lock (msLock)
+                return msWorkSpaces.Where(w => w.Type == type).ToList();
+        }
+
+        /// <summary>
+        /// Unregisters the workspace of the folder, so that it is no longer found.
+        /// </summary>
+        public static void RemoveWorkSpaceReference(DirectoryInfo info)
+        {
+            lock (msLock)
+                msWorkSpaces.RemoveAll(w => SamePath(w.Location, info.FullName));
+        }
+
+        /// <summary>
+        /// The job loaded in any workspace whose folder holds the given job folder or file.
+        /// </summary>
+        public static Job TryGetJob(string path)
+        {
+            List<WorkSpace> workspaces;
+            lock (msLock)
+                workspaces = msWorkSpaces.ToList();
+            string folder = File.Exists(path) ? Path.GetDirectoryName(path) : path;
+            return workspaces.Select(w => w.TryFindJob(folder)).FirstOrDefault(j => j != null);
+        }
+
+        private static WorkSpace FindRegistered(string location)
+        {
+            return msWorkSpaces.FirstOrDefault(w => SamePath(w.Location, location));
+        }
+
+        private static bool SamePath(string a, string b)
+        {
+            char[] separators = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+            return string.Equals(Path.GetFullPath(a).TrimEnd(separators), Path.GetFullPath(b).TrimEnd(separators),
+                Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
+        }
+        #endregion
+
+        #region Jobs
+        public Job TryFindJob(string jobFolder)
+        {
+            return mJobs.FirstOrDefault(j => SamePath(j.AbsoluteFolderPath, jobFolder));
+        }
+
+        public void RemoveJob(Job job)
+        {
+            Job found = TryFindJob(job.AbsoluteFolderPath);
+            if (found != null)
+                mJobs.Remove(found);
+        }
+
+        /// <summary>
+        /// Puts the saved job into the list, in place of the instance held for its folder.
+        /// </summary>
+        public void RefreshJobBlocking(Job job)
+        {
+            Job found = TryFindJob(job.AbsoluteFolderPath);
+            if (found == job)
+                return;
+            if (found != null)
+                mJobs[mJobs.IndexOf(found)] = job;
+            else
+                mJobs.Add(job);
+            job.WorkSpace = this;
+        }
+
+        public void RefreshJob(Job job)
+        {
+            RefreshJobBlocking(job);
+        }
+
+        /// <summary>
+        /// Drops the jobs and unregisters this workspace; its folder is left as it is.
+        /// </summary>
+        public void RemoveWorkspace()
+        {
+            mJobs.Clear();
+            RemoveWorkSpaceReference(new DirectoryInfo(Location));
+        }
+
+        public bool IsExternalLocation()
+        {
+            return mType == WorkspaceType.External;
+        }
+
+        private bool Contains(string jobFolder)
+        {
+            if (string.IsNullOrEmpty(jobFolder))
+                return false;
+            DirectoryInfo parent = Directory.GetParent(jobFolder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+            return parent != null && SamePath(parent.FullName, Location);
+        }
+
+        private void AddJob(Job job)
+        {
+            job.WorkSpace = this;
+            if (TryFindJob(job.AbsoluteFolderPath) == null)
+                mJobs.Add(job);
+        }
+
+        private void LoadJobsFromDisk()
+        {
+            string[] folders = Directory.GetDirectories(Location)
+                .Where(d => File.Exists(Path.Combine(d, JobDbFileName)) && TryFindJob(d) == null).ToArray();
+            for (int i = 0; i < folders.Length; i++)
+            {
+                if (LoaderProgress != null && !LoaderProgress.JobLoadProgress(this, i, folders.Length))
+                    return;
+                AddJob(new DatabaseJob(new FileInfo(Path.Combine(folders[i], JobDbFileName))));
+            }
+        }
+        #endregion
+
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
