@@ -23,7 +23,7 @@ namespace TorveZo.Hqx.Service.WebApi
             config.Routes.MapHttpRoute(
                 name: "Default",
                 routeTemplate: "api/",
-                defaults: new { controller = "Station", id = RouteParameter.Optional }
+                defaults: new { controller = "Task", id = RouteParameter.Optional }
             );
 
             config.Routes.MapHttpRoute(
@@ -45,7 +45,7 @@ namespace TorveZo.Hqx.Service.WebApi
             config.Routes.MapHttpRoute(
                 name: "YouTubeUploadTaskCommands",
                 routeTemplate: "api/task/youtubeuploadtask/{taskId}/{command}",
-                defaults: new { controller = "YoutTubeUploadTask" }
+                defaults: new { controller = "YouTubeUploadTask" }
             );
 
             config.Routes.MapHttpRoute(
@@ -153,7 +153,8 @@ namespace TorveZo.Hqx.Service.WebApi
             
             appBuilder.UseWebApi(config);
 
-            var assemblyDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            // A host without an entry assembly (a test runner's domain) serves the files beside this assembly.
+            var assemblyDirectory = Path.GetDirectoryName((System.Reflection.Assembly.GetEntryAssembly() ?? System.Reflection.Assembly.GetExecutingAssembly()).Location);
             if (string.IsNullOrEmpty(assemblyDirectory))
                 return;
             var dllLocation = Path.Combine(assemblyDirectory, "www");

@@ -114,6 +114,11 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                                         // decoded on its own.
                                         ParseInput(encoder.GetString(rawInput, 0, readCount));
                                     }
+                                    else
+                                    {
+                                        // End of stream: the service has gone, so reconnect.
+                                        break;
+                                    }
                                 }
                             }
                         }
@@ -255,16 +260,12 @@ namespace TorveZo.Hqx.Service.WebApi.Client
                     break;
             }
 
-            // Handlers run on the thread pool, so the order of delivery across messages is not
-            // guaranteed and handlers must be thread-safe.
-            ThreadPool.QueueUserWorkItem((s) =>
+            // Handlers run on the reading thread, so messages are delivered in the order they came.
+            Console.WriteLine("Read message {0} with data: {1}", output.Type, output.Data);
+            if (DataReceived != null)
             {
-                Console.WriteLine("Read message {0} with data: {1}", output.Type, output.Data);
-                if (DataReceived != null)
-                {
-                    DataReceived.Invoke(this, output);
-                }
-            });
+                DataReceived.Invoke(this, output);
+            }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 namespace TorveZo.Hqx.Service.Engine.SSDP
 {
     using System;
+    using System.Configuration;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -32,6 +33,9 @@ namespace TorveZo.Hqx.Service.Engine.SSDP
         private int _port = 1900;
         private int _timeout = 5;
         private int _sleepTime = 500;
+        // Local interface of the multicast traffic; the setting SSDPInterface (127.0.0.1 in the
+        // runs and tests here) keeps it on one interface, unset lets the system choose.
+        private IPAddress _interface = IPAddress.Parse(ConfigurationManager.AppSettings["SSDPInterface"] ?? "0.0.0.0");
 
         // Internal Properties
         private CancellationTokenSource _cancellationToken = new CancellationTokenSource();
@@ -79,7 +83,8 @@ namespace TorveZo.Hqx.Service.Engine.SSDP
             // well as direct replies.
             socket.SetSocketOption(SocketOptionLevel.IP,
                                      SocketOptionName.AddMembership,
-                                     new MulticastOption(multicastEndPoint.Address, IPAddress.Any));
+                                     new MulticastOption(multicastEndPoint.Address, _interface));
+            socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, _interface.GetAddressBytes());
 
             socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, _timeout);
             socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastLoopback, true);
