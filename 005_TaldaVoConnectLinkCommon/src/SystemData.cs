@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Xml.Serialization;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.Database;
 using TaldaVo.ConnectLink.Common.Jobs;
@@ -10,19 +14,23 @@ namespace TaldaVo.ConnectLink.Common
     /// <summary>
     /// The program's settings as one object (Utilities.SystemData): preferences, capture
     /// settings, serial number, the registered user's contact, job groups, note styles and DVD
-    /// templates. Load reads them from the settings database and Save writes them back.
+    /// templates. Load reads them from the settings database and Save writes them back. Its
+    /// type name differs from the property so that "using static Utilities" leaves the name
+    /// SystemData to the property.
     /// </summary>
-    public class SystemData
+    public partial class SystemSettings
     {
         private readonly ObservableCollection<DVDTemplates> mDvdTemplates = new ObservableCollection<DVDTemplates>();
 
-        public SystemData()
+        public SystemSettings()
         {
             Preferences = new UserPreferences();
             CaptureSettings = new CaptureSettings();
             SerialNumber = new SerialNumberSettings();
             UserDataSettings = new Contact();
             JobGroups = new JobGroups();
+            FirmwareSettings = new FirmwareSettings();
+            ReportStyles = new ReportStyleSettings();
             NoteStyles = new ObservableCollection<NoteStyle>();
             DvdTemplates = new ReadOnlyObservableCollection<DVDTemplates>(mDvdTemplates);
         }
@@ -37,6 +45,8 @@ namespace TaldaVo.ConnectLink.Common
         public Contact UserDataSettings { get; private set; }
 
         public JobGroups JobGroups { get; private set; }
+        public FirmwareSettings FirmwareSettings { get; private set; }
+        public ReportStyleSettings ReportStyles { get; private set; }
         public ObservableCollection<NoteStyle> NoteStyles { get; private set; }
 
         /// <summary>
@@ -49,19 +59,121 @@ namespace TaldaVo.ConnectLink.Common
             get { return mDvdTemplates; }
         }
 
-        public static string CleanupFileName(string fileName, string replacement)
+        // Note styles are stored as XML, one setting each.
+        private ListSettings<NoteStyle> NoteStyleList()
+        {
+            var serializer = new XmlSerializer(typeof(NoteStyle));
+            return new ListSettings<NoteStyle>("NoteStyles", NoteStyles, style => style.StyleName,
+                style =>
+                {
+                    using (var writer = new StringWriter())
+                    {
+                        serializer.Serialize(writer, style);
+                        return writer.ToString();
+                    }
+                },
+                text =>
+                {
+                    using (var reader = new StringReader(text))
+                        return (NoteStyle)serializer.Deserialize(reader);
+                });
+        }
+
+        // DVD templates are stored in their serialized (export) form, base64-encoded.
+        private ListSettings<DVDTemplates> DvdTemplateList()
+        {
+            var formatter = new BinaryFormatter();
+            return new ListSettings<DVDTemplates>("DvdTemplates", mDvdTemplates, template => template.Name,
+                template =>
+                {
+                    using (var stream = new MemoryStream())
+                    {
+                        formatter.Serialize(stream, template);
+                        return Convert.ToBase64String(stream.ToArray());
+                    }
+                },
+                text =>
+                {
+                    using (var stream = new MemoryStream(Convert.FromBase64String(text)))
+                        return (DVDTemplates)formatter.Deserialize(stream);
+                });
+        }
+
+        /// <summary>
+        /// A list kept as a settings group: one setting per item, named after it.
+        /// </summary>
+        private class ListSettings<T> : IDatabaseSerializable
+        {
+            private IList<T> mItems;
+            private Func<T, string> mName;
+            private Func<T, string> mWrite;
+            private Func<string, T> mRead;
+
+            // The settings reader's form; the list is given by the other constructor.
+            public ListSettings()
+            {
+            }
+
+            public ListSettings(string groupName, IList<T> items, Func<T, string> name, Func<T, string> write, Func<string, T> read)
+            {
+                GroupName = groupName;
+                mItems = items;
+                mName = name;
+                mWrite = write;
+                mRead = read;
+            }
+
+            public string GroupName { get; private set; }
+
+            public void SetPropertyValue(string propertyName, string propertyValue)
+            {
+                mItems.Add(mRead(propertyValue));
+            }
+
+            public List<KeyValuePair<string, string>> GetPropertyValues()
+            {
+                return mItems.Select(item => new KeyValuePair<string, string>(mName(item), mWrite(item))).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Reads and writes the settings of parts built separately (e-mail).
+        /// </summary>
+        partial void LoadParts(SqliteDatabaseConnection db);
+
+        partial void SaveParts(SqliteDatabaseConnection db);
+
+        /// <summary>
+        /// Utilities members that callers reach through SystemData.
+        /// </summary>
+        public string HqProductModel
+        {
+            get { return Utilities.HqProductModel; }
+        }
+
+        public string CleanupFileName(string fileName, string replacement)
         {
             return Utilities.CleanupFileName(fileName, replacement);
         }
 
-        public static SystemData Load()
+        public bool IsAllowedDeveloperFeatures()
+        {
+            return Utilities.IsAllowedDeveloperFeatures();
+        }
+
+        public static SystemSettings Load()
         {
             var db = SqliteDatabaseConnection.Instance;
-            var data = new SystemData();
+            var data = new SystemSettings();
             db.SetApplicationSettings(data.Preferences);
             db.SetApplicationSettings(data.CaptureSettings);
             db.SetApplicationSettings(data.SerialNumber);
             db.SetApplicationSettings(data.JobGroups);
+            db.SetApplicationSettings(data.FirmwareSettings);
+            db.SetApplicationSettings(data.ReportStyles);
+            db.SetApplicationSettings(data.NoteStyleList());
+            db.SetApplicationSettings(data.DvdTemplateList());
+            data.LoadParts(db);
             if (data.Preferences.DefaultUserGuid != Guid.Empty)
             {
                 Contact user = db.GetContact(data.Preferences.DefaultUserGuid);
@@ -83,6 +195,72 @@ namespace TaldaVo.ConnectLink.Common
             db.SaveApplcationSettings(CaptureSettings);
             db.SaveApplcationSettings(SerialNumber);
             db.SaveApplcationSettings(JobGroups);
+            db.SaveApplcationSettings(FirmwareSettings);
+            db.SaveApplcationSettings(ReportStyles);
+            db.SaveApplcationSettings(NoteStyleList());
+            db.SaveApplcationSettings(DvdTemplateList());
+            SaveParts(db);
+        }
+    }
+
+    /// <summary>
+    /// Whether a connected device is offered a firmware update.
+    /// </summary>
+    public class FirmwareSettings : IDatabaseSerializable
+    {
+        public enum DevicePackageId
+        {
+            Snake
+        }
+
+        public FirmwareSettings()
+        {
+            PromptForFirmwareOnArrival = true;
+        }
+
+        public bool PromptForFirmwareOnArrival { get; set; }
+
+        public string GroupName
+        {
+            get { return "FirmwareSettings"; }
+        }
+
+        public void SetPropertyValue(string propertyName, string propertyValue)
+        {
+            Utilities.PropertyBag.Set(this, propertyName, propertyValue);
+        }
+
+        public List<KeyValuePair<string, string>> GetPropertyValues()
+        {
+            return Utilities.PropertyBag.Get(this);
+        }
+    }
+
+    /// <summary>
+    /// The paper format that reports are laid out for.
+    /// </summary>
+    public class ReportStyleSettings : IDatabaseSerializable
+    {
+        public ReportStyleSettings()
+        {
+            SelectedPaperFormat = "Letter";
+        }
+
+        public string SelectedPaperFormat { get; set; }
+
+        public string GroupName
+        {
+            get { return "ReportStyles"; }
+        }
+
+        public void SetPropertyValue(string propertyName, string propertyValue)
+        {
+            Utilities.PropertyBag.Set(this, propertyName, propertyValue);
+        }
+
+        public List<KeyValuePair<string, string>> GetPropertyValues()
+        {
+            return Utilities.PropertyBag.Get(this);
         }
     }
 
@@ -116,7 +294,7 @@ namespace TaldaVo.ConnectLink.Common
         public string SelectedLocale { get; set; }
         public string SelectedLocaleUnits { get; set; }
         public bool ShowHotGroundMessage { get; set; }
-        public int TranscodingMode { get; set; }
+        public TranscodeMode TranscodingMode { get; set; }
         public bool UseFfdshowMjpeg { get; set; }
         public bool UseFfdshowMpeg2 { get; set; }
         public bool UseFfdshowMpeg4 { get; set; }

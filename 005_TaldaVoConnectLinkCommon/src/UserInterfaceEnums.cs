@@ -678,7 +678,8 @@ namespace TaldaVo.ConnectLink.Common
         Online,
         Offline,
         ReadOnly,
-        Removable
+        Removable,
+        ExternalDrive
     }
 
     public enum WorkspaceType
@@ -687,6 +688,7 @@ namespace TaldaVo.ConnectLink.Common
         Jobs,
         Archive,
         External,
-        DataLog
+        DataLog,
+        RecycleBin
     }
 }

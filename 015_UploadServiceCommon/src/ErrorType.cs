@@ -16,5 +16,11 @@ namespace UploadServiceCommon
         ServerError,
         BadCredentials,
         SessionExpired,
+        Auto,
+        Direct,
+        General,
+        ServiceUnavailable,
+        CommunicationError,
+        Timeout,
     }
 }

@@ -13,6 +13,11 @@ namespace UploadServiceCommon
         Active,
         Deleted,
         CompletedWithErrors,
-        AwaitingRetry
+        AwaitingRetry,
+        WaitingForReview,
+        Initializing,
+        Failed,
+        Stopped,
+        Paused
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UploadServiceCommon;
 using UploadServiceCommon.Parsers;
-using UploadServiceCommon.Queue;
+using static UploadServiceCommon.Queue;
 using UploadServiceCommon.Service;
 
 namespace SyviVex.Uploader
@@ -37,11 +37,11 @@ namespace SyviVex.Uploader
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueType, new CommandScope()
                 {
-                    Text = QueueType.Individual.ToString()
+                    Text = QueueType.Connect.ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.Action, new CommandScope()
                 {
-                    Text = QueueAction.AddItems.ToString()
+                    Text = QueueAction.Add.ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.Username, new CommandScope()
                 {
@@ -164,7 +164,7 @@ namespace SyviVex.Uploader
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueType, new CommandScope()
                 {
-                    Text = QueueType.Individual.ToString()
+                    Text = QueueType.Connect.ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.Action, new CommandScope()
                 {

@@ -1,7 +1,7 @@
 using System;using System.IO;using TaldaVo.Common;using TaldaVo.Common;using UploadService.Database.Schemas;using UploadServiceCommon;using UploadServiceCommon.Database;using UploadServiceCommon.Database.Adapters;using UploadServiceCommon.Utilities;namespace UploadService.Database{/// <summary>
 /// Handles the db in %PROGRAMDATA%
 /// </summary>
-public class DatabaseConnection{public static DatabaseConnection Instance{get{return msInstance;}}public string DatabaseFileName{get{return mDatabase;}}public string ConnectionString{get{return mConnectionString;}}public DatabaseType DatabaseType{get{return DatabaseType.SQLite;}}
+public class DatabaseConnection{public static DatabaseConnection Instance{get{return msInstance;}}public string DatabaseFileName{get{return mDatabase;}}public string ConnectionString{get{return mConnectionString;}}public DatabaseType DatabaseType{get{return DatabaseType.SqliteClient;}}
 #region Version Constants
 /// <summary>
 /// Schema version this build expects. CheckDatabase refuses a newer stored version and upgrades an
@@ -16,7 +16,7 @@ String.Format("data source=\"{0}\";failifmissing=False",msInstance.mDatabase);}/
 /// database and runs the needed updates.
 /// </summary>
 public void CheckDatabase(){var currentDatabaseVersion=(long)(-1);using(
-var dbVersion=new DatabaseVersionAdapter(DatabaseType.SQLite,ConnectionString)){
+var dbVersion=new DatabaseVersionAdapter(DatabaseType.SqliteClient,ConnectionString)){
 // A stored version above DatabaseVersion means newer software wrote the file, so the code stops
 // rather than running against an unknown schema.
 currentDatabaseVersion=dbVersion.GetLatestVersion();if(currentDatabaseVersion>DatabaseVersion){
@@ -30,7 +30,7 @@ if(currentDatabaseVersion<0){
 throw new DatabaseVersionException("Version number invalid");}}if(currentDatabaseVersion!=0){
 // Version zero has no schema to lose, so only existing databases are copied. The copy overwrites
 // any earlier backup.
-var backupFileName=DatabaseFileName+".backup";File.Copy(DatabaseFileName,backupFileName,true);}int run=(int)currentDatabaseVersion;try{if(run==0){DbUpdate1.RunUpdate(DatabaseType.SQLite,ConnectionString);run=1;}}catch(Exception ex){throw new Exception
+var backupFileName=DatabaseFileName+".backup";File.Copy(DatabaseFileName,backupFileName,true);}int run=(int)currentDatabaseVersion;try{if(run==0){DbUpdate1.RunUpdate(DatabaseType.SqliteClient,ConnectionString);run=1;}}catch(Exception ex){throw new Exception
 (String.Format(
   "Database Update Failed. Start Version: {0}. CurrentVersion: {1}.",currentDatabaseVersion,run),
 ex);}}}}

@@ -1,13 +1,13 @@
 using System;using System.Collections.Generic;using System.Data;using System.Data.Common;using UploadServiceCommon;using UploadServiceCommon.Database;using UploadServiceCommon.Database.Adapters;namespace UploadService.Database.Adapters{public class QueuesAdapter:AdapterBase{
 #region Construction
 /// <summary>
-/// The first form lists every queue. With activeOrPending true it returns Uploading, Waiting and
-/// ErrorWaiting queues ordered by descending Status. With false it returns every queue that is
-/// neither Uploading nor Waiting, so ErrorWaiting queues appear in both lists.
+/// The first form lists every queue. With activeOrPending true it returns Active, Pending and
+/// AwaitingRetry queues ordered by descending Status. With false it returns every queue that is
+/// neither Active nor Pending, so AwaitingRetry queues appear in both lists.
 /// </summary>
 public QueuesAdapter(DatabaseType type,string connectionString):base(type,connectionString){CommandText="SELECT * FROM Queue;";}public QueuesAdapter(DatabaseType type,string connectionString,bool activeOrPending):base(type,connectionString){CommandText=activeOrPending?string.Format("SELECT * FROM Queue WHERE Status = {0} OR Status = {1} OR Status = {2} ORDER BY Status DESC;",
-(int)Status.Uploading,(int)Status.Waiting,(int)Status.ErrorWaiting):string.Format("SELECT * FROM Queue WHERE Status <> {0} AND Status <> {1};",
-(int)Status.Uploading,(int)Status.Waiting);}/// <summary>
+(int)Status.Active,(int)Status.Pending,(int)Status.AwaitingRetry):string.Format("SELECT * FROM Queue WHERE Status <> {0} AND Status <> {1};",
+(int)Status.Active,(int)Status.Pending);}/// <summary>
 /// This constructor is used to match up one queue.
 /// </summary>
 /// <param name="queueId">if null or empty an exception is thrown</param>

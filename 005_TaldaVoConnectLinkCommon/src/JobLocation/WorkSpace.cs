@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Windows.Threading;
 using TaldaVo.ConnectLink.Common.Jobs;
 
 namespace TaldaVo.ConnectLink.Common.JobLocation
@@ -18,6 +19,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
     {
         public const string JobDbFileName = "job.jdb3";
         public const string DataLogWorkspaceName = "DataLogs";
+        public const string RecycledFolderName = "Recycled";
 
         private static readonly List<WorkSpace> msWorkSpaces = new List<WorkSpace>();
         private static readonly object msLock = new object();
@@ -26,11 +28,18 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         private string mName;
         private WorkspaceType mType;
         private WorkspaceStatus mStatus = WorkspaceStatus.Online;
+        private readonly List<Exception> mJobErrors = new List<Exception>();
+        private WorkSpace mRecycled;
 
         /// <summary>
         /// Told how far a load of this workspace's jobs has come; may stop it by returning false.
         /// </summary>
         public static IWorkspaceLoadProgress LoaderProgress { get; set; }
+
+        /// <summary>
+        /// The window thread's dispatcher; the job lists, which windows show, change on it.
+        /// </summary>
+        public static Dispatcher MainDispatcher { get; set; }
 
         private WorkSpace(DirectoryInfo info, string driveId, string driveName, WorkspaceType type)
         {
@@ -75,6 +84,31 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         public ObservableCollection<Job> Jobs
         {
             get { return mJobs; }
+        }
+
+        /// <summary>
+        /// Job folders of the workspace that could not be read by the last load.
+        /// </summary>
+        public List<Exception> JobErrors
+        {
+            get { return mJobErrors; }
+        }
+
+        /// <summary>
+        /// The recycle bin of the workspace: its "Recycled" folder, a workspace of its own. A
+        /// recycle bin has none.
+        /// </summary>
+        public WorkSpace Recycled
+        {
+            get
+            {
+                if (mRecycled == null && mType != WorkspaceType.RecycleBin)
+                {
+                    mRecycled = CreateWorkSpace(new DirectoryInfo(Path.Combine(Location, RecycledFolderName)), DriveId, DriveName, null, false, WorkspaceType.RecycleBin);
+                    mRecycled.Status = mStatus;
+                }
+                return mRecycled;
+            }
         }
         #endregion
 
@@ -182,7 +216,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         {
             Job found = TryFindJob(job.AbsoluteFolderPath);
             if (found != null)
-                mJobs.Remove(found);
+                OnMainThread(() => mJobs.Remove(found));
         }
 
         /// <summary>
@@ -193,10 +227,13 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
             Job found = TryFindJob(job.AbsoluteFolderPath);
             if (found == job)
                 return;
-            if (found != null)
-                mJobs[mJobs.IndexOf(found)] = job;
-            else
-                mJobs.Add(job);
+            OnMainThread(() =>
+            {
+                if (found != null)
+                    mJobs[mJobs.IndexOf(found)] = job;
+                else
+                    mJobs.Add(job);
+            });
             job.WorkSpace = this;
         }
 
@@ -210,8 +247,22 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         /// </summary>
         public void RemoveWorkspace()
         {
-            mJobs.Clear();
+            OnMainThread(() => mJobs.Clear());
             RemoveWorkSpaceReference(new DirectoryInfo(Location));
+        }
+
+        /// <summary>
+        /// Works the status out again from the folder: missing (an external drive that is not
+        /// connected, or offline), read-only, or online.
+        /// </summary>
+        public void ResetStatus()
+        {
+            if (!Directory.Exists(Location))
+                Status = mType == WorkspaceType.External ? WorkspaceStatus.ExternalDrive : WorkspaceStatus.Offline;
+            else if (!Utilities.HasWriteAccess(Location))
+                Status = WorkspaceStatus.ReadOnly;
+            else
+                Status = WorkspaceStatus.Online;
         }
 
         public bool IsExternalLocation()
@@ -231,18 +282,34 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         {
             job.WorkSpace = this;
             if (TryFindJob(job.AbsoluteFolderPath) == null)
-                mJobs.Add(job);
+                OnMainThread(() => mJobs.Add(job));
+        }
+
+        private static void OnMainThread(Action action)
+        {
+            if (MainDispatcher != null && !MainDispatcher.CheckAccess())
+                MainDispatcher.Invoke(DispatcherPriority.Normal, action);
+            else
+                action();
         }
 
         private void LoadJobsFromDisk()
         {
+            mJobErrors.Clear();
             string[] folders = Directory.GetDirectories(Location)
                 .Where(d => File.Exists(Path.Combine(d, JobDbFileName)) && TryFindJob(d) == null).ToArray();
             for (int i = 0; i < folders.Length; i++)
             {
                 if (LoaderProgress != null && !LoaderProgress.JobLoadProgress(this, i, folders.Length))
                     return;
-                AddJob(new DatabaseJob(new FileInfo(Path.Combine(folders[i], JobDbFileName))));
+                try
+                {
+                    AddJob(new DatabaseJob(new FileInfo(Path.Combine(folders[i], JobDbFileName))));
+                }
+                catch (Exception error)
+                {
+                    mJobErrors.Add(error);
+                }
             }
         }
         #endregion

@@ -180,6 +180,41 @@ namespace TaldaVo.ConnectLink.Common.Jobs
             get { return mType.ToUpperInvariant() == "MAP"; }
         }
 
+        /// <summary>
+        /// An image bookmark with a recorded sound (shown as a picture with audio).
+        /// </summary>
+        public bool IsAudioImage
+        {
+            get { return !IsVideoBookmark && !IsMapBookmark && !string.IsNullOrEmpty(mAudioPath); }
+        }
+
+        /// <summary>
+        /// True when the bookmark's main media file (video, map data or image) is on disk.
+        /// </summary>
+        public bool FileExists
+        {
+            get { return File.Exists(IsVideoBookmark ? VideoFilePath : IsMapBookmark ? MapFilePath : ImageFilePath); }
+        }
+
+        /// <summary>
+        /// Reads the media information of the bookmark's video or image file.
+        /// </summary>
+        public void SetMediaInfo()
+        {
+            if (IsVideoBookmark)
+            {
+                Video.VideoFileInfo info = null;
+                Utilities.GetVideoMediaInfo(VideoFilePath, ref info, mMetaData);
+                MediaFileInfo = info;
+            }
+            else
+            {
+                MediaFileInfo info = null;
+                Utilities.GetImageMediaInfo(ImageFilePath, ref info);
+                MediaFileInfo = info;
+            }
+        }
+
         public MediaFileInfo MediaFileInfo
         {
             get { return mMediaFileInfo; }

@@ -431,12 +431,13 @@ public class UploadServiceConnector
 
         try
         {
-            // Feed yields at most one command per receive, and null until a full command has been
-            // read.
+            // Feed yields one command at a time, and null until a full command has been read.
             var cmd = client.Parser.Feed(client.ReceiveBuffer, rcvLen);
-            if (cmd != null)
+            while (cmd != null)
             {
                 OnIncomingCommunication(client, cmd);
+                // One read can hold several commands; the parser keeps the rest, fed out here.
+                cmd = client.Parser.Feed(client.ReceiveBuffer, 0);
             }
         }
         catch (Exception) { /* Consume the error */ }

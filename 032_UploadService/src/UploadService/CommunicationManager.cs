@@ -363,8 +363,12 @@ namespace UploadService
                 // Feed may return null while a command is only partly received; the remaining
                 // bytes come in later reads.
                 var cmd = client.Parser.Feed(client.ReceiveBuffer, read);
-                if (cmd != null)
+                while (cmd != null)
+                {
                     OnIncomingCommunication(client, cmd);
+                    // One read can hold several commands; the parser keeps the rest, fed out here.
+                    cmd = client.Parser.Feed(client.ReceiveBuffer, 0);
+                }
             }
             catch (Exception e)
             {

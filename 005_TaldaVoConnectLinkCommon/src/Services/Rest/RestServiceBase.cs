@@ -289,11 +289,9 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
 					// dataLength mixes in attachment bytes, so each following offset is advanced
 					// by this attachment's size plus its line ending to keep the difference equal
 					// to the header length.
-					if (n + 1 < formDataOffsets.Length)
-					{
-						//update the form data offsets.
-						formDataOffsets[n + 1] = formDataOffsets[n + 1] + attachmentSize + lineEndingBytes.Length;
-					}
+					//update the form data offsets.
+					for (int k = n + 1; k < formDataOffsets.Length; k++)
+						formDataOffsets[k] = formDataOffsets[k] + attachmentSize + lineEndingBytes.Length;
 				}
 
 				//clean up any the left over data in stream writer.

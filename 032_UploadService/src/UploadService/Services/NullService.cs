@@ -79,7 +79,7 @@ namespace UploadService.Services
             }
 
             int lastPercent = 0;
-            queueItem.Status = Status.Uploading;
+            queueItem.Status = Status.Active;
             mTaskHandler.WriteQueueItem(mQueue, queueItem);   // update status obj on disk 
             mTaskHandler.SendQueueItemUpdate(mQueue, queueItem);
 
@@ -111,10 +111,10 @@ namespace UploadService.Services
                     // no chunk written.
                     if (nBytes == 0)
                     {
-                        queueItem.Status = Status.Complete;
+                        queueItem.Status = Status.Completed;
                         mTaskHandler.WriteQueueItem(mQueue, queueItem);
                         mTaskHandler.SendProgressReport(mQueue, queueItem);
-                        return Status.Complete;
+                        return Status.Completed;
                     }
                     if (!AppendChunk(fileName, buffer, nBytes, uploaded)) break;
                     uploaded += nBytes;
@@ -138,10 +138,10 @@ namespace UploadService.Services
                     return Status.Canceled;
                 }
         
-                // Any other exit leaves the item as Uploading so it can be picked up again.
-                queueItem.Status = Status.Uploading;
+                // Any other exit leaves the item as Active so it can be picked up again.
+                queueItem.Status = Status.Active;
                 mTaskHandler.WriteQueueItem(mQueue, queueItem);
-                return Status.Uploading;
+                return Status.Active;
             }
         } // end upload queue item
         #endregion

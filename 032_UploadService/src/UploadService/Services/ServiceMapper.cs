@@ -15,10 +15,10 @@ namespace UploadService.Services
         {
             switch (type)
             {
-                case QueueType.GalberixConnectJob:
-                case QueueType.GalberixConnectMedia:
+                case QueueType.ConnectJob:
+                case QueueType.Connect:
                     return new ConnectBase();
-                case QueueType.Null: 
+                case QueueType.NullService: 
                     return new NullService();
                 case QueueType.Ftp:
                     return new FtpBase();
@@ -27,15 +27,15 @@ namespace UploadService.Services
         }
         static public IServiceUpload GetServiceUpload(Queue queue)
         {
-            if (queue.QueueType == QueueType.GalberixConnectMedia)
+            if (queue.QueueType == QueueType.Connect)
             {
                 return new ConnectUpload(queue);
             }
-            else if (queue.QueueType == QueueType.GalberixConnectJob)
+            else if (queue.QueueType == QueueType.ConnectJob)
             {
                 return new ConnectJob(queue);
             }
-            else if (queue.QueueType == QueueType.Null)
+            else if (queue.QueueType == QueueType.NullService)
             {
                 return new NullService(queue);
             }
@@ -49,12 +49,12 @@ namespace UploadService.Services
         {
             // Both Connect queue types report through ConnectJob; Ftp has no job report and falls
             // through to the exception.
-            if (queue.QueueType == QueueType.GalberixConnectMedia ||
-                queue.QueueType == QueueType.GalberixConnectJob)
+            if (queue.QueueType == QueueType.Connect ||
+                queue.QueueType == QueueType.ConnectJob)
             {
                 return new ConnectJob(queue);
             }
-            else if (queue.QueueType == QueueType.Null)
+            else if (queue.QueueType == QueueType.NullService)
             {
                 return new NullService(queue);
             }
@@ -67,9 +67,9 @@ namespace UploadService.Services
         {
             switch (type)
             {
-                case QueueType.Null:
-                case QueueType.GalberixConnectJob:
-                case QueueType.GalberixConnectMedia:
+                case QueueType.NullService:
+                case QueueType.ConnectJob:
+                case QueueType.Connect:
                 case QueueType.Ftp:
                     return true;
                 default:

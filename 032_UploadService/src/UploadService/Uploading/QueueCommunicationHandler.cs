@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using TaldaVo.Common;
-using TaldaVo.Common.Extensions;
 using UploadService.Database;
 using UploadService.Database.Adapters;
 using UploadService.Database.Writers;
@@ -90,14 +89,14 @@ namespace UploadService.Uploading
             QueueAction action = (QueueAction)Enum.Parse(typeof(QueueAction), command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.Action, true));
             switch(action)
             {
-                case QueueAction.New:
+                case QueueAction.Add:
                     q.ScheduledDate = q.LastStatusDate = DateTime.Now;
-                    q.Status = Status.Waiting;
+                    q.Status = Status.Pending;
                     q.QueueType = (QueueType)Enum.Parse(typeof(QueueType), command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.QueueType, true));
-                    q.MetaData[Queue.Keys.Name] = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.Name, true);
+                    q.MetaData[Queue.Keys.Name] = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.Name, false);
                     q.MetaData[Queue.Keys.Username] = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.Username, true);
                     q.MetaData[Queue.Keys.Password] = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.Password, true);
-                    if (q.QueueType == QueueType.Iauditor)
+                    if (q.QueueType == QueueType.ConnectJob)
                     {
                         q.MetaData[Queue.Keys.Description] = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.Description, true);
                         q.MetaData[Queue.Keys.ReasonForCall] = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.ReasonForCall, true);
@@ -324,7 +323,7 @@ namespace UploadService.Uploading
                         qi.Hash = "";
                         qi.BytesTotal = fi.Length;
                         qi.BytesTransferred = 0;
-                        qi.Status = Status.Waiting;
+                        qi.Status = Status.Pending;
                         qi.MetaData[QueueItem.Keys.Caption] = itemScope.Commands.GetFirstCmdItemText(QueueItem.Keys.Caption, false);
                         qi.MetaData[QueueItem.Keys.Title] = itemScope.Commands.GetFirstCmdItemText(QueueItem.Keys.Title, false);
                         qi.MetaData[QueueItem.Keys.Date] = itemScope.Commands.GetFirstCmdItemText(QueueItem.Keys.Date, false);

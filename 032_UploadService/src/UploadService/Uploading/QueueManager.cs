@@ -7,7 +7,6 @@ using TaldaVo.Common;
 using UploadServiceCommon.Parsers;
 using UploadServiceCommon;
 using UploadServiceCommon.Database;
-using UploadServiceCommon.Database.CriteriaBuilder;
 using UploadService.Services;
 using UploadService.Utils;
 
@@ -165,7 +164,7 @@ namespace UploadService.Uploading
                             Status status = mCurrentThreadTask.WaitForCompletion();
                             // These statuses mean the queue will be tried again. The wait caps the
                             // retry interval at one minute, and a poke can end it sooner.
-                            if (status == Status.NeedsInternet || status == Status.InProgress || status == Status.MarkedForRetry)
+                            if (status == Status.Pending || status == Status.Active || status == Status.AwaitingRetry)
                             {
                                 mThreadWait.WaitOne(TimeSpan.FromMinutes(1));
                                 Thread.Sleep(50);
@@ -246,7 +245,7 @@ namespace UploadService.Uploading
         public bool TrySetCurrentTask(Queue queue)
         {
             // These statuses need no further upload work, so such queues are never claimed.
-            if (queue == null || queue.Status == Status.Cancelled || queue.Status == Status.WaitingForReview || queue.Status == Status.Errored)
+            if (queue == null || queue.Status == Status.Canceled || queue.Status == Status.WaitingForReview || queue.Status == Status.Errored)
                 return false;
 
             if (UploadService.Services.ServiceMapper.IsServiceValid(queue.QueueType) == false)
@@ -282,7 +281,7 @@ namespace UploadService.Uploading
                         return status;
                 }
 
-                WriteQueueStatus(mCurrentQueueTask, Status.InProgress);
+                WriteQueueStatus(mCurrentQueueTask, Status.Active);
                 SendQueueUpdate(mCurrentQueueTask);
 
                 IServiceUpload service = UploadService.Services.ServiceMapper.GetServiceUpload(mCurrentQueueTask);
@@ -296,9 +295,9 @@ namespace UploadService.Uploading
                 bool? checkResult = CheckCredentials(service as IServiceAccount, out needsUser, out needsPass, out expired);
                 if (checkResult == null)
                 {
-                    // The queue stays InProgress in the database. The finally block still frees
+                    // The queue stays Active in the database. The finally block still frees
                     // the slot, and the manager waits before trying again.
-                    return Status.NeedsInternet;
+                    return Status.Pending;
                 }
                 else if (checkResult.Value == true)
                 {
@@ -318,13 +317,13 @@ namespace UploadService.Uploading
                             // Only items that are still pending are uploaded. Finished, cancelled
                             // and errored items are skipped, so a retried queue resumes where it
                             // stopped.
-                            if (item.Status == Status.NeedsInternet ||
-                                item.Status == Status.InProgress ||
-                                item.Status == Status.MarkedForRetry)
+                            if (item.Status == Status.Pending ||
+                                item.Status == Status.Active ||
+                                item.Status == Status.AwaitingRetry)
                             {
                                 try
                                 {
-                                    item.Status = Status.InProgress;
+                                    item.Status = Status.Active;
                                     item.ErrorType = ErrorType.None;
                                     // The item-only cancel flag is per item. It is cleared before
                                     // each upload so a cancel aimed at an earlier item does not
@@ -334,11 +333,11 @@ namespace UploadService.Uploading
 
                                     service.UploadQueueItem(item, this);
                                     // The service reports its result through item.Status. Errored
-                                    // makes the queue fail, and MarkedForRetry makes the whole
+                                    // makes the queue fail, and AwaitingRetry makes the whole
                                     // queue retry.
                                     if (item.Status == Status.Errored)
                                         success = false;
-                                    else if (item.Status == Status.MarkedForRetry)
+                                    else if (item.Status == Status.AwaitingRetry)
                                         p2pRetry = true;
 
                                     SendQueueItemUpdate(mCurrentQueueTask, item);
@@ -348,7 +347,7 @@ namespace UploadService.Uploading
                                     log.CreateLogEntry(ex, MethodBase.GetCurrentMethod().Name, "Caught InvalidCredentialsException processing item.  Queue=" + ((mCurrentQueueTask == null) ? "" : mCurrentQueueTask.ToString()), "");
                                     item.Status = Status.Errored;
                                     item.Errors += ex.Message;
-                                    item.ErrorType = ErrorType.InvalidCredentials;
+                                    item.ErrorType = ErrorType.BadCredentials;
                                     WriteQueueItem(mCurrentQueueTask, item);
                                     success = false;
                                     SendQueueItemErrorReport(mCurrentQueueTask, item, ex.Message);
@@ -358,7 +357,7 @@ namespace UploadService.Uploading
                                     log.CreateLogEntry(ex, MethodBase.GetCurrentMethod().Name, "Caught ExpiredCredentialsException processing item.  Queue=" + ((mCurrentQueueTask == null) ? "" : mCurrentQueueTask.ToString()), "");
                                     item.Status = Status.Errored;
                                     item.Errors += ex.Message;
-                                    item.ErrorType = ErrorType.ExpiredCredentials;
+                                    item.ErrorType = ErrorType.SessionExpired;
                                     WriteQueueItem(mCurrentQueueTask, item);
                                     success = false;
                                     SendQueueItemErrorReport(mCurrentQueueTask, item, ex.Message);
@@ -378,8 +377,8 @@ namespace UploadService.Uploading
                     }
 
                     // Set queue status to final state
-                    status = (p2pRetry) ? Status.MarkedForRetry :
-                           ((mCancelSet == true)   ? Status.Cancelled : 
+                    status = (p2pRetry) ? Status.AwaitingRetry :
+                           ((mCancelSet == true)   ? Status.Canceled : 
                            ((success)              ? Status.WaitingForReview :
                                                      Status.Failed));
                     WriteQueueStatus(mCurrentQueueTask, status);
@@ -392,20 +391,20 @@ namespace UploadService.Uploading
                     {
                         log.CreateLogEntry(ErrorSeverity.Warning, MethodBase.GetCurrentMethod().Name, "Not connected to internet.  Marking queue for retry.  Queue=" + ((mCurrentQueueTask == null) ? "" : mCurrentQueueTask.ToString()), "");
                         MarkQueueForRetry(mCurrentQueueTask);
-                        status = Status.MarkedForRetry;
+                        status = Status.AwaitingRetry;
                     }
                     else
                     {
                         if (expired)
                         {
                             log.CreateLogEntry(ErrorSeverity.Warning, MethodBase.GetCurrentMethod().Name, "Session date time is not value.  Marking queue as errored.  Queue=" + ((mCurrentQueueTask == null) ? "" : mCurrentQueueTask.ToString()), "");
-                            mCurrentQueueTask.ErrorType = ErrorType.ExpiredCredentials;
+                            mCurrentQueueTask.ErrorType = ErrorType.SessionExpired;
                             mCurrentQueueTask.Errors += "Session has expired";
                         }
                         else
                         {
                             log.CreateLogEntry(ErrorSeverity.Warning, MethodBase.GetCurrentMethod().Name, "Login failed.  Marking queue as errored.  Queue=" + ((mCurrentQueueTask == null) ? "" : mCurrentQueueTask.ToString()), "");
-                            mCurrentQueueTask.ErrorType = ErrorType.InvalidCredentials;
+                            mCurrentQueueTask.ErrorType = ErrorType.BadCredentials;
                             mCurrentQueueTask.Errors += "Failed to log into account";
                         }
 
@@ -422,7 +421,7 @@ namespace UploadService.Uploading
                         }
                         status = Status.Errored;
 
-                        SendQueueErrorReport(mCurrentQueueTask, mCurrentQueueTask.Errors, ErrorType.InvalidCredentials);
+                        SendQueueErrorReport(mCurrentQueueTask, mCurrentQueueTask.Errors, ErrorType.BadCredentials);
                     }
                 }
 
@@ -609,19 +608,19 @@ namespace UploadService.Uploading
         }
 
         /// <summary>
-        /// Marks the queue and its pending items (InProgress or NeedsInternet) for retry. Items in
+        /// Marks the queue and its pending items (Active or Pending) for retry. Items in
         /// any other state keep their status.
         /// </summary>
         public void MarkQueueForRetry(Queue queue)
         {
-            queue.Status = Status.MarkedForRetry;
-            WriteQueueStatus(queue, Status.MarkedForRetry);
+            queue.Status = Status.AwaitingRetry;
+            WriteQueueStatus(queue, Status.AwaitingRetry);
 
             foreach (QueueItem item in queue.Items)
             {
-                if (item.Status == Status.InProgress || item.Status == Status.NeedsInternet)
+                if (item.Status == Status.Active || item.Status == Status.Pending)
                 {
-                    item.Status = Status.MarkedForRetry;
+                    item.Status = Status.AwaitingRetry;
                     WriteQueueItem(queue, item);
                 }
             }
@@ -657,15 +656,15 @@ namespace UploadService.Uploading
                 {
                     foreach (QueueItem item in queue.Items)
                     {
-                        item.Status = Status.Cancelled;
+                        item.Status = Status.Canceled;
                     }
 
                     // Only queues that are still running or waiting for a connection are written
                     // back. Item statuses are changed in memory only, and only the listed queues
                     // are passed to the writer.
-                    if (queue.Status == Status.InProgress || queue.Status == Status.NeedsInternet)
+                    if (queue.Status == Status.Active || queue.Status == Status.Pending)
                     {
-                        queue.Status = Status.Cancelled;
+                        queue.Status = Status.Canceled;
                         queue.LastStatusDate = DateTime.Now;
                         updated.Add(queue);
                     }
@@ -714,11 +713,11 @@ namespace UploadService.Uploading
                 List<QueueItem> updated = new List<QueueItem>(items.Count);
                 foreach (QueueItem item in items)
                 {
-                    // Only items still pending are written as Cancelled. Finished or errored items
+                    // Only items still pending are written as Canceled. Finished or errored items
                     // keep their status.
-                    if (item.Status == Status.InProgress || item.Status == Status.NeedsInternet)
+                    if (item.Status == Status.Active || item.Status == Status.Pending)
                     {
-                        item.Status = Status.Cancelled;
+                        item.Status = Status.Canceled;
                         updated.Add(item);
                     }
                 }
@@ -732,18 +731,18 @@ namespace UploadService.Uploading
                 }
 
                 // signal the cancel in the thread
-                if (mCurrentQueueTask != null && mCurrentQueueTask.Status == Status.InProgress)
+                if (mCurrentQueueTask != null && mCurrentQueueTask.Status == Status.Active)
                 {
                     foreach (QueueItem item in mCurrentQueueTask.Items)
                     {
                         if (item.ItemId == itemId)
                         {
                             // The item-only flag is raised only if the item is in progress. A
-                            // pending item that has not started yet is just marked Cancelled, so
+                            // pending item that has not started yet is just marked Canceled, so
                             // the upload loop skips it.
-                            if (item.Status == Status.InProgress)
+                            if (item.Status == Status.Active)
                                 mCancelSetCurrentItemOnly = true;
-                            item.Status = Status.Cancelled;
+                            item.Status = Status.Canceled;
                         }
                     }
                 }
@@ -751,7 +750,7 @@ namespace UploadService.Uploading
         }
 
         /// <summary>
-        /// Marks every matching queue Ended, whatever its status, and stops the running upload
+        /// Marks every matching queue Deleted, whatever its status, and stops the running upload
         /// through the same cancel flag as CancelQueueId.
         /// </summary>
         public void DeleteQueueId(string queueId)
@@ -777,7 +776,7 @@ namespace UploadService.Uploading
                 List<Queue> updated = new List<Queue>(queues.Count);
                 foreach (Queue queue in queues)
                 {
-                    queue.Status = Status.Ended;
+                    queue.Status = Status.Deleted;
                     queue.LastStatusDate = DateTime.Now;
                     updated.Add(queue);
                 }

@@ -1,3 +1,4 @@
+using System;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 
@@ -13,7 +14,15 @@ namespace UploadService.Utils
         public static bool IsConnectedToInternet()
         {
             int Desc;
-            return InternetGetConnectedState(out Desc, 0);
+            try
+            {
+                return InternetGetConnectedState(out Desc, 0);
+            }
+            catch (DllNotFoundException)
+            {
+                // wininet.dll is Windows only; under Mono elsewhere the network interfaces tell.
+                return NetworkInterface.GetIsNetworkAvailable();
+            }
         }
     }
 }

@@ -36,7 +36,7 @@ namespace UploadService.Services.Galberix
         {
             // don't go further if not actually trying to upload something!
             if (queueItem == null)
-                return Status.Complete;
+                return Status.Completed;
 
             mTaskHandler = queueTask;
             if (mTaskHandler == null) throw new Exception("No task handler for upload");
@@ -54,7 +54,7 @@ namespace UploadService.Services.Galberix
             int lastPercent = 0;
             ClassLogger cl = new ClassLogger (LoggingLibrary.ActionOriented, "UploadService.ServicesGalberix.ConnectUpload");
             cl.CreateLogEntry(ErrorSeverity.Debug, MethodBase.GetCurrentMethod().Name, "Uploading QueueItem " + queueItem.ToString(), "");
-            queueItem.Status = Status.Uploading;
+            queueItem.Status = Status.Active;
             mTaskHandler.WriteQueueItem(mQueue, queueItem);   // update status obj on disk 
 
             try
@@ -88,9 +88,9 @@ namespace UploadService.Services.Galberix
                             {
                                 // The server completes the upload before the status is saved, so a
                                 // failure here is caught below and the item is not marked
-                                // Complete.
+                                // Completed.
                                 CompleteUpload(queueItem, fc, rtcFile);
-                                queueItem.Status = Status.Complete;
+                                queueItem.Status = Status.Completed;
                                 mTaskHandler.WriteQueueItem(mQueue, queueItem);             // update status obj on disk 
                                 mTaskHandler.SendProgressReport(mQueue, queueItem);
                                 return;
@@ -114,7 +114,7 @@ namespace UploadService.Services.Galberix
                             mTaskHandler.WriteQueueItem(mQueue, queueItem);
                             return;
                         }
-                        queueItem.Status = Status.Uploading;
+                        queueItem.Status = Status.Active;
                         mTaskHandler.WriteQueueItem(mQueue, queueItem);
                     }
                 });
@@ -136,7 +136,7 @@ namespace UploadService.Services.Galberix
                 else
                 {
                     queueItem.ErrorType = ErrorType.CommunicationError;
-                    queueItem.Status = Status.Error;
+                    queueItem.Status = Status.Errored;
                 }
                 // Communication errors are appended to the existing error text; the other handlers
                 // replace it.
@@ -158,8 +158,8 @@ namespace UploadService.Services.Galberix
             }
             catch (Exception ex)
             {
-                queueItem.Status = Status.Error;
-                queueItem.ErrorType = ErrorType.Undefined;
+                queueItem.Status = Status.Errored;
+                queueItem.ErrorType = ErrorType.Unknown;
                 queueItem.Errors = ex.ToString();
                 mTaskHandler.WriteQueueItem(mQueue, queueItem);             // update status obj on disk
                 mTaskHandler.SendProgressReport(mQueue, queueItem);

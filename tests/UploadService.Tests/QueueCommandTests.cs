@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.IO;
+using UploadServiceCommon;
+using Xunit;
+using static UploadService.Tests.ServiceFixture;
+
+namespace UploadService.Tests
+{
+    [Collection("Service")]
+    public class QueueCommandTests
+    {
+        readonly ServiceFixture mService;
+
+        public QueueCommandTests(ServiceFixture service)
+        {
+            mService = service;
+        }
+
+        void Cancel(string command, string id)
+        {
+            // For an item the SyviVex client sends its id under the key QueueId.
+            mService.Send(command, new Dictionary<string, string> { { Queue.Keys.QueueId, id }, { Queue.Keys.Action, QueueAction.Cancel.ToString() } });
+        }
+
+        [Fact]
+        public void CancelQueue_IsNeverUploaded()
+        {
+            string file = mService.NewFile("cancel-queue.bin", 1000);
+            string queueId;
+            using (mService.HoldWorker())
+            {
+                queueId = mService.QueueFiles(QueueType.NullService, "", "", null, file);
+                Cancel("Queue", queueId);
+                mService.WaitForQueue(queueId, Status.Canceled);
+            }
+            string next = mService.QueueFiles(QueueType.NullService, "", "", null, mService.NewFile("after-cancel.bin", 1000));
+            mService.WaitForQueue(next, Status.WaitingForReview);
+
+            var entry = mService.WaitForQueue(queueId, Status.Canceled);
+            Assert.Equal(Status.Canceled.ToString(), Item(entry, "cancel-queue.bin").Commands.GetFirstCmdItemText(QueueItem.Keys.Status, false));
+            Assert.False(File.Exists(file + ".test"));
+        }
+
+        [Fact]
+        public void CancelItem_SkipsThatItem()
+        {
+            string a = mService.NewFile("cancel-item-a.bin", 1000), b = mService.NewFile("cancel-item-b.bin", 1000);
+            string queueId;
+            using (mService.HoldWorker())
+            {
+                queueId = mService.QueueFiles(QueueType.NullService, "", "", null, a, b);
+                Cancel("QueueItem", "cancel-item-b.bin");
+                mService.WaitFor(c => c.CommandText == "Acknowledged" && Text(c, "Message") == "QueueItem");
+            }
+
+            var entry = mService.WaitForQueue(queueId, Status.WaitingForReview, Status.Failed, Status.Canceled);
+            Assert.Equal(Status.Completed.ToString(), Item(entry, "cancel-item-a.bin").Commands.GetFirstCmdItemText(QueueItem.Keys.Status, false));
+            Assert.Equal(Status.Canceled.ToString(), Item(entry, "cancel-item-b.bin").Commands.GetFirstCmdItemText(QueueItem.Keys.Status, false));
+            Assert.True(File.Exists(a + ".test"));
+            Assert.False(File.Exists(b + ".test"));
+        }
+
+        [Fact]
+        public void DeleteQueue_MarksItDeleted()
+        {
+            string queueId = mService.QueueFiles(QueueType.NullService, "", "", null, mService.NewFile("delete.bin", 1000));
+            mService.WaitForQueue(queueId, Status.WaitingForReview);
+
+            mService.Send("Queue", new Dictionary<string, string> { { Queue.Keys.QueueId, queueId }, { Queue.Keys.Action, QueueAction.Delete.ToString() } });
+
+            mService.WaitForQueue(queueId, Status.Deleted);
+        }
+
+        [Fact]
+        public void QueryQueueItem_ReportsStoredItem()
+        {
+            string file = mService.NewFile("query.bin", 1234);
+            string queueId = mService.QueueFiles(QueueType.NullService, "", "", null, file);
+            mService.WaitForQueue(queueId, Status.WaitingForReview);
+
+            string messageId = mService.Send("QueryQueueItem", new Dictionary<string, string> { { QueueItem.Keys.ItemIds, "query.bin" } });
+
+            var reply = mService.WaitFor(c => c.CommandText == "QueueItemEntry" && Text(c, "MessageId") == messageId);
+            var item = reply.PrimaryScope.Commands.GetCmdKeyList(QueueItem.Keys.Item)[0].Commands;
+            Assert.Equal(new[] { Status.Completed.ToString(), "1234", file },
+                         new[] { item.GetFirstCmdItemText(QueueItem.Keys.Status, false), item.GetFirstCmdItemText(QueueItem.Keys.BytesTransferred, false), item.GetFirstCmdItemText(QueueItem.Keys.TempFile, false) });
+        }
+
+        [Fact]
+        public void Queue_MissingFile_RepliesException()
+        {
+            string messageId = mService.Send("Queue", new Dictionary<string, string>
+            {
+                { Queue.Keys.QueueId, "missing" }, { Queue.Keys.QueueType, QueueType.NullService.ToString() }, { Queue.Keys.Action, QueueAction.Add.ToString() },
+                { Queue.Keys.Username, "" }, { Queue.Keys.Password, "" },
+            }, new Dictionary<string, string> { { QueueItem.Keys.ItemId, "x" }, { QueueItem.Keys.OriginalFile, "x" }, { QueueItem.Keys.TempFile, "/nonexistent/x.bin" } });
+
+            var reply = mService.WaitFor(c => Text(c, "MessageId") == messageId);
+            Assert.Equal("Exception", reply.CommandText);
+            Assert.Contains("does not exists", Text(reply, "Message"));
+        }
+    }
+}
