@@ -228,7 +228,9 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix {
             }
             int numRead = s.Read(buffer, 0, (int)chunkSize);
             if(numRead == 0) break; // no more data
-            if(!AppendChunk(item, fc, file, buffer, offset)) {
+            var chunk = new byte[numRead]; // the last chunk is shorter than the buffer
+            Array.Copy(buffer, chunk, numRead);
+            if(!AppendChunk(item, fc, file, chunk, offset)) {
               fc.RemoveFile(file, this.Token);
               if(item.IsCanceled)
                 item.Completed(item, new CompletedEventArgs(false, true, null));

@@ -22,7 +22,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix
 	}
 
 	[GeneratedCode("System.ServiceModel", "3.0.0.0")]
-	[ServiceContract(ConfigurationName = "IContact")]
+	[ServiceContract(ConfigurationName = "TaldaVo.ConnectLink.Common.Services.Galberix.IContact")]
 	public interface IContact
 	{
         [OperationContract(Action = "http://tempuri.org/IContact/SaveContact", ReplyAction = "http://tempuri.org/IContact/SaveContactResponse")]

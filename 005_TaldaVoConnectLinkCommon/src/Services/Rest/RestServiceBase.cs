@@ -347,8 +347,8 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
 			// is capped at 450 of 500, so the bar never shows done.
 			double progress = 0;
 
-			//wait for the connections.
-			while (!iasync.IsCompleted)
+			//wait for the connections, and for ReqCallback, which runs after IsCompleted is set.
+			while (!iasync.IsCompleted || (task.StreamRequest == null && task.Error == null))
 			{
 				Thread.Sleep(300);
 				// The lock keeps cancellation from racing ReqCallback, which checks IsCompleted

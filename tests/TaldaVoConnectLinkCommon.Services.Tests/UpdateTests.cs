@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Threading;
+using TaldaVo.ConnectLink.Common.Products;
+using TaldaVo.ConnectLink.Common.Registration;
+using Xunit;
+
+namespace TaldaVo.ConnectLink.Common.Services.Tests
+{
+    [Collection("Servers")]
+    public class UpdateTests
+    {
+        private readonly Servers mServers;
+
+        public UpdateTests(Servers servers)
+        {
+            mServers = servers;
+        }
+
+        private static Exception Download(UpdateCheck check, UpdateCheckVersionInfo info, string destination)
+        {
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            check.OnProgress += (sender, downloaded, total, isDone, ex) => { if (isDone) { error = ex; done.Set(); } };
+            check.StartDownload(info.url, destination, info.updateCRC);
+            Assert.True(done.Wait(20000), "download did not end");
+            return error;
+        }
+
+        [Fact]
+        public void CheckForUpdateAndDownloadIt()
+        {
+            string packages = Path.Combine(mServers.Root, "server", "updates", "HQ");
+            File.Copy(mServers.NewFile("old.zip", 1000), Path.Combine(packages, "1.9.0.zip"), true);
+            File.Copy(mServers.NewFile("new.zip", 300 * 1024), Path.Combine(packages, "2.1.0.zip"), true);
+            File.WriteAllText(Path.Combine(packages, "2.1.0.txt"), "Faster capture");
+            var product = new Product("12345678", "Van", new ProductType("HQ Camera", "HQ")) { SoftwareVersion = "2.0.0" };
+
+            var check = new UpdateCheck(product);
+            UpdateCheckVersionInfo info = check.CheckForUpdate("ann@hq.example");
+            Assert.Equal("2.1.0", info.version);
+            Assert.Equal("Faster capture", info.releaseNotes);
+            string destination = Path.Combine(mServers.Root, info.rename_filename);
+            Assert.Null(Download(check, info, destination));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(packages, "2.1.0.zip")), File.ReadAllBytes(destination));
+            Assert.Equal(info.updateCRC, HashGenerator.FileCRC32(destination));
+
+            // A package already there with the right CRC is kept; a damaged one is fetched again.
+            DateTime written = File.GetLastWriteTimeUtc(destination);
+            Thread.Sleep(1100);
+            Assert.Null(Download(new UpdateCheck(product), info, destination));
+            Assert.Equal(written, File.GetLastWriteTimeUtc(destination));
+            File.WriteAllText(destination, "damaged");
+            Assert.Null(Download(new UpdateCheck(product), info, destination));
+            Assert.Equal(info.updateCRC, HashGenerator.FileCRC32(destination));
+
+            // The newest version has no update.
+            product.SoftwareVersion = "2.1.0";
+            Assert.Null(new UpdateCheck(product).CheckForUpdate("ann@hq.example").version);
+        }
+    }
+}
