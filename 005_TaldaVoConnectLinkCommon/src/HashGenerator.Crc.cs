@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace TaldaVo.ConnectLink.Common
 {
     /// <summary>
@@ -7,39 +5,12 @@ namespace TaldaVo.ConnectLink.Common
     /// </summary>
     public static partial class HashGenerator
     {
-        private static readonly uint[] msCrc32Table = CreateCrc32Table();
-
         /// <summary>
-        /// CRC-32 (IEEE 802.3) of a file's bytes as eight upper-case hex digits, the form of the
-        /// update server's update_crc.
+        /// CRC-32 of a file's bytes as eight upper-case hex digits, the form of the update server's update_crc.
         /// </summary>
         public static string FileCRC32(string path)
         {
-            uint crc = 0xFFFFFFFF;
-            var buffer = new byte[4096];
-            using (var stream = File.OpenRead(path))
-            {
-                int read;
-                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-                {
-                    for (int i = 0; i < read; i++)
-                        crc = msCrc32Table[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
-                }
-            }
-            return (~crc).ToString("X8");
-        }
-
-        private static uint[] CreateCrc32Table()
-        {
-            var table = new uint[256];
-            for (uint n = 0; n < 256; n++)
-            {
-                uint c = n;
-                for (int k = 0; k < 8; k++)
-                    c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
-                table[n] = c;
-            }
-            return table;
+            return TorveZo.Hqx.Common.Utilities.HashGenerator.FileCRC32(path);
         }
     }
 }
