@@ -1,0 +1,42 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using TaldaVo.ConnectLink.Common.Video;
+using Xunit;
+
+namespace ConnectLink.JobWindow.Tests
+{
+    /// <summary>Temp folders, test media made with Debian's ffmpeg and dvdauthor, and the video tools folder setting.</summary>
+    internal static class Tools
+    {
+        public static string NewTempFolder()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "cljw-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>What AppLauncher sets at start: the video tools folder (ffmpeg.exe) and the temp folder.</summary>
+        public static void SetUpTranscoder()
+        {
+            string tools = Path.Combine(Path.GetTempPath(), "cljw-tools");
+            Directory.CreateDirectory(tools);
+            if (!File.Exists(Path.Combine(tools, "ffmpeg.exe")))
+            {
+                Run("ln", string.Format("-sf /usr/bin/ffmpeg \"{0}/ffmpeg.exe\"", tools));
+            }
+            Transcoder.TempDirectoryBase = NewTempFolder();
+            Transcoder.ToolPath = tools;
+        }
+
+        public static void Run(string tool, string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo(tool, args) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, tool + " " + args + ": " + err);
+            }
+        }
+    }
+}
