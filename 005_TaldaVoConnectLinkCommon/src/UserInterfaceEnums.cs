@@ -443,12 +443,19 @@ namespace TaldaVo.ConnectLink.Common
         Video
     }
 
+    /// <summary>
+    /// The renderer that shows the video (HostedWindow, D3dImage, SoftwareRendered, or None for
+    /// no picture). MatchAspectRatio and Full name how the picture fills its area; they choose no
+    /// renderer.
+    /// </summary>
     public enum MediaDisplayMode
     {
         HostedWindow,
         D3dImage,
         SoftwareRendered,
-        None
+        None,
+        MatchAspectRatio,
+        Full
     }
 
     public enum MediaStyle

@@ -1,11 +1,12 @@
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Media.Imaging;
 
 namespace TaldaVo.ConnectLink.Common
 {
     /// <summary>
-    /// Image helpers of the DVD report maker.
+    /// Image helpers of the DVD report maker and the media player.
     /// </summary>
     public static partial class Utilities
     {
@@ -25,6 +26,36 @@ namespace TaldaVo.ConnectLink.Common
                 {
                     return new Bitmap(decoded);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Saves the first frame of the video as the image, scaled to the given size; an empty
+        /// size keeps the frame's own.
+        /// </summary>
+        public static void CreateImageFromVideo(string imagePath, string videoPath, Size size)
+        {
+            CreateImageFromVideo(imagePath, videoPath);
+            if (size.Width <= 0 || size.Height <= 0 || !File.Exists(imagePath))
+            {
+                return;
+            }
+
+            Bitmap scaled;
+            ImageFormat format;
+            // The frame is read into memory first, so its file is free to be overwritten.
+            using (var frame = new Bitmap(new MemoryStream(File.ReadAllBytes(imagePath))))
+            {
+                if (frame.Size == size)
+                {
+                    return;
+                }
+                format = frame.RawFormat;
+                scaled = new Bitmap(frame, size);
+            }
+            using (scaled)
+            {
+                scaled.Save(imagePath, format);
             }
         }
     }

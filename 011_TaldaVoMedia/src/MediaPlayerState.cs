@@ -33,6 +33,11 @@ namespace TaldaVo.Media
         /// <summary>
         ///     The media has been played to completion.
         /// </summary>
-        Completed = 5
+        Completed = 5,
+
+        /// <summary>
+        ///     The media has failed to open or play.
+        /// </summary>
+        Error = 6
     }
 }

@@ -9,6 +9,17 @@ namespace DirectShowLib
     [ComImport, Guid("56a86895-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBaseFilter
     {
+        [PreserveSig]
+        int GetClassID([Out] out Guid classId);
+
+        [PreserveSig]
+        int EnumPins([Out] out IEnumPins pins);
+
+        [PreserveSig]
+        int FindPin([In, MarshalAs(UnmanagedType.LPWStr)] string id, [Out] out IPin pin);
+
+        [PreserveSig]
+        int QueryFilterInfo([Out] out FilterInfo info);
     }
 
     [ComImport, Guid("56a868a9-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
@@ -18,7 +29,26 @@ namespace DirectShowLib
         int AddFilter([In] IBaseFilter filter, [In, MarshalAs(UnmanagedType.LPWStr)] string name);
 
         [PreserveSig]
+        int RemoveFilter([In] IBaseFilter filter);
+
+        [PreserveSig]
+        int EnumFilters([Out] out IEnumFilters filters);
+
+        [PreserveSig]
+        int FindFilterByName([In, MarshalAs(UnmanagedType.LPWStr)] string name, [Out] out IBaseFilter filter);
+
+        [PreserveSig]
+        int Connect([In] IPin output, [In] IPin input);
+
+        [PreserveSig]
+        int Render([In] IPin output);
+
+        [PreserveSig]
         int RenderFile([In, MarshalAs(UnmanagedType.LPWStr)] string file, [In, MarshalAs(UnmanagedType.LPWStr)] string playList);
+
+        [PreserveSig]
+        int AddSourceFilter([In, MarshalAs(UnmanagedType.LPWStr)] string fileName, [In, MarshalAs(UnmanagedType.LPWStr)] string filterName,
+            [Out] out IBaseFilter filter);
     }
 
     [ComImport, Guid("56a868b1-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
@@ -48,11 +78,23 @@ namespace DirectShowLib
 
         [PreserveSig]
         int SetNotifyWindow([In] IntPtr hwnd, [In] int msg, [In] IntPtr instanceData);
+
+        [PreserveSig]
+        int SetNotifyFlags([In] int noNotifyFlags);
     }
 
     [ComImport, Guid("36b73880-c2c8-11cf-8b46-00805f6cef60"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IMediaSeeking
     {
+        [PreserveSig]
+        int GetCapabilities([Out] out AMSeekingSeekingCapabilities capabilities);
+
+        [PreserveSig]
+        int GetTimeFormat([Out] out Guid format);
+
+        [PreserveSig]
+        int SetTimeFormat([In, MarshalAs(UnmanagedType.LPStruct)] Guid format);
+
         [PreserveSig]
         int GetDuration([Out] out long duration);
 
@@ -80,6 +122,9 @@ namespace DirectShowLib
     [ComImport, Guid("5a804648-4f66-4867-9c43-4f5c822cf1b8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IVMRFilterConfig9
     {
+        [PreserveSig]
+        int SetNumberOfStreams([In] int streams);
+
         [PreserveSig]
         int SetRenderingMode([In] VMR9Mode mode);
     }

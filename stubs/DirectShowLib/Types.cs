@@ -15,7 +15,16 @@ namespace DirectShowLib
 
     public enum EventCode
     {
-        Complete = 0x01
+        Complete = 0x01,
+        ErrorAbort = 0x03,
+        Time = 0x04,
+        DvdDomainChange = 0x101,
+        DvdTitleChange = 0x102,
+        DvdChapterStart = 0x103,
+        DvdCurrentTime = 0x10b,
+        DvdError = 0x10c,
+        DvdWarning = 0x10d,
+        DvdCurrentHmsfTime = 0x11a
     }
 
     [Flags]
@@ -111,17 +120,17 @@ namespace DirectShowLib
         public IntPtr formatPtr;
     }
 
-    public static class MediaType
+    public static partial class MediaType
     {
         public static readonly Guid Video = new Guid("73646976-0000-0010-8000-00aa00389b71");
     }
 
-    public static class FormatType
+    public static partial class FormatType
     {
         public static readonly Guid VideoInfo = new Guid("05589f80-c356-11ce-bf01-00aa0055595a");
     }
 
-    public static class DsError
+    public static partial class DsError
     {
         /// <summary>Throws the exception that a failed HRESULT stands for; success codes pass.</summary>
         public static void ThrowExceptionForHR(int hr)

@@ -1779,6 +1779,8 @@ namespace TaldaVo.ConnectLink.Common.Video
         {
             Unknown, VideoCodec_Copy, MPEG4, MPEG2, MotionJPEG, MotionJPEG_NoPixelFormat, DVD_NTSC, DVD_PAL, H_264, FLASH, 
             MP2_Audio, MP3_Audio, WAV_Audio, PCM_ALAW_Audio, ADPCM_MS, AC3, AAC, MSMPEG4V2, WMV,
+            // The media player's further formats: its demuxer choice and its decoder preferences.
+            MP4_PLAYER, FLAC_PLAYER, S263, FLV1, S263_FLAC, H263Mpeg4, Mpeg1, Mpeg2Ts,
             // DvdBuilder's names for the DVD-compliant MPEG-2 outputs of its TV format.
             NtscVideo = DVD_NTSC, PalVideo = DVD_PAL, ImageToVobRaw_NTSC = DVD_NTSC, ImageToVobRaw_PAL = DVD_PAL
         };

@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Input;
 
-using TaldaVo.ConnectLink.Common.Tools;
 using TaldaVo.ConnectLink.ImageEditor.Controls;
 
 namespace TaldaVo.ConnectLink.ImageEditor.Tools

@@ -4,8 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using TaldaVo.ConnectLink.MediaPlayer.Players;
+using TaldaVo.ConnectLink.Gui;
 using TaldaVo.ConnectLink.Common;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 
 namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 {
@@ -352,9 +353,9 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
                 // and CameraType is written only when it differs.
                 if ((m_capturePlayer.CurrentVideoFormat.VideoStandard & DirectShowLib.AnalogVideoStandard.NTSCMask) != 0)
                 {
-                    if (SystemData.CaptureSettings.CameraType != DvdTvFormat.NTSC_M)
+                    if (SystemData.CaptureSettings.CameraType != DvdTvFormat.NTSC)
                     {
-                        SystemData.CaptureSettings.CameraType = DvdTvFormat.NTSC_M;
+                        SystemData.CaptureSettings.CameraType = DvdTvFormat.NTSC;
                     }
                 }
                 else if ((m_capturePlayer.CurrentVideoFormat.VideoStandard & DirectShowLib.AnalogVideoStandard.PALMask) != 0)

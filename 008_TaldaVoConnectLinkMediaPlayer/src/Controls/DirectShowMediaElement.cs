@@ -9,6 +9,9 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
     using TaldaVo.Common;
     using TaldaVo.ConnectLink.Common;
     using TaldaVo.ConnectLink.MediaPlayer.Players;
+    using TaldaVo.ConnectLink.Gui;
+    using MediaPlayerState = TaldaVo.Media.MediaPlayerState;
+    using MediaPlayerStateChangedEventArgs = TaldaVo.Media.MediaPlayerStateChangedEventArgs;
 
     /// <summary>
     /// Abstract WPF element whose derived classes supply the player through GetMediaPlayer. The
@@ -110,12 +113,12 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 
         /// <summary>
         /// Only the raisers below set this value. Opened gives Loaded, Playing gives Playing,
-        /// Paused gives Paused, Ended gives Completed, Failed gives Failed and Closed gives
+        /// Paused gives Paused, Ended gives Completed, Failed gives Error and Closed gives
         /// Unloaded. Stopped, ImageCaptured and state-changed events leave it unchanged.
         /// </summary>
         private MediaPlayerState m_playerState;
 
-        private MediaDisplayMode m_videoDisplayMode = MediaDisplayMode.MaintainAspect;
+        private MediaDisplayMode m_videoDisplayMode = MediaDisplayMode.MatchAspectRatio;
 
         protected DirectShowMediaElement()
         {
@@ -343,7 +346,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
                     new object[] {e});
             }
 
-            m_playerState = MediaPlayerState.Failed;
+            m_playerState = MediaPlayerState.Error;
             CreateLogEntry(ErrorSeverity.Trace, "RaiseMediaFailedEvent", "Raising MediaFailed");
             return RaiseMediaFailedEvent(this, e);
         }

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using TaldaVo.ConnectLink.MediaPlayer.Players;
+using TaldaVo.ConnectLink.Gui;
 using TaldaVo.Common;
 
 namespace TaldaVo.ConnectLink.MediaPlayer.Controls

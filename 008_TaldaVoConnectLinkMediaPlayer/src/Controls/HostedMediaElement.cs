@@ -5,7 +5,6 @@ using System.Windows.Forms.Integration;
 using System.Windows.Media;
 
 using TaldaVo.ConnectLink.MediaPlayer.Players;
-using TaldaVo.MediaPlayer.DirectShowLib;
 using TaldaVo.Common;
 
 namespace TaldaVo.ConnectLink.MediaPlayer.Controls

@@ -18,11 +18,11 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
             // than expect an exception.
             switch(displayMode)
             {
-                case MediaDisplayMode.DirectXD3D:
+                case MediaDisplayMode.D3dImage:
                     return new D3dMediaElement();
-                case MediaDisplayMode.Software:
+                case MediaDisplayMode.SoftwareRendered:
                     return new SoftwareMediaElement();
-                case MediaDisplayMode.ExclusiveWindow:
+                case MediaDisplayMode.HostedWindow:
                     return new HostedMediaElement();
                 default:
                     return null;

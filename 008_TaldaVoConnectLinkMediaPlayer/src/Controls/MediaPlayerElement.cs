@@ -7,6 +7,7 @@ using System.Threading;
 
 
 using TaldaVo.ConnectLink.MediaPlayer.Players;
+using TaldaVo.ConnectLink.Gui;
 
 namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 {

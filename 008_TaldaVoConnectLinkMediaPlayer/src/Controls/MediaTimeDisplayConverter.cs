@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Globalization;
 using System.Windows.Data;
+using TaldaVo.ConnectLink.MediaPlayer.Players;
 
 namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 {

@@ -318,7 +318,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 
 						// A result of 0 swaps in the WAV path. Any other result keeps the .avi
 						// capture path, and that path is still reported to NewRecordingComplete.
-						Int32 transcodeResult = transcoder.Transcode(m_outputFile, finalSoundFile, Transcoder.FormatType.DirectShowPcmAudio);
+						Int32 transcodeResult = transcoder.Transcode(m_outputFile, finalSoundFile, Transcoder.FormatType.WAV_Audio);
 						if (transcodeResult == 0)
 						{
 							// Swap the outputfile to the new one

@@ -19,7 +19,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
   using TaldaVo.ConnectLink.Common.Data;
   using TaldaVo.ConnectLink.Common.Database;
   using TaldaVo.ConnectLink.Common.Hardware;
-  using TaldaVo.ConnectLink.Common.Utilities;
+  using static TaldaVo.ConnectLink.Common.Utilities;
   using TaldaVo.DirectShowFilters;
 
   /// <summary>

@@ -7,9 +7,8 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 	using DirectShowLib;
 	using TaldaVo.Common;
 	using TaldaVo.ConnectLink.Common;
-	using TaldaVo.ConnectLink.Common.Utilities;
-	using TaldaVo.ConnectLink.Common.Video.Transcoder;
-	using MediaUtilities = TaldaVo.ConnectLink.MediaPlayer.Players.MediaUtilities;
+	using static TaldaVo.ConnectLink.Common.Utilities;
+	using FormatType = TaldaVo.ConnectLink.Common.Video.Transcoder.FormatType;
 
 	public class DirectShowPlayer : MediaPlayerBase
 	{
@@ -906,8 +905,8 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 			// The alternative decoder is used only for the MJPEG, MPEG-4 and MPEG-1/2 families,
 			// and only when the matching preference is enabled.
 			bool useFfdshowDuringTranscode = false;
-			if ((m_formatType == FormatType.Mjpeg)
-				|| (m_formatType == FormatType.MotionJpeg))
+			if ((m_formatType == FormatType.MotionJPEG)
+				|| (m_formatType == FormatType.MotionJPEG_NoPixelFormat))
 			{
 				if (SystemData.Preferences.UseFfdshowMjpeg)
 				{
@@ -915,8 +914,8 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 				}
 			}
 			else if ((m_formatType == FormatType.H263Mpeg4)
-				|| (m_formatType == FormatType.Mpeg4)
-				|| (m_formatType == FormatType.Mpeg4Vfw))
+				|| (m_formatType == FormatType.MPEG4)
+				|| (m_formatType == FormatType.MSMPEG4V2))
 			{
 				if (SystemData.Preferences.UseFfdshowMpeg4)
 				{
@@ -924,7 +923,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 				}
 			}				
 			else if ((m_formatType == FormatType.Mpeg1)
-				|| (m_formatType == FormatType.Mpeg2)
+				|| (m_formatType == FormatType.MPEG2)
 				|| (m_formatType == FormatType.Mpeg2Ts))
 			{
 				if (SystemData.Preferences.UseFfdshowMpeg2)

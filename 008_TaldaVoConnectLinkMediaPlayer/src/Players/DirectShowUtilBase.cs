@@ -6,7 +6,7 @@ using System.Windows;
 using DirectShowLib;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.Common;
-using TaldaVo.ConnectLink.Common.Video.Transcoder;
+using FormatType = TaldaVo.ConnectLink.Common.Video.Transcoder.FormatType;
 using TaldaVo.DirectShowFilters;
 using System.ComponentModel;
 
@@ -228,7 +228,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
 
         /// <summary>
-        /// Returns null for S263, FLV1, S263_FLAC, unknown formats, and VP6 files whose extension
+        /// Returns null for S263, FLV1, S263_FLAC, unknown formats, and FLASH files whose extension
         /// is not listed, so callers must handle a graph without a demuxer.
         /// </summary>
         protected IBaseFilter SetupDemux(IGraphBuilder graphBuilder, string fileExtension,FormatType formatType)
@@ -239,7 +239,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
             {
 
                 case FormatType.MP4_PLAYER:
-                case FormatType.MP4_COMBO:
+                case FormatType.MPEG4:
                     // Case-insensitive substring test: any extension containing "avi" selects the
                     // AVI Splitter.
                     if (fileExtension.ToLower().Contains("avi"))
@@ -258,13 +258,13 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                 case FormatType.FLAC_PLAYER:
                     demuxer = addFilter(graphBuilder, FilterCategory.LegacyAmFilterCategory, "AVI Splitter");
                     break;
-                case FormatType.H264_COMBO:
+                case FormatType.H_264:
                     demuxer = addFilter(graphBuilder, FilterCategory.LegacyAmFilterCategory, "AVI Splitter");
                     break;
-                case FormatType.MPEG2_COMBO:
+                case FormatType.MPEG2:
                     demuxer = addFilter(graphBuilder, FilterCategory.LegacyAmFilterCategory, "MPEG-2 Demultiplexer");
                     break;
-                case FormatType.VP6:
+                case FormatType.FLASH:
                     // Exact, case-sensitive match with a leading dot: ".AVI" or "avi" falls
                     // through and leaves the demuxer null.
                     switch (fileExtension)

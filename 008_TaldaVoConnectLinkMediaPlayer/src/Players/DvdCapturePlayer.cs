@@ -12,6 +12,7 @@ using DirectShowLib.Dvd;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Video;
+using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.DirectShowFilters;
 
 namespace TaldaVo.ConnectLink.MediaPlayer.Players
@@ -102,7 +103,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
             m_fileSource = AddSourceFilterToGraph("buildGraph", GraphBuilder, s);
             m_demuxer = SetupDemux(GraphBuilder, extension,
-                                   TaldaVo.ConnectLink.Common.Video.Transcoder.FormatType.Undefined);
+                                   TaldaVo.ConnectLink.Common.Video.Transcoder.FormatType.Unknown);
 
             if(null != m_demuxer)
             {

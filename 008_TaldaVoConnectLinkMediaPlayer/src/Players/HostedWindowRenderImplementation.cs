@@ -18,7 +18,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         #region constructors
 
         public HostedWindowRenderImplementation()
-            : base(TaldaVo.ConnectLink.Common.MediaDisplayMode.StandardHostedWindow)
+            : base(TaldaVo.ConnectLink.Common.MediaDisplayMode.HostedWindow)
         {
         }
 

@@ -17,7 +17,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         #region constructors
 
         public SoftwareRenderImplementation()
-            : base(TaldaVo.ConnectLink.Common.MediaDisplayMode.Software)
+            : base(TaldaVo.ConnectLink.Common.MediaDisplayMode.SoftwareRendered)
         {
         }
 

@@ -17,7 +17,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         /// graph for the given file.
         /// </summary>
         public SoundCapturePlayer()
-            : base(TaldaVo.ConnectLink.Common.MediaDisplayMode.SoundCapture, "SoundCapturePlayer")
+            : base(TaldaVo.ConnectLink.Common.MediaDisplayMode.None, "SoundCapturePlayer")
         {
         }
 

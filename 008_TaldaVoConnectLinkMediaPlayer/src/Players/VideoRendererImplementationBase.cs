@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using DirectShowLib;
 using TaldaVo.ConnectLink.Common;
-using TaldaVo.ConnectLink.MediaPlayer.FilterGraphTools;
 using TaldaVo.Common;
 
 namespace TaldaVo.ConnectLink.MediaPlayer.Players
@@ -30,7 +29,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
     public abstract class VideoRenderImplementationBase : DirectShowUtilBase, IVideoRenderImplementation
     {
         /// <summary>
-        /// The log name carries the display mode, so DirectX9 logs as "DirectX9 VideoRenderer".
+        /// The log name carries the display mode, so D3dImage logs as "D3dImage VideoRenderer".
         /// </summary>
         protected VideoRenderImplementationBase(MediaDisplayMode displayMode) : base(LoggingLibrary.MediaPlayer,
             displayMode + " VideoRenderer")
@@ -78,13 +77,13 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         {
             switch (displayMode)
             {
-                case MediaDisplayMode.DirectX9:
+                case MediaDisplayMode.D3dImage:
                     return new D3DRenderImplementation();
 
-                case MediaDisplayMode.Software:
+                case MediaDisplayMode.SoftwareRendered:
                     return new SoftwareRenderImplementation();
 
-                case MediaDisplayMode.Windowed:
+                case MediaDisplayMode.HostedWindow:
                     return new HostedWindowRenderImplementation();
 
                 case MediaDisplayMode.None:

@@ -6,7 +6,7 @@ namespace TaldaVo.Win32
     /// <summary>
     /// Windows calls shared by the TaldaVo libraries.
     /// </summary>
-    public static class Functions
+    public static partial class Functions
     {
         /// <summary>
         /// Copies length bytes from source to destination.
