@@ -317,7 +317,8 @@ namespace TaldaVo.ConnectLink.Common
         Feet,
         Inches,
         Meters,
-        Centimeters
+        Centimeters,
+        USSurvey
     }
 
     public delegate void DriveChangeEventHandler(object sender, DriveChangeEventArgs args);

@@ -9,6 +9,7 @@ using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common.Streams;
 using System.Threading;
 using Alert = TaldaVo.ConnectLink.Gui.Windows.Alert;
+using JobLocation = TaldaVo.ConnectLink.Common.JobLocation;
 
 namespace TaldaVo.ConnectLink.Gui
 {

@@ -5,12 +5,13 @@ namespace ConnectLink
 	using System.Windows;
 	using System.Windows.Input;
 	using System.Windows.Markup;
+	using SyviVex.Uploader;
 	
 	
 	/// <summary>
 	/// AppLauncher
 	/// </summary>
-	public partial class AppLauncher : System.Windows.Window, TaldaVo.ConnectLink.Common.Database.IDatabaseSerializable, TaldaVo.ConnectLink.Common.JobLocation.IWorkspaceLoadProgress, System.Windows.Markup.IComponentConnector
+	public partial class AppLauncher : System.Windows.Window, TaldaVo.ConnectLink.Common.Database.IDatabaseSerializable, TaldaVo.ConnectLink.Common.JobLocation.IWorkspaceLoadProgress
 	{
 		/// <summary>
 		/// Determine if this job has any active or waiting uploads

@@ -19,9 +19,7 @@ using TorveZo.Hqx.Service.WebApi.DataModels;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.ActionHistory;
-using TaldaVo.ConnectLink.Common.Cloud;
 using TaldaVo.ConnectLink.Common.Database;
-using TaldaVo.ConnectLink.Common.Gui;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.JobTabs;
 using TaldaVo.ConnectLink.Common.Locale;
@@ -555,10 +553,10 @@ namespace ConnectLink
                         // unchanged.
                         switch (result.Type)
                         {
-                            case SplitType.InPlace:
+                            case SplitType.Many:
                                 CreateJobFromSession(result.Segments);
                                 break;
-                            case SplitType.NewJob:
+                            case SplitType.New:
                                 CreateJobFromSession(result.Segments, true, result.JobName);
                                 break;
                         }

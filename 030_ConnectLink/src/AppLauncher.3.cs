@@ -1,5 +1,5 @@
 namespace ConnectLink {
-    public partial class AppLauncher : System.Windows.Window, TaldaVo.ConnectLink.Common.Database.IDatabaseSerializable, TaldaVo.ConnectLink.Common.JobLocation.IWorkspaceLoadProgress, System.Windows.Markup.IComponentConnector {
+    public partial class AppLauncher : System.Windows.Window, TaldaVo.ConnectLink.Common.Database.IDatabaseSerializable, TaldaVo.ConnectLink.Common.JobLocation.IWorkspaceLoadProgress {
 
         private void EquipmentAddBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e) {
             // When the user is not logged in, the login prompt is shown first. Registration goes
@@ -486,10 +486,10 @@ namespace ConnectLink {
             foreach (TaldaVo.ConnectLink.Common.Jobs.Job job in this.JobSelector.SelectedJobs) {
                 if (((this.JobSelector.SelectedTab != null) 
                             && ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.ExternalJobs) 
-                            && (this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.SearchResults)))) {
+                            && (this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Search)))) {
                     // Deleting is allowed from the recycle bin, from the import tab, or from a
                     // workspace whose status is Ok or RefreshRequired.
-                    if (((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RecycledItems) 
+                    if (((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RecyclingDirectory) 
                                 || ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.ImportItems) 
                                 || ((this.JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace) 
                                 && ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(this.JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Ok) 
@@ -526,7 +526,7 @@ namespace ConnectLink {
             if ((jobsToDelete.Count > 0)) {
                 // Jobs already in the recycle bin are deleted outright, with false passed as the
                 // second argument; from any other tab they are only moved to the recycle bin.
-                if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RecycledItems)) {
+                if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RecyclingDirectory)) {
                     this.JobSelector.DeleteJob(jobsToDelete, false);
                 }
                 else {
@@ -542,7 +542,7 @@ namespace ConnectLink {
         
         private void ImportBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) {
             // Import needs a selected job, and the selected tab must be either ExternalJobs or
-            // SearchResults.
+            // Search.
             if ((this.JobSelector.SelectedJob != null)) {
                 if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.ExternalJobs)) {
                     if ((this.JobSelector.SelectedJobs.Count > 0)) {
@@ -550,7 +550,7 @@ namespace ConnectLink {
                     }
                 }
                 else {
-                    if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.SearchResults)) {
+                    if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.Search)) {
                         if ((this.JobSelector.SelectedJobs.Count > 0)) {
                             e.CanExecute = true;
                         }

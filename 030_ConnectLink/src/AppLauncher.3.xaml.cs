@@ -29,13 +29,11 @@ using TaldaVo.ConnectLink.Common.Locale;
 using TaldaVo.ConnectLink.Common.Products;
 using TaldaVo.ConnectLink.Common.RecentFileList;
 using TaldaVo.ConnectLink.Common.Registration;
-using TaldaVo.ConnectLink.Common.Security.Resource;
 using TaldaVo.ConnectLink.Common.Services;
 using TaldaVo.ConnectLink.Common.Video;
 using TaldaVo.ConnectLink.Gui.Dialogs;
 using TaldaVo.ConnectLink.Gui.Extensions;
 using TaldaVo.ConnectLink.Gui.Windows;
-using TaldaVo.Security.Web;
 using Microsoft.Win32;
 using TorveZo.Hqx.Service.WebApi.DataModels;
 using FileDownloadTask = TorveZo.Hqx.Service.WebApi.DataModels.FileDownloadTask;
@@ -329,7 +327,7 @@ namespace ConnectLink
                                     {
                                         if (data.Url == null)
                                         {
-                                            TaldaVo.ConnectLink.Gui.ConnectLink.ActionHistory.CreateCustomAction(new ActionItem(ActionType.UploadError, ActionPriority.Normal, job,
+                                            Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.UploadError, ActionPriority.Normal, job,
                                                 null, job.WorkSpace, string.Format(LocaleSelector.GetValue("UploadingYouTubeFailed"), fileName, DateTime.Now.ToShortTimeString()),
                                                 myTask));
                                             if (bm.UploadPath == null)

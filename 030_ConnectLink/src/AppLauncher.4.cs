@@ -18,20 +18,11 @@ using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Locale;
 using TaldaVo.ConnectLink.Common.RecentFileList;
 using TaldaVo.ConnectLink.Gui.Windows;
-using ConnectLink.LaunchWindows;
 using ConnectLink.Windows;
-using ConnectLink.Windows.Authentication;
-using TaldaVo.ConnectLink.Common.Configuration;
 using TaldaVo.ConnectLink.Common.JobLocation;
 using TaldaVo.ConnectLink.Common.JobTabs;
-using TaldaVo.ConnectLink.Common.Networking;
 using TaldaVo.ConnectLink.Gui;
 using TaldaVo.ConnectLink.Gui.Dialogs;
-using TaldaVo.ConnectLink.Gui.Windows.Import;
-using TaldaVo.ConnectLink.Gui.Windows.Upload;
-using TaldaVo.HidCommunications;
-using TaldaVo.Upload;
-using SelectionWindow = ConnectLink.Windows.SelectionWindow;
 
 namespace ConnectLink
 {
@@ -96,7 +87,7 @@ namespace ConnectLink
             // CanExecute starts false, so it stays disabled unless every condition here holds.
             // Marking the event handled stops it from bubbling further.
             if (JobSelector.SelectedTab != null && JobSelector.SelectedJob != null &&
-                JobSelector.SelectedTab.Type != TabType.Recycling && JobSelector.SelectedTab.Type != TabType.Uploads)
+                JobSelector.SelectedTab.Type != TabType.RecyclingDirectory && JobSelector.SelectedTab.Type != TabType.Uploads)
             {
                 e.CanExecute = true;
             }

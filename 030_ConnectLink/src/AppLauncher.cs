@@ -761,7 +761,7 @@ namespace ConnectLink
                 && ((JobTabView)item.DataContext).Type != TabType.ExternalJobSpace
                 && ((JobTabView)item.DataContext).Type != TabType.Products
                 && ((JobTabView)item.DataContext).Type != TabType.SavedValues
-                && ((JobTabView)item.DataContext).Type != TabType.TrashCan
+                && ((JobTabView)item.DataContext).Type != TabType.RecyclingDirectory
                 && ((JobTabView)item.DataContext).Type != TabType.ImportCan) return;
             // Product tabs can be renamed only while logged in.
             if (((JobTabView)item.DataContext).ContentData is Product && !Registration.LoggedIn) return;

@@ -25,7 +25,7 @@ using TaldaVo.ConnectLink.Common.Locale;
 using TaldaVo.ConnectLink.Common.RecentFileList;
 using TaldaVo.ConnectLink.Common.Registration;
 using TaldaVo.ConnectLink.Gui.Windows;
-using TaldaVo.ConnectLink.Gui.GuiHelpers;
+using static TaldaVo.ConnectLink.Gui.GuiHelpers;
 
 namespace ConnectLink
 {
@@ -284,7 +284,7 @@ namespace ConnectLink
             }
         }
 
-        public void CreateJobFromSession(List<Segment> sessions, bool makeSingleJob, string jobName)
+        public void CreateJobFromSession(List<Segment> sessions, bool makeSingleJob = false, string jobName = null)
         {
             if (sessions.Count < 1)
                 return;

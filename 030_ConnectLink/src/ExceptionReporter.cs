@@ -178,7 +178,7 @@ namespace ConnectLink
                 string zipPath = Path.Combine(Utilities.GetAppTempDirectoryPath(), Environment.UserName + String.Format("{0:yyMMddhhmmss}", DateTime.Now) + ".zip");
                 m_message = new EmailMessage();
 
-                ZipFile zip = ZipFile.Open(zipPath, FileMode.CreateNew, ZipFile.CompressionMethod.Store);
+                ZipFile zip = ZipFile.Open(zipPath, FileMode.CreateNew, ZipFile.CompressionMethod.NoCompression);
                 using (zip)
                 {
                     zip.AddFile(logPath);

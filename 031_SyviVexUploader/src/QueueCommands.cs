@@ -33,7 +33,7 @@ namespace SyviVex.Uploader
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueId, new CommandScope()
                 {
-                    Text = new Random(6969).Next(0, int.MaxValue).ToString()
+                    Text = Guid.NewGuid().ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueType, new CommandScope()
                 {

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using ConnectLink.Hardware;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.ConnectLink.MediaPlayer.Controls;
 using ConnectLink.Windows;
 using TaldaVo.Common;
@@ -98,7 +98,7 @@ namespace HQTools.Displays
 
         private void button_submitBugReport_Click( object sender, RoutedEventArgs e )
         {
-            TicketSupport.SendTroubleTicket( Window.GetWindow( this ), TroubleShootingCategory.Troubleshoot );
+            TicketSupport.SendTroubleTicket( Window.GetWindow( this ), TroubleShootingCategory.BlackVideoIssue );
         }
 
         private void button_setFormat_Click( object sender, RoutedEventArgs e )
@@ -114,13 +114,13 @@ namespace HQTools.Displays
             if ( btnSetFormat.Content.ToString() == PAL )
             {
                 m_cameraControl.ClearImage();
-                SystemData.CaptureSettings.CameraType = DvdTvFormat.Pal;
+                SystemData.CaptureSettings.CameraType = DvdTvFormat.PAL;
                 m_cameraControl.SetToPAL();
             }
             else
             {
                 m_cameraControl.ClearImage();
-                SystemData.CaptureSettings.CameraType = DvdTvFormat.Ntsc;
+                SystemData.CaptureSettings.CameraType = DvdTvFormat.NTSC;
                 m_cameraControl.SetToNTSC();
             }
 

@@ -6,7 +6,7 @@ using ConnectLink.Hardware;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.MediaPlayer.Controls;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using ConnectLink.Windows;
 using TaldaVo.Common;
 
@@ -86,7 +86,7 @@ namespace HQTools.Displays
 
         private void button_submitBugReport_Click( object sender, RoutedEventArgs e )
         {
-            TicketSupport.SendTroubleTicket( Window.GetWindow( this ), TroubleShootingCategory.Troubleshoot );
+            TicketSupport.SendTroubleTicket( Window.GetWindow( this ), TroubleShootingCategory.BlackVideoIssue );
         }
 
         #region Private Methods

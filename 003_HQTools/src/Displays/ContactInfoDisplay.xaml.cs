@@ -9,7 +9,7 @@ using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Database;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Locale;
-using SystemData = TaldaVo.ConnectLink.Common.Utilities.SystemData;
+using static TaldaVo.ConnectLink.Common.Utilities;
 
 namespace HQTools.Displays
 {
@@ -201,7 +201,7 @@ namespace HQTools.Displays
                     // This copies from the settings written just above, so the settings block must
                     // run first or the contact gets the old values.
                     m_contact.Address.CopyValuesFrom(SystemData.UserDataSettings.Address);
-                    m_contact.Address.AddressType = AddressType.Physical;
+                    m_contact.Address.AddressType = AddressType.Home;
                     m_contact.ContactType = ContactType.RegisteredUser;
                     m_contact.BusinessNumber = SystemData.UserDataSettings.BusinessNumber;
                     m_contact.Company = SystemData.UserDataSettings.Company;
@@ -216,7 +216,7 @@ namespace HQTools.Displays
                 {
                     // The inspector contact is filled straight from the boxes, unlike the
                     // registered user, which goes through the settings.
-                    m_contact.Address.AddressType = AddressType.Physical;
+                    m_contact.Address.AddressType = AddressType.Home;
                     m_contact.Address.City = txtCity.Text;
                     m_contact.Address.PostalCode = txtZip.Text;
                     m_contact.Address.State = txtState.Text;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ConnectLink.Displays;
 using ConnectLink.Windows;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
@@ -80,7 +79,7 @@ namespace HQTools.Displays
         {
             // Passes the hosting window so the ticket dialog has an owner; the category is fixed
             // to instrument error whatever the cause text says.
-            TicketSupport.SendTroubleTicket(Window.GetWindow(this), TroubleShootingCategory.INSTRUMENT_ERROR);
+            TicketSupport.SendTroubleTicket(Window.GetWindow(this), TroubleShootingCategory.LoadFailureDisplay);
         }
     }
 }

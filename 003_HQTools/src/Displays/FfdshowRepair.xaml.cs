@@ -8,10 +8,12 @@ using System.Windows.Controls;
 using TaldaVo;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
-using TaldaVo.ConnectLink.Windows;
 
 namespace HQTools.Displays
 {
+    // Inside HQTools the name Utilities finds the namespace HQTools.Utilities first.
+    using Utilities = TaldaVo.ConnectLink.Common.Utilities;
+
    /// <summary>
    /// Interaction logic for FfdshowRepair.xaml
    /// </summary>
@@ -124,7 +126,7 @@ namespace HQTools.Displays
 
       private void button_submitBugReport_Click(object sender, RoutedEventArgs e)
       {
-         ConnectLink.Windows.TicketSupport.SendTroubleTicket(Window.GetWindow(this), TroubleShootingCategory.Display);
+         ConnectLink.Windows.TicketSupport.SendTroubleTicket(Window.GetWindow(this), TroubleShootingCategory.FfdshowConfigurationIssue);
       }
 
       private void onBack()

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using TaldaVo.Common;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.ConnectLink.MediaPlayer.Controls;
 using TaldaVo.ConnectLink.Common;
 
@@ -63,7 +63,7 @@ namespace HQTools.Displays
                 m_mediaPlayer = new DualModeMediaControl
                 {
                     LoadedBehavior = System.Windows.Controls.MediaState.Play,
-                    VideoDisplayMode = MediaDisplayMode.IntermediateMode,
+                    VideoDisplayMode = MediaDisplayMode.HostedWindow,
                     OperationMode = DualModeMediaControl.DisplayOperationMode.BothModes
                 };
 
@@ -176,7 +176,7 @@ namespace HQTools.Displays
             new ClassLogger(TaldaVo.Common.LoggingLibrary.ALLLOGGING, "IntermediateModeDisplayTest")
                 .CreateLogEntry(ErrorSeverity.Informational, "button_videoOkay_Click", "User selected video ok for intermediate mode", "");
 
-            SystemData.Preferences.MediaDisplayMode = MediaDisplayMode.IntermediateMode;
+            SystemData.Preferences.MediaDisplayMode = MediaDisplayMode.HostedWindow;
             SystemData.Save();
 
             onNext();

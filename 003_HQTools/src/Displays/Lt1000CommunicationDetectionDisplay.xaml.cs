@@ -70,7 +70,7 @@ namespace HQTools.Displays
 		#region Methods
         private void button_submitBugReport_Click(object sender, RoutedEventArgs e)
         {
-            TicketSupport.SendTroubleTicket(Window.GetWindow(this), TaldaVo.ConnectLink.Common.TroubleShootingCategory.Connection);
+            TicketSupport.SendTroubleTicket(Window.GetWindow(this), TaldaVo.ConnectLink.Common.TroubleShootingCategory.Lt1000CommunicationIssue);
         }
 		private void UserControl_Loaded(object sender, RoutedEventArgs e)
 		{

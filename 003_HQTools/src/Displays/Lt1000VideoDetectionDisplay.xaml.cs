@@ -2,7 +2,7 @@ using ConnectLink.Hardware;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Hardware;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.ConnectLink.MediaPlayer.Controls;
 using System;
 using System.Windows;

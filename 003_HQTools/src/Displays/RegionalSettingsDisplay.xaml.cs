@@ -232,7 +232,7 @@ namespace HQTools.Displays
             else
             {
                 this.DisplayUnits = DistanceDisplayUnits.Feet;
-                this.DecimalPrecision = DecimalPointPrecision.Four;
+                this.DecimalPrecision = DecimalPointPrecision.Mixed;
             }
 
             this.DvdTvFormat = ConnectLink.Windows.DvdTvFormatHelper.GetDvdTvFormatForCountry(ri.EnglishName);

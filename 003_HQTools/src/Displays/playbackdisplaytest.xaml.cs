@@ -10,6 +10,9 @@ using TaldaVo.ConnectLink.MediaPlayer.Players;
 // Ignore Spelling: dev
 
 namespace HQTools.Displays {
+  // Inside HQTools the name Utilities finds the namespace HQTools.Utilities first.
+  using Utilities = TaldaVo.ConnectLink.Common.Utilities;
+
   /// <summary>
   /// Interaction logic for PlaybackDisplayTest.xaml
   /// </summary>
@@ -38,7 +41,7 @@ namespace HQTools.Displays {
       if (Utilities.SystemData == null) Utilities.LoadSystemData();
       if (Utilities.SystemData != null) {
         // Forces video display mode and saves it, so the preference persists beyond this page.
-        Utilities.SystemData.Preferences.MediaDisplayMode = TaldaVo.ConnectLink.Common.MediaDisplayMode.Video;
+        Utilities.SystemData.Preferences.MediaDisplayMode = TaldaVo.ConnectLink.Common.MediaDisplayMode.D3dImage;
         Utilities.SystemData.Save();
       }
       m_showNext = showNext;
@@ -74,7 +77,7 @@ namespace HQTools.Displays {
         if (m_mediaPlayer == null) {
           m_mediaPlayer = new DualModeMediaControl {
             LoadedBehavior = System.Windows.Controls.MediaState.Play,
-            VideoDisplayMode = MediaDisplayMode.Video,
+            VideoDisplayMode = MediaDisplayMode.D3dImage,
             OperationMode = DualModeMediaControl.DisplayOperationMode.Player,
             ShowErrorText = false
           };

@@ -27,6 +27,8 @@ namespace HQTools.Steps
     {
         First,
         Middle,
-        Last
+        Last,
+        // DBResetStep run as a contact-sync tool of its own: no Back or Restart.
+        SyncContacts
     }
 }

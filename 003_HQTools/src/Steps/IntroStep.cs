@@ -8,6 +8,9 @@ using System.Linq;
 using TaldaVo.ConnectLink.Common;
 
 namespace HQTools.Steps {
+	// Inside HQTools the name Utilities finds the namespace HQTools.Utilities first.
+	using Utilities = TaldaVo.ConnectLink.Common.Utilities;
+
 	/// <summary>
 	/// First wizard step: closes the updater at once, polls every 500 ms for the main application,
 	/// and on Dispose restarts whichever of the two it stopped or saw running.

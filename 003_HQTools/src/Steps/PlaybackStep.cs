@@ -3,6 +3,9 @@ using HQTools.Displays;
 
 namespace HQTools.Steps
 {
+    // Inside HQTools the name Utilities finds the namespace HQTools.Utilities first.
+    using Utilities = TaldaVo.ConnectLink.Common.Utilities;
+
     /// <summary>
     /// Wizard step that test-plays a video and swaps its own Display between the playback test, a
     /// failure screen, a fallback-mode test and a codec repair screen, each created lazily on first

@@ -116,6 +116,14 @@ namespace TaldaVo.ConnectLink.Common.Jobs
             get { return mCount; }
         }
 
+        /// <summary>
+        /// False when no distance was read: the count is unset (Int32.MaxValue), infinite or NaN.
+        /// </summary>
+        public bool IsCountValid()
+        {
+            return !float.IsNaN(mCount) && !float.IsInfinity(mCount) && mCount != Int32.MaxValue;
+        }
+
         public MetaData MetaData
         {
             get { return mMetaData; }

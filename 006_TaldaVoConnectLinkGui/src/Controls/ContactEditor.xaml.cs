@@ -151,17 +151,16 @@ namespace TaldaVo.ConnectLink.Gui.Controls
 
 			switch (addressType)
 			{
-				case AddressType.Residential:
+				case AddressType.Home:
 					this.AddressEditor.DataContext = viewModel.Address;
 					break;
 				case AddressType.Business:
 					this.AddressEditor.DataContext = viewModel.BusinessAddress;
 					break;
-				case AddressType.Other:
-					// Other shows BillingAddress and Other2 shows OtherAddress.
+				case AddressType.Billing:
 					this.AddressEditor.DataContext = viewModel.BillingAddress;
 					break;
-				case AddressType.Other2:
+				case AddressType.Other:
 					this.AddressEditor.DataContext = viewModel.OtherAddress;
 					break;
 			}

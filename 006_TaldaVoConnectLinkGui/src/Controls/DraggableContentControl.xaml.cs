@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using TaldaVo.ConnectLink.ImageEditor.Controls;
 
 namespace TaldaVo.ConnectLink.Gui.Controls
 {

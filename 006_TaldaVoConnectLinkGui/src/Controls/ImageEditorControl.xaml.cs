@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.Jobs;
-using TaldaVo.ConnectLink.Common.MediaInfo;
 using TaldaVo.ConnectLink.Gui.Windows;
 using TaldaVo.ConnectLink.MediaPlayer.Controls;
 using UserControl = System.Windows.Controls.UserControl;

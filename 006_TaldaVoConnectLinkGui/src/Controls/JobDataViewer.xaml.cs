@@ -13,8 +13,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TaldaVo.ConnectLink.Common;
-using TaldaVo.ConnectLink.Common.Controls;
 using TaldaVo.ConnectLink.Common.Jobs;
+using TaldaVo.Media;
 using TaldaVo.ConnectLink.Gui.ControlArgs;
 using TaldaVo.ConnectLink.Gui.DragDrop;
 using TaldaVo.ConnectLink.Gui.DragDrop.WpfExtensions;
@@ -662,7 +662,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                 // lowercase form.
                 var allMedia = fileList.Select(file => Path.GetExtension(file)).Where(extension => extension != null).Select(extension => extension.ToLowerInvariant());
 
-                if (allMedia.Any(ext => !CommonFileExtensions.Image.Contains(ext) && !CommonFileExtensions.Video.Contains(ext)))
+                if (allMedia.Any(ext => !MediaUtilities.ImageFileExtensions.Contains(ext) && !MediaUtilities.VideoFileExtensions.Contains(ext)))
                     return;
 
 
@@ -795,12 +795,11 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                             imageFile,
                             audioFile,
                             dataFile,
-                            mapFile,
                             bookmarkObject.MetaData.ToString(),
                             bookmarkObject.TimeStamp,
                             bookmarkObject.CountInCentimeters,
                             targetSegment
-                        ) { Source = bookmarkObject.Source };
+                        ) { Source = bookmarkObject.Source, RelativeMapFilePath = mapFile };
                     }
                 }
                 else if (data.GetDataPresent(DataFormats.FileDrop))
@@ -814,8 +813,8 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                             var extension = Path.GetExtension(fileToCopy);
                             if (extension == null) continue;
                             var lowerCaseExt = extension.ToLowerInvariant();
-                            if (!CommonFileExtensions.Image.Contains(lowerCaseExt) &&
-                                !CommonFileExtensions.Video.Contains(lowerCaseExt))
+                            if (!MediaUtilities.ImageFileExtensions.Contains(lowerCaseExt) &&
+                                !MediaUtilities.VideoFileExtensions.Contains(lowerCaseExt))
                                 continue;
 
                             // A bitmap is re-encoded as JPEG into the app temp folder under a new
@@ -875,12 +874,12 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                             // converted bitmap is the temp JPEG.
                             var newBookmark2 = new Bookmark {Segment = targetSegment, TimeStamp = File.GetCreationTime(task.Source), Source = BookmarkSource.File};
                             var newFileExt = Path.GetExtension(task.Destination);
-                            if ((newFileExt != null) && CommonFileExtensions.Image.Contains(newFileExt.ToLowerInvariant())){
+                            if ((newFileExt != null) && MediaUtilities.ImageFileExtensions.Contains(newFileExt.ToLowerInvariant())){
                                 newBookmark2.RelativeImageFilePath = Path.GetFileName(task.Destination);
                                 newBookmark2.Type = "Image";
                             }else{
                                 var ext = Path.GetExtension(task.Destination);
-                                if ((ext != null) && CommonFileExtensions.Video.Contains(ext.ToLowerInvariant()))
+                                if ((ext != null) && MediaUtilities.VideoFileExtensions.Contains(ext.ToLowerInvariant()))
                                 {
                                     // The thumbnail name starts from the full video name plus
                                     // ".jpg". For example, "clip.avi" gives "clip.avi.jpg" before

@@ -8,7 +8,7 @@ using TaldaVo.ConnectLink.Common.Database;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Locale;
 using TaldaVo.ConnectLink.Common.Mapping;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using HorizontalAlignment=System.Windows.HorizontalAlignment;
 using MenuItem=System.Windows.Controls.MenuItem;
 using UserControl=System.Windows.Controls.UserControl;

@@ -36,7 +36,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
 
 			switch (dt)
 			{
-			case AddressType.Address:
+			case AddressType.Home:
 				gridAddress.DataContext = cont.Address;
 				break;
 

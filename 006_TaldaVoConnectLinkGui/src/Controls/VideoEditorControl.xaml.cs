@@ -10,7 +10,7 @@ using System.Windows.Threading;
 
 using WpfUtilities = TaldaVo.ConnectLink.Common.Utilities;
 using WpfCommon = TaldaVo.ConnectLink.Common;
-using SystemData = TaldaVo.ConnectLink.Common.Utilities.SystemData;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using DataFile = TaldaVo.ConnectLink.Common.Data.VideoDataFile;
 using DataFrame = TaldaVo.ConnectLink.Common.Data.VideoFrame;
 using Player = TaldaVo.ConnectLink.MediaPlayer.Controls.DualModeMediaControl;
@@ -19,7 +19,7 @@ using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Video;
-using TaldaVo.ConnectLink.Common.Video.Transcoder;
+using static TaldaVo.ConnectLink.Common.Video.Transcoder;
 using MediaPlayer = TaldaVo.ConnectLink.MediaPlayer;
 using TaldaVo.ConnectLink.Gui.Converters;
 using TaldaVo.ConnectLink.Gui.ControlArgs;
@@ -115,7 +115,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
             get { return Player; }
         }
 
-        public MediaPlayer.MediaPlayerState PlayerState {
+        public TaldaVo.Media.MediaPlayerState PlayerState {
             get { return Player.PlayerState; }
         }
         #endregion
@@ -170,10 +170,10 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
         /// Requests a snapshot of the current image from the player.
         /// </summary>
         public void GetSnapshot() {
-            MediaPlayer.MediaPlayerState state = Player.PlayerState;
-            // A snapshot request is ignored while the player is in Error or Uninitialized.
-            if (state != MediaPlayer.MediaPlayerState.Error
-                    && state != MediaPlayer.MediaPlayerState.Uninitialized) {
+            TaldaVo.Media.MediaPlayerState state = Player.PlayerState;
+            // A snapshot request is ignored while the player is in Error or Unloaded.
+            if (state != TaldaVo.Media.MediaPlayerState.Error
+                    && state != TaldaVo.Media.MediaPlayerState.Unloaded) {
                 Player.GetSnapshot();
             }
         }
@@ -208,14 +208,14 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
         }
 
         public void ToggleVideoPlayback() {
-            // Playing pauses, Error and Uninitialized do nothing, and every other state plays.
+            // Playing pauses, Error and Unloaded do nothing, and every other state plays.
             switch (Player.PlayerState) {
-                case MediaPlayer.MediaPlayerState.Playing :
+                case TaldaVo.Media.MediaPlayerState.Playing :
                     Player.Pause();
                     break;
 
-                case MediaPlayer.MediaPlayerState.Error :
-                case MediaPlayer.MediaPlayerState.Uninitialized :
+                case TaldaVo.Media.MediaPlayerState.Error :
+                case TaldaVo.Media.MediaPlayerState.Unloaded :
                     break;
 
                 default :
@@ -335,12 +335,12 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
                     SetCountLabelContent(WpfCommon.Utilities.GetDistanceDisplayString(valueInDistanceDisplayUnits,
                                                                         bookmark.DistanceDisplayUnits,
                                                                         bookmark.DistanceDisplayPrecision,
-                                                                        verbose : false));
+                                                                        showUnits : false));
 
                     SetAbsoluteLabelContent(WpfCommon.Utilities.GetDistanceDisplayString(valueAbsoluteInDistanceDisplayUnits,
                                                                         bookmark.DistanceDisplayUnits,
                                                                         bookmark.DistanceDisplayPrecision,
-                                                                        verbose : false));
+                                                                        showUnits : false));
                 }
                 else {
                     SetCountLabelContent("---");
@@ -406,7 +406,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
                             break;
                     }
 
-                    SetCountLabelContent(WpfCommon.Utilities.GetDistanceDisplayString(count, bookmark.DistanceDisplayUnits, bookmark.DistanceDisplayPrecision, verbose : false));
+                    SetCountLabelContent(WpfCommon.Utilities.GetDistanceDisplayString(count, bookmark.DistanceDisplayUnits, bookmark.DistanceDisplayPrecision, showUnits : false));
                 }
                 else {
                     SetCountLabelContent("---");
@@ -789,22 +789,22 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
         }
 
         private void videoPlayer_PlayerStateChanged(object sender, RoutedEventArgs e) {
-            MediaPlayer.MediaPlayerStateChangedEventArgs args =
-                e as MediaPlayer.MediaPlayerStateChangedEventArgs;
+            TaldaVo.Media.MediaPlayerStateChangedEventArgs args =
+                e as TaldaVo.Media.MediaPlayerStateChangedEventArgs;
 
             if (args == null) { return; }
 
             // The position of default in the switch does not matter. It catches every state not
             // listed and shows the player's current frame.
-            switch (args.PlayerState) {
+            switch (args.NewPlayerState) {
                 default :
                     StopCountUpdateTimer();
                     this.UpdateCountAndTime(null, EventArgs.Empty);
                     WpfUtilities.ResumeSleep();
                     break;
 
-                // Uninitialized writes "0.00" straight to the labels instead of computing a count.
-                case MediaPlayer.MediaPlayerState.Uninitialized:
+                // Unloaded writes "0.00" straight to the labels instead of computing a count.
+                case TaldaVo.Media.MediaPlayerState.Unloaded:
                     StopCountUpdateTimer();
                     LblCount.Content = "0.00";
                     LblAbsCount.Content = "0.00";
@@ -813,12 +813,12 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
 
                 // Stopped shows the frame 0 values and leaves the timer and the sleep setting
                 // unchanged.
-                case MediaPlayer.MediaPlayerState.Stopped :
+                case TaldaVo.Media.MediaPlayerState.Stopped :
                     this.UpdateCountAndTime(0, EventArgs.Empty);
                     break;
 
                 // This starts a new timer without stopping one that is already running.
-                case MediaPlayer.MediaPlayerState.Playing :
+                case TaldaVo.Media.MediaPlayerState.Playing :
                     // Turn on the count timer
                     this.StartCountUpdateTimer();
                     // Make sure the computer doesn't go to sleep
@@ -832,13 +832,13 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
 
                 // Error shows the frame 0 values like Stopped, but it also stops the timer and
                 // allows sleep.
-                case MediaPlayer.MediaPlayerState.Error :
+                case TaldaVo.Media.MediaPlayerState.Error :
                     StopCountUpdateTimer();
                     this.UpdateCountAndTime(0, EventArgs.Empty);
                     WpfUtilities.ResumeSleep();
                     break;
 
-                case MediaPlayer.MediaPlayerState.Paused:
+                case TaldaVo.Media.MediaPlayerState.Paused:
                     StopCountUpdateTimer();
                     this.UpdateCountAndTime(null, EventArgs.Empty);
                     WpfUtilities.ResumeSleep();

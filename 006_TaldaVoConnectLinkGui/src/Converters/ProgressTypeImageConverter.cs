@@ -49,13 +49,13 @@ namespace TaldaVo.ConnectLink.Gui.Converters
 		    // read.
 		    switch ((BookmarkProgressType)value)
 		    {
-                case BookmarkProgressType.UploadingToYouTube:
+                case BookmarkProgressType.YouTube:
                     if (parameter == null)
                     {
                         return new BitmapImage(new Uri(YouTubePendingImage));
                     }
                     return LocaleSelector.GetValue("YouTubeUploadTooltip");
-                case BookmarkProgressType.UploadingToJob:
+                case BookmarkProgressType.Connect:
                     if (parameter == null)
                     {
                         return new BitmapImage(new Uri(JobUploadPendingImage));
@@ -63,13 +63,13 @@ namespace TaldaVo.ConnectLink.Gui.Converters
                     return LocaleSelector.GetValue("UploadingJob");
                 // Server uploads share the job icon and the "UploadingJob" tooltip with job
                 // uploads.
-                case BookmarkProgressType.UploadingToServer:
+                case BookmarkProgressType.Dropbox:
                     if (parameter == null)
                     {
                         return new BitmapImage(new Uri(JobUploadPendingImage));
                     }
                     return LocaleSelector.GetValue("UploadingJob");
-                case BookmarkProgressType.UploadingMedia:
+                case BookmarkProgressType.Generic:
                     if (parameter == null)
                     {
                         return new BitmapImage(new Uri(PendingImage));

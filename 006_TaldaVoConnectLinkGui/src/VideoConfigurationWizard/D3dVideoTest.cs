@@ -14,7 +14,7 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
 
         public D3dVideoTest(string videoPath)
         {
-            m_control = new VideoModeTestControl(MediaDisplayMode.Advanced, videoPath);
+            m_control = new VideoModeTestControl(MediaDisplayMode.D3dImage, videoPath);
         }
 
         public string Header

@@ -14,7 +14,7 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
 
         public HostedVmr9VideoTest(string videoPath)
         {
-            m_control = new VideoModeTestControl(MediaDisplayMode.Intermediate, videoPath);
+            m_control = new VideoModeTestControl(MediaDisplayMode.HostedWindow, videoPath);
         }
 
         public string Header

@@ -14,7 +14,7 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
 
         public SoftwareRenderedVideoTest(string videoPath)
         {
-            m_control = new VideoModeTestControl(MediaDisplayMode.Basic, videoPath);
+            m_control = new VideoModeTestControl(MediaDisplayMode.SoftwareRendered, videoPath);
         }
 
         public string Header

@@ -131,13 +131,13 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
         {
             switch (e.Mode)
             {
-                case MediaDisplayMode.Advanced:
+                case MediaDisplayMode.D3dImage:
                     m_resultsControl.AddResult("Video mode set to Advanced");
                     break;
-                case MediaDisplayMode.Intermediate:
+                case MediaDisplayMode.HostedWindow:
                     m_resultsControl.AddResult("Video mode set to Intermediate");
                     break;
-                case MediaDisplayMode.Basic:
+                case MediaDisplayMode.SoftwareRendered:
                     m_resultsControl.AddResult("Video mode set to Basic");
                     break;
             }

@@ -2,13 +2,11 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using TaldaVo.ConnectLink.Gui.Wizard;
-using TaldaVo.ConnectLink.Gui.Videos;
 using TaldaVo.ConnectLink.MediaPlayer;
 using TaldaVo.ConnectLink.Common;
 using System.Windows.Controls;
 using System.Media;
 using TaldaVo.ConnectLink.Common.Hardware;
-using TaldaVo.ConnectLink.Common.Stats;
 
 namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
 {
@@ -57,7 +55,7 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
          switch (m_currentStep)
          {
             case StepType.Advanced:
-               configureDisplayMode (MediaDisplayMode.Advanced);
+               configureDisplayMode (MediaDisplayMode.D3dImage);
                m_resultsControl.AddResult("Trying advanced display mode  ...");
                break;
 
@@ -66,12 +64,12 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
                break;
 
             case StepType.Intermediate:
-               configureDisplayMode(MediaDisplayMode.Intermediate); 
+               configureDisplayMode(MediaDisplayMode.HostedWindow); 
                m_resultsControl.AddResult("Trying intermediate display mode  ...");
                break;
 
             case StepType.Basic:
-               configureDisplayMode(MediaDisplayMode.Basic);
+               configureDisplayMode(MediaDisplayMode.SoftwareRendered);
                m_resultsControl.AddResult("Trying basic display mode  ...");
                break;
 
@@ -125,15 +123,15 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
          VideoModeTestControl videoControl = m_control as VideoModeTestControl;
          switch (displayMode)
          {
-            case MediaDisplayMode.Advanced:
+            case MediaDisplayMode.D3dImage:
                videoControl.SetModeName("Advanced");
                break;
 
-            case MediaDisplayMode.Intermediate:
+            case MediaDisplayMode.HostedWindow:
                videoControl.SetModeName("Intermediate");
                break;
 
-            case MediaDisplayMode.Basic:
+            case MediaDisplayMode.SoftwareRendered:
                videoControl.SetModeName("Basic");
                break;
          }
@@ -247,15 +245,15 @@ namespace TaldaVo.ConnectLink.Gui.VideoConfigurationWizard
          switch (m_currentStep)
          {
             case StepType.Advanced:
-                  onVideoModeTestComplete(MediaDisplayMode.Advanced);
+                  onVideoModeTestComplete(MediaDisplayMode.D3dImage);
                break;
 
             case StepType.Intermediate:
-                  onVideoModeTestComplete(MediaDisplayMode.Intermediate);
+                  onVideoModeTestComplete(MediaDisplayMode.HostedWindow);
                break;
 
             case StepType.Basic:
-                  onVideoModeTestComplete(MediaDisplayMode.Basic);
+                  onVideoModeTestComplete(MediaDisplayMode.SoftwareRendered);
                break;
          }
       }

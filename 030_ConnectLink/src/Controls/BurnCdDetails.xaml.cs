@@ -21,6 +21,7 @@ using ConnectLink.Windows;
 using ConnectLink.Hardware;
 using TaldaVo.ConnectLink.Common.Video.DvdUtilities;
 using System.Collections.ObjectModel;
+using IMAPI2.Interop;
 
 
 namespace ConnectLink.Controls
@@ -83,7 +84,7 @@ namespace ConnectLink.Controls
 				return;
 			}
 
-			if (m_reportMaker != null && m_reportMaker.Status != DvdReportMaker.DvdReportProgressStatus.Complete)
+			if (m_reportMaker != null && m_reportMaker.Status != DvdReportMaker.DvdReportProgressStatus.DvdImageCreated)
 			{
 				m_reportMaker.CancelProcessJob();
 			}
@@ -291,7 +292,7 @@ namespace ConnectLink.Controls
 
       // A maker that has already finished generating is reused as it is, so pressing Burn again
       // after a drive problem goes straight to burning.
-      if ( m_reportMaker.Status != DvdReportMaker.DvdReportProgressStatus.Complete )
+      if ( m_reportMaker.Status != DvdReportMaker.DvdReportProgressStatus.DvdImageCreated )
       {
         ResetProgress();
         tbCurrentAction.Text = LocaleSelector.GetValue("DVDGenerateContent");
@@ -363,7 +364,7 @@ namespace ConnectLink.Controls
 				m_burner = new DvdBurner();
         // Defaults to NotReady when the selected letter is no longer reported by any burner, so a
         // vanished drive is treated as retryable rather than burned to.
-        DvdBurner.DvdBurnerDeviceInfo dvdInfo = new DvdBurner.DvdBurnerDeviceInfo { DriveLetter = selectedDriveInfo[0], Status = DvdBurner.DvdBurnerDeviceStatus.NotReady, RecorderId = "" };
+        DvdBurner.DvdBurnerDeviceInfo dvdInfo = new DvdBurner.DvdBurnerDeviceInfo { DriveLetter = selectedDriveInfo[0], Status = DvdBurner.DvdBurnerDeviceStatus.DeviceNotReady, RecorderId = "" };
 
 		    // The last matching entry wins if more than one device reports the same letter.
 		    foreach (DvdBurner.DvdBurnerDeviceInfo info in
@@ -378,22 +379,22 @@ namespace ConnectLink.Controls
 
 				switch (dvdInfo.Status)
 				{
-					case DvdBurner.DvdBurnerDeviceStatus.MediaTooBig:
+					case DvdBurner.DvdBurnerDeviceStatus.NonBlankMedia:
 						error = LocaleSelector.FormatString("DVDNonBlankMedia", dvdInfo.DriveLetter);
 						// The retry flag arms the current drive's disc-inserted handler, so
 						// inserting suitable media starts the burn again without another click; a
 						// missing burner never retries.
 						m_retryBurn = true;
 						break;
-					case DvdBurner.DvdBurnerDeviceStatus.NoBurnerInDrive:
+					case DvdBurner.DvdBurnerDeviceStatus.DvdBurnerNotPresent:
 						error = LocaleSelector.FormatString("DVDDvdBurnerNotPresent", dvdInfo.DriveLetter);
 						m_retryBurn = false;
 						break;
-					case DvdBurner.DvdBurnerDeviceStatus.NotReady:
+					case DvdBurner.DvdBurnerDeviceStatus.DeviceNotReady:
 						m_retryBurn = true;
 						error = LocaleSelector.FormatString("DVDDeviceNotReady", dvdInfo.DriveLetter);
 						break;
-					case DvdBurner.DvdBurnerDeviceStatus.UnsupportedMedia:
+					case DvdBurner.DvdBurnerDeviceStatus.InvalidMedia:
 						m_retryBurn = true;
 						error = LocaleSelector.FormatString("DVDInvalidMedia", dvdInfo.DriveLetter);
 						break;
@@ -401,7 +402,7 @@ namespace ConnectLink.Controls
 						m_retryBurn = true;
 						error = LocaleSelector.FormatString("DVDNoMedia", dvdInfo.DriveLetter);
 						break;
-					case DvdBurner.DvdBurnerDeviceStatus.InvalidDrive:
+					case DvdBurner.DvdBurnerDeviceStatus.ReadOnlyMedia:
 						m_retryBurn = true;
 						error = LocaleSelector.FormatString("DVDDriveLetter", dvdInfo.DriveLetter);
 						break;
@@ -409,7 +410,7 @@ namespace ConnectLink.Controls
 						m_retryBurn = true;
 						error = LocaleSelector.FormatString("DVDMediaBusy", dvdInfo.DriveLetter);
 						break;
-					case DvdBurner.DvdBurnerDeviceStatus.Success:
+					case DvdBurner.DvdBurnerDeviceStatus.ValidMedia:
 						notify = true;
 						m_retryBurn = false;
 						break;
@@ -610,7 +611,7 @@ namespace ConnectLink.Controls
 				throw args.Error;
 			}
 
-			if (args.Status == DvdReportMaker.DvdReportProgressStatus.Cancel)
+			if (args.Status == DvdReportMaker.DvdReportProgressStatus.Cancelled)
 			{
 				StopProgress();
 				return;
@@ -660,9 +661,9 @@ namespace ConnectLink.Controls
 
 			// After a cancel the buttons are restored but the spinner is left as it is; only the
 			// error and success paths call StopProgress.
-			if (args.Status != DvdBurner.DvdBurnerCompletionStatus.Cancel)
+			if (args.Status != DvdBurner.DvdBurnerCompletionStatus.BurnCancelled)
 			{
-				if (args.Status == DvdBurner.DvdBurnerCompletionStatus.Error)
+				if (args.Status == DvdBurner.DvdBurnerCompletionStatus.BurnError)
 				{
 					SetStatusText("DVDBurnError");
 					SetTotalProgress(0);

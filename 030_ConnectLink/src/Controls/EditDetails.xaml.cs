@@ -450,7 +450,7 @@ namespace ConnectLink.Controls
                     this._videoClipPath,
                     this._clipStartTimeInSeconds,
                     this._clipEndTimeInSeconds - this._clipStartTimeInSeconds,
-                    simagecargs.MuteAudio ? Transcoder.TranscodeAudioMode.Mute : Transcoder.TranscodeAudioMode.None);
+                    simagecargs.MuteAudio ? Transcoder.TranscodeAudioMode.RemoveAudio : Transcoder.TranscodeAudioMode.CopyAudio);
 
                     // Modal. It returns once the completion handler or Cancel closes the popup, so
                     // the UI stays blocked while the clip is made.

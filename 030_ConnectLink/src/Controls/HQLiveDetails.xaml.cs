@@ -16,7 +16,6 @@ using ConnectLink.Hardware;
 using ConnectLink.Windows;
 using Microsoft.Win32;
 using TaldaVo.Common;
-using TaldaVo.Common.Data;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.FaultCodes;
@@ -29,7 +28,7 @@ using TaldaVo.ConnectLink.Gui.Windows;
 using TaldaVo.ConnectLink.MediaPlayer;
 using TaldaVo.ConnectLink.MediaPlayer.Controls;
 using TaldaVo.Squid;
-using SystemData = TaldaVo.ConnectLink.Common.Utilities.SystemData;
+using static TaldaVo.ConnectLink.Common.Utilities;
 
 namespace ConnectLink.Controls
 {
@@ -431,7 +430,7 @@ namespace ConnectLink.Controls
                     case SquidResponseType.PowerSource:
                         Dispatcher.BeginInvoke(new PowerUpdateDelegate(UpdatePowerSource), e.PowerSource);
                         break;
-                    case SquidResponseType.BatteryLevel:
+                    case SquidResponseType.Battery:
                         Dispatcher.BeginInvoke(new BatteryUpdateDelegate(UpdateBatteryPercent), e.BatteryLevel);
                         break;
                 }
@@ -469,7 +468,7 @@ namespace ConnectLink.Controls
                 _userVideoBookmark.MediaFileInfo = mediaInfo;
 
                 ((DatabaseJob)_window.Job).AddUserVideoCaptureBookmark(_userVideoBookmark, _userVideoBookmark.Segment,
-                                                                       _userVideoBookmark.TimeStamp);
+                                                                       _userVideoBookmark.TimeStamp, _userVideoBookmark.Source);
                 _window.JobDataViewer.ExpandNode(_userVideoBookmark.Segment);
             }
             else
@@ -506,7 +505,7 @@ namespace ConnectLink.Controls
                 _autologBookmark.MediaFileInfo = mediaInfo;
 
                 ((DatabaseJob)_window.Job).AddAutologVideoCaptureBookmark(_autologBookmark, _autologBookmark.Segment,
-                                                                          _autologBookmark.TimeStamp);
+                                                                          _autologBookmark.TimeStamp, _autologBookmark.Source);
                 _window.JobDataViewer.ExpandNode(_autologBookmark.Segment);
             }
             else
@@ -815,47 +814,47 @@ namespace ConnectLink.Controls
                 return;
             }
 
-            // Every press type except Press goes through the default branch. That covers normal
+            // Every press type except LongPress goes through the default branch. That covers normal
             // key actions, so one hold never triggers them more than once.
             switch (e.KeyPressType)
             {
                 default:
                     switch (e.KeyCode)
                     {
-                        case SquidKeyCode.Note:
+                        case SquidKeyCode.Camera:
                             TakeSnapshot();
                             break;
                         case SquidKeyCode.UserVideo:
                             UserRecordButton();
                             break;
-                        case SquidKeyCode.Mic:
+                        case SquidKeyCode.Microphone:
                             ToggleMicrophone();
                             break;
-                        case SquidKeyCode.Logger:
+                        case SquidKeyCode.AutologVideo:
                             TakeAutologVideo();
                             break;
-                        case SquidKeyCode.Rotation:
+                        case SquidKeyCode.Rotate:
                             RotateVideo(RotateVideoStep);
                             break;
                         case SquidKeyCode.Zero:
                             ToggleCountType();
                             break;
-                        case SquidKeyCode.Brightness:
+                        case SquidKeyCode.LedBrightness:
                             CycleLedBrightness();
                             break;
                         case SquidKeyCode.Sonde:
                             ToggleSonde();
                             break;
-                        case SquidKeyCode.PlayButton:
+                        case SquidKeyCode.Play:
                             SetPlay();
                             break;
                         case SquidKeyCode.Menu:
                             SetMenu();
                             break;
-                        case SquidKeyCode.BrowseButton:
+                        case SquidKeyCode.Browse:
                             SetBrowse();
                             break;
-                        case SquidKeyCode.AudioNote:
+                        case SquidKeyCode.Text:
                             TakeNote();
                             break;
                         case SquidKeyCode.Right:
@@ -877,7 +876,7 @@ namespace ConnectLink.Controls
                             try
                             {
                                 if (_currentSquid != null)
-                                    _currentSquid.CancelPowerOff();
+                                    _currentSquid.CancelPowerOff(9);
                             }
                             catch (Exception ex)
                             {
@@ -888,16 +887,16 @@ namespace ConnectLink.Controls
                             break;
                     }
                     break;
-                // A Press event triggers only the alternate actions: centring the view, taking an
+                // A LongPress event triggers only the alternate actions: centring the view, taking an
                 // audio note snapshot, or zeroing the count.
-                case KeyEventType.Press:
+                case KeyEventType.LongPress:
                     //most keys ignore press events and only respond to release events to prevent multiple images
                     switch (e.KeyCode)
                     {
-                        case SquidKeyCode.Rotation:
+                        case SquidKeyCode.Rotate:
                             CenterVideo();
                             break;
-                        case SquidKeyCode.Note:
+                        case SquidKeyCode.Camera:
                             // Setting AudioNote before the snapshot is what makes the image
                             // handler pass the image to an audio note instead of a plain bookmark.
                             CurrentMode = ButtonMode.AudioNote;
@@ -1046,7 +1045,7 @@ namespace ConnectLink.Controls
                 // that sends the same value back to the device and opens the LED popup.
                 SliderBright.Value = _brightness;
 
-                if (_currentSquid.GetDeviceState(SquidDevice.Microphone) == SquidDeviceState.Enabled)
+                if (_currentSquid.GetDeviceState(SquidDevice.Microphone) == SquidDeviceState.On)
                 {
                     ButtonMic.Content = FindResource("OrangeMic");
                     _micMuted = false;
@@ -1058,7 +1057,7 @@ namespace ConnectLink.Controls
                 }
 
                 var sondeState = _currentSquid.GetDeviceState(SquidDevice.Sonde);
-                ButtonSonde.Content = sondeState == SquidDeviceState.Enabled
+                ButtonSonde.Content = sondeState == SquidDeviceState.On
                                           ? FindResource("GreenSonde")
                                           : FindResource("GraySonde");
 
@@ -1220,7 +1219,7 @@ namespace ConnectLink.Controls
         {
             var mode = SystemData.Preferences.MediaDisplayMode;
 
-            AppLauncher.Instance.CheckOpenControls(_window, captureDevice, audioDevice);
+            AppLauncher.Instance.CheckOpenControls(_window, captureDevice, audioDevice, false);
 
             var newControl = new D3dVideoCaptureControl
             {
@@ -1547,7 +1546,7 @@ namespace ConnectLink.Controls
                 {
                     try
                     {
-                        _currentSquid.SetRecordLedState(SquidDeviceState.Enabled);
+                        _currentSquid.SetRecordLedState(SquidDeviceState.On);
                     }
                     catch (Exception ex)
                     {
@@ -1580,7 +1579,7 @@ namespace ConnectLink.Controls
                         recordFileNameWithoutExtension = "user-mpeg4";
                         recordFileExtension = ".avi";
                         break;
-                    case VideoCodec.Mpeg2:
+                    case VideoCodec.MJPEG:
                         recordFileNameWithoutExtension = "user-mjpeg";
                         recordFileExtension = ".avi";
                         break;
@@ -1661,7 +1660,7 @@ namespace ConnectLink.Controls
             {
                 try
                 {
-                    _currentSquid.SetRecordLedState(SquidDeviceState.Disabled);
+                    _currentSquid.SetRecordLedState(SquidDeviceState.Off);
                 }
                 catch (Exception ex)
                 {
@@ -1688,7 +1687,7 @@ namespace ConnectLink.Controls
                 // The autolog records at a fixed 5 fps in MPEG-2, so the preview label does not
                 // come from the user video settings.
                 _waitingForVideoImage = true;
-                _videoCaptureData = VideoCodec.Mpeg2 + ": " + AutologVideoFrameRate + " fps";
+                _videoCaptureData = VideoCodec.MJPEG + ": " + AutologVideoFrameRate + " fps";
 
                 _snapshotSource = SnapshotSource.Autolog;
                 _currentControl.GetSnapshot(false);
@@ -1714,7 +1713,7 @@ namespace ConnectLink.Controls
 
                 _currentControl.AutologRecordStart(
                     Path.Combine(_window.JobDataViewer.CurrentSegment.Path, _autologVideoRecordPath),
-                    VideoCodec.Mpeg2, count, DateTime.Now, SystemData.CaptureSettings.AutologQualitySetting);
+                    VideoCodec.MJPEG, count, DateTime.Now, SystemData.CaptureSettings.AutologQualitySetting);
                 var startCount = _currentControl.AutologStartCount;
                 var startTime = _currentControl.AutologStartTime;
 
@@ -1967,9 +1966,9 @@ namespace ConnectLink.Controls
                     try
                     {
                         _currentSquid.SetMicrophoneState(_currentSquid.GetDeviceState(SquidDevice.Microphone) ==
-                            SquidDeviceState.Enabled
-                                ? SquidDeviceState.Disabled
-                                : SquidDeviceState.Enabled);
+                            SquidDeviceState.On
+                                ? SquidDeviceState.Off
+                                : SquidDeviceState.On);
                     }
                     catch (Exception e)
                     {
@@ -2010,9 +2009,9 @@ namespace ConnectLink.Controls
 
             try
             {
-                _currentSquid.SetSondeState(_currentSquid.GetDeviceState(SquidDevice.Sonde) == SquidDeviceState.Enabled
-                                                ? SquidDeviceState.Disabled
-                                                : SquidDeviceState.Enabled);
+                _currentSquid.SetSondeState(_currentSquid.GetDeviceState(SquidDevice.Sonde) == SquidDeviceState.On
+                                                ? SquidDeviceState.Off
+                                                : SquidDeviceState.On);
             }
             catch (Exception e)
             {
@@ -2448,7 +2447,7 @@ namespace ConnectLink.Controls
                 {
                     try
                     {
-                        _currentSquid.SetRecordLedState(SquidDeviceState.Disabled);
+                        _currentSquid.SetRecordLedState(SquidDeviceState.Off);
                     }
                     catch (Exception e)
                     {
@@ -2808,7 +2807,7 @@ namespace ConnectLink.Controls
         {
             // On battery power the level is read again at once. On external power only the plug
             // state is shown.
-            if (source == PowerSource.External)
+            if (source == PowerSource.Ac)
             {
                 SquidBattery.PowerState = PowerLineStatus.Online;
             }
@@ -2946,11 +2945,11 @@ namespace ConnectLink.Controls
                 case SquidDevice.Microphone:
                     switch (state)
                     {
-                        case SquidDeviceState.Enabled:
+                        case SquidDeviceState.On:
                             ButtonMic.Content = FindResource("OrangeMic");
                             _micMuted = false;
                             break;
-                        case SquidDeviceState.Disabled:
+                        case SquidDeviceState.Off:
                             ButtonMic.Content = FindResource("GrayMicOff");
                             _micMuted = true;
                             break;
@@ -2959,10 +2958,10 @@ namespace ConnectLink.Controls
                 case SquidDevice.Sonde:
                     switch (state)
                     {
-                        case SquidDeviceState.Enabled:
+                        case SquidDeviceState.On:
                             ButtonSonde.Content = FindResource("GreenSonde");
                             break;
-                        case SquidDeviceState.Disabled:
+                        case SquidDeviceState.Off:
                             ButtonSonde.Content = FindResource("GraySonde");
                             break;
                     }
@@ -3123,7 +3122,7 @@ namespace ConnectLink.Controls
             {
                 if (_currentSquid != null)
                 {
-                    _currentSquid.SetRecordLedState(setBlink ? SquidDeviceState.Enabled : SquidDeviceState.Disabled);
+                    _currentSquid.SetRecordLedState(setBlink ? SquidDeviceState.On : SquidDeviceState.Off);
                 }
             }
             catch (Exception ex)

@@ -12,9 +12,7 @@ using TaldaVo.ConnectLink.Common.Hardware;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common.Locale;
 
-using TaldaVo.ConnectLink.Common.Utilities;
-using TaldaVo.ConnectLink.Windows;
-using TaldaVo.ConnectLink.Windows.Controls;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.Squid;
 using ConnectLink.Hardware;
 using System.Windows.Threading;
@@ -689,7 +687,7 @@ namespace ConnectLink.Controls
             // In Video mode the preview is attached immediately, and only if the panel is empty.
             // Because collapsing does not remove it in this mode, it stays attached between
             // expansions.
-            if (SystemData.Preferences.MediaDisplayMode != MediaDisplayMode.Video)
+            if (SystemData.Preferences.MediaDisplayMode != MediaDisplayMode.D3dImage)
                 m_timer.Start();
             else
             {
@@ -700,7 +698,7 @@ namespace ConnectLink.Controls
 
         private void HQLiveExpander_Collapsed(object sender, RoutedEventArgs e)
         {
-            if(SystemData.Preferences.MediaDisplayMode != MediaDisplayMode.Video)
+            if(SystemData.Preferences.MediaDisplayMode != MediaDisplayMode.D3dImage)
                 live_preview_panel.Children.Remove(cameras);
             // Stopping here cancels a delayed attach that has not fired yet, so a quick collapse
             // does not add the preview afterwards.

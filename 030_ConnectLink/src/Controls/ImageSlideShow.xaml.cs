@@ -18,13 +18,12 @@ using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Email;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.ConnectLink.Gui;
 using TaldaVo.ConnectLink.Gui.Controls;
 using TaldaVo.ConnectLink.Gui.DragDrop;
 using TaldaVo.ConnectLink.Gui.DragDrop.WpfExtensions;
 using TaldaVo.ConnectLink.Gui.Dialogs;
-using TaldaVo.ConnectLink.Gui.Utilities;
 using TaldaVo.ConnectLink.Gui.Windows;
 
 namespace ConnectLink.Controls
@@ -550,7 +549,7 @@ namespace ConnectLink.Controls
                 if (selectedfiles.Count > 0 && !string.IsNullOrEmpty(selectedFolder))
                 {
                     JobAction.PerformFileAction(selectedfiles, destpath, Job.JobName,
-                     ActionType.CopySelected, Window.GetWindow(this));
+                     ActionType.File, Window.GetWindow(this));
                     try
                     {
                         // Opening the folder is best effort; any failure is ignored.

@@ -182,7 +182,7 @@ namespace ConnectLink.Controls
             // Jobs already in a recycle folder cannot be dropped onto the recycle bin again.
             if (dropLocation != null && dropLocation.ToLower().Contains("_recycle"))
             {
-                if (mDropTarget.Type == TabType.RecycleBin)
+                if (mDropTarget.Type == TabType.RecyclingDirectory)
                     return;
             }
 
@@ -192,7 +192,7 @@ namespace ConnectLink.Controls
 			{
 				if( !job.HasWriteAccess )
 					{
-					if(mDropTarget.Type == TabType.RecycleBin)
+					if(mDropTarget.Type == TabType.RecyclingDirectory)
 					{
 						return;
 					}
@@ -208,7 +208,7 @@ namespace ConnectLink.Controls
             // The same rule applies when the source workspace itself is read only.
             if (dropLocation != null && WorkSpace.FindWorkSpace(new System.IO.DirectoryInfo(dropLocation)).Status == WorkspaceStatus.ReadOnly)
             {
-                if (mDropTarget.Type == TabType.RecycleBin)
+                if (mDropTarget.Type == TabType.RecyclingDirectory)
                     return;
                 else
                 {
@@ -220,7 +220,7 @@ namespace ConnectLink.Controls
 
             // Recycling always moves the jobs. For workspaces the default is a move on the same
             // drive and a copy across drives, and holding Ctrl with the left button swaps the two.
-            if (mDropTarget.Type == TabType.RecycleBin)
+            if (mDropTarget.Type == TabType.RecyclingDirectory)
             {
                 args.DragEventArgs.Effects = DragDropEffects.Move;
                 this.mOption = ActionType.Move;
@@ -306,7 +306,7 @@ namespace ConnectLink.Controls
                 }
             }
 
-            if (null != mDropTarget && mDropTarget.Type != TabType.RecycleBin && 0 < externalJobsList.Count)
+            if (null != mDropTarget && mDropTarget.Type != TabType.RecyclingDirectory && 0 < externalJobsList.Count)
             {
                 // The source type is read from the first job only. Jobs from an import workspace
                 // are checked against existing jobs first, which may remove some or all of them,
@@ -328,7 +328,7 @@ namespace ConnectLink.Controls
             // other such target ignores the drop.
             if (targetWorkSpace == null)
             {
-                if (mDropTarget.Type == TabType.RecycleBin)
+                if (mDropTarget.Type == TabType.RecyclingDirectory)
                     AppLauncher.Instance.JobSelector.RecycleJobs(new List<Job>(externalJobsList));
             }
             else
@@ -459,7 +459,7 @@ namespace ConnectLink.Controls
             {
                 switch ((TabType)value)
                 {
-                    case TabType.RecycleBin:
+                    case TabType.RecyclingDirectory:
                         return this.RecycleContextMenu;
                     case TabType.Import:
                         return this.ImportContextMenu;
@@ -520,7 +520,7 @@ namespace ConnectLink.Controls
                 {
                     return this.DVDTemplate;
                 }
-                else if (tab.Type == TabType.RecycleBin)
+                else if (tab.Type == TabType.RecyclingDirectory)
                 {
                     return this.RecycleTemplate;
                 }

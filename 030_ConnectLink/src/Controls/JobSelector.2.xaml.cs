@@ -195,7 +195,7 @@ namespace ConnectLink.Controls
 
 			// The toolbars are cleared first so that each tab type shows only its own set.
 			AppLauncher.Instance.AppToolTray.ToolBars.Clear();
-			if (tab.Type == TabType.Recycle)
+			if (tab.Type == TabType.RecyclingDirectory)
 			{
 				AppLauncher.Instance.AppToolTray.ToolBars.Add(_recycleToolbar);
 			}

@@ -15,13 +15,11 @@ namespace ConnectLink.Controls
     using TaldaVo.Common;
     using TaldaVo.ConnectLink.Common;
     using TaldaVo.ConnectLink.Common.ActionHistory;
-    using TaldaVo.ConnectLink.Common.CustomEventHandlers;
     using TaldaVo.ConnectLink.Common.Database;
     using TaldaVo.ConnectLink.Common.JobLocation;
     using TaldaVo.ConnectLink.Common.Jobs;
     using TaldaVo.ConnectLink.Common.JobTabs;
     using TaldaVo.ConnectLink.Common.Locale;
-    using TaldaVo.ConnectLink.Common.Preferences;
     using TaldaVo.ConnectLink.Common.Products;
     using TaldaVo.ConnectLink.Common.Registration;
     using TaldaVo.ConnectLink.Common.Video;
@@ -180,8 +178,8 @@ namespace ConnectLink.Controls
                     firmwareVersion = (int)tempFirmwareVersion;
                 }
 
-                int tmpVersion = TaldaVo.ConnectLink.Common.Utilities.CheckFirmwareVersion(TaldaVo.ConnectLink.Common.Data.FirmwareSettings.DevicePackageId.Snake);
-                TabConnection connected = TabConnection.DisConnected;
+                int tmpVersion = TaldaVo.ConnectLink.Common.Utilities.CheckFirmwareVersion(TaldaVo.ConnectLink.Common.FirmwareSettings.DevicePackageId.Snake);
+                TabConnection connected = TabConnection.Disconnected;
 
                 // A device that is not in the hardware manager's list still gets or keeps a tab,
                 // but it is marked disconnected.
@@ -295,7 +293,7 @@ namespace ConnectLink.Controls
             }
 
             //// Add recycling item
-            localTab.Children.Add(new JobTabView("RecyclingDirectory", localTab, TabType.RecyclingBin, _recycledItems));
+            localTab.Children.Add(new JobTabView("RecyclingDirectory", localTab, TabType.RecyclingDirectory, _recycledItems));
 
             // Try to update the tab of each workspace.
             // If no tab can be updated remove the workspace.

@@ -13,22 +13,15 @@ using TaldaVo.ConnectLink.Common.Database;
 using TaldaVo.ConnectLink.Common.JobLocation;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Network;
 using TaldaVo.ConnectLink.Common.Products;
-using TaldaVo.ConnectLink.Common.Reports;
-using TaldaVo.ConnectLink.Common.Utilities;
-using TaldaVo.ConnectLink.Common.WebServices;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.ConnectLink.Gui;
-using TaldaVo.ConnectLink.Common.Trim;
-using TaldaVo.ConnectLink.Common.City;
 using TaldaVo.Networking;
 using System.Linq;
 using TaldaVo.ConnectLink.Common.Video;
 using System.Windows.Controls.Primitives;
 using ConnectLink.Windows;
-using TaldaVo.ConnectLink.Common.Windows;
 using TaldaVo.ConnectLink.Gui.Windows;
-using TaldaVo.ConnectLink.Common.Periscope;
 using TaldaVo.ConnectLink.Common.JobTabs;
 
 namespace ConnectLink.Controls
@@ -508,11 +501,11 @@ namespace ConnectLink.Controls
                     // Each existing job is matched only once, so duplicates in the new list need
                     // separate existing copies to be removed.
                     existingJobs.RemoveAt(i);
-                    if (newJobs[j].IsNew && result != HistoryCompareType.UpdatableDuplicate)
+                    if (newJobs[j].IsNew && result != HistoryCompareType.ImportNewer)
                         newJobs[j].IsNew = false;
                     // An updatable duplicate stays in the list. Any other match is treated as
                     // already known and removed.
-                    if (result == HistoryCompareType.UpdatableDuplicate)
+                    if (result == HistoryCompareType.ImportNewer)
                         break;
                     newJobs.RemoveAt(j);
                     break;

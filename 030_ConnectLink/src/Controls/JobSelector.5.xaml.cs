@@ -34,7 +34,7 @@ namespace ConnectLink.Controls
 
       // Tab type is checked before ContentData, so recycle bin, search and drive tabs win whatever
       // their content holds.
-      if (tab.Type == TabType.RecycleBin)
+      if (tab.Type == TabType.RecyclingDirectory)
         return RecycleTemplate;
 
       if (tab.Type == TabType.Search)

@@ -299,7 +299,7 @@ namespace ConnectLink.Controls
 				_copyType,
 				AppLauncher.Instance);
 
-			AppLauncher.Instance.ActionHistory.CreateCustomAction(new ActionItem(_copyType, ActionPriority.Information, new ObservableCollection<Job>(_copySource), null, workspace, null));
+			AppLauncher.Instance.ActionHistory.CreateCustomAction(new ActionItem(_copyType, ActionPriority.Info, new ObservableCollection<Job>(_copySource), null, workspace, null));
 
 			_copySource.Clear();
 			ClearCutColoring();

@@ -9,13 +9,11 @@ using System.Collections.Specialized;
 using System.Collections.ObjectModel;
 using ConnectLink.Hardware;
 using ConnectLink.Instruction;
-using ConnectLink.JobItems;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Locale;
 using TaldaVo.ConnectLink.Common.Products;
 using TaldaVo.ConnectLink.Gui.Windows;
-using TaldaVo.ConnectLink.Media;
 using System.Security.Principal;
 
 namespace ConnectLink.DeviceUpdates
@@ -258,7 +256,7 @@ namespace ConnectLink.DeviceUpdates
 
         private void BtnBack_OnClick(object sender, RoutedEventArgs e)
         {
-            RaiseSelectionCompleteEvent(new ThumbSelectionResult() { Type = UpdateCompleteType.Cancel, Result = null });
+            RaiseSelectionCompleteEvent(new ThumbSelectionResult() { Type = UpdateCompleteType.Cancelled, Result = null });
         }
 
         private void DriveList_SelectionChanged(object sender, SelectionChangedEventArgs e)

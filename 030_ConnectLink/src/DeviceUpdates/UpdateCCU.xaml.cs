@@ -138,7 +138,7 @@ namespace ConnectLink.DeviceUpdates
         private void mFirmware_OnProgress(object sender, long bytesDownloaded, long totalBytes, bool isDone, Exception ex)
         {
             SetProgress((int)(bytesDownloaded * 100 / totalBytes));
-            UpdateDetails(string.Format("{0} of {1}", bytesDownloaded.BytesToString(), totalBytes.BytesToString()));
+            UpdateDetails(string.Format("{0} of {1}", Utilities.BytesToString(bytesDownloaded), Utilities.BytesToString(totalBytes)));
 
             if (ex != null)
             {
@@ -214,7 +214,7 @@ namespace ConnectLink.DeviceUpdates
             }
             else
             {
-                UpdateDetails(string.Format("{0} of {1}", args.TotalBytesTransferred.BytesToString(), args.TotalFileSize.BytesToString()));
+                UpdateDetails(string.Format("{0} of {1}", Utilities.BytesToString(args.TotalBytesTransferred), Utilities.BytesToString(args.TotalFileSize)));
                 SetProgress((int)((double)args.TotalBytesTransferred / (double)args.TotalFileSize * 100));
             }
         }
@@ -243,7 +243,7 @@ namespace ConnectLink.DeviceUpdates
                 progress.Visibility = Visibility.Visible;
                 isError = true;
             }
-            UpdateCompleteType uct = UpdateCompleteType.None;
+            UpdateCompleteType uct = UpdateCompleteType.Complete;
             if (mCancellation)
             {
                 uct = UpdateCompleteType.Cancelled;
@@ -330,7 +330,7 @@ namespace ConnectLink.DeviceUpdates
                     last.Status = UpdateItemStatus.Success;
             }
 
-            UpdateItemList.Add(new UpdateItem(text, details, UpdateItemStatus.Running));
+            UpdateItemList.Add(new UpdateItem(text, details, UpdateItemStatus.None));
         }
 
         private void UpdateDetails(string details)

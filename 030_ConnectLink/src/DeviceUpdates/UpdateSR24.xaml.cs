@@ -123,7 +123,7 @@ namespace ConnectLink.DeviceUpdates
                 && !Directory.Exists(mDevicePath))
             {
                 UpdateFailure(LocaleSelector.GetValue("DeviceNotFound"));
-                RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                 return;
             }
 
@@ -139,7 +139,7 @@ namespace ConnectLink.DeviceUpdates
             {
                 SetProgress(0);
                 UpdateFailure(LocaleSelector.GetValue("DeviceNoConnectionDetails"));
-                RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                 return;
             }
 
@@ -147,7 +147,7 @@ namespace ConnectLink.DeviceUpdates
             {
                 SetProgress(0);
                 UpdateFailure(LocaleSelector.GetValue("DeviceIncorrectVersion"));
-                RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                 return;
             }
             // The new version is stored on the product because VerifyLocator later compares it
@@ -206,7 +206,7 @@ namespace ConnectLink.DeviceUpdates
                 ClassLogger logger = new ClassLogger(LoggingLibrary.UPLOAD_SERVICE, "ExtractPackage");
                 logger.CreateLogEntry(ex, MethodInfo.GetCurrentMethod().Name, "An exception occurred extracting files in Updater Program", String.Empty);
                 UpdateFailure(LocaleSelector.GetValue("DeviceError"));
-                RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
             }
         }
 
@@ -220,7 +220,7 @@ namespace ConnectLink.DeviceUpdates
                 if(!Directory.Exists(mDevicePath))
                 {
                     UpdateFailure(LocaleSelector.GetValue("LocatorUpdateDisconnected"));
-                    RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                    RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                     return;
                 }
 
@@ -250,7 +250,7 @@ namespace ConnectLink.DeviceUpdates
             catch (Exception)
             {
                 UpdateFailure(LocaleSelector.GetValue("LocatorUpdateFailed"));
-                RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
             }
         }
 
@@ -324,7 +324,7 @@ namespace ConnectLink.DeviceUpdates
                     if (latestDSPARMPICVersion.Length < 3 || currentDSPARMPICVersion.Length < 3)
                     {
                         UpdateFailure(LocaleSelector.GetValue("DeviceIncorrectVersion"));
-                        RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                        RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                         return;
                     }
 
@@ -391,7 +391,7 @@ namespace ConnectLink.DeviceUpdates
                     {
                         UpdateFailure(LocaleSelector.GetValue("DeviceCancelled"));
                         SetProgress(0);
-                        RaiseUpdateCompleteEvent(UpdateCompleteType.Cancel);
+                        RaiseUpdateCompleteEvent(UpdateCompleteType.Cancelled);
                         return;
                     }
 
@@ -418,7 +418,7 @@ namespace ConnectLink.DeviceUpdates
                 else
                 {
                     UpdateFailure(LocaleSelector.GetValue("DeviceExtractFailed"));
-                    RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                    RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                 }
             }
             catch (Exception ex)
@@ -426,7 +426,7 @@ namespace ConnectLink.DeviceUpdates
                 ClassLogger logger = new ClassLogger(LoggingLibrary.UPLOAD_SERVICE, "UpdateChanges");
                 logger.CreateLogEntry(ex, MethodInfo.GetCurrentMethod().Name, "An exception occurred updating an SR24", String.Empty);
                 UpdateFailure(LocaleSelector.GetValue("DeviceVerifyFailed"));
-                RaiseUpdateCompleteEvent(UpdateCompleteType.Failure);
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
             }
 
         }
@@ -602,7 +602,7 @@ namespace ConnectLink.DeviceUpdates
                 }
             }
              
-            UpdateItemList.Add(new UpdateItem(text, details,UpdateItemStatus.InProgress));
+            UpdateItemList.Add(new UpdateItem(text, details,UpdateItemStatus.None));
         }
 
         /// <summary>
@@ -682,14 +682,14 @@ namespace ConnectLink.DeviceUpdates
 
             // Failure takes precedence over cancel, and cancel over success, whatever branch set
             // the display above.
-            UpdateCompleteType type = UpdateCompleteType.Success;
+            UpdateCompleteType type = UpdateCompleteType.Complete;
             if (mCancellation)
             {
-                type = UpdateCompleteType.Cancel;
+                type = UpdateCompleteType.Cancelled;
             }
             if (didFailWithError)
             {
-                type = UpdateCompleteType.Failure;
+                type = UpdateCompleteType.Error;
             }
             RaiseUpdateCompleteEvent(type);
         }

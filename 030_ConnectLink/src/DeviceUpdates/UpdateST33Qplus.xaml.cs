@@ -198,7 +198,7 @@ namespace ConnectLink.DeviceUpdates
 
                 UpdateFailure(LocaleSelector.GetValue("DeviceError"));
 
-                RaiseUpdateCompleteEvent(UpdateCompleteType.Failed);
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
             }
         }
 
@@ -281,7 +281,7 @@ namespace ConnectLink.DeviceUpdates
                 {
                     UpdateFailure(LocaleSelector.GetValue("DeviceExtractFailed"));
 
-                    RaiseUpdateCompleteEvent(UpdateCompleteType.Failed);
+                    RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                 }
             }
             catch (Exception)
@@ -333,11 +333,11 @@ namespace ConnectLink.DeviceUpdates
                 var lastUpdateItem = UpdateItemList.Last();
                 if (lastUpdateItem != null)
                 {
-                    lastUpdateItem.Status = UpdateItemStatus.Completed;
+                    lastUpdateItem.Status = UpdateItemStatus.Success;
                 }
             }
 
-            UpdateItemList.Add(new UpdateItem(text, details, UpdateItemStatus.Active));
+            UpdateItemList.Add(new UpdateItem(text, details, UpdateItemStatus.None));
         }
 
         private void UpdateDetails(string details)
@@ -381,7 +381,7 @@ namespace ConnectLink.DeviceUpdates
                 return;
             }
 
-            lastUpdateItem.Status = UpdateItemStatus.Failed;
+            lastUpdateItem.Status = UpdateItemStatus.Failure;
             lastUpdateItem.Details = details;
         }
 
@@ -450,7 +450,7 @@ namespace ConnectLink.DeviceUpdates
             SetStatus(LocaleSelector.GetValue("DeviceSuccess"));
             SetDetails(LocaleSelector.GetValue("DeviceSuccess"), string.Empty);
             progress.Visibility = Visibility.Collapsed;
-            RaiseUpdateCompleteEvent(UpdateCompleteType.Success);
+            RaiseUpdateCompleteEvent(UpdateCompleteType.Complete);
         }
 
         private void FireFailed()
@@ -464,7 +464,7 @@ namespace ConnectLink.DeviceUpdates
             SetProgress(0);
             UpdateFailure(LocaleSelector.GetValue("DeviceFailed"));
             progress.Visibility = Visibility.Visible;
-            RaiseUpdateCompleteEvent(UpdateCompleteType.Failed);
+            RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
         }
 
         private void FireCancelled()

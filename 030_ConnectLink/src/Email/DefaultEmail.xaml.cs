@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Email;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.ConnectLink.Gui.Windows;
 
 namespace ConnectLink.Email

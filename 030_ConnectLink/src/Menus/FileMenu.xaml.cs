@@ -1,12 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
-using ConnectLink.Controls.Jobs;
 using ConnectLink.Windows;
 using Microsoft.Win32;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Gui.Controls;
-using TaldaVo.ConnectLink.Gui.Utilities;
 
 namespace ConnectLink.Menus
 {

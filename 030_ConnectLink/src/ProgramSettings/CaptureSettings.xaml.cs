@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Gui.Controls;
-using TaldaVo.ConnectLink.Gui.Utilities;
 
 namespace ConnectLink.ProgramSettings
 {

@@ -7,7 +7,6 @@ using ConnectLink.Email;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Database;
 using TaldaVo.ConnectLink.Common.Email;
-using TaldaVo.ConnectLink.Gui.Utilities;
 
 namespace ConnectLink.ProgramSettings
 {

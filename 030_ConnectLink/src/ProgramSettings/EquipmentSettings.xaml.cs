@@ -81,7 +81,7 @@ namespace ConnectLink.ProgramSettings
         private void BtnResetPassword_OnClick(object sender, RoutedEventArgs e)
         {
             // The contact's email address is passed to the reset window.
-            var window = new RegistrationResetPassword(AppLauncher.Instance.Registration.Contact.EmailAddress);
+            var window = new ConnectLink.Windows.RegistrationResetPassword(AppLauncher.Instance.Registration.Contact.EmailAddress);
             window.ShowDialog();
         }
 

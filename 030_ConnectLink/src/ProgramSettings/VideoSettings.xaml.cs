@@ -14,7 +14,7 @@ namespace ConnectLink.ProgramSettings
         /// capture settings.
         /// </summary>
         private bool m_loading;
-        private CaptureSettings m_savedCaptureSettings;
+        private TaldaVo.ConnectLink.Common.Data.CaptureSettings m_savedCaptureSettings;
         private TranscodeMode m_savedTranscodeMode;
 
         public VideoSettings()
@@ -47,7 +47,7 @@ namespace ConnectLink.ProgramSettings
             Utilities.SystemData.CaptureSettings.UserMpeg4QualitySetting = m_savedCaptureSettings.UserMpeg4QualitySetting;
             // Quality is also restored through the per-codec setter, in addition to the two
             // quality properties assigned above.
-            Utilities.SystemData.CaptureSettings.SetUserVideoQualitySetting(VideoCodec.Mjpeg, m_savedCaptureSettings.UserMjpegQualitySetting);
+            Utilities.SystemData.CaptureSettings.SetUserVideoQualitySetting(VideoCodec.MJPEG, m_savedCaptureSettings.UserMjpegQualitySetting);
             Utilities.SystemData.CaptureSettings.SetUserVideoQualitySetting(VideoCodec.Mpeg4, m_savedCaptureSettings.UserMpeg4QualitySetting);
             Utilities.SystemData.CaptureSettings.CameraType = m_savedCaptureSettings.CameraType;
             // Transcoding mode lives in the preferences, so it has its own snapshot.
@@ -56,7 +56,7 @@ namespace ConnectLink.ProgramSettings
 
         public void SaveState()
         {
-            m_savedCaptureSettings = SqliteDatabaseConnection.Instance.GetApplicationSettings<CaptureSettings>();
+            m_savedCaptureSettings = SqliteDatabaseConnection.Instance.GetApplicationSettings<TaldaVo.ConnectLink.Common.Data.CaptureSettings>();
             // Only TranscodingMode is kept from the preferences read.
             m_savedTranscodeMode = SqliteDatabaseConnection.Instance.GetApplicationSettings<UserPreferences>().TranscodingMode;
         }

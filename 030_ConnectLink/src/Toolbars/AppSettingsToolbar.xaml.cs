@@ -4,13 +4,9 @@ using System.Windows.Data;
 using ConnectLink.Windows;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Gui.Converters;
-using TaldaVo.ConnectLink.Gui.Extensions;
-using TaldaVo.ConnectLink.Gui.Lists;
-using TaldaVo.ConnectLink.Gui.SettingsUi;
 using TaldaVo.ConnectLink.Gui.Windows;
 using Binding = System.Windows.Data.Binding;
 using MenuItem = System.Windows.Controls.MenuItem;
-using TaldaVo.ConnectLink.Common.Helpers;
 
 namespace ConnectLink.Toolbars
 {

@@ -4,10 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using ConnectLink.Windows;
 using TaldaVo.ConnectLink.Common;
-using TaldaVo.ConnectLink.Common.Helpers;
 using TaldaVo.ConnectLink.Gui.Converters;
-using TaldaVo.ConnectLink.Gui.Extensions;
-using TaldaVo.ConnectLink.Gui.Lists;
 using TaldaVo.ConnectLink.Gui.Windows;
 using MenuItem = System.Windows.Controls.MenuItem;
 

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Jobs;
-using TaldaVo.ConnectLink.Gui.Lists;
-using TaldaVo.ConnectLink.Gui.SettingsUi;
 
 namespace ConnectLink.Toolbars
 {

@@ -231,10 +231,10 @@ namespace ConnectLink.Windows
                 case "Venezuela":
                 case "Virgin Islands":
                 case "Virgin Islands, British":
-                    return DvdTvFormat.Ntsc;
+                    return DvdTvFormat.NTSC;
                 // Any country not listed, including an unknown or null name, is treated as PAL.
                 default:
-                    return DvdTvFormat.Pal;
+                    return DvdTvFormat.PAL;
             }
         }
 

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using System.Collections.ObjectModel;
 using TaldaVo.ConnectLink.Common.JobLocation;
 

@@ -7,7 +7,7 @@ using System.Collections.ObjectModel;
 using TaldaVo.ConnectLink.Common.Locale;
 using TaldaVo.ConnectLink.Gui.Windows;
 using TaldaVo.ConnectLink.Common.Jobs;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using System.ComponentModel;
 using System.Collections.Specialized;
 

@@ -75,12 +75,12 @@ namespace ConnectLink.Windows
                     tbImportTag.Text = LocaleSelector.GetValue("History_NewerTag");
                     tbExportTag.Text = LocaleSelector.GetValue("History_OlderTag");
                     break;
-                case HistoryCompareType.ExportNewerBothChanged:
+                case HistoryCompareType.BothChanged:
                     tbHistoryTypeDescription.Text = LocaleSelector.GetValue("History_ImportHeaderBothChanged");
                     tbImportTag.Text = LocaleSelector.GetValue("History_ModifiedTag");
                     tbExportTag.Text = LocaleSelector.GetValue("History_ModifiedTag");
                     break;
-                case HistoryCompareType.ExportNewer:
+                case HistoryCompareType.InternalNewer:
                     tbHistoryTypeDescription.Text = LocaleSelector.GetValue("History_ImportHeaderInternalNewer");
                     tbImportTag.Text = LocaleSelector.GetValue("History_OlderTag");
                     tbExportTag.Text = LocaleSelector.GetValue("History_NewerTag");
@@ -103,7 +103,7 @@ namespace ConnectLink.Windows
         {
             // IsChecked is a nullable bool; only an explicit true applies the choice to all
             // remaining jobs.
-            mHistorySelectionType = cbSameSelection.IsChecked == true ? HistorySelectionType.CopyAll : HistorySelectionType.Copy;
+            mHistorySelectionType = cbSameSelection.IsChecked == true ? HistorySelectionType.CreateCopyAll : HistorySelectionType.CreateCopy;
             Close();
         }
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Navigation;
-using TaldaVo.ConnectLink.Common.Extensions;
 
 namespace ConnectLink.Windows
 {

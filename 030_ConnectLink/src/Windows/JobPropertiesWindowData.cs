@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using ConnectLink.Windows;
 
 using TaldaVo.ConnectLink.Common;
-using TaldaVo.ConnectLink.Common.Attributes;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.JobLocation;
 using TaldaVo.ConnectLink.Common.Locale;

@@ -9,9 +9,9 @@ using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.ConnectLink.Gui.Windows;
-using ConnectLink.Annotations;
+using JetBrains.Annotations;
 
 namespace ConnectLink.Windows
 {

@@ -3,9 +3,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Logger;
 using TaldaVo.ConnectLink.Common.Registration;
-using TaldaVo.WebServiceInterfaces.VerificationService.DataModels;
 
 namespace ConnectLink.Windows
 {

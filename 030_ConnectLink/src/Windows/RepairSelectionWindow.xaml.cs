@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TaldaVo.ConnectLink.Common.Jobs;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Video.Mp4Recovery;
+using static TaldaVo.ConnectLink.Common.Video.Mp4Recovery;
 using System.Collections.Generic;
 
 namespace ConnectLink.Windows

@@ -6,9 +6,8 @@ using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.JobLocation;
 using TaldaVo.ConnectLink.Common.Locale;
-using TaldaVo.ConnectLink.Common.Utilities;
+using static TaldaVo.ConnectLink.Common.Utilities;
 using TaldaVo.Common;
-using TaldaVo.ConnectLink.Gui.Utils;
 using TaldaVo.ConnectLink.Gui.Windows;
 
 

@@ -136,12 +136,12 @@ namespace ConnectLink.Windows
                 return;
             if (rbIndividual.IsChecked == true)
             {
-                m_splitType.Type = SplitType.INDIVIDUAL;
+                m_splitType.Type = SplitType.Many;
                 m_splitType.JobName = string.Empty;
             }
             else
             {
-                m_splitType.Type = SplitType.SINGLEJOB;
+                m_splitType.Type = SplitType.New;
                 m_splitType.JobName = tbName.Text;
             }
             // A new list is built on every split, so no segments are left over from an earlier use
@@ -156,7 +156,7 @@ namespace ConnectLink.Windows
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            m_splitType.Type = SplitType.CANCEL;
+            m_splitType.Type = SplitType.Cancel;
             m_splitType.JobName = string.Empty;
             Close();
         }

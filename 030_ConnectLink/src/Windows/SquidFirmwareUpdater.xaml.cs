@@ -224,7 +224,7 @@ namespace ConnectLink.Windows
             
             try
             {
-                byte[] data = client.GetSpecificFirmwareInformation(LT1000UpdatePackageId);
+                byte[] data = client.GetSpecificFirmwareInformation(new[] { LT1000UpdatePackageId });
                 availableFirmware = (FirmwareCollection)GeneralUtilities.DeserializeObjectFromByteArray(data);
             }
             catch (Exception e)
@@ -311,7 +311,7 @@ namespace ConnectLink.Windows
             int nVersion = -1;
             try
             {
-                byte[] data = client.GetSpecificFirmwareInformation(LT1000UpdatePackageId);
+                byte[] data = client.GetSpecificFirmwareInformation(new[] { LT1000UpdatePackageId });
                 availableFirmware = (FirmwareCollection)GeneralUtilities.DeserializeObjectFromByteArray(data);
             }
             catch (Exception e)

@@ -10,7 +10,6 @@ using ConnectLink.Hardware;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Locale;
 using TaldaVo.ConnectLink.Common.Products;
-using TaldaVo.ConnectLink.Common.Products.Thumb;
 using TaldaVo.ConnectLink.Common.Registration;
 using TaldaVo.ConnectLink.Gui.Windows;
 using TaldaVo.Common;

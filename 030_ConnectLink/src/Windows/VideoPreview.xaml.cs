@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using TaldaVo.WebServiceInterfaces;
-using TaldaVo.ConnectLink.Media;
 using TaldaVo.ConnectLink.MediaPlayer;
 using TaldaVo.Data;
 

@@ -56,7 +56,7 @@ namespace ConnectLink.Windows
 				if (m_inputVideoInfo.VideoStreams[0].FormatType == Transcoder.FormatType.MPEG4)
 					comboCodecs.SelectedIndex = 0;
 
-				else if (m_inputVideoInfo.VideoStreams[0].FormatType == Transcoder.FormatType.H264)
+				else if (m_inputVideoInfo.VideoStreams[0].FormatType == Transcoder.FormatType.H_264)
 					comboCodecs.SelectedIndex = 1;
 			}
 		}
@@ -72,7 +72,7 @@ namespace ConnectLink.Windows
 					FormatType = Transcoder.FormatType.MPEG4;
 					break;
 				case 1:
-					FormatType = Transcoder.FormatType.H264;
+					FormatType = Transcoder.FormatType.H_264;
 					break;
 				default :
 					Proceed = false;

@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TaldaVo.ConnectLink.Common;
-using TaldaVo.ConnectLink.Common.Generic;
 using TaldaVo.ConnectLink.Common.Jobs;
-using TaldaVo.ConnectLink.Common.Server;
 using TaldaVo.ConnectLink.Gui.Controls;
 using TaldaVo.WebServiceInterfaces;
 

@@ -1,0 +1,11 @@
+namespace ConnectLink.Hardware
+{
+    /// <summary>
+    /// What happened to a USB disk in a UsbDriveDetectionData.
+    /// </summary>
+    public enum UsbDiskDetectionEventType
+    {
+        Connected,
+        Disconnected
+    }
+}
