@@ -32,7 +32,7 @@ namespace TorveZo.Hqx.Locale
         public static readonly DependencyProperty UpdateBindingsProperty = DependencyProperty.RegisterAttached("UpdateBindings",
                                                                                                           typeof(Boolean),
                                                                                                           typeof(LocaleSelector),
-                                                                                                          new FrameworkPropertyMetadata(false, UpdateBindingsPropertyChanged));
+                                                                                                          new PropertyMetadata(false, UpdateBindingsPropertyChanged));
 
         static LocaleSelector()
         {
@@ -464,6 +464,12 @@ namespace TorveZo.Hqx.Locale
                 return;
             }
 
+            // The element work is a method of its own, so this one runs where WPF is absent.
+            RefreshUpdateBindings();
+        }
+
+        private void RefreshUpdateBindings()
+        {
             // clean up and find dead references
             var dead = new List<WeakReference>();
             foreach (var uiw in mUpdateBindings)
