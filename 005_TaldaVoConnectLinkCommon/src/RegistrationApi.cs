@@ -59,6 +59,9 @@ namespace TaldaVo.ConnectLink.Common
         GROUP_ALREADY_REGISTERED,
         GROUP_ALREADY_UNREGISTERED,
         USER_ALREADY_REGISTERED,
-        INVALID_INPUT
+        INVALID_INPUT,
+        // Set by the login window while a request runs, and by a caller that asks to try again.
+        Waiting,
+        Retry
     }
 }

@@ -40,7 +40,8 @@ namespace TaldaVo.ConnectLink.Common
         public SerialNumberSettings SerialNumber { get; private set; }
 
         /// <summary>
-        /// The registered user's contact (the contact whose id is Preferences.DefaultUserGuid).
+        /// The registered user's contact (the contact whose id is SerialNumber.RegisteredUserGuid);
+        /// Preferences.DefaultUserGuid is the default inspector, which may be another contact.
         /// </summary>
         public Contact UserDataSettings { get; private set; }
 
@@ -174,9 +175,9 @@ namespace TaldaVo.ConnectLink.Common
             db.SetApplicationSettings(data.NoteStyleList());
             db.SetApplicationSettings(data.DvdTemplateList());
             data.LoadParts(db);
-            if (data.Preferences.DefaultUserGuid != Guid.Empty)
+            if (data.SerialNumber.RegisteredUserGuid != Guid.Empty)
             {
-                Contact user = db.GetContact(data.Preferences.DefaultUserGuid);
+                Contact user = db.GetContact(data.SerialNumber.RegisteredUserGuid);
                 if (user != null)
                     data.UserDataSettings = user;
             }
@@ -188,7 +189,7 @@ namespace TaldaVo.ConnectLink.Common
             var db = SqliteDatabaseConnection.Instance;
             if (!UserDataSettings.EqualsEmpty())
             {
-                Preferences.DefaultUserGuid = UserDataSettings.UniqueId;
+                SerialNumber.RegisteredUserGuid = UserDataSettings.UniqueId;
                 db.SaveContact(UserDataSettings);
             }
             db.SaveApplcationSettings(Preferences);
@@ -208,9 +209,12 @@ namespace TaldaVo.ConnectLink.Common
     /// </summary>
     public class FirmwareSettings : IDatabaseSerializable
     {
+        /// <summary>
+        /// The firmware packages of the data service (Snake: the LT1000's update package).
+        /// </summary>
         public enum DevicePackageId
         {
-            Snake
+            Snake = 8
         }
 
         public FirmwareSettings()
@@ -352,6 +356,8 @@ namespace TaldaVo.ConnectLink.Common
 
         public string Serial { get; set; }
         public string InstanceName { get; set; }
+        public string RegisteredMacAddress { get; set; }
+        public Guid RegisteredUserGuid { get; set; }
 
         public string GroupName
         {

@@ -69,7 +69,13 @@ namespace TaldaVo.ConnectLink.Common
         Workspaces,
         Offline,
         Search,
-        Devices
+        Devices,
+        // The job list's sort toggles, stored under these names.
+        JobGroupSort,
+        FlagSort,
+        AlphaSort,
+        TimeSort,
+        CurrentSort
     }
 
     public enum ExportOperationType
@@ -98,7 +104,14 @@ namespace TaldaVo.ConnectLink.Common
         Remote = 3,
         BlueTooth = 4,
         USB = 5,
-        Unknown = 6
+        Unknown = 6,
+        // A device tab's state from its device mode, and the data a tab holds.
+        Connected,
+        Recovery,
+        Bootloader,
+        Registered,
+        SetupToolData,
+        VisualInspectData
     }
 
     public enum MapType
@@ -115,7 +128,10 @@ namespace TaldaVo.ConnectLink.Common
         Info,
         Alert,
         Warning,
-        Severe
+        Severe,
+        // An update to download; an error the user must answer.
+        Highest,
+        RequiresResponse
     }
 
     public enum ActionType
@@ -164,7 +180,49 @@ namespace TaldaVo.ConnectLink.Common
         ReportInfoAdded,
         ReportEmailAdded,
         ReportInfoEmailAdded,
-        ReportAdded
+        ReportAdded,
+        // The program's job actions and the entries of its action list.
+        Archive,
+        Delete,
+        File,
+        Error,
+        UpdateAvailable,
+        AvailableHQDownload,
+        UploadError,
+        UploadingErrorReport,
+        ImportException,
+        JobLoadExternalException,
+        JobExternalLoadException,
+        OutOfDateSoftware,
+        ExportJobBookmarks,
+        Link,
+        CustomAction,
+        Navigation,
+        Timeline,
+        AddNote,
+        AddTag,
+        AddTemplate,
+        LoadAction,
+        Downloaded,
+        SendToHq,
+        ManualRecord,
+        TimerRecord,
+        MotionRecord,
+        HighlightRecord,
+        AutoRecord,
+        PhotoJob,
+        SearchResults,
+        SearchAction,
+        LandmarkResults,
+        Edit,
+        DeleteFile,
+        Register,
+        ArchiveRegister,
+        ServiceEvent,
+        AssemblyEvent,
+        AcceptArchive,
+        BackupCompleted,
+        UrlNavigation
     }
 
     public enum AddressTextStyle
@@ -309,7 +367,13 @@ namespace TaldaVo.ConnectLink.Common
         NotConnected = -1,
         Offline,
         NormalOperation,
-        BootloaderMode
+        BootloaderMode,
+        // A device found in no known mode, being programmed, failing, as a media device, or in its mode-select state.
+        Unknown,
+        Programming,
+        Error,
+        MTP,
+        Mode
     }
 
     public enum DistanceDisplayUnits
@@ -484,7 +548,11 @@ namespace TaldaVo.ConnectLink.Common
         Initializing,
         ProgrammingBootloader,
         ProgrammingSoftware,
-        Completed
+        Completed,
+        // A failed write, and the checks after each write.
+        ErrorWhileProgramming,
+        VerifyingBootLoader,
+        VerifyingFirmware
     }
 
     /// <summary>
@@ -551,7 +619,33 @@ namespace TaldaVo.ConnectLink.Common
         RecyclingDirectory,
         Search,
         Equipment,
-        Unknown
+        Unknown,
+        // The program's further tabs: drives and folders, imports, devices and lists.
+        CdRom,
+        DefinedWorkspace,
+        Folder,
+        ExternalFolder,
+        ExternalJobSpace,
+        ExternalJobs,
+        LocalFolder,
+        Qdrive,
+        Inbox,
+        Translation,
+        Import,
+        ImportCan,
+        ImportItems,
+        Shared,
+        Uploads,
+        Media,
+        Modem,
+        File,
+        Settings,
+        Products,
+        SavedValues,
+        XUnit,
+        ST750,
+        OtherProduct,
+        UsbTicket
     }
 
     public enum TranscodeMode
@@ -687,7 +781,17 @@ namespace TaldaVo.ConnectLink.Common
         Offline,
         ReadOnly,
         Removable,
-        ExternalDrive
+        ExternalDrive,
+        // States that the program sets and checks on a workspace.
+        NotConnected,
+        Invalid,
+        NotFormatted,
+        LowSpace,
+        RefreshRequired,
+        LocalUser,
+        CompanyUser,
+        ConvertedToVideo,
+        Recycletab
     }
 
     public enum WorkspaceType
@@ -697,6 +801,11 @@ namespace TaldaVo.ConnectLink.Common
         Archive,
         External,
         DataLog,
-        RecycleBin
+        RecycleBin,
+        // Imported jobs, metrics, QDrive removable drives and transfer folders.
+        Import,
+        MetricsLink,
+        QDrive,
+        Transfer
     }
 }

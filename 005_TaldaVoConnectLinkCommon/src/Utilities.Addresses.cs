@@ -85,6 +85,30 @@ namespace TaldaVo.ConnectLink.Common
         }
 
         /// <summary>
+        /// The FTP server that the upload service sends error reports and job files to.
+        /// </summary>
+        public static string FtpAddress
+        {
+            get { return Setting("FtpAddress", "ftp://127.0.0.1/"); }
+        }
+
+        /// <summary>
+        /// A page of the program's web site (the site itself for an empty page name).
+        /// </summary>
+        public static string GetApplicationUrl(string page)
+        {
+            return Setting("ApplicationUrl", DefaultServer) + (page ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The help page for linking a Google (YouTube, Gmail) account.
+        /// </summary>
+        public static string GoogleHelpAddress
+        {
+            get { return Setting("GoogleHelpAddress", DefaultServer + "help/google"); }
+        }
+
+        /// <summary>
         /// The mail domain of the report accounts that the registration server names (rusr).
         /// </summary>
         public static string ReportEmailSuffix

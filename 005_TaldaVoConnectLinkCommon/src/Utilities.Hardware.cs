@@ -6,7 +6,10 @@ using System.Linq;
 using System.Management;
 using System.Security.Cryptography;
 using System.Text;
+using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common.Hardware;
+using TaldaVo.Data.Hardware;
+using TaldaVo.Networking;
 
 namespace TaldaVo.ConnectLink.Common
 {
@@ -90,6 +93,61 @@ namespace TaldaVo.ConnectLink.Common
                 sha1.TransformFinalBlock(new byte[0], 0, 0);
                 return BitConverter.ToString(sha1.Hash, 0, 8).Replace("-", string.Empty);
             }
+        }
+
+        /// <summary>
+        /// The highest firmware version of the device's update package that the data service
+        /// offers to everyone (or to this computer's development role); -1 when the service can't
+        /// be asked.
+        /// </summary>
+        public static int CheckFirmwareVersion(FirmwareSettings.DevicePackageId package)
+        {
+            var client = new TaldaVoDataServices();
+            try
+            {
+                var firmwares = (FirmwareCollection)GeneralUtilities.DeserializeObjectFromByteArray(client.GetSpecificFirmwareInformation(new[] { (int)package }));
+                string role = GetDevelopmentBuildDeveloperRole();
+                return firmwares.SelectMany(f => f.Versions)
+                    .Where(v => v.Visibility.ToLower().Contains("public") || DoesDevelopmentRoleMatch(v.Visibility.ToLower(), role))
+                    .Select(v => v.VersionNumber).DefaultIfEmpty(-1).Max();
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
+            finally
+            {
+                try { client.Close(); } catch { client.Abort(); }
+            }
+        }
+
+        /// <summary>
+        /// The name of the log that a locator (SR-24) keeps at the top of its USB drive. Its name
+        /// and layout are not in the tree: lines of name=value.
+        /// </summary>
+        public const string LocatorLogFileName = "locator.log";
+
+        /// <summary>
+        /// Reads the locator's log on the drive of the location: { serial, firmware major, minor,
+        /// build, device path (the drive root), firmware revision }. Null when there is no log.
+        /// </summary>
+        public static string[] ParseLocatorLogFile(string location)
+        {
+            string root = new DirectoryInfo(location).Root.FullName;
+            string logFile = Path.Combine(root, LocatorLogFileName);
+            if (!File.Exists(logFile))
+                return null;
+
+            var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string line in File.ReadAllLines(logFile))
+            {
+                int split = line.IndexOf('=');
+                if (split > 0)
+                    values[line.Substring(0, split).Trim()] = line.Substring(split + 1).Trim();
+            }
+            Func<string, string> get = name => values.ContainsKey(name) ? values[name] : "0";
+            return new[] { values.ContainsKey("Serial") ? values["Serial"].ToLowerInvariant() : string.Empty,
+                get("FirmwareMajor"), get("FirmwareMinor"), get("FirmwareBuild"), root, get("FirmwareRevision") };
         }
 
         // The Win32_DiskDrive entries behind a drive letter (disk -> partition -> logical disk).

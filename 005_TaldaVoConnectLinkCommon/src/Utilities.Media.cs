@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -10,6 +12,20 @@ namespace TaldaVo.ConnectLink.Common
     /// </summary>
     public static partial class Utilities
     {
+        private static readonly HashSet<string> msMediaInUse = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Marks a file of the media folder as used by a setting (a DVD menu image or video).
+        /// Nothing in the tree reads the list yet: the clean-up of unused media is not there.
+        /// </summary>
+        public static void AddMediaInUse(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+                return;
+            lock (msMediaInUse)
+                msMediaInUse.Add(Path.GetFullPath(path));
+        }
+
         /// <summary>
         /// Copies a WPF image into a GDI+ bitmap (through PNG, so transparency is kept). The bitmap
         /// holds no stream or file open.

@@ -309,7 +309,7 @@ namespace ConnectLink
 			TaldaVo.ConnectLink.Common.RegStatus status = args.Message;
 			switch (status)
 			{
-				case TaldaVo.ConnectLink.Common.RegStatus.LoginSuccessfulServerUpdateAvailable:
+				case TaldaVo.ConnectLink.Common.RegStatus.USER_SUCCESS:
 					// On login, the server data replaces the local registration, but the password
 					// and the login flags are kept from the local copy so that they survive the
 					// swap.
@@ -331,7 +331,7 @@ namespace ConnectLink
                     //Silently update DraraRio HQ registration to server if necessary -- our registration needs to match the running version!
                     UpdateHqVersionRegistration();
 					break;
-				case TaldaVo.ConnectLink.Common.RegStatus.GetProductListSuccess:
+				case TaldaVo.ConnectLink.Common.RegStatus.PRODUCTS_SUCCESS:
 					refresh = true;
 					TaldaVo.ConnectLink.Common.Registration.RegistrationInformation currentInfo = args.Data as TaldaVo.ConnectLink.Common.Registration.RegistrationInformation;
 					if (currentInfo != null)
@@ -340,7 +340,7 @@ namespace ConnectLink
 						AppLauncher.Instance.Registration.UpdateProductTypeChanges();
 					}
 					break;
-				case TaldaVo.ConnectLink.Common.RegStatus.AddProductSuccess:
+				case TaldaVo.ConnectLink.Common.RegStatus.SERIAL_REGISTERED:
 					{
 						refresh = true;
 						TaldaVo.ConnectLink.Common.Products.Product product = args.Data as TaldaVo.ConnectLink.Common.Products.Product;
@@ -380,8 +380,8 @@ namespace ConnectLink
 						}
 						break;
 					}
-				case TaldaVo.ConnectLink.Common.RegStatus.UpdateProductExisting:
-				case TaldaVo.ConnectLink.Common.RegStatus.UpdateProductSuccess:
+				case TaldaVo.ConnectLink.Common.RegStatus.SERIAL_UPDATED:
+				case TaldaVo.ConnectLink.Common.RegStatus.SERIAL_NICKNAME_UPDATED:
 				{
 					refresh = true;
 					TaldaVo.ConnectLink.Common.Products.Product product = args.Data as TaldaVo.ConnectLink.Common.Products.Product;
@@ -417,7 +417,7 @@ namespace ConnectLink
 					}
 				}
 				break;
-				case TaldaVo.ConnectLink.Common.RegStatus.RemoveProductSuccess:
+				case TaldaVo.ConnectLink.Common.RegStatus.SERIAL_UNREGISTERED:
 				{
 					refresh = true;
 					TaldaVo.ConnectLink.Common.Products.Product product = args.Data as TaldaVo.ConnectLink.Common.Products.Product;
@@ -616,7 +616,7 @@ namespace ConnectLink
 						e.CanExecute = true;
 					}
 				}
-				else if (JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.Equipment && JobSelector.SelectedTab.Connection != TaldaVo.ConnectLink.Common.TabConnection.Registered && JobSelector.SelectedTab.Connection != TaldaVo.ConnectLink.Common.TabConnection.NotConnected)
+				else if (JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.Equipment && JobSelector.SelectedTab.Connection != TaldaVo.ConnectLink.Common.TabConnection.Registered && JobSelector.SelectedTab.Connection != TaldaVo.ConnectLink.Common.TabConnection.Disconnected)
 				{
 					if ((JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.Products.Product))
 					{

@@ -140,7 +140,7 @@ namespace ConnectLink
                 var cred = await GetGoogleCredentials();
                 if (cred != null)
                 {
-                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.Information,
+                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.Info,
                         ActionPriority.Normal, null, null, null, LocaleSelector.GetValue("YouTube_AuthenticationSuccess"), null));
                 }
                 else
@@ -174,7 +174,7 @@ namespace ConnectLink
                 var cred = await GetGoogleCredentials();
                 if (cred != null)
                 {
-                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.Information,
+                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.Info,
                         ActionPriority.Normal, null, null, null, LocaleSelector.GetValue("Gmail_AuthenticationSuccess"), null));
                 }
                 else
@@ -228,7 +228,7 @@ namespace ConnectLink
                 Job j = JobSelector.GetAllJobs().FirstOrDefault(i => i.UniqueId == jobId);
                 if (j != null)
                 {
-                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.UploadingYouTubeVideo,
+                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.YouTube,
                         ActionPriority.Normal, j, null, j.WorkSpace, string.Format(LocaleSelector.GetValue("Uploading"), filename),
                         taskAdded));
                 }
@@ -242,7 +242,7 @@ namespace ConnectLink
             }
             if (taskAdded.Task is FileDownloadTask)
             {
-                Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.DownloadingFile,
+                Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.FileDownload,
                     ActionPriority.Normal, null, null, null,
                     string.Format(LocaleSelector.GetValue("DownloadingFile"), ((FileDownloadTask) taskAdded.Task).StartData.DisplayName ?? Path.GetFileName(((FileDownloadTask) taskAdded.Task).StartData.DestinationPath)),
                     taskAdded));
@@ -314,7 +314,7 @@ namespace ConnectLink
                             // Only the first entry of UpdateList is compared; an empty list counts
                             // as up to date.
                             if (up.UpdateList.Count > 0 && ProductVersion.CompareVersions(((UpdateCheckTask)sender.Task).StartData.Version,
-                                up.UpdateList[0].LatestVersion) == ProductVersion.VersionCompareResult.Newer)
+                                up.UpdateList[0].LatestVersion) == ProductVersion.VersionCompareResult.SecondIsGreater)
                             {
                                 Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.UpdateAvailable,
                                     ActionPriority.Normal, null, null, null,
@@ -323,7 +323,7 @@ namespace ConnectLink
                             }
                             else
                             {
-                                Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.Information,
+                                Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.Info,
                                     ActionPriority.Normal, null, null, null,
                                     LocaleSelector.GetValue("Registration_SoftwareUpToDate"), null));
                             }
@@ -544,7 +544,7 @@ namespace ConnectLink
             {
                 // Only workspaces that are Available or ConvertedToVideo can be split; other
                 // states are skipped without a message.
-                if ((((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Available || ((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.ConvertedToVideo))
+                if ((((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Online || ((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.ConvertedToVideo))
                 {
                     if (JobSelector.SelectedJob.HasWriteAccess)
                     {

@@ -298,7 +298,7 @@ namespace ConnectLink {
             if ((selectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)) {
                 // Workspaces can be renamed unless they are external job locations. Products can
                 // be renamed only when they are registered and the user is logged in.
-                if ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(selectedTab.ContentData)).Type != TaldaVo.ConnectLink.Common.WorkspaceType.ExternalJobs)) {
+                if ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(selectedTab.ContentData)).Type != TaldaVo.ConnectLink.Common.WorkspaceType.External)) {
                     e.CanExecute = true;
                 }
                 return;
@@ -333,7 +333,7 @@ namespace ConnectLink {
             }
             // Only an external jobs location can be added as a job space. The workspace's location
             // is passed to AddWorkspace.
-            if ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(selectedTab.ContentData)).Type == TaldaVo.ConnectLink.Common.WorkspaceType.ExternalJobs)) {
+            if ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(selectedTab.ContentData)).Type == TaldaVo.ConnectLink.Common.WorkspaceType.External)) {
                 e.CanExecute = true;
             }
         }
@@ -397,8 +397,8 @@ namespace ConnectLink {
             TaldaVo.ConnectLink.Common.JobLocation.WorkSpace workspace = ((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(selectedTab.ContentData));
             // Moving is offered only for a workspace whose status is Ok that is not an external
             // jobs location.
-            if (((workspace.Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Ok) 
-                        && (workspace.Type != TaldaVo.ConnectLink.Common.WorkspaceType.ExternalJobs))) {
+            if (((workspace.Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Online) 
+                        && (workspace.Type != TaldaVo.ConnectLink.Common.WorkspaceType.External))) {
                 e.CanExecute = true;
             }
         }
@@ -492,7 +492,7 @@ namespace ConnectLink {
                     if (((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RecyclingDirectory) 
                                 || ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.ImportItems) 
                                 || ((this.JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace) 
-                                && ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(this.JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Ok) 
+                                && ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(this.JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Online) 
                                 || (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(this.JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.RefreshRequired)))))) {
                         if ((this.JobHasUploads(job) == false)) {
                             e.CanExecute = true;

@@ -146,7 +146,7 @@ namespace ConnectLink
             _showProgress = false;
 
             // Go through the workspaces and set the save, archive and default import locations.
-            var workspaces = _workSpaceHelper.Workspaces.Where(d => d.Type == WorkspaceType.Job).ToList();
+            var workspaces = _workSpaceHelper.Workspaces.Where(d => d.Type == WorkspaceType.Jobs).ToList();
             // With no Job workspace stored, the default Jobs folder is registered under the
             // localized name. Otherwise the first stored Job workspace decides where jobs are
             // saved.
@@ -307,7 +307,7 @@ namespace ConnectLink
                                 {
                                     myTask.OnStatusEvent += myTask_OnStatusEvent;
                                     myTask.OnCompletion += myTask_OnCompletion;
-                                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.UploadingToYoutube, ActionPriority.Normal,
+                                    Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.YouTube, ActionPriority.Normal,
                                         job, null, job.WorkSpace,
                                         string.Format(LocaleSelector.GetValue("Uploading"), fileName), myTask));
                                 }
@@ -345,7 +345,7 @@ namespace ConnectLink
                                             bm.UploadPath = data.Url;
                                             job.Save();
 
-                                            Instance.ActionHistory.CreateCustomAction(new ActionItem((ActionType.UploadingToYoutube), ActionPriority.Normal, job,
+                                            Instance.ActionHistory.CreateCustomAction(new ActionItem((ActionType.YouTube), ActionPriority.Normal, job,
                                                 null, job.WorkSpace, string.Format(LocaleSelector.GetValue("UploadingYouTubeComplete"), fileName, DateTime.Now.ToShortTimeString()),
                                                 myTask));
                                             myTask.SetProperty("HasNotified", true);
@@ -392,7 +392,7 @@ namespace ConnectLink
                             {
                                 myTask.OnStatusEvent += myTask_OnStatusEvent;
                                 myTask.OnCompletion += myTask_OnCompletion;
-                                Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.DownloadedFile, ActionPriority.Normal, null,
+                                Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.FileDownload, ActionPriority.Normal, null,
                                     null, null, string.Format(LocaleSelector.GetValue("DownloadingFile"), fileName), myTask));
                             }
                             else
@@ -407,7 +407,7 @@ namespace ConnectLink
                                 }
                                 else
                                 {
-                                    Instance.ActionHistory.CreateCustomAction(new ActionItem((ActionType.DownloadedFile), ActionPriority.Normal, null,
+                                    Instance.ActionHistory.CreateCustomAction(new ActionItem((ActionType.FileDownload), ActionPriority.Normal, null,
                                     null, null, string.Format(LocaleSelector.GetValue("FileDownloadComplete"), fileName, DateTime.Now.ToShortTimeString()), myTask));
                                 }
                                 myTask.SetProperty("HasNotified", true);

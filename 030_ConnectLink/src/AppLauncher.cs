@@ -54,7 +54,7 @@ namespace ConnectLink
             {
                 newWs.Name = oldWs.Name;
                 newWs.Type = oldWs.Type;
-                if (oldWs.Type == WorkspaceType.Normal)
+                if (oldWs.Type == WorkspaceType.Default)
                 {
                     Instance.SaveFolder = newWs.Location;
                 }
@@ -129,7 +129,7 @@ namespace ConnectLink
                 string archivePath = Utilities.GetApplicationDirectory(assemblyName, "Archive");
                 _workSpaceHelper.SetPropertyValue(LocaleSelector.GetValue("JobArchive"), archivePath);
             }
-            else if (ws.Type == WorkspaceType.Normal)
+            else if (ws.Type == WorkspaceType.Default)
             {
                 string path = Utilities.GetApplicationDirectory(assemblyName, "Jobs");
                 _workSpaceHelper.SetPropertyValue(LocaleSelector.GetValue("Jobs"), path);
@@ -481,14 +481,14 @@ namespace ConnectLink
 
             // The loop keeps going until the status is neither NewUser nor Retry. Success, cancel
             // and any other status end it.
-            while (regInfo.Selection.Status == RegStatus.NewUser || regInfo.Selection.Status == RegStatus.Retry)
+            while (regInfo.Selection.Status == RegStatus.New || regInfo.Selection.Status == RegStatus.Retry)
             {
                 // Auto-login is allowed only when ignoreAuto is false and the saved info requests
                 // it.
                 RegistrationInformation login = RegistrationLogin.Login(this, regInfo, !ignoreAuto && regInfo.AutoLogin);
                 switch (login.Selection.Status)
                 {
-                    case RegStatus.NewUser:
+                    case RegStatus.New:
                         regInfo.Selection = login.Selection;
                         RegistrationInformation created = RegistrationCreate.ShowWindow(this, regInfo);
                         // An incomplete or cancelled account creation keeps the previous info. The
@@ -498,7 +498,7 @@ namespace ConnectLink
                             regInfo = created;
                         }
                         break;
-                    case RegStatus.Success:
+                    case RegStatus.USER_SUCCESS:
                         regInfo = login;
                         regInfo.LoggedIn = true;
                         break;
@@ -757,7 +757,7 @@ namespace ConnectLink
             TreeViewItem item = JobSelector.Tabs.ContainerFromItem(MainContent.SelectedTab) as TreeViewItem;
 
             if (item == null || !(item.DataContext is JobTabView)) return;
-            if (((JobTabView)item.DataContext).Type != TabType.JobSpace
+            if (((JobTabView)item.DataContext).Type != TabType.Workspace
                 && ((JobTabView)item.DataContext).Type != TabType.ExternalJobSpace
                 && ((JobTabView)item.DataContext).Type != TabType.Products
                 && ((JobTabView)item.DataContext).Type != TabType.SavedValues

@@ -179,7 +179,7 @@ namespace ConnectLink
                     // If we are removing a Transfer Workspace, choose another new Workspace
                     if (WorkSpaceHelper.SelectedWorkSpace == ws)
                     {
-                        WorkSpaceHelper.SelectedWorkSpace = WorkSpace.FindWorkSpacesOfType(WorkspaceType.Local)[0];
+                        WorkSpaceHelper.SelectedWorkSpace = WorkSpace.FindWorkSpacesOfType(WorkspaceType.Default)[0];
                     }
                     WorkSpace.RemoveWorkSpaceReference(new DirectoryInfo(ws.Location));
                     ws.RemoveWorkspace();
@@ -257,7 +257,7 @@ namespace ConnectLink
             {
                 // With no workspace selected, the default workspace is used only if it exists and
                 // is neither missing nor unformatted; otherwise no job is created.
-                if (_defaultWorkspace == null || (_defaultWorkspace.Status == WorkspaceStatus.Missing || _defaultWorkspace.Status == WorkspaceStatus.NotFormatted))
+                if (_defaultWorkspace == null || (_defaultWorkspace.Status == WorkspaceStatus.Offline || _defaultWorkspace.Status == WorkspaceStatus.NotFormatted))
                 {
                     return; // No default work space available
                 }

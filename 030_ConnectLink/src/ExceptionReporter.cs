@@ -32,7 +32,7 @@ namespace ConnectLink
 
         #region Public Methods
 
-        public static void ReportException(Exception ex, string jobFolderPath)
+        public static void ReportException(Exception ex, string jobFolderPath = null)
         {
             bool translated = true;
             // The loop always runs exactly once, because translated is reset to false before the
@@ -50,7 +50,7 @@ namespace ConnectLink
             }
         }
 
-        public static void ShowExceptionReportWindow(Window owner, Exception ex, string jobFolderPath)
+        public static void ShowExceptionReportWindow(Window owner, Exception ex, string jobFolderPath = null)
         {
             bool translated = true;
             while (translated)

@@ -50,7 +50,7 @@ namespace ConnectLink {
             if(_dstDir != null) {
                 // The job size has to be strictly below the free space on the destination root;
                 // when they are equal the action is refused.
-                if(_totalSize < (long)_dstDir.Root.GetDiskSpace()) {
+                if(_totalSize < (long)DirectoryEx.GetDiskSpace(_dstDir.Root)) {
                     _importSuccess = ShowProgressBar();
                 } else {
                     string caption = LocaleSelector.Instance.Strings["Job_not_saved"];
@@ -75,7 +75,7 @@ namespace ConnectLink {
 
             // The size comes from every path in the list, including paths that no longer exist,
             // although only existing files are queued below.
-            if (_totalSize < (long)_dstDir.Root.GetDiskSpace()) {
+            if (_totalSize < (long)DirectoryEx.GetDiskSpace(_dstDir.Root)) {
                 foreach (String f in files) {
                     FileInfo info = new FileInfo(f);
                     if (info.Exists) {
@@ -588,7 +588,7 @@ namespace ConnectLink {
                         DirectoryEx.CreateDirectory(temp.DirectoryName);
                     }
                     if (_option == ActionType.Recycle || _option == ActionType.Restore || _option == ActionType.Move) {
-                        _copyCompleted = FileEx.Move(f.FullName, temp.FullName, MoveFileOptions.ReplaceExisting | MoveFileOptions.CopyAllowed | MoveFileOptions.WriteThrough, FileCopyCallback);
+                        _copyCompleted = FileEx.Move(f.FullName, temp.FullName, MoveFileOptions.MOVEFILE_REPLACE_EXISTING | MoveFileOptions.MOVEFILE_COPY_ALLOWED | MoveFileOptions.MOVEFILE_WRITE_THROUGH, FileCopyCallback);
                     } else {
                         if(!String.IsNullOrEmpty(_name)) {
                             // When a name is given (media export), the target gets the next free

@@ -50,5 +50,21 @@ namespace TaldaVo.ConnectLink.Common.Tests
             Assert.Equal("Good", ws.Jobs.Single().JobName);
             Assert.Single(ws.JobErrors);
         }
+
+        [Fact]
+        public void TutorialFileOpensItsJobOnce()
+        {
+            string folder = TestEnvironment.NewFolder("tutorial");
+            new DatabaseJob(Path.Combine(folder, "Welcome"), "Welcome") { WorkSpace = JobTests.NewWorkSpace("tutorial-src") }.Save();
+            File.WriteAllText(Path.Combine(folder, WorkSpace.TutorialFileName), "Welcome\r\n");
+
+            WorkSpace ws = WorkSpace.CreateWorkSpace(new DirectoryInfo(folder), "", "", null, true, WorkspaceType.Default);
+
+            Assert.True(ws.HasTutorialFile);
+            Assert.Equal("Welcome", ws.TryGetTutorialJob(File.ReadAllText(ws.TutorialPath)).JobName);
+            Assert.Null(ws.TryGetTutorialJob("Missing"));
+            ws.RemoveTutorialFile();
+            Assert.False(ws.HasTutorialFile);
+        }
     }
 }

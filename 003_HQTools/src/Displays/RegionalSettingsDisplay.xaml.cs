@@ -319,7 +319,7 @@ namespace HQTools.Displays
             {
                 // Any failure while showing the dialog is swallowed and the format stays as it
                 // was.
-                var dialog = new ConnectLink.Windows.DvdTvFormatHelper(ConnectLink.Windows.DvdTvFormatHelper.DialogType.PalOrNtsc, DvdTvFormat) { Owner = Window.GetWindow(this) };
+                var dialog = new ConnectLink.Windows.DvdTvFormatHelper(ConnectLink.Windows.DvdTvFormatHelper.DialogType.CameraInputSettings, DvdTvFormat) { Owner = Window.GetWindow(this) };
                 dialog.ShowDialog();
 
                 this.DvdTvFormat = dialog.SelectedFormat;

@@ -8,11 +8,12 @@ namespace TaldaVo.ConnectLink.Common
     /// </summary>
     public partial class SystemSettings
     {
-        private readonly EmailSettings mEmailSettings = new EmailSettings();
+        private EmailSettings mEmailSettings = new EmailSettings();
 
         public EmailSettings EmailSettings
         {
             get { return mEmailSettings; }
+            set { mEmailSettings = value ?? new EmailSettings(); }
         }
 
         partial void LoadParts(SqliteDatabaseConnection db)

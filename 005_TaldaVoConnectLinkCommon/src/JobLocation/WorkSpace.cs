@@ -17,9 +17,10 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
     /// </summary>
     public class WorkSpace : INotifyPropertyChanged
     {
-        public const string JobDbFileName = "job.jdb3";
+        public const string JobDbFileName = "joblog.jdb3";
         public const string DataLogWorkspaceName = "DataLogs";
         public const string RecycledFolderName = "Recycled";
+        public const string TutorialFileName = "autorun.hq";
 
         private static readonly List<WorkSpace> msWorkSpaces = new List<WorkSpace>();
         private static readonly object msLock = new object();
@@ -30,6 +31,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         private WorkspaceStatus mStatus = WorkspaceStatus.Online;
         private readonly List<Exception> mJobErrors = new List<Exception>();
         private WorkSpace mRecycled;
+        private long mSize;
 
         /// <summary>
         /// Told how far a load of this workspace's jobs has come; may stop it by returning false.
@@ -48,6 +50,12 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
             DriveName = driveName ?? string.Empty;
             mName = info.Name;
             mType = type;
+        }
+
+        public WorkSpace(string location, string name, WorkspaceType type)
+            : this(new DirectoryInfo(location), null, null, type)
+        {
+            mName = name;
         }
 
         #region Properties
@@ -109,6 +117,40 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
                 }
                 return mRecycled;
             }
+        }
+
+        /// <summary>
+        /// The size of the workspace's folder in bytes, as last measured by its properties window.
+        /// </summary>
+        public long Size
+        {
+            get { return mSize; }
+            set { mSize = value; OnPropertyChanged("Size"); }
+        }
+
+        /// <summary>
+        /// The pattern that jobs imported into this workspace are renamed by (the preference
+        /// RenameImportString).
+        /// </summary>
+        public string NameStyle { get; set; }
+
+        /// <summary>
+        /// True for the drive of a device (a locator's USB storage), which gets no workspace tab.
+        /// </summary>
+        public bool IsDeviceInterface { get; set; }
+
+        /// <summary>
+        /// The auto-run file at the top of the workspace (the same name a tutorial job keeps in
+        /// its own folder); it names the folder of the tutorial job to open.
+        /// </summary>
+        public string TutorialPath
+        {
+            get { return Path.Combine(Location, TutorialFileName); }
+        }
+
+        public bool HasTutorialFile
+        {
+            get { return File.Exists(TutorialPath); }
         }
         #endregion
 
@@ -240,6 +282,39 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         public void RefreshJob(Job job)
         {
             RefreshJobBlocking(job);
+        }
+
+        /// <summary>
+        /// The tutorial job that the auto-run file names (its folder in this workspace); with no
+        /// folder named, the job of the workspace that carries its own auto-run file. Null when
+        /// there is none.
+        /// </summary>
+        public Job TryGetTutorialJob(string tutorialContents)
+        {
+            string folder = (tutorialContents ?? string.Empty).Trim();
+            if (folder.Length == 0)
+                return mJobs.FirstOrDefault(j => j.IsTutorialJob);
+            return TryFindJob(Path.Combine(Location, folder));
+        }
+
+        /// <summary>
+        /// Deletes the workspace's auto-run file, so the tutorial opens only once. A failed delete
+        /// is logged, not thrown.
+        /// </summary>
+        public void RemoveTutorialFile()
+        {
+            if (!HasTutorialFile || !Utilities.HasWriteAccess(Location))
+                return;
+            try
+            {
+                Utilities.RemoveReadOnly(TutorialPath);
+                File.Delete(TutorialPath);
+            }
+            catch (Exception error)
+            {
+                new TaldaVo.Common.ClassLogger(TaldaVo.Common.LoggingLibrary.TaldaVo, "WorkSpace").CreateLogEntry(error, "RemoveTutorialFile",
+                    string.Format("Unable to remove tutorial file at {0}", TutorialPath), "There was an error removing the workspace tutorial file");
+            }
         }
 
         /// <summary>

@@ -128,6 +128,23 @@ namespace TaldaVo.ConnectLink.Common.Jobs
         }
 
         /// <summary>
+        /// The selected address as one line (street, city, state, postal code, country), as a map
+        /// looks a place up.
+        /// </summary>
+        public string AddressString
+        {
+            get { return SelectedAddress.ToString("{1}, {2}, {3} {4}, {5}"); }
+        }
+
+        /// <summary>
+        /// True for the default contact: the one that the preferences name (DefaultUserGuid).
+        /// </summary>
+        public bool IsDefault
+        {
+            get { return UniqueId != Guid.Empty && UniqueId == Utilities.SystemData.Preferences.DefaultUserGuid; }
+        }
+
+        /// <summary>
         /// "First Last", or the company when both names are empty.
         /// </summary>
         public string FullName

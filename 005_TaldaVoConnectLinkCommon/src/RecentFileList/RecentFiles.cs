@@ -48,6 +48,15 @@ namespace TaldaVo.ConnectLink.Common.RecentFileList
             SqliteDatabaseConnection.Instance.SaveApplcationSettings(this);
         }
 
+        /// <summary>
+        /// Drops an entry of the list (one whose job folder can no longer be opened).
+        /// </summary>
+        public void RemoveJob(RecentJobFile job)
+        {
+            RemoveFolder(job.FolderPath);
+            SqliteDatabaseConnection.Instance.SaveApplcationSettings(this);
+        }
+
         public void SetPropertyValue(string propertyName, string propertyValue)
         {
             if (mRecentJobs.Count < MaxCount && mRecentJobs.All(r => r.FolderPath != propertyValue))

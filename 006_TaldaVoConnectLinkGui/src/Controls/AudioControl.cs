@@ -1,3 +1,4 @@
+using TaldaVo.ConnectLink.Gui.Windows;
 using TaldaVo.ConnectLink.MediaPlayer.Controls;
 
 namespace TaldaVo.ConnectLink.Gui.Controls
@@ -14,6 +15,12 @@ namespace TaldaVo.ConnectLink.Gui.Controls
         {
             NewRecordingComplete += (sender, path) => mOutputSoundFile = null;
         }
+
+        /// <summary>
+        /// The alert open about the end of a recording, which the remote's keys then work; null
+        /// when none is open. (What opens it is not in the tree.)
+        /// </summary>
+        public Alert RecordEndedAlert { get; set; }
 
         public new string OutputSoundFile
         {

@@ -366,7 +366,7 @@ namespace TaldaVo.ConnectLink.Gui.Windows
         /// <param name="errorMsg">The error message or body text of the message to present.</param>
         /// <param name="buttonNames">An array of the buttons desired for use in the message window.</param>
         /// <returns>The result which button is the desired response.</returns>
-        public static int ShowMessage(Window owner, string titleKey, string errorMsg, string[] buttonNames)
+        public static int ShowMessage(Window owner, string titleKey, string errorMsg, params string[] buttonNames)
             {
             // Button names go through AddButton, so each may be a locale key or literal text. The
             // return value is the clicked button's index, or -1 if the window closed without a
@@ -387,7 +387,7 @@ namespace TaldaVo.ConnectLink.Gui.Windows
         /// Same as ShowMessage, but the title bar is painted with the red-to-black warning
         /// gradient.
         /// </summary>
-        public static int ShowSevereMessage(Window owner, string titleKey, string errorMsg, string[] buttonNames)
+        public static int ShowSevereMessage(Window owner, string titleKey, string errorMsg, params string[] buttonNames)
             {
             Alert alert = new Alert(owner) { DialogMessage = errorMsg };
             alert.SetLocalizedTitle(titleKey);  //Allow for blank/no title

@@ -42,6 +42,12 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
         private readonly Grid m_grid = new Grid();
         private readonly StackPanel m_clipBar = new StackPanel { Orientation = Orientation.Horizontal };
         private readonly TextBlock m_clipText = new TextBlock { Foreground = System.Windows.Media.Brushes.White, Margin = new Thickness(4) };
+        private readonly TextBlock m_errorText = new TextBlock { Foreground = System.Windows.Media.Brushes.White, TextWrapping = TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Visibility = Visibility.Collapsed };
+
+        /// <summary>
+        /// Whether a failure's message is shown over the video (true unless the caller shows its own).
+        /// </summary>
+        public bool ShowErrorText { get; set; } = true;
         private readonly CheckBox m_replaceAudio = new CheckBox { Content = "Replace sound", Foreground = System.Windows.Media.Brushes.White, Margin = new Thickness(4) };
         private readonly SoundRecorder m_recorder = new SoundRecorder();
         private MediaPlayerElement m_player;
@@ -374,10 +380,21 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
             m_player.MediaStopped += (sender, e) => setPlayerState(MediaPlayerState.Stopped);
             m_player.MediaEnded += (sender, e) => setPlayerState(MediaPlayerState.Stopped);
             m_player.MediaClosed += (sender, e) => setPlayerState(MediaPlayerState.Unloaded);
-            m_player.MediaFailed += (sender, e) => setPlayerState(MediaPlayerState.Error);
+            m_player.MediaFailed += (sender, e) =>
+            {
+                MediaFailedEventArgs failure = e as MediaFailedEventArgs;
+                if (ShowErrorText && failure != null)
+                {
+                    m_errorText.Text = failure.Message;
+                    m_errorText.Visibility = Visibility.Visible;
+                }
+                setPlayerState(MediaPlayerState.Error);
+            };
+            m_player.MediaOpened += (sender, e) => m_errorText.Visibility = Visibility.Collapsed;
             m_player.FrameNumberChanged += (sender, e) =>
                 RoutedEventHelper.RaiseEvent(this, new MediaSeekPositionChangedEventArgs(m_player.FrameNumber, m_player.Position) { RoutedEvent = SeekPositionChangedEvent });
             m_grid.Children.Add(m_player);
+            m_grid.Children.Add(m_errorText);
             // Initializing creates the display and the DirectShow player, which the source needs.
             if (!m_player.IsInitialized)
             {

@@ -431,8 +431,8 @@ namespace ConnectLink.Controls
                         this._relativeClipPath = filename;
                     }
 
-                    this._clipStartFrameNumber = simagecargs.StartFrameNumber;
-                    this._clipEndFrameNumber = simagecargs.EndFrameNumber;
+                    this._clipStartFrameNumber = (int)simagecargs.StartFrameNumber;
+                    this._clipEndFrameNumber = (int)simagecargs.EndFrameNumber;
 
                     this._transcoder = new Transcoder();
                     this._transcoder.OnTranscoderProgress += new Transcoder.TranscoderProgressEvent(transcoder_OnTranscoderProgress);

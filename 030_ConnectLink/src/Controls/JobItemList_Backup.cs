@@ -155,11 +155,11 @@ namespace ConnectLink.Controls
 
             // Drives, HQ, media and equipment entries never take a drop, although they still
             // expand and scroll while dragged over.
-            if (mDropTarget.Type == TabType.DVDDrive || mDropTarget.Type == TabType.HQ || mDropTarget.Type == TabType.Media || mDropTarget.Type == TabType.Equipment)
+            if (mDropTarget.Type == TabType.DVDImport || mDropTarget.Type == TabType.HQ || mDropTarget.Type == TabType.Media || mDropTarget.Type == TabType.Equipment)
                 return;
 
             // A workspace only accepts jobs while it is Available or LowSpace.
-            if (mDropTarget.ContentData is WorkSpace && ((WorkSpace)mDropTarget.ContentData).Status != WorkspaceStatus.Available && ((WorkSpace)mDropTarget.ContentData).Status != WorkspaceStatus.LowSpace)
+            if (mDropTarget.ContentData is WorkSpace && ((WorkSpace)mDropTarget.ContentData).Status != WorkspaceStatus.Online && ((WorkSpace)mDropTarget.ContentData).Status != WorkspaceStatus.LowSpace)
                 return;
 
             var dropFiles = (string[])args.DragEventArgs.Data.GetData(DataFormats.FileDrop);
@@ -336,7 +336,7 @@ namespace ConnectLink.Controls
                 JobAction.PerformJobAction(externalJobsList, targetWorkSpace.Location, mOption, AppLauncher.Instance);
                 // Records the action in the history with the same option and job list that were
                 // just performed.
-                AppLauncher.Instance.ActionHistory.CreateCustomAction(new TaldaVo.ConnectLink.Common.ActionHistory.ActionItem(mOption, TaldaVo.ConnectLink.Common.ActionPriority.Medium, externalJobsList, null,
+                AppLauncher.Instance.ActionHistory.CreateCustomAction(new TaldaVo.ConnectLink.Common.ActionHistory.ActionItem(mOption, TaldaVo.ConnectLink.Common.ActionPriority.Normal, externalJobsList, null,
                     targetWorkSpace, null));
 
                 if (ActionType.Import == mOption)
@@ -463,7 +463,7 @@ namespace ConnectLink.Controls
                         return this.RecycleContextMenu;
                     case TabType.Import:
                         return this.ImportContextMenu;
-                    case TabType.DVDDrive:
+                    case TabType.DVDImport:
                         return this.DVDContextMenu;
                     case TabType.Media:
                     case TabType.Equipment:

@@ -188,7 +188,7 @@ namespace ConnectLink.Controls
 			var ws = tab.ContentData as WorkSpace;
 			// For folder-like tabs without a WorkSpace, the default workspace is used instead.
 			if (tab.Type == TabType.Workspace || tab.Type == TabType.LocalFolder || tab.Type == TabType.Archive ||
-				tab.Type == TabType.ExternalFolder || tab.Type == TabType.DataLogWorkspaces)
+				tab.Type == TabType.ExternalFolder || tab.Type == TabType.DataLogs)
 			{
 				AppLauncher.Instance.WorkSpaceHelper.SelectedWorkSpace = ws ?? AppLauncher.Instance.DefaultWorkspace;
 			}
@@ -199,7 +199,7 @@ namespace ConnectLink.Controls
 			{
 				AppLauncher.Instance.AppToolTray.ToolBars.Add(_recycleToolbar);
 			}
-			else if (tab.Type == TabType.Qdrive || tab.Type == TabType.Drive)
+			else if (tab.Type == TabType.Qdrive || tab.Type == TabType.RemovableDrive)
 			{
 				AppLauncher.Instance.AppToolTray.ToolBars.Add(_importToolbar);
 			}
@@ -223,8 +223,8 @@ namespace ConnectLink.Controls
 			
 			switch (tab.Type)
 			{
-				case TabType.Dvd:
-				case TabType.Drive:
+				case TabType.DVDImport:
+				case TabType.RemovableDrive:
 				case TabType.Inbox:
 				case TabType.Equipment:
 				case TabType.Translation:
@@ -261,7 +261,7 @@ namespace ConnectLink.Controls
 					}
 					else if (ws.Location == Path.Combine(Utilities.GetAppStoragePath(), WorkSpace.DataLogWorkspaceName))
 					{
-						tabType = TabType.DataLogWorkspaces;
+						tabType = TabType.DataLogs;
 					}
 					else
 					{
@@ -391,7 +391,7 @@ namespace ConnectLink.Controls
 			{
 				try
 				{
-					statemanagerTab.Children.Add(new JobTabView(di.DriveName, null, TabType.Dvd, di));
+					statemanagerTab.Children.Add(new JobTabView(di.DriveName, null, TabType.DVDImport, di));
 				}
 				catch (Exception exception)
 				{
@@ -416,19 +416,19 @@ namespace ConnectLink.Controls
 				{
 					switch (mode)
 					{
-						case DeviceMode.Application:
+						case DeviceMode.NormalOperation:
 							connection = TabConnection.Connected;
 							break;
 						case DeviceMode.Programming:
 						case DeviceMode.Error:
 							connection = TabConnection.Recovery;
 							break;
-						case DeviceMode.Bootloader:
+						case DeviceMode.BootloaderMode:
 							connection = TabConnection.Bootloader;
 							break;
 					}
 				}
-				if (mode == DeviceMode.Application)
+				if (mode == DeviceMode.NormalOperation)
 				{
 					version = QRingProgrammer.GetVersion(qring.DevicePath);
 				}

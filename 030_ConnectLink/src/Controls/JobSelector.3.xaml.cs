@@ -150,7 +150,7 @@ namespace ConnectLink.Controls
                     }
 
                     // Add the connected device to the list
-                    ItemList.Add(new JobTabView(device.UniqueName, null, TabType.Product, device) { Connection = TabConnection.Connected, DevicePath = locatorInfo[4] });
+                    ItemList.Add(new JobTabView(device.UniqueName, null, TabType.Equipment, device) { Connection = TabConnection.Connected, DevicePath = locatorInfo[4] });
                 }
             }
             catch (Exception ex)
@@ -231,7 +231,7 @@ namespace ConnectLink.Controls
                     device.SoftwareVersion = firmwareVersion.ToString(CultureInfo.InvariantCulture);
                     device.LatestSoftwareVersion = tmpVersion.ToString(CultureInfo.InvariantCulture);
 
-                    ItemList.Add(new JobTabView(device.UniqueName, null, TabType.Product, device) { Connection = connected });
+                    ItemList.Add(new JobTabView(device.UniqueName, null, TabType.Equipment, device) { Connection = connected });
                 }
             }
             catch (Exception ex)
@@ -273,10 +273,10 @@ namespace ConnectLink.Controls
                     continue;
                 }
 
-                TabType itemType = TabType.Product;
+                TabType itemType = TabType.Equipment;
                 if (product.Serial == TaldaVo.ConnectLink.Common.Utilities.SystemData.SerialNumber.Serial)
                 {
-                    itemType = TabType.Local;
+                    itemType = TabType.HQ;
                 }
 
                 ItemList.Add(new JobTabView(product.Serial, null, itemType, product));
@@ -288,7 +288,7 @@ namespace ConnectLink.Controls
                 // There is always a local tab, even when no saved product matches this machine's
                 // serial, because the recycle bin and the external workspaces are attached under
                 // it.
-                localTab = new JobTabView(TaldaVo.ConnectLink.Common.Utilities.SystemData.SerialNumber.Serial, null, TabType.Local, new Product(TaldaVo.ConnectLink.Common.Utilities.SystemData.SerialNumber.Serial, TaldaVo.ConnectLink.Common.Utilities.HqProductModel, new ProductType("unknown", "UNKNOWN")));
+                localTab = new JobTabView(TaldaVo.ConnectLink.Common.Utilities.SystemData.SerialNumber.Serial, null, TabType.HQ, new Product(TaldaVo.ConnectLink.Common.Utilities.SystemData.SerialNumber.Serial, TaldaVo.ConnectLink.Common.Utilities.HqProductModel, new ProductType("unknown", "UNKNOWN")));
                 ItemList.Add(localTab);
             }
 

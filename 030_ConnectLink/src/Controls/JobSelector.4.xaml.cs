@@ -99,7 +99,7 @@ namespace ConnectLink.Controls
             }
             // An inactive workspace, whether chosen or default, falls back to the workspace of the
             // save folder.
-            if (selected.Status != WorkspaceStatus.Active)
+            if (selected.Status != WorkspaceStatus.Online)
                 selected = null;
             if (selected == null)//fall back to the save folder workspace if the selected workspace is not valid
                 selected = FindWorkspace(AppLauncher.Instance.SaveFolder);
@@ -232,7 +232,7 @@ namespace ConnectLink.Controls
             // merge or existing-job checks are still passed in. History and flagging below use
             // only jobList.
             var success = JobAction.PerformJobAction(new ObservableCollection<Job>(list), selected.Location,
-                ActionType.ImportJob, AppLauncher.Instance);
+                ActionType.Import, AppLauncher.Instance);
 
             AppLauncher.Instance.ExternalWorkspaceManager.Suspend = false;
 
@@ -260,7 +260,7 @@ namespace ConnectLink.Controls
             else
             {
                 // Only the first job's path is reported, even when several jobs were imported.
-                AppLauncher.Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.ImportException, ActionPriority.Medium, new JobImportException(String.Format("An exception occurred loading job from {0}", jobList[0].AbsoluteFolderPath)), jobList[0].AbsoluteFolderPath, null, "ImportException"));
+                AppLauncher.Instance.ActionHistory.CreateCustomAction(new ActionItem(ActionType.ImportException, ActionPriority.Normal, new JobImportException(String.Format("An exception occurred loading job from {0}", jobList[0].AbsoluteFolderPath)), jobList[0].AbsoluteFolderPath, null, "ImportException"));
             }
 
             RefreshRecycledItems();
@@ -431,7 +431,7 @@ namespace ConnectLink.Controls
                         // If the registered version is greater than the job's version, the
                         // registration is set to the job's version and the device is not reported
                         // as out of date.
-                        if (ProductVersion.VersionCompareResult.GreaterThan == ProductVersion.CompareVersions(regProd.SoftwareVersion, job.Version))
+                        if (ProductVersion.VersionCompareResult.FirstIsGreater == ProductVersion.CompareVersions(regProd.SoftwareVersion, job.Version))
                         {
                             regProd.SoftwareVersion = job.Version;
                             regProd.PendingVersion = string.Empty;

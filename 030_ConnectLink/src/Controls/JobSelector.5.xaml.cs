@@ -40,7 +40,7 @@ namespace ConnectLink.Controls
       if (tab.Type == TabType.Search)
         return SearchTemplate;
 
-      if (tab.Type == TabType.Drive)
+      if (tab.Type == TabType.RemovableDrive)
         return RemovableTemplate;
       
       if (tab.ContentData is Product)

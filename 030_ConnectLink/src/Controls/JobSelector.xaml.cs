@@ -221,13 +221,13 @@ namespace ConnectLink.Controls
             {
                 case ActionType.Navigation:
                 case ActionType.Timeline:
-                case ActionType.OpenJob:
+                case ActionType.Open:
                 case ActionType.Copy:
                 case ActionType.Move:
                 case ActionType.AddNote:
                 case ActionType.AddTag:
                 case ActionType.AddTemplate:
-                case ActionType.Create:
+                case ActionType.CreateJob:
                 case ActionType.Rename:
                 case ActionType.LoadAction:
                 case ActionType.Downloaded:
@@ -265,11 +265,11 @@ namespace ConnectLink.Controls
                     HandleProduct(e);
                     break;
 
-                case ActionType.ErrorReport:
+                case ActionType.ExceptionReport:
                     HandleErrorReport(e);
                     break;
 
-                case ActionType.Finish:
+                case ActionType.FileDownload:
                 case ActionType.BackupCompleted:
                     HandleFileDownload(e);
                     break;
@@ -278,7 +278,7 @@ namespace ConnectLink.Controls
                     HandleUrlNavigation(e);
                     break;
 
-                case ActionType.YouTubeUpload:
+                case ActionType.YouTube:
                     HandleYouTube(e);
                     break;
             }

@@ -122,7 +122,7 @@ namespace ConnectLink.Controls
 			// change what gets pasted.
 			_copySource = new List<Job>();
 			_copySource.AddRange(SelectedJobs);
-			_copyType = ActionType.CopyJob;
+			_copyType = ActionType.Copy;
 		}
 
 		void JobCutBinding_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -139,7 +139,7 @@ namespace ConnectLink.Controls
 
 			_copySource = new List<Job>();
 			_copySource.AddRange(SelectedJobs);
-			_copyType = ActionType.CutJob;
+			_copyType = ActionType.Move;
 		}
 
 		private void SelectAll_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -542,7 +542,7 @@ namespace ConnectLink.Controls
 			// the action to rename the files.
 			JobAction.PerformJobAction(tempCol,
 				targetLocation,
-				ActionType.CutJob,
+				ActionType.Move,
 				AppLauncher.Instance);
 		}
 
@@ -639,10 +639,10 @@ namespace ConnectLink.Controls
 				// never duplicated.
 				if (!contains && !string.IsNullOrEmpty(product.Serial))
 				{
-					TabType type = TabType.DraraRio;
+					TabType type = TabType.Equipment;
 					if (product.ProductType.Model.ToLower() == Utilities.HqProductModel && product.Serial == Utilities.SystemData.SerialNumber.Serial)
 					{
-						type = TabType.ThisComputer;
+						type = TabType.HQ;
 					}
 
                     if (this.FindJobTab(product.UniqueName, this.ItemList) == null)

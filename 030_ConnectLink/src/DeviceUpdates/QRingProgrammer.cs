@@ -29,7 +29,7 @@ namespace TaldaVo.ConnectLink.Common
         {
             using (HidDevice device = Open(devicePath))
             {
-                return device != null ? DeviceMode.Application : DeviceMode.Unknown;
+                return device != null ? DeviceMode.NormalOperation : DeviceMode.Unknown;
             }
         }
 
@@ -48,14 +48,14 @@ namespace TaldaVo.ConnectLink.Common
             using (HidDevice device = Open(devicePath))
             {
                 if (device == null ||
-                    !Write(device, bootloader, ProgrammingStep.BootloaderProgrammingStep, 0, total) ||
-                    !Write(device, firmware, ProgrammingStep.SoftwareProgrammingStep, (uint)bootloader.Length, total))
+                    !Write(device, bootloader, ProgrammingStep.ProgrammingBootloader, 0, total) ||
+                    !Write(device, firmware, ProgrammingStep.ProgrammingSoftware, (uint)bootloader.Length, total))
                 {
                     Raise(ProgrammingStep.ErrorWhileProgramming, 0, total, device != null ? device.LastErrorCode : 0);
                     return false;
                 }
             }
-            Raise(ProgrammingStep.Done, total, total, 0);
+            Raise(ProgrammingStep.Completed, total, total, 0);
             return true;
         }
 

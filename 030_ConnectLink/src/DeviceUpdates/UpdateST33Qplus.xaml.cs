@@ -544,7 +544,7 @@ namespace ConnectLink.DeviceUpdates
                     mSetBootloader = false;
                     mSetSoftware = false;
                     return;
-                case ProgrammingStep.BootloaderProgrammingStep:
+                case ProgrammingStep.ProgrammingBootloader:
                     if (!mSetBootloader)
                     {
                         mSetBootloader = true;
@@ -552,7 +552,7 @@ namespace ConnectLink.DeviceUpdates
                         SetDetails(LocaleSelector.GetValue("QRingWritingBootloader"), string.Empty);
                     }
                     break;
-                case ProgrammingStep.SoftwareProgrammingStep:
+                case ProgrammingStep.ProgrammingSoftware:
                     if (!mSetSoftware)
                     {
                         mSetSoftware = true;

@@ -161,7 +161,7 @@ namespace ConnectLink.ProgramSettings
         /// Every change to this property, whether from the constructor, the combo or the helper
         /// dialog, goes to the preferences through OnDvdTvFormatChanged.
         /// </summary>
-        public static DependencyProperty DvdTvFormatProperty = DependencyProperty.Register("DvdTvFormat", typeof(DvdTvFormat), typeof(GeneralSettings), new FrameworkPropertyMetadata(DvdTvFormat.Standard, OnDvdTvFormatChanged));
+        public static DependencyProperty DvdTvFormatProperty = DependencyProperty.Register("DvdTvFormat", typeof(DvdTvFormat), typeof(GeneralSettings), new FrameworkPropertyMetadata(DvdTvFormat.NTSC, OnDvdTvFormatChanged));
         public DvdTvFormat DvdTvFormat
         {
             get { return (DvdTvFormat)GetValue(DvdTvFormatProperty); }
@@ -290,12 +290,12 @@ namespace ConnectLink.ProgramSettings
                     case ".png":
                         // A still image becomes a video; 10 is the value passed to the transcoder
                         // for it.
-                        transcoder.CreateVideoFromImage(fileDialog.FileName, path, Transcoder.FormatType.Vob, 10);
+                        transcoder.CreateVideoFromImage(fileDialog.FileName, path, Transcoder.FormatType.DVD_NTSC, 10);
                         break;
                     
                     // Any other extension is handed to the transcoder to convert to VOB.
                     default:
-                        transcoder.Transcode(fileDialog.FileName, path, Transcoder.FormatType.Vob);
+                        transcoder.Transcode(fileDialog.FileName, path, Transcoder.FormatType.DVD_NTSC);
                         break;
                 }
             }

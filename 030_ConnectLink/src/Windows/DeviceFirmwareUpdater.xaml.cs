@@ -646,7 +646,7 @@ namespace ConnectLink.Windows
 				{
 					// Only BootLoader and Mode offer the Update button. In any other mode the
 					// status is left at "extraction complete".
-					if (mMode == DeviceMode.BootLoader)
+					if (mMode == DeviceMode.BootloaderMode)
 					{
 						SetConnection(true);
 						ShowCancel(false);
@@ -1011,7 +1011,7 @@ namespace ConnectLink.Windows
 		{
 			switch (e.Status)
 			{
-				case ProgrammingStep.Done:
+				case ProgrammingStep.Completed:
 					return;
 				case ProgrammingStep.VerifyingBootLoader:
 					SetDetails(LocaleSelector.GetValue("QRingWritingBootloader"));

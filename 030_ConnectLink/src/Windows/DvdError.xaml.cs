@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using IMAPI2.Interop;
 using TaldaVo.ConnectLink.Common.Video;
 using TaldaVo.ConnectLink.Common.Locale;
 
@@ -34,8 +35,8 @@ namespace ConnectLink.Windows
 
                 // Report is offered only when the exception's solution type asks for it; every
                 // other outcome leaves Close as the sole button.
-                this.BtnReport.Visibility = (m_ex.ErrorSolutionType == IMAPIException.SolutionType.Report) ? Visibility.Visible : Visibility.Collapsed;
-                this.RawErrorText.Visibility = (m_ex.ErrorType == IMAPIException.ErrorCode.Unknown) ? Visibility.Visible : Visibility.Collapsed;
+                this.BtnReport.Visibility = (m_ex.ErrorSolutionType == IMAPIException.SolutionType.ReportIssue) ? Visibility.Visible : Visibility.Collapsed;
+                this.RawErrorText.Visibility = (m_ex.ErrorType == IMAPIException.ErrorCode.UnknownError) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 

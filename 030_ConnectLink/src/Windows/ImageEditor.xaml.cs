@@ -35,6 +35,15 @@ namespace ConnectLink.Windows
         }
 
         /// <summary>
+        /// Satisfies the new() constraint of SetApplicationSettings; the editor itself is always
+        /// opened with an image.
+        /// </summary>
+        public ImageEditor()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
         /// Works on a copy placed in the app temp directory, so edits never touch the file at
         /// imagePath until Replace writes a new file.
         /// </summary>

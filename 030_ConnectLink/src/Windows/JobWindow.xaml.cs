@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Windows;
+using System.Windows.Input;
 using ConnectLink.Controls;
 using ConnectLink.Toolbars;
 using TaldaVo.Common;
@@ -58,6 +59,56 @@ namespace ConnectLink.Windows
             _editDetails = new EditDetails(this);
             JobDataViewer.BookmarkCommandRequested += JobDataViewer_BookmarkCommandRequested;
             SetChildMenu(SubMenus.EditDetails);
+
+            // The bookmark commands of the job tree's menus act on the bookmark they are given, or else the
+            // selected one.
+            AddBookmarkCommand(CommandLibrary.EditNote, b => true, b => new NoteWindow(this, b, true, false).ShowDialog());
+            AddBookmarkCommand(CommandLibrary.EditPrivateNote, b => true, b => new NoteWindow(this, b, true, true).ShowDialog());
+            AddBookmarkCommand(CommandLibrary.EditImage, b => !b.IsVideoBookmark && File.Exists(b.ImageFilePath), EditImage);
+            AddBookmarkCommand(CommandLibrary.RepairVideo, b => b.IsVideoBookmark && File.Exists(b.VideoFilePath), RepairVideo);
+            AddBookmarkCommand(CommandLibrary.YoutubeUpload, b => b.IsVideoBookmark, b => new YouTubeWindow(this, b).Show());
+        }
+
+        private void AddBookmarkCommand(RoutedUICommand command, Func<Bookmark, bool> canExecute, Action<Bookmark> execute)
+        {
+            Func<object, Bookmark> target = parameter => parameter as Bookmark ?? JobDataViewer.SelectedItem as Bookmark;
+            CommandBindings.Add(new CommandBinding(command,
+                (s, e) => { e.Handled = true; execute(target(e.Parameter)); },
+                (s, e) => { e.Handled = true; var b = target(e.Parameter); e.CanExecute = b != null && Job.HasWriteAccess && canExecute(b); }));
+        }
+
+        /// <summary>The edited picture is kept beside the original, which the bookmark then names.</summary>
+        private void EditImage(Bookmark bookmark)
+        {
+            var editor = new ImageEditor(this, bookmark.ImageFilePath);
+            if (editor.ShowDialog() == true)
+            {
+                string name = Utilities.GetNextFileName(bookmark.Segment.Path, "image", ".jpg");
+                File.Copy(editor.ImagePath, Path.Combine(bookmark.Segment.Path, name));
+                bookmark.RelativeImageFilePath = name;
+            }
+        }
+
+        /// <summary>The video is written anew in the codec chosen in VideoRepair; the bookmark then names the new file.</summary>
+        private void RepairVideo(Bookmark bookmark)
+        {
+            string name = Utilities.GetNextFileName(bookmark.Segment.Path, "video", Path.GetExtension(bookmark.VideoFilePath));
+            string output = Path.Combine(bookmark.Segment.Path, name);
+            var dialog = new VideoRepair { Owner = this };
+            dialog.SetVideoFile(bookmark.VideoFilePath, bookmark.MetaData, output);
+            dialog.ShowDialog();
+            if (!dialog.Proceed)
+            {
+                return;
+            }
+            if (new Transcoder().Transcode(bookmark.VideoFilePath, output, dialog.FormatType) == 0 && File.Exists(output))
+            {
+                bookmark.RelativeVideoFilePath = name;
+            }
+            else
+            {
+                Alert.ShowMessage(this, "Error", LocaleSelector.GetValue("RepairVideoFailed"));
+            }
         }
 
         public Job Job { get; private set; }

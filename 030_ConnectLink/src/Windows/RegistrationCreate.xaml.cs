@@ -380,7 +380,7 @@ namespace ConnectLink.Windows
             // EmailSent means a new account was created and a verification mail went out. Updated
             // means an existing account changed. Any other status counts as failure and leaves the
             // dialog open for another try.
-            if (response.Status == RegStatus.EmailSent)
+            if (response.Status == RegStatus.USER_REGISTERED)
             {
                 mUserActivity = Activity.SuccessfulTransaction;
                 // Send this result to main WIndow to show results.
@@ -397,7 +397,7 @@ namespace ConnectLink.Windows
                 // Invoke is synchronous, so Close runs only after the alert call has returned.
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(Close));
             }
-            else if (response.Status == RegStatus.Updated)
+            else if (response.Status == RegStatus.USER_UPDATED)
             {
                 mUserActivity = Activity.SuccessfulTransaction;
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(Close));

@@ -100,7 +100,7 @@ namespace ConnectLink.Windows
         {
             // Update Registration Data Information.
             var status = args.Message;
-            if (status == RegStatus.GetInformationSucessful || status == RegStatus.LoginSuccessful)
+            if (status == RegStatus.USER_SUCCESS)
             {
                 // On success the server's data replaces mRegData, but the password and the two
                 // check box choices are carried over from the local copy first.
@@ -121,9 +121,8 @@ namespace ConnectLink.Windows
                 Dispatcher.Invoke(new Action(() => btnLogin.IsEnabled = true));
             }
 
-            // Only the GetInformationSucessful status closes the window; a plain LoginSuccessful
-            // leaves it open.
-            if (mRegData != null && mRegData.Selection.Status == RegStatus.GetInformationSucessful)
+            // A successful login (the user's full information read back) closes the window.
+            if (mRegData != null && mRegData.Selection.Status == RegStatus.USER_SUCCESS)
             {
                 Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => Close()));
             }
@@ -137,7 +136,7 @@ namespace ConnectLink.Windows
             mConnection.CancelRequests();
 
             // Register User
-            mRegData.Selection = new RegistrationMessage(RegStatus.Register);
+            mRegData.Selection = new RegistrationMessage(RegStatus.New);
             Close();
         }
 

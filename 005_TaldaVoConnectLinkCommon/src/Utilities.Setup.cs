@@ -7,7 +7,8 @@ using TaldaVo.Common;
 namespace TaldaVo.ConnectLink.Common
 {
     /// <summary>
-    /// Setup of this computer for HQ: the ffdshow codec's whitelist and the registered computer.
+    /// Setup of this computer for HQ: the ffdshow codec's whitelist and encoder settings, and the
+    /// registered computer.
     /// </summary>
     public static partial class Utilities
     {
@@ -40,6 +41,53 @@ namespace TaldaVo.ConnectLink.Common
                     if (missing.Count > 0)
                         key.SetValue("whitelist", string.Join(";", programs.Concat(missing)));
                 }
+            }
+        }
+
+        /// <summary>
+        /// ffdshow's video encoder (the VFW codec that records user video) keeps its settings here.
+        /// </summary>
+        private const string FfdshowEncoderKey = @"SOFTWARE\GNU\ffdshow_enc";
+
+        // The encoder's value names and numbers below are not in the tree and are unverified: they
+        // follow ffdshow's encoder settings as written here (codecId: the MPEG-4 or MJPEG encoder;
+        // mode 1 with quant: a constant quantizer; isMPEG2: its MPEG-2 encoder on or off).
+        private const int FfdshowCodecMpeg4 = 1;
+        private const int FfdshowCodecMjpeg = 8;
+        private const int FfdshowModeConstantQuantizer = 1;
+
+        /// <summary>
+        /// Sets ffdshow's encoder to the codec that user video is recorded with.
+        /// </summary>
+        public static void SelectFfdshowEncoderCodec(VideoCodec codec)
+        {
+            SetFfdshowEncoderValue("codecId", codec == VideoCodec.MJPEG ? FfdshowCodecMjpeg : FfdshowCodecMpeg4);
+        }
+
+        /// <summary>
+        /// Switches ffdshow's MPEG-2 encoder on or off (HQ records with MPEG-4 or MJPEG; DVD
+        /// video is made by the transcoder).
+        /// </summary>
+        public static void EnableFfdshowMpeg2Encoder(bool enable)
+        {
+            SetFfdshowEncoderValue("isMPEG2", enable ? 1 : 0);
+        }
+
+        /// <summary>
+        /// Records at a constant quantizer (1, best, to 31): the user's video quality setting.
+        /// </summary>
+        public static void AdjustEncodingQuantizationValue(uint quantizer)
+        {
+            SetFfdshowEncoderValue("mode", FfdshowModeConstantQuantizer);
+            SetFfdshowEncoderValue("quant", (int)Math.Max(1, Math.Min(31, quantizer)));
+        }
+
+        private static void SetFfdshowEncoderValue(string name, int value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(FfdshowEncoderKey))
+            {
+                if (key != null)
+                    key.SetValue(name, value, RegistryValueKind.DWord);
             }
         }
 
