@@ -61,7 +61,10 @@ namespace HQTools.Tests
             Assert.Equal("Leeds", data.UserDataSettings.Address.City);
             Assert.Equal("ann@example.org", data.EmailSettings.EmailAddress);
             Assert.NotEqual(string.Empty, data.SerialNumber.RegisteredMacAddress);
-            // ContactInfoDisplay.LoadSettings finds the default inspector by DefaultUserGuid.
+            // ContactInfoDisplay.LoadSettings finds the registered user's contact again by name and
+            // address (so the next save updates it), and the default inspector by DefaultUserGuid.
+            Assert.Contains(SqliteDatabaseConnection.Instance.GetAllContacts(), c => c.UniqueId == user.UniqueId
+                && c.LastName == data.UserDataSettings.LastName && c.Address.Equals(data.UserDataSettings.Address));
             Assert.Equal(inspector.UniqueId, data.Preferences.DefaultUserGuid);
             Assert.Equal("York", SqliteDatabaseConnection.Instance.GetAllContacts().Single(c => c.UniqueId == data.Preferences.DefaultUserGuid).Address.City);
         }

@@ -42,11 +42,12 @@ namespace HQTools.Tests
             Assert.False(File.Exists(IndexPath));
             Assert.True(File.Exists(firstBackup));
 
-            // HQ's next start: the workspace finds the job from its log; a second reset keeps the
-            // first backup.
+            // HQ's next start: the workspace finds the job from its log, with the recovered
+            // customer; a second reset keeps the first backup.
             ws.RemoveWorkspace();
             WorkSpace rebuilt = WorkSpace.CreateWorkSpace(new DirectoryInfo(ws.Location), "", "", new List<Job>(), true, WorkspaceType.Jobs);
             Assert.Equal(job.UniqueId, rebuilt.Jobs.Single().UniqueId);
+            Assert.Equal("Ann", rebuilt.Jobs.Single().Customer.FirstName);
             rebuilt.Jobs.Single().Save();
             string secondBackup = ResetDatabase();
             Assert.NotEqual(firstBackup, secondBackup);
@@ -75,7 +76,7 @@ namespace HQTools.Tests
                         dbJobList[0].Customer.UniqueId = Guid.NewGuid();
                         File.Copy(log, Path.ChangeExtension(log, ".bak"));
                         DirectoryInfo jobDirInfo = new DirectoryInfo(job.AbsoluteFolderPath);
-                        dbJobList[0].WorkSpace = new WorkSpace(jobDirInfo.Parent.FullName, jobDirInfo.Parent.Name, WorkspaceType.External);
+                        dbJobList[0].WorkSpace = new WorkSpace(jobDirInfo.Parent.FullName, jobDirInfo.Parent.Name, WorkspaceType.Jobs);
                         dbJobList[0].SaveWithoutModify();
                     }
                 }

@@ -29,8 +29,19 @@ namespace HQTools.Tests
         }
 
         /// <summary>
-        /// The camera driver repair (BrokenCameraDriverRepair) is offered only with the driver
-        /// package beside the program, and installs nothing without it.
+        /// The playback test (HqWizard's PlaybackStep) plays the test video that ships beside the
+        /// program.
+        /// </summary>
+        [Fact]
+        public void PlaybackTestVideoShipsBesideTheProgram()
+        {
+            Assert.True(File.Exists(TroubleshootingUtilities.GetTestVideoFilePath()), TroubleshootingUtilities.GetTestVideoFilePath());
+        }
+
+        /// <summary>
+        /// The driver repairs look beside the program: the camera driver repair
+        /// (BrokenCameraDriverRepair) is offered only with the driver package there, and installs
+        /// nothing without it.
         /// </summary>
         [Fact]
         public void DriverRepairNeedsTheShippedDriverPackage()
@@ -39,6 +50,9 @@ namespace HQTools.Tests
             Utilities.ApplicationPath = NewFolder("install");
             try
             {
+                // The ffdshow repair (FfdshowRepair) looks for its installer below the folder of
+                // the install path, which is the program's folder.
+                Assert.Equal(Utilities.ApplicationPath, Path.GetDirectoryName(Utilities.InstallPath));
                 uint exitStatus;
                 Assert.Equal(string.Empty, TroubleshootingUtilities.GetConexantDriverPath());
                 Assert.False(TroubleshootingUtilities.InstallConexantDrivers(out exitStatus));

@@ -218,7 +218,7 @@ namespace HQTools.Displays
         }
 
         /// <summary>
-        /// Metric regions get meters with two decimals and the rest get feet with four decimals;
+        /// Metric regions get meters with two decimals and the rest get feet in feet and inches;
         /// the TV format follows the region's English name.
         /// </summary>
         private void LoadCountryDefaults()

@@ -261,7 +261,7 @@ namespace HQTools.Steps
                             // The job's workspace is set to the folder above the job folder before
                             // saving, so the save goes to the job's existing location.
                             dbJobList[0].WorkSpace = new WorkSpace(jobDirInfo.Parent.FullName, jobDirInfo.Parent.Name,
-                                WorkspaceType.External);
+                                WorkspaceType.Jobs);
                             dbJobList[0].SaveWithoutModify();
                         }
                         else
