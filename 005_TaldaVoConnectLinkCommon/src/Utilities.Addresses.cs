@@ -85,11 +85,12 @@ namespace TaldaVo.ConnectLink.Common
         }
 
         /// <summary>
-        /// The FTP server that the upload service sends error reports and job files to.
+        /// The FTP server that the upload service sends error reports and job files to: its host name,
+        /// which the service's FTP task makes into ftp:// addresses.
         /// </summary>
         public static string FtpAddress
         {
-            get { return Setting("FtpAddress", "ftp://127.0.0.1/"); }
+            get { return Setting("FtpAddress", "127.0.0.1"); }
         }
 
         /// <summary>

@@ -318,6 +318,9 @@ namespace HqSupportServer
             string notes = Path.ChangeExtension(package, ".txt");
             return new XElement("updates", new XElement("service",
                 new XAttribute("version", version),
+                new XAttribute("name", model),
+                new XAttribute("productcode", model),
+                new XAttribute("date", File.GetLastWriteTime(package).ToString("yyyy-MM-dd")),
                 new XAttribute("basesite", Prefix + "updates"),
                 new XAttribute("update", model + "/" + Path.GetFileName(package)),
                 new XAttribute("update_crc", Crc32(package)),

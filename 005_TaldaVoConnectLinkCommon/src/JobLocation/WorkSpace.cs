@@ -19,7 +19,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
     {
         public const string JobDbFileName = "joblog.jdb3";
         public const string DataLogWorkspaceName = "DataLogs";
-        public const string RecycledFolderName = "Recycled";
+        public const string RecycledFolderName = "_Recycled";
         public const string TutorialFileName = "autorun.hq";
 
         private static readonly List<WorkSpace> msWorkSpaces = new List<WorkSpace>();
@@ -103,7 +103,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         }
 
         /// <summary>
-        /// The recycle bin of the workspace: its "Recycled" folder, a workspace of its own. A
+        /// The recycle bin of the workspace: its "_Recycled" folder, a workspace of its own. A
         /// recycle bin has none.
         /// </summary>
         public WorkSpace Recycled
@@ -224,7 +224,8 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         }
 
         /// <summary>
-        /// The job loaded in any workspace whose folder holds the given job folder or file.
+        /// The job loaded in any workspace whose folder holds the given job folder or file; a job
+        /// folder outside them is read with its parent folder as an external workspace.
         /// </summary>
         public static Job TryGetJob(string path)
         {
@@ -232,7 +233,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
             lock (msLock)
                 workspaces = msWorkSpaces.ToList();
             string folder = File.Exists(path) ? Path.GetDirectoryName(path) : path;
-            return workspaces.Select(w => w.TryFindJob(folder)).FirstOrDefault(j => j != null);
+            return workspaces.Select(w => w.TryFindJob(folder)).FirstOrDefault(j => j != null) ?? CreateWorkSpace(new DirectoryInfo(Path.GetDirectoryName(folder)), "", "", null, true, WorkspaceType.External).TryFindJob(folder);
         }
 
         private static WorkSpace FindRegistered(string location)

@@ -237,7 +237,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
 
                 foreach (WorkSpace ws in Workspaces)
                 {
-                    if (ws.Location == location)
+                    if (ws.Location == sChild)
                     {
                         wsChild = ws;
                         break;

@@ -66,7 +66,11 @@ namespace ConnectLink.Windows
             AddBookmarkCommand(CommandLibrary.EditPrivateNote, b => true, b => new NoteWindow(this, b, true, true).ShowDialog());
             AddBookmarkCommand(CommandLibrary.EditImage, b => !b.IsVideoBookmark && File.Exists(b.ImageFilePath), EditImage);
             AddBookmarkCommand(CommandLibrary.RepairVideo, b => b.IsVideoBookmark && File.Exists(b.VideoFilePath), RepairVideo);
-            AddBookmarkCommand(CommandLibrary.YoutubeUpload, b => b.IsVideoBookmark, b => new YouTubeWindow(this, b).Show());
+            AddBookmarkCommand(CommandLibrary.YoutubeUpload, b => b.IsVideoBookmark && !b.IsAudioImage && string.IsNullOrEmpty(b.UploadPath), b =>
+            {
+                AppLauncher.Instance.QueueYouTubeUpload(b.VideoFilePath, Job.UniqueId.ToString(), b.UniqueId.ToString());
+                new YouTubeWindow(this, b).Show();
+            });
         }
 
         private void AddBookmarkCommand(RoutedUICommand command, Func<Bookmark, bool> canExecute, Action<Bookmark> execute)
@@ -101,14 +105,23 @@ namespace ConnectLink.Windows
             {
                 return;
             }
-            if (new Transcoder().Transcode(bookmark.VideoFilePath, output, dialog.FormatType) == 0 && File.Exists(output))
+            try
             {
-                bookmark.RelativeVideoFilePath = name;
+                // A failed run throws; a cancelled one returns non-zero.
+                using (var transcoder = new Transcoder())
+                {
+                    if (transcoder.Transcode(bookmark.VideoFilePath, output, dialog.FormatType) == 0 && File.Exists(output))
+                    {
+                        bookmark.RelativeVideoFilePath = name;
+                        return;
+                    }
+                }
             }
-            else
+            catch (Exception ex)
             {
-                Alert.ShowMessage(this, "Error", LocaleSelector.GetValue("RepairVideoFailed"));
+                _logger.CreateLogEntry(ex, "RepairVideo", "Video repair failed", ex.Message);
             }
+            Alert.ShowMessage(this, "Error", LocaleSelector.GetValue("RepairVideoFailed"));
         }
 
         public Job Job { get; private set; }
