@@ -610,8 +610,8 @@ namespace ConnectLink
 				if ((JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace))
 				{
 					// Jobs can only be created in a workspace tab when that workspace's status is
-					// NotConnected or Invalid.
-					if (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.NotConnected || ((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Invalid)
+					// Online (a drive's: Removable).
+					if (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Online || ((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Removable)
 					{
 						e.CanExecute = true;
 					}
@@ -643,7 +643,7 @@ namespace ConnectLink
 				// Jobs in disc, folder, archive and equipment tabs are never archivable.
 				if (job.Exists == true && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.CdRom) && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Folder) && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Archive) && (JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Equipment)))))
 				{
-					if ((JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.CdRom) || ((JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.UsbTicket) || (JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace && (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.NotConnected || ((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Invalid))))
+					if ((JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.CdRom) || ((JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.UsbTicket) || (JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace && (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Online || ((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Removable))))
 					{
 						// One job with pending uploads disables archiving for the whole selection,
 						// even when other selected jobs qualify.
@@ -733,10 +733,10 @@ namespace ConnectLink
 				return;
 			}
 			string tabName = tab.InternalTitle;
-			// A tab is matched to a drive by its internal title against the drive name. Normal
-			// drives are soft-ejected, while disc drives only open their tray when a disc is
-			// loaded.
-			System.IO.DriveInfo driveInfo = _hardwareManager.NormalDrives.FirstOrDefault(di => tabName == di.Name);
+			// A tab is matched to a drive by its internal title against the drive name or, for a
+			// drive's workspace tab, its volume id. Normal drives are soft-ejected, while disc
+			// drives only open their tray when a disc is loaded.
+			System.IO.DriveInfo driveInfo = _hardwareManager.NormalDrives.FirstOrDefault(di => tabName == di.Name || tabName == TaldaVo.ConnectLink.Common.Utilities.GetVolumeId(di.Name));
 			if (driveInfo == null)
 			{
 				foreach (ConnectLink.Hardware.CdDvdDrive drive in _hardwareManager.CdDvdDrives.Where(drive => tabName == drive.DriveName))
@@ -762,7 +762,7 @@ namespace ConnectLink
 				return;
 			}
 			string tabName = tab.InternalTitle;
-			System.IO.DriveInfo driveInfo = _hardwareManager.NormalDrives.FirstOrDefault(di => tabName == di.Name);
+			System.IO.DriveInfo driveInfo = _hardwareManager.NormalDrives.FirstOrDefault(di => tabName == di.Name || tabName == TaldaVo.ConnectLink.Common.Utilities.GetVolumeId(di.Name));
 			// Only removable drives, or disc drives holding a disc, enable Eject.
 			if (driveInfo != null && driveInfo.DriveType == System.IO.DriveType.Removable)
 			{

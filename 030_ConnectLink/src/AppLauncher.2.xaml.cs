@@ -542,9 +542,9 @@ namespace ConnectLink
             if (JobSelector.SelectedJob != null && JobSelector.SelectedTab.Type != TabType.Settings && JobSelector.SelectedTab.Type != TabType.File &&
                 JobSelector.SelectedTab.Type != TabType.Modem && JobSelector.SelectedTab.ContentData is JobLocationNS.WorkSpace)
             {
-                // Only workspaces that are Available or ConvertedToVideo can be split; other
+                // Only workspaces that are online (a drive's: removable) can be split; other
                 // states are skipped without a message.
-                if ((((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Online || ((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.ConvertedToVideo))
+                if ((((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Online || ((JobLocationNS.WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Removable))
                 {
                     if (JobSelector.SelectedJob.HasWriteAccess)
                     {

@@ -485,15 +485,15 @@ namespace ConnectLink {
             // the external or search tabs, CanExecute keeps its default of false.
             foreach (TaldaVo.ConnectLink.Common.Jobs.Job job in this.JobSelector.SelectedJobs) {
                 if (((this.JobSelector.SelectedTab != null) 
-                            && ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.ExternalJobs) 
+                            && ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.RemovableDrive) 
                             && (this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Search)))) {
                     // Deleting is allowed from the recycle bin, from the import tab, or from a
-                    // workspace whose status is Ok or RefreshRequired.
+                    // workspace whose status is Online or Removable.
                     if (((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RecyclingDirectory) 
                                 || ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.ImportItems) 
                                 || ((this.JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace) 
                                 && ((((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(this.JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Online) 
-                                || (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(this.JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.RefreshRequired)))))) {
+                                || (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(this.JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Removable)))))) {
                         if ((this.JobHasUploads(job) == false)) {
                             e.CanExecute = true;
                         }
@@ -544,7 +544,7 @@ namespace ConnectLink {
             // Import needs a selected job, and the selected tab must be either ExternalJobs or
             // Search.
             if ((this.JobSelector.SelectedJob != null)) {
-                if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.ExternalJobs)) {
+                if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RemovableDrive)) {
                     if ((this.JobSelector.SelectedJobs.Count > 0)) {
                         e.CanExecute = true;
                     }
@@ -576,8 +576,8 @@ namespace ConnectLink {
         
         private void RemoveAllImportedBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e) {
             if (((this.JobSelector.SelectedJob == null) 
-                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.ExternalJobs) 
-                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.ExternalJobs) 
+                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.RemovableDrive) 
+                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.RemovableDrive) 
                         || (this.JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace == false))))) {
                 return;
             }
@@ -601,8 +601,8 @@ namespace ConnectLink {
         
         private void RemoveAllImportedBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) {
             if (((this.JobSelector.SelectedJob == null) 
-                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.ExternalJobs) 
-                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.ExternalJobs) 
+                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.RemovableDrive) 
+                        || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.RemovableDrive) 
                         || (this.JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace == false))))) {
                 return;
             }
@@ -621,7 +621,7 @@ namespace ConnectLink {
         private void RemoveImportedBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) {
             if (((this.JobSelector.SelectedJobs != null) 
                         && ((this.JobSelector.SelectedJobs.Count > 0) 
-                        && (this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.ExternalJobs)))) {
+                        && (this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RemovableDrive)))) {
                 System.Collections.Generic.IEnumerable<TaldaVo.ConnectLink.Common.Jobs.Job> queryResult = System.Linq.Enumerable.Where(this.JobSelector.SelectedJobs, (TaldaVo.ConnectLink.Common.Jobs.Job job)=>{
                         return (job.IsNew == true);
                     });

@@ -54,7 +54,7 @@ namespace ConnectLink
         {
             // The first Import tab holding a WorkSpace is the fallback, for when the selected tab
             // is not a workspace tab.
-            var ws = JobSelector.ItemList.Where(tab => tab.Type == TabType.Import)
+            var ws = JobSelector.ItemList.Where(tab => tab.Type == TabType.RemovableDrive)
                 .Where(tab => tab.ContentData is WorkSpace)
                 .Select(tab => tab.ContentData as WorkSpace).FirstOrDefault();
             var t = JobSelector.SelectedTab;
@@ -63,7 +63,7 @@ namespace ConnectLink
                 // A selected Import, XUnit, ST750 or OtherProduct tab whose content is a WorkSpace
                 // wins over the fallback. Any other selection keeps the Import workspace, or null
                 // if there is none.
-                if (t.Type == TabType.Import || t.Type == TabType.XUnit || t.Type == TabType.ST750 || t.Type == TabType.OtherProduct)
+                if (t.Type == TabType.RemovableDrive || t.Type == TabType.XUnit || t.Type == TabType.ST750 || t.Type == TabType.OtherProduct)
                 {
                     var ts = t.ContentData as WorkSpace;
                     if (ts != null)

@@ -33,7 +33,7 @@ namespace ConnectLink
         private void RemoveImportedBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (JobSelector.SelectedJobs != null && JobSelector.SelectedJobs.Count > 0 &&
-                JobSelector.SelectedTab.Type == TabType.Import)
+                JobSelector.SelectedTab.Type == TabType.RemovableDrive)
             {
                 JobSelector.RemoveImportItems(JobSelector.SelectedJobs);
             }
@@ -61,7 +61,7 @@ namespace ConnectLink
                     }
 
                     break;
-                case TabType.Import:
+                case TabType.RemovableDrive:
                 case TabType.Shared:
                     JobSelector.ImportJobs(JobSelector.SelectedJobs, false, false);
                     break;
@@ -162,7 +162,7 @@ namespace ConnectLink
 
         private void Restore_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (JobSelector.SelectedTab != null && JobSelector.SelectedTab.Type == TabType.Backup &&
+            if (JobSelector.SelectedTab != null && JobSelector.SelectedTab.Type == TabType.RecyclingDirectory &&
                 JobSelector.SelectedJob != null && JobSelector.SelectedJob.Exists)
             {
                 e.CanExecute = true;
@@ -208,11 +208,11 @@ namespace ConnectLink
         {
             if (JobSelector.SelectedJobs != null && JobSelector.SelectedTab != null &&
                 JobSelector.SelectedJobs.Count > 1 && JobSelector.SelectedTab.Type != TabType.Shared &&
-                JobSelector.SelectedTab.Type != TabType.Import && JobSelector.SelectedTab.Type != TabType.Backup &&
+                JobSelector.SelectedTab.Type != TabType.RemovableDrive && JobSelector.SelectedTab.Type != TabType.Backup &&
                 JobSelector.SelectedTab.ContentData is WorkSpace)
             {
-                if (((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.LocalUser ||
-                    ((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.CompanyUser)
+                if (((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Online ||
+                    ((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Removable)
                 {
                     // Every selected job must be writable. A single read-only job leaves
                     // CanExecute false.
@@ -278,12 +278,12 @@ namespace ConnectLink
             foreach (var j in JobSelector.SelectedJobs)
             {
                 if (JobSelector.SelectedTab.Type != TabType.Shared &&
-                    JobSelector.SelectedTab.Type != TabType.Import && JobSelector.SelectedTab.Type != TabType.Backup &&
+                    JobSelector.SelectedTab.Type != TabType.RemovableDrive && JobSelector.SelectedTab.Type != TabType.Backup &&
                     JobSelector.SelectedJob.HasWriteAccess &&
                     JobSelector.SelectedTab.ContentData is WorkSpace)
                 {
-                    if (((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.LocalUser ||
-                        ((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.CompanyUser)
+                    if (((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Online ||
+                        ((WorkSpace)JobSelector.SelectedTab.ContentData).Status == WorkspaceStatus.Removable)
                     {
                         // Hide if:                  (is the same one currently open or not exist) AND not a joined job.
                         if (j.Segments.Count > 1 && !Instance.JobWindows.Any(win => win.Job == null || j.AbsoluteFolderPath == win.Job.AbsoluteFolderPath || !j.Exists))

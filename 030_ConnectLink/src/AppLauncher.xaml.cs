@@ -256,8 +256,8 @@ namespace ConnectLink
             if (ws == null)
             {
                 // With no workspace selected, the default workspace is used only if it exists and
-                // is neither missing nor unformatted; otherwise no job is created.
-                if (_defaultWorkspace == null || (_defaultWorkspace.Status == WorkspaceStatus.Offline || _defaultWorkspace.Status == WorkspaceStatus.NotFormatted))
+                // is neither missing nor read-only; otherwise no job is created.
+                if (_defaultWorkspace == null || (_defaultWorkspace.Status == WorkspaceStatus.Offline || _defaultWorkspace.Status == WorkspaceStatus.ReadOnly))
                 {
                     return; // No default work space available
                 }

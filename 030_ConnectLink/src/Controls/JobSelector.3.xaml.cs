@@ -334,7 +334,7 @@ namespace ConnectLink.Controls
                     continue;
                 }
 
-                localTab.Children.Add(new JobTabView(workSpace.DriveId, localTab, TabType.Workspace, workSpace));
+                localTab.Children.Add(new JobTabView(workSpace.DriveId, localTab, TabType.RemovableDrive, workSpace));
             }
 
             RefreshRecycledItems();
@@ -506,7 +506,7 @@ namespace ConnectLink.Controls
                         // We don't want to add the drive back if it's being removed
                         if (Directory.Exists(item.Location))
                         {
-                            localTab.Children.Add(new JobTabView(item.DriveId, localTab, TabType.Workspace, item));
+                            localTab.Children.Add(new JobTabView(item.DriveId, localTab, TabType.RemovableDrive, item));
                         }
                     }
 
