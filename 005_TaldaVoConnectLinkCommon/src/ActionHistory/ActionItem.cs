@@ -282,6 +282,7 @@ namespace TaldaVo.ConnectLink.Common.ActionHistory
                 case ActionType.Navigate:
                 case ActionType.Update:
                 case ActionType.UpdateReady:
+                case ActionType.AvailableHQDownload:
                     logString = GetActionInfoString();
                     break;
                 case ActionType.Info:

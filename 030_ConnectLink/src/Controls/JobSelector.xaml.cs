@@ -215,6 +215,15 @@ namespace ConnectLink.Controls
             }
         }
 
+        /// <summary>
+        /// A click on a history entry performs it; only actionable entries raise ActionPerformed.
+        /// </summary>
+        private void LvHistory_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var item = ItemsControl.ContainerFromElement(LvHistory, (DependencyObject)e.OriginalSource) as ListViewItem;
+            (item?.Content as ActionItem)?.PerformAction();
+        }
+
         private void ActionHistory_ActionPerformed(object sender, ActionItem e)
         {
             switch (e.LogType)
@@ -280,6 +289,10 @@ namespace ConnectLink.Controls
 
                 case ActionType.YouTube:
                     HandleYouTube(e);
+                    break;
+
+                case ActionType.AvailableHQDownload:
+                    AppUpdater.Update();
                     break;
             }
         }
