@@ -40,8 +40,8 @@ namespace TaldaVo.ConnectLink.Common
         public SerialNumberSettings SerialNumber { get; private set; }
 
         /// <summary>
-        /// The registered user's contact (the contact whose id is SerialNumber.RegisteredUserGuid);
-        /// Preferences.DefaultUserGuid is the default inspector, which may be another contact.
+        /// The registered user's details, kept with the settings (the contact list holds its own
+        /// copy); Preferences.DefaultUserGuid is the default inspector, which may be another contact.
         /// </summary>
         public Contact UserDataSettings { get; private set; }
 
@@ -138,6 +138,37 @@ namespace TaldaVo.ConnectLink.Common
         }
 
         /// <summary>
+        /// An object's plain properties as a settings group (the registered user and its address).
+        /// </summary>
+        private class ObjectSettings : IDatabaseSerializable
+        {
+            private object mItem;
+
+            // The settings reader's form; the object is given by the other constructor.
+            public ObjectSettings()
+            {
+            }
+
+            public ObjectSettings(string groupName, object item)
+            {
+                GroupName = groupName;
+                mItem = item;
+            }
+
+            public string GroupName { get; private set; }
+
+            public void SetPropertyValue(string propertyName, string propertyValue)
+            {
+                Utilities.PropertyBag.Set(mItem, propertyName, propertyValue);
+            }
+
+            public List<KeyValuePair<string, string>> GetPropertyValues()
+            {
+                return Utilities.PropertyBag.Get(mItem);
+            }
+        }
+
+        /// <summary>
         /// Reads and writes the settings of parts built separately (e-mail).
         /// </summary>
         partial void LoadParts(SqliteDatabaseConnection db);
@@ -174,24 +205,17 @@ namespace TaldaVo.ConnectLink.Common
             db.SetApplicationSettings(data.ReportStyles);
             db.SetApplicationSettings(data.NoteStyleList());
             db.SetApplicationSettings(data.DvdTemplateList());
+            db.SetApplicationSettings(new ObjectSettings("UserData", data.UserDataSettings));
+            db.SetApplicationSettings(new ObjectSettings("UserDataAddress", data.UserDataSettings.Address));
             data.LoadParts(db);
-            if (data.SerialNumber.RegisteredUserGuid != Guid.Empty)
-            {
-                Contact user = db.GetContact(data.SerialNumber.RegisteredUserGuid);
-                if (user != null)
-                    data.UserDataSettings = user;
-            }
             return data;
         }
 
         public void Save()
         {
             var db = SqliteDatabaseConnection.Instance;
-            if (!UserDataSettings.EqualsEmpty())
-            {
-                SerialNumber.RegisteredUserGuid = UserDataSettings.UniqueId;
-                db.SaveContact(UserDataSettings);
-            }
+            db.SaveApplcationSettings(new ObjectSettings("UserData", UserDataSettings));
+            db.SaveApplcationSettings(new ObjectSettings("UserDataAddress", UserDataSettings.Address));
             db.SaveApplcationSettings(Preferences);
             db.SaveApplcationSettings(CaptureSettings);
             db.SaveApplcationSettings(SerialNumber);
@@ -357,7 +381,6 @@ namespace TaldaVo.ConnectLink.Common
         public string Serial { get; set; }
         public string InstanceName { get; set; }
         public string RegisteredMacAddress { get; set; }
-        public Guid RegisteredUserGuid { get; set; }
 
         public string GroupName
         {

@@ -65,6 +65,8 @@ namespace HQTools.Tests
             // address (so the next save updates it), and the default inspector by DefaultUserGuid.
             Assert.Contains(SqliteDatabaseConnection.Instance.GetAllContacts(), c => c.UniqueId == user.UniqueId
                 && c.LastName == data.UserDataSettings.LastName && c.Address.Equals(data.UserDataSettings.Address));
+            // The settings keep the user apart from the contact list, which holds one copy.
+            Assert.Single(SqliteDatabaseConnection.Instance.GetAllContacts(), c => c.LastName == "Lee");
             Assert.Equal(inspector.UniqueId, data.Preferences.DefaultUserGuid);
             Assert.Equal("York", SqliteDatabaseConnection.Instance.GetAllContacts().Single(c => c.UniqueId == data.Preferences.DefaultUserGuid).Address.City);
         }

@@ -86,6 +86,7 @@ namespace HQTools.Steps
                 m_intermediateDisplay.Back -= onBack;
                 m_intermediateDisplay.Next -= onNext;
                 m_intermediateDisplay.NoVideo -= noVideo;
+                m_intermediateDisplay.LoadError -= onLoadError;
                 m_intermediateDisplay.Restart -= onRestart;
                 m_intermediateDisplay.Dispose();
                 m_intermediateDisplay = null;
@@ -176,7 +177,7 @@ namespace HQTools.Steps
                     m_failureDisplay.tbCause.Text =
                         TaldaVo.ConnectLink.Common.Locale.LocaleSelector.Instance.Strings["Trouble_PossibleCause"] +
                         ":" + Environment.NewLine + explanation + Environment.NewLine +
-                               TaldaVo.ConnectLink.Common.Locale.LocaleSelector.Instance.Strings["Trouble_PossibleCauseVGA"] + Environment.NewLine +
+                               TaldaVo.ConnectLink.Common.Locale.LocaleSelector.FormatString("Trouble_PossibleCauseVGA", details.Name) + Environment.NewLine +
                                TaldaVo.ConnectLink.Common.Locale.LocaleSelector.Instance.Strings["Trouble_PleaseReportProblem"];
 
                     m_failureDisplay.tbDetails.Foreground = System.Windows.Media.Brushes.Red;
@@ -229,6 +230,7 @@ namespace HQTools.Steps
                 m_intermediateDisplay.Back += onBack;
                 m_intermediateDisplay.Next += onNext;
                 m_intermediateDisplay.NoVideo += noVideo;
+                m_intermediateDisplay.LoadError += onLoadError;
                 m_intermediateDisplay.Restart += onRestart;
             }
 
