@@ -40,11 +40,11 @@ namespace ConnectLink.Controls
         private JobWindow m_jobWindow;
 
         /// <summary>
-        /// Registered as "TotalProgress" but exposed through ComposeTotalProgress, which the
-        /// progress bar binds to.
+        /// Registered under the name of its property, ComposeTotalProgress, which the progress bar
+        /// binds to.
         /// </summary>
         public static readonly DependencyProperty TotalProgressProperty =
-            DependencyProperty.Register("TotalProgress", typeof(Int32), typeof(BurnCdDetails), new UIPropertyMetadata(0));
+            DependencyProperty.Register("ComposeTotalProgress", typeof(Int32), typeof(BurnCdDetails), new UIPropertyMetadata(0));
 
         public int ComposeTotalProgress
         {

@@ -51,6 +51,11 @@ namespace ConnectLink.Windows
             set
             {
                 _currentAudio = value;
+                // The recorder records from the chosen device; the None entry leaves it without one.
+                if (AudioControl != null)
+                {
+                    AudioControl.AudioDevicePath = value != null && value != _audioNone ? value.DevicePath : null;
+                }
                 OnPropertyChanged("CurrentAudio");
             }
         }
@@ -86,6 +91,9 @@ namespace ConnectLink.Windows
             this.DataContext = this;
 
             InitializeComponent();
+
+            // The recorder's button only asks for a recording; the dialog starts and stops it.
+            this.AudioControl.RecordButtonClicked += (sender, device) => this.AudioControl.Record();
 		}
 
 		#endregion
