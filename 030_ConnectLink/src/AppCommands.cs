@@ -6,14 +6,14 @@ namespace ConnectLink
     /// <summary>
     /// The commands AppLauncher binds, under its own names: each is the shared command of
     /// CommandLibrary, so toolbars, menus and controls that send CommandLibrary commands reach
-    /// AppLauncher's handlers. CancelUpload has no shared command.
+    /// AppLauncher's handlers.
     /// </summary>
     public static class AppCommands
     {
         public static RoutedUICommand AddWorkspace { get { return CommandLibrary.AddWorkspace; } }
         public static RoutedUICommand ArchiveJob { get { return CommandLibrary.Archive; } }
         public static RoutedUICommand BrowseImport { get { return CommandLibrary.BrowseImport; } }
-        public static readonly RoutedUICommand CancelUpload = new RoutedUICommand("CancelUpload", "CancelUpload", typeof(AppCommands));
+        public static RoutedUICommand CancelUpload { get { return CommandLibrary.CancelUpdate; } }
         public static RoutedUICommand ChangeLocation { get { return CommandLibrary.ChangeWorkspaceLocation; } }
         public static RoutedUICommand Close { get { return CommandLibrary.CloseAll; } }
         public static RoutedUICommand ConfigurationTool { get { return CommandLibrary.ConfigurationTool; } }
@@ -34,7 +34,7 @@ namespace ConnectLink
         public static RoutedUICommand EquipmentSupportEmail { get { return CommandLibrary.SupportEmail; } }
         public static RoutedUICommand EquipmentSupportWebsite { get { return CommandLibrary.SupportWebsite; } }
         public static RoutedUICommand EquipmentUpdate { get { return CommandLibrary.EquipmentUpdate; } }
-        public static RoutedUICommand Execute { get { return CommandLibrary.Execute; } }
+        public static RoutedUICommand Execute { get { return CommandLibrary.ExecuteRoutedCommand; } }
         public static RoutedUICommand GroupEdit { get { return CommandLibrary.GroupEdit; } }
         public static RoutedUICommand Help { get { return CommandLibrary.Help; } }
         public static RoutedUICommand Import { get { return CommandLibrary.Import; } }

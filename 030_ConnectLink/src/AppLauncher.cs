@@ -54,7 +54,7 @@ namespace ConnectLink
             {
                 newWs.Name = oldWs.Name;
                 newWs.Type = oldWs.Type;
-                if (oldWs.Type == WorkspaceType.Default)
+                if (oldWs.Type == WorkspaceType.Jobs)
                 {
                     Instance.SaveFolder = newWs.Location;
                 }
@@ -129,7 +129,7 @@ namespace ConnectLink
                 string archivePath = Utilities.GetApplicationDirectory(assemblyName, "Archive");
                 _workSpaceHelper.SetPropertyValue(LocaleSelector.GetValue("JobArchive"), archivePath);
             }
-            else if (ws.Type == WorkspaceType.Default)
+            else if (ws.Type == WorkspaceType.Jobs)
             {
                 string path = Utilities.GetApplicationDirectory(assemblyName, "Jobs");
                 _workSpaceHelper.SetPropertyValue(LocaleSelector.GetValue("Jobs"), path);

@@ -174,6 +174,11 @@ namespace ConnectLink.Controls
 			{
 				SelectedJob = null;
 			}
+			// The commands act on SelectedJobs, so it follows the list's whole selection.
+			_selectedJobs.Clear();
+			foreach (var selected in ((ListView)e.OriginalSource).SelectedItems.OfType<Job>().ToList())
+				_selectedJobs.Add(selected);
+			SelectedJobsCount = _selectedJobs.Count;
 			_selfChanged = false;
 		}
 

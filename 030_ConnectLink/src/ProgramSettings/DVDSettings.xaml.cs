@@ -40,6 +40,7 @@ namespace ConnectLink.ProgramSettings
             cbCategory.DataContext = Utilities.SystemData.DvdTemplatesActual;
 
             this.DvdTvFormat = Utilities.SystemData.Preferences.DvdTvFormat;
+            this.cbDvdTvFormat.ItemsSource = Enum.GetValues(typeof(DvdTvFormat));
             this.cbDvdTvFormat.SelectedValue = DvdTvFormat;
             this.cbSegmentOverview.ItemsSource = Enum.GetValues(typeof(DVDSegmentOverview));
             this.cbVideoQuality.ItemsSource = Enum.GetValues(typeof (DvdVideoBitRateQuality));

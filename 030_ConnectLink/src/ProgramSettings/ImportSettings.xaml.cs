@@ -26,6 +26,7 @@ namespace ConnectLink.ProgramSettings
             DataContext = Utilities.SystemData.Preferences;
             SetRadios();
             cbDefaultWorkspace.ItemsSource = AppLauncher.Instance.WorkSpaceHelper.Workspaces;
+            cbDefaultWorkspace.DataContext = AppLauncher.Instance.WorkSpaceHelper;
             // Auto-save interval choices in minutes; AutoSaveTime binds to SelectedItem, so a
             // stored value not in this list shows no selection.
             cbSaveTime.ItemsSource = new [] { 5, 15, 30, 60 };

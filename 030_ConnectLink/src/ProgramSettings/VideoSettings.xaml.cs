@@ -21,6 +21,7 @@ namespace ConnectLink.ProgramSettings
         {
             m_loading = true;
             InitializeComponent();
+            comboCameraType.ItemsSource = System.Enum.GetValues(typeof(DvdTvFormat));
             if (Utilities.SystemData == null)
                 return;
             gbVideo.DataContext = Utilities.SystemData.CaptureSettings;
