@@ -4,6 +4,10 @@ using System.IO;
 using TaldaVo.ConnectLink.Common.Video;
 using Xunit;
 
+// The tests start their tools one at a time: Mono's test host has crashed with several starting
+// processes at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ConnectLink.JobWindow.Tests
 {
     /// <summary>Temp folders, test media made with Debian's ffmpeg and dvdauthor, and the video tools folder setting.</summary>

@@ -3,6 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// The tests start their tools one at a time: Mono's test host has crashed with several starting
+// processes at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TaldaVoConnectLinkCommon.Media.Tests
 {
     /// <summary>
