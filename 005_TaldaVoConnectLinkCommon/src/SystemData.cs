@@ -100,6 +100,16 @@ namespace TaldaVo.ConnectLink.Common
                 });
         }
 
+        // The registered user is kept as two settings groups: its own fields and its address.
+        private ObjectSettings[] UserDataGroups()
+        {
+            return new[]
+            {
+                new ObjectSettings("UserData", UserDataSettings),
+                new ObjectSettings("UserDataAddress", UserDataSettings.Address)
+            };
+        }
+
         /// <summary>
         /// A list kept as a settings group: one setting per item, named after it.
         /// </summary>
@@ -205,8 +215,8 @@ namespace TaldaVo.ConnectLink.Common
             db.SetApplicationSettings(data.ReportStyles);
             db.SetApplicationSettings(data.NoteStyleList());
             db.SetApplicationSettings(data.DvdTemplateList());
-            db.SetApplicationSettings(new ObjectSettings("UserData", data.UserDataSettings));
-            db.SetApplicationSettings(new ObjectSettings("UserDataAddress", data.UserDataSettings.Address));
+            foreach (ObjectSettings group in data.UserDataGroups())
+                db.SetApplicationSettings(group);
             data.LoadParts(db);
             return data;
         }
@@ -214,8 +224,8 @@ namespace TaldaVo.ConnectLink.Common
         public void Save()
         {
             var db = SqliteDatabaseConnection.Instance;
-            db.SaveApplcationSettings(new ObjectSettings("UserData", UserDataSettings));
-            db.SaveApplcationSettings(new ObjectSettings("UserDataAddress", UserDataSettings.Address));
+            foreach (ObjectSettings group in UserDataGroups())
+                db.SaveApplcationSettings(group);
             db.SaveApplcationSettings(Preferences);
             db.SaveApplcationSettings(CaptureSettings);
             db.SaveApplcationSettings(SerialNumber);
