@@ -25,6 +25,7 @@ namespace UploadService.Tests
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "UploadServiceTests-" + Guid.NewGuid().ToString("N"));
         public readonly ConnectServer Connect;
         readonly AppDomain mServiceDomain;
+        readonly Thread mServiceMain;
         readonly UploadServiceConnector mConnector = new UploadServiceConnector();
         Server mServer;
         readonly List<Command> mReceived = new List<Command>();
@@ -40,7 +41,8 @@ namespace UploadService.Tests
             string exe = typeof(ServiceEntry).Assembly.Location;
             mServiceDomain = AppDomain.CreateDomain("UploadService", null,
                 new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe), ConfigurationFile = exe + ".config" });
-            new Thread(() => mServiceDomain.ExecuteAssembly(exe)) { IsBackground = true }.Start();
+            mServiceMain = new Thread(() => mServiceDomain.ExecuteAssembly(exe)) { IsBackground = true };
+            mServiceMain.Start();
 
             mConnector.IncomingCommunication += (sender, e) => { lock (mReceived) mReceived.Add(e.Command); };
             WaitUntil(() =>
@@ -54,7 +56,11 @@ namespace UploadService.Tests
         public void Dispose()
         {
             mConnector.Shutdown();
-            mServiceDomain.DoCallBack(() => ServiceEntry.Instance.StopRunning());
+            // Main calls StopRunning again as soon as it sees the service stopped; when the two
+            // calls meet, the later one finds the listener gone. Either call ends the service.
+            try { mServiceDomain.DoCallBack(() => ServiceEntry.Instance.StopRunning()); }
+            catch (NullReferenceException) { }
+            mServiceMain.Join(15000);
             AppDomain.Unload(mServiceDomain);
             Connect.Dispose();
             DeleteDatabase();
