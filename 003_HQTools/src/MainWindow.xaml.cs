@@ -33,9 +33,6 @@ namespace HQTools
                     Title = LocaleSelector.GetValue("Trouble_ResetTitle");
                     m_wizard = new HqDBResetWizard();
                     break;
-                case WizardMode.LicenseAndRegistration:
-                    m_wizard = new HqLicenseWizard();
-                    break;
                 default:
                     Title = LocaleSelector.GetValue("Trouble_Title");
                     m_wizard = new HqWizard();
