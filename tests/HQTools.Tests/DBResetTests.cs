@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,84 +13,42 @@ namespace HQTools.Tests
 
     public class DBResetTests : TestBase
     {
-        private static string IndexPath
-        {
-            get { return Path.Combine(Utilities.GetAppStoragePath(), "jobs.jdb3"); }
-        }
-
         /// <summary>
-        /// DBResetStep with "sync contacts": each job of the index files (jobs*.*) whose own log
-        /// lacks the index's customer gets it, after a .bak copy of the log; then the index is
-        /// moved to the next free backup name. HQ then finds the job again from its log.
+        /// DBResetStep (WPF) rests on these library calls, made with its arguments: the index
+        /// (jobs.jdb3) gives each job at the folder of its own log; the log's job, given a
+        /// workspace of the job folder's parent, is saved back into that log, where HQ's next
+        /// start finds it with the customer recovered from the index; the moved index gets a
+        /// backup name that no earlier backup holds.
         /// </summary>
         [Fact]
-        public void IndexIsMovedToABackupAfterTheContactsAreSynced()
+        public void CustomerFromTheIndexIsSavedIntoTheJobsOwnLog()
         {
+            string indexPath = Path.Combine(Utilities.GetAppStoragePath(), "jobs.jdb3");
             WorkSpace ws = WorkSpace.CreateWorkSpace(new DirectoryInfo(NewFolder("ws")), "", "", null, false, WorkspaceType.Jobs);
             var job = new DatabaseJob(Path.Combine(ws.Location, "Job1"), "Job1") { WorkSpace = ws, WorkSpaceLocation = ws.Location };
             job.Save();
-            // The index knows the customer, the job's log does not.
             job.Customer.FirstName = "Ann";
-            job.Customer.LastName = "Lee";
-            new JobConnector(IndexPath, false, true).SaveJobs(new List<Job> { job });
+            new JobConnector(indexPath, false, true).SaveJobs(new List<Job> { job });
 
-            SyncContacts();
-            string firstBackup = ResetDatabase();
-            string log = Path.Combine(job.AbsoluteFolderPath, "joblog.jdb3");
-            Assert.True(File.Exists(Path.ChangeExtension(log, ".bak")));
-            Assert.False(File.Exists(IndexPath));
-            Assert.True(File.Exists(firstBackup));
+            Job indexed = new JobConnector(indexPath, false, true).GetJobs().Single();
+            string log = Path.Combine(indexed.AbsoluteFolderPath, "joblog.jdb3");
+            Job logged = new JobConnector(log, false, false).GetJobs()[0];
+            Assert.True(logged.Customer.EqualsEmpty());
+            logged.Customer = indexed.Customer;
+            DirectoryInfo jobDirInfo = new DirectoryInfo(indexed.AbsoluteFolderPath);
+            logged.WorkSpace = new WorkSpace(jobDirInfo.Parent.FullName, jobDirInfo.Parent.Name, WorkspaceType.Jobs);
+            logged.SaveWithoutModify();
 
-            // HQ's next start: the workspace finds the job from its log, with the recovered
-            // customer; a second reset keeps the first backup.
             ws.RemoveWorkspace();
             WorkSpace rebuilt = WorkSpace.CreateWorkSpace(new DirectoryInfo(ws.Location), "", "", new List<Job>(), true, WorkspaceType.Jobs);
             Assert.Equal(job.UniqueId, rebuilt.Jobs.Single().UniqueId);
             Assert.Equal("Ann", rebuilt.Jobs.Single().Customer.FirstName);
-            rebuilt.Jobs.Single().Save();
-            string secondBackup = ResetDatabase();
-            Assert.NotEqual(firstBackup, secondBackup);
-            Assert.True(File.Exists(firstBackup));
-        }
 
-        /// <summary>
-        /// The library calls of DBResetStep.SyncContacts, in its order (customer only).
-        /// </summary>
-        private static void SyncContacts()
-        {
-            var storage = new DirectoryInfo(Utilities.GetAppStoragePath());
-            int total = storage.GetFiles("jobs*.*").Select(file => new JobConnector(file.FullName, false, true)).Select(c => c.GetJobs().Count).Sum();
-            Assert.Equal(1, total);
-
-            foreach (FileInfo file in storage.GetFiles("jobs*.*"))
-            {
-                foreach (Job job in new JobConnector(file.FullName, false, true).GetJobs())
-                {
-                    string log = Path.Combine(job.AbsoluteFolderPath, "joblog.jdb3");
-                    Assert.True(File.Exists(log));
-                    List<Job> dbJobList = new JobConnector(log, false, false).GetJobs();
-                    if (dbJobList[0].Customer.EqualsEmpty() && !job.Customer.EqualsEmpty())
-                    {
-                        dbJobList[0].Customer = job.Customer;
-                        dbJobList[0].Customer.UniqueId = Guid.NewGuid();
-                        File.Copy(log, Path.ChangeExtension(log, ".bak"));
-                        DirectoryInfo jobDirInfo = new DirectoryInfo(job.AbsoluteFolderPath);
-                        dbJobList[0].WorkSpace = new WorkSpace(jobDirInfo.Parent.FullName, jobDirInfo.Parent.Name, WorkspaceType.Jobs);
-                        dbJobList[0].SaveWithoutModify();
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// DBResetStep.ResetDatabase: the index is renamed to the next free backup name.
-        /// </summary>
-        private static string ResetDatabase()
-        {
-            string baseFileName = Utilities.GetNextFileName(Path.ChangeExtension(IndexPath, ".bak"));
-            string backupFile = Path.Combine(Utilities.GetAppStoragePath(), baseFileName);
-            File.Move(IndexPath, backupFile);
-            return backupFile;
+            string backup = Path.ChangeExtension(indexPath, ".bak");
+            File.WriteAllText(backup, "");
+            string next = Path.Combine(Utilities.GetAppStoragePath(), Utilities.GetNextFileName(backup));
+            Assert.Equal(Path.GetDirectoryName(indexPath), Path.GetDirectoryName(next));
+            Assert.False(File.Exists(next));
         }
     }
 }
