@@ -519,6 +519,7 @@ namespace ConnectLink.Controls
             if (AppLauncher.Instance == null || Utilities.SystemData == null)
                 return;
 
+            RefreshTemplates();
             _loadTimer = new DispatcherTimer(TimeSpan.FromSeconds(2),
                 DispatcherPriority.Input,
                 LoadTimerCallback,

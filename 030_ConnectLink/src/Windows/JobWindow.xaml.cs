@@ -22,20 +22,18 @@ namespace ConnectLink.Windows
     /// The window of one open job. AppLauncher creates it on a thread of its own (LaunchJobWindow) and
     /// calls it from the main thread, so every member that AppLauncher uses is passed to this window's
     /// dispatcher. It hosts the job tree (JobDataViewer), the capture devices (HardwareSelector) and one
-    /// child menu at a time: EditDetails (with the live capture HQLiveDetails) or the image slideshow;
-    /// the DVD report opens as the BurnCdDetails dialog.
+    /// child menu: EditDetails (with the live capture HQLiveDetails); the DVD report opens as the
+    /// BurnCdDetails dialog. The pictures of a job show in the job list's details (JobSelector).
     /// </summary>
     public partial class JobWindow : Window
     {
         public enum SubMenus
         {
-            EditDetails,
-            SlideShow
+            EditDetails
         }
 
         private readonly ClassLogger _logger = new ClassLogger(LoggingLibrary.ConnectLink, "JobWindow");
         private readonly EditDetails _editDetails;
-        private ImageSlideShow _slideShow;
         private bool _closeConfirmed;
 
         /// <summary>Raised before the window closes; a handler that sets Cancel keeps it open.</summary>
@@ -139,20 +137,7 @@ namespace ConnectLink.Windows
         public void SetChildMenu(SubMenus menu)
         {
             CurrentChildMenu = menu;
-            switch (menu)
-            {
-                case SubMenus.SlideShow:
-                    if (_slideShow == null)
-                    {
-                        _slideShow = new ImageSlideShow();
-                    }
-                    _slideShow.Job = Job;
-                    ChildMenu.Content = _slideShow;
-                    break;
-                default:
-                    ChildMenu.Content = _editDetails;
-                    break;
-            }
+            ChildMenu.Content = _editDetails;
         }
 
         /// <summary>Squid button Play: the live picture fills the main area.</summary>
@@ -423,11 +408,6 @@ namespace ConnectLink.Windows
         private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
             SetChildMenu(SubMenus.EditDetails);
-        }
-
-        private void BtnSlideShow_Click(object sender, RoutedEventArgs e)
-        {
-            SetChildMenu(SubMenus.SlideShow);
         }
 
         /// <summary>
