@@ -52,28 +52,10 @@ namespace ConnectLink
     {
         WorkSpace GetWorkspace()
         {
-            // The first Import tab holding a WorkSpace is the fallback, for when the selected tab
-            // is not a workspace tab.
-            var ws = JobSelector.ItemList.Where(tab => tab.Type == TabType.RemovableDrive)
-                .Where(tab => tab.ContentData is WorkSpace)
-                .Select(tab => tab.ContentData as WorkSpace).FirstOrDefault();
+            // The workspace that the selected tab of the job list holds (a workspace, archive,
+            // drive or folder tab); null for a tab that holds none, such as a device's.
             var t = JobSelector.SelectedTab;
-            if (t != null)
-            {
-                // A selected Import, XUnit, ST750 or OtherProduct tab whose content is a WorkSpace
-                // wins over the fallback. Any other selection keeps the Import workspace, or null
-                // if there is none.
-                if (t.Type == TabType.RemovableDrive || t.Type == TabType.XUnit || t.Type == TabType.ST750 || t.Type == TabType.OtherProduct)
-                {
-                    var ts = t.ContentData as WorkSpace;
-                    if (ts != null)
-                    {
-                        ws = ts;
-                    }
-                }
-            }
-
-            return ws;
+            return t != null ? t.ContentData as WorkSpace : null;
         }
 
         void ConfigureConnectLinkPaths()
