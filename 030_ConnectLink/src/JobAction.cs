@@ -39,7 +39,8 @@ namespace ConnectLink {
         public static bool PerformJobAction(ObservableCollection<Job> jobs, String dst, ActionType option, Window owner) {
             ResetVars();
             _parentWindow = owner;
-            _option = option;
+            // Archiving moves the jobs into the archive folder, as Move does.
+            _option = option == ActionType.Archive ? ActionType.Move : option;
             _dstDir = !String.IsNullOrEmpty(dst) ? new DirectoryInfo(dst) : null;
 
             _totalSize = TaldaVo.ConnectLink.Common.Utilities.GetJobSize(jobs);
@@ -141,16 +142,13 @@ namespace ConnectLink {
                 case ActionType.Restore: return (_jobs.Count > 1) ? string.Format(LocaleSelector.GetValue("RestoringNumJobs"), _jobs.Count) : LocaleSelector.Instance.Strings["Restoring Job"];
                 case ActionType.Recycle: return (_jobs.Count > 1) ? string.Format(LocaleSelector.GetValue("RecyclingNumJobs"), _jobs.Count) : LocaleSelector.Instance.Strings["Recycling Job"];
                 case ActionType.Delete: return (_jobs.Count > 1) ? string.Format(LocaleSelector.GetValue("DeletingNumJobs"), _jobs.Count) : LocaleSelector.Instance.Strings["Deleting Job"];
-                // Archive shows the same deleting text because it runs through RemoveJobs, just as
-                // Delete does.
-                case ActionType.Archive: return (_jobs.Count > 1) ? string.Format(LocaleSelector.GetValue("DeletingNumJobs"), _jobs.Count) : LocaleSelector.Instance.Strings["Deleting Job"];
                 case ActionType.File: return (_files.Count > 1) ? string.Format(LocaleSelector.GetValue("ExportingNumMedia"),_files.Count) : LocaleSelector.Instance.Strings["ExportingMedia"];
                 default: return LocaleSelector.Instance.Strings["Copying Job"];
             }
         }
 
         /// <summary>
-        /// Runs for Delete and Archive. A failure on one job is logged and the loop carries on, but
+        /// Runs for Delete. A failure on one job is logged and the loop carries on, but
         /// _copyCompleted is set again by each later success, so the return value reflects only the
         /// last job.
         /// </summary>
@@ -645,7 +643,7 @@ namespace ConnectLink {
         #region Progress Window Data and Methods
 
         private static void backgroundWorker_DoWork(object sender, DoWorkEventArgs e) {
-            if (_option == ActionType.Delete || _option == ActionType.Archive) {
+            if (_option == ActionType.Delete) {
                 e.Result = RemoveJobs();
             } else if(_option == ActionType.File ) {
                 e.Result = CopyFiles(_files, _dstDir);
