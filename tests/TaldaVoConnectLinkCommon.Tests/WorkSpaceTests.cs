@@ -22,7 +22,9 @@ namespace TaldaVo.ConnectLink.Common.Tests
             helper.AddWorkspace(ws, Dispatcher.CurrentDispatcher);
             helper.ImportWorkSpace = ws; // stores the list in the settings
 
-            // At the next start the list is read back and the indexed jobs are attached to it.
+            // At the next start the list is read back and the indexed jobs are attached to it; the
+            // workspace registered in memory is dropped first, as a new process starts without it.
+            WorkSpace.RemoveWorkSpaceReference(new DirectoryInfo(ws.Location));
             var jobs = new JobConnector(Path.Combine(Utilities.GetAppStoragePath(), "jobs.jdb3"), false, true).GetViewJobs();
             var restored = new WorkSpaceHelper(jobs);
             SqliteDatabaseConnection.Instance.SetApplicationSettings(restored);

@@ -272,8 +272,8 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
         public void SetPropertyValue(string propertyName, string propertyValue)
         {
             // The stored value is "location?driveId" and the stored name is "name?driveName?type".
-            // Empty parts are dropped, so the value must hold at least one non-'?' character or
-            // indexing [0] throws.
+            // Empty parts of the value are dropped, so it must hold at least one non-'?' character
+            // or indexing [0] throws; the name keeps an empty drive name, so its type stays third.
             string[] dirStrings = propertyValue.Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries);
             string dirString = dirStrings[0];
             string volumeId = string.Empty;
@@ -281,7 +281,7 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
             {
                 volumeId = dirStrings[1];
             }
-            string[] nameStrings = propertyName.Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] nameStrings = propertyName.Split(new char[] { '?' });
             string nameString = nameStrings[0];
             string volumeName = string.Empty;
             if (nameStrings.Length > 1)
