@@ -360,7 +360,7 @@ namespace TaldaVo.ConnectLink.Common
             RenameImportJobs = false;
             RenameImportMedia = false;
             RenameImportString = string.Empty;
-            SelectedLocale = "en-US";
+            SelectedLocale = Locale.LocaleSelector.Instance.DefaultLocale.FullName;
             SelectedLocaleUnits = string.Empty;
             ShowHotGroundMessage = true;
             UseFullScreenMode = false;

@@ -2,6 +2,7 @@ using System.Linq;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.Database;
 using TaldaVo.ConnectLink.Common.Jobs;
+using TaldaVo.ConnectLink.Common.Locale;
 using Xunit;
 
 namespace TaldaVo.ConnectLink.Common.Tests
@@ -44,6 +45,13 @@ namespace TaldaVo.ConnectLink.Common.Tests
 
             db.DeleteContacts(new[] { stored }.ToList());
             Assert.DoesNotContain(db.GetAllContacts(), c => c.UniqueId == contact.UniqueId);
+        }
+
+        [Fact]
+        public void FirstStartSelectsTheDefaultLanguage()
+        {
+            // The program's start selects the stored language by its full name (AppLauncher).
+            Assert.True(LocaleSelector.Instance.SetLocaleByFullName(new UserPreferences().SelectedLocale));
         }
     }
 }
