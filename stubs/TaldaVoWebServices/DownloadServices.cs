@@ -1,10 +1,13 @@
-// Stand-in for the TaldaVo download services: hash, size and streamed download of the files in the
-// firmware folder, found by file name.
+// Stand-in for the TaldaVo download services: hash, size, streamed and compressed download of the
+// files in the firmware folder, found by file name.
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.ServiceModel;
+using TaldaVo.Common;
+using TaldaVo.Data.General;
 using TaldaVo.WebServiceInterfaces;
 
 namespace TaldaVo.WebServices
@@ -60,9 +63,28 @@ namespace TaldaVo.WebServices
             }
         }
 
+        /// <summary>
+        /// The file as a serialized DownloadedFileInfo: its content compressed with GZip, the MD5 of
+        /// the content and both sizes.
+        /// </summary>
         public byte[] GetFileWithCompression(string filename)
         {
-            throw new FaultException("Compressed download is not served by the stand-in.");
+            string path = FindFile(filename);
+            byte[] content = File.ReadAllBytes(path);
+            MemoryStream compressed = new MemoryStream();
+            using (GZipStream gzip = new GZipStream(compressed, CompressionMode.Compress))
+            {
+                gzip.Write(content, 0, content.Length);
+            }
+            byte[] data = compressed.ToArray();
+            return GeneralUtilities.SerializeObjectToByteArray(new DownloadedFileInfo(Path.GetFileName(path))
+            {
+                FileHash = ComputeFileHash(filename),
+                Compression = DownloadedFileInfo.CompressionType.GZip,
+                CompressedSize = data.Length,
+                UncompressedSize = content.Length,
+                FileData = data
+            });
         }
 
         public RemoteFileInfo DownloadFile(DownloadRequest request)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
@@ -95,6 +96,25 @@ namespace TaldaVo.Networking.Tests
         }
 
         [Fact]
+        public void FirmwareManagerDownloadsTheVersionsFilesWithCompression()
+        {
+            var provider = new MemoryFirmwareProvider();
+            var manager = new FirmwareManager(provider, false, 0);
+            FirmwareVersion latest = manager.GetOnlineFirmwares(new[] { 7 })[7].Versions.OrderBy(v => v.VersionNumber).Last();
+            manager.DownloadFirmwareAssociatedFiles(latest);
+
+            Assert.Equal(new[] { "lt1000-3.pkg", "manual.pdf" }, provider.Stored.Select(f => f.FileName));
+            DownloadedFileInfo firmware = provider.Stored[0];
+            Assert.Equal(DownloadedFileInfo.CompressionType.GZip, firmware.Compression);
+            using (var gzip = new GZipStream(new MemoryStream(firmware.FileData), CompressionMode.Decompress))
+            using (var content = new MemoryStream())
+            {
+                gzip.CopyTo(content);
+                Assert.Equal(m_server.Firmware, content.ToArray());
+            }
+        }
+
+        [Fact]
         public void ErrorReportManagerSendsTheReport()
         {
             var sent = new ErrorReportMessage(DateTime.UtcNow, "001122334455", "camera froze", new InvalidOperationException("boom"));
@@ -129,6 +149,7 @@ namespace TaldaVo.Networking.Tests
         private class MemoryFirmwareProvider : IFirmwareProvider
         {
             public FirmwareCollection Synced;
+            public readonly System.Collections.Generic.List<DownloadedFileInfo> Stored = new System.Collections.Generic.List<DownloadedFileInfo>();
 
             public FirmwareCollection GetMultipleFirmwares(int[] firmwareIds) { return Synced ?? new FirmwareCollection(); }
             public void SyncFirmware(FirmwareCollection firmwareItems) { Synced = firmwareItems; }
@@ -140,8 +161,8 @@ namespace TaldaVo.Networking.Tests
             public string GetFirmwareFile(string filename) { return null; }
             public string GetManualFile(string filename) { return null; }
             public string GetVersionInfoFile(string filename) { return null; }
-            public void StoreFirmwareFile(DownloadedFileInfo fileInfo) { }
-            public void StoreManualFile(DownloadedFileInfo fileInfo) { }
+            public void StoreFirmwareFile(DownloadedFileInfo fileInfo) { Stored.Add(fileInfo); }
+            public void StoreManualFile(DownloadedFileInfo fileInfo) { Stored.Add(fileInfo); }
             public void StoreVersionFile(DownloadedFileInfo fileInfo) { }
             public void Dispose() { }
         }
