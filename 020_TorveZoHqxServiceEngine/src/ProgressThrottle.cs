@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using TorveZo.Hqx.Service.Engine.Tasks;
 
 namespace TorveZo.Hqx.Service.Engine
@@ -17,6 +18,8 @@ namespace TorveZo.Hqx.Service.Engine
 		public double TimeThrottleInSeconds = 2;
 		public double PercentThrottle = 1;
 
+		// Tasks report from threads of their own.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public bool IsAllowed(ThreadTaskProgress progress)
 		{
 			ProgressThrottleEntry lastEntry;
@@ -46,6 +49,7 @@ namespace TorveZo.Hqx.Service.Engine
 		/// <summary>
 		/// A null id clears every task, and an unknown id changes nothing.
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void Clear(string taskId = null)
 		{
 			if (taskId != null)
