@@ -318,7 +318,7 @@ namespace HqSupportServer
             string notes = Path.ChangeExtension(package, ".txt");
             return new XElement("updates", new XElement("service",
                 new XAttribute("version", version),
-                new XAttribute("name", model),
+                new XAttribute("name", (string)Type(model)?.Attribute("name") ?? model),
                 new XAttribute("productcode", model),
                 new XAttribute("date", File.GetLastWriteTime(package).ToString("yyyy-MM-dd")),
                 new XAttribute("basesite", Prefix + "updates"),
@@ -326,7 +326,7 @@ namespace HqSupportServer
                 new XAttribute("update_crc", Crc32(package)),
                 new XAttribute("update_renameto", model + "_" + version + Path.GetExtension(package)),
                 new XAttribute("update_cmd", "install"),
-                new XElement("changes", File.Exists(notes) ? File.ReadAllText(notes) : string.Empty)));
+                new XElement("changes", (File.Exists(notes) ? File.ReadAllLines(notes) : new string[0]).Select(note => new XElement("change", note)))));
         }
 
         /// <summary>
