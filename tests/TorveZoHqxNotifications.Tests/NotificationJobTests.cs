@@ -4,9 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using TorveZo.Hqx.Common.Utilities;
+using Caliburn.Micro;
+using HqSupportServer;
+using TorveZo.Hqx.Notifications.ViewModels;
 using TorveZo.Hqx.Service.Engine;
 using TorveZo.Hqx.Service.WebApi.Client;
 using TorveZo.Hqx.Service.WebApi.DataModels;
@@ -16,15 +17,36 @@ using SyviVex = TorveZo.Hqx.Common.Path.SyviVex;
 namespace TorveZoHqxNotifications.Tests
 {
     /// <summary>
-    /// The tray's task window view model reacts to the client's events of the local service. Its
-    /// toasts and windows are WPF, so each test runs the service in this process, subscribes to the
-    /// client as the view model does (refreshing the list on each added task) and checks what the
-    /// view model reads from those events.
+    /// The tray's task window view model, activated as the tray activates it, against the local
+    /// service run in this process on the address its client names. Its toasts and windows are WPF,
+    /// so what they show is checked on the client's events that the view model reads.
     /// </summary>
     public class NotificationJobTests : IDisposable
     {
-        private const string Port = "16990";
-        private readonly ServiceEngine _engine = new ServiceEngine();
+        /// <summary>
+        /// The service runs in an application domain of its own, as in its own program: Web API looks
+        /// through every loaded assembly for controllers, and under Mono the tray's WPF types fail to
+        /// load. That domain loads this assembly too, so no field here has a type of the tray's.
+        /// </summary>
+        public class LocalService : MarshalByRefObject
+        {
+            private readonly ServiceEngine _engine = new ServiceEngine();
+
+            public void Start(string port)
+            {
+                _engine.Start(port);
+            }
+
+            public void Stop()
+            {
+                _engine.Stop();
+            }
+        }
+
+        private const string Port = "6988";
+        private readonly AppDomain _domain = AppDomain.CreateDomain("service", null, AppDomain.CurrentDomain.SetupInformation);
+        private LocalService _service;
+        private RegistrationServer _updates;
         private readonly Client _client = new Client("http://localhost:" + Port + "/");
         private readonly HttpListener _web = new HttpListener();
         private readonly string _webUrl;
@@ -36,15 +58,16 @@ namespace TorveZoHqxNotifications.Tests
         public NotificationJobTests()
         {
             Directory.CreateDirectory(_folder);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _webUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            _webUrl = "http://127.0.0.1:" + FreePort() + "/";
             _web.Prefixes.Add(_webUrl);
             _web.Start();
             new Thread(Serve) { IsBackground = true }.Start();
 
-            _engine.Start(Port);
+            // The tray and the HQ program each hold an event stream to the service from a process of
+            // their own; here both are in one, past the two connections a host gets by default.
+            ServicePointManager.DefaultConnectionLimit = 8;
+            _service = (LocalService)_domain.CreateInstanceAndUnwrap(typeof(LocalService).Assembly.FullName, typeof(LocalService).FullName);
+            _service.Start(Port);
             _client.Start();
             _client.OnTaskAdded += (sender, task) =>
             {
@@ -63,14 +86,16 @@ namespace TorveZoHqxNotifications.Tests
                     File.Delete(file);
             }
             _client.Stop();
-            _engine.Stop();
+            _service.Stop();
+            AppDomain.Unload(_domain);
             _web.Close();
+            if (_updates != null)
+                _updates.Dispose();
             Directory.Delete(_folder, true);
         }
 
         /// <summary>
-        /// Update server and file server: a POST answers with one newer version of the product,
-        /// "files/setup.msi" is the payload, "files/slow.bin" trickles.
+        /// File server: "files/setup.msi" is the payload, "files/slow.bin" trickles.
         /// </summary>
         private void Serve()
         {
@@ -85,16 +110,7 @@ namespace TorveZoHqxNotifications.Tests
                     {
                         var response = ctx.Response;
                         var path = ctx.Request.Url.AbsolutePath;
-                        if (ctx.Request.HttpMethod == "POST")
-                        {
-                            var source = Path.Combine(_folder, "source.bin");
-                            File.WriteAllBytes(source, _payload);
-                            Write(response, Encoding.UTF8.GetBytes("<services><service name='" + SyviVex.ProductName +
-                                "' version='9.1.0.2' date='2030-01-02' productcode='5A1D0C7E-0000-4000-8000-00000000D004' basesite='" +
-                                _webUrl + "files' update='setup.msi' update_cmd='msiexec' update_cmdline='/i \"{0}\" /q' update_crc='" +
-                                HashGenerator.FileCRC32(source) + "'><changes><change>fixes</change></changes></service></services>"));
-                        }
-                        else if (path == "/files/setup.msi")
+                        if (path == "/files/setup.msi")
                         {
                             Write(response, _payload);
                         }
@@ -121,6 +137,32 @@ namespace TorveZoHqxNotifications.Tests
                     }
                 });
             }
+        }
+
+        /// <summary>
+        /// Runs the job with the task window's view model activated as the tray activates it.
+        /// </summary>
+        private static void WithTaskWindow(Action<TaskWindowViewModel> job)
+        {
+            var taskWindow = new TaskWindowViewModel(null);
+            taskWindow.ActivateAsync().Wait();
+            try
+            {
+                job(taskWindow);
+            }
+            finally
+            {
+                taskWindow.DeactivateAsync(true).Wait();
+            }
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private static void Write(HttpListenerResponse response, byte[] body)
@@ -174,48 +216,44 @@ namespace TorveZoHqxNotifications.Tests
             Assert.Contains("CRC", _done[corrupt].Error);
 
             WaitFor(() => File.Exists(Path.Combine(_folder, "Slow")));
+            // The task window lists the tasks that have not completed.
+            WithTaskWindow(taskWindow => Assert.Equal(new[] { slow }, taskWindow.Tasks.Select(t => t.Id)));
             _added[slow].Cancel();
             WaitFor(() => _done.ContainsKey(slow));
             Assert.Contains(_done[slow].Status, new[] { TaskStatusCode.Cancelled, TaskStatusCode.Aborted });
         }
 
+        /// <summary>
+        /// The tray's "Check updates" checks again with the HQ program's update check, marked as asked
+        /// for by the user; the update server's reply gives the update's product name, which the
+        /// completion compares with the product's, its version and its changes.
+        /// </summary>
         [Fact]
-        public void UpdateCheckLeadsToADownloadThatCarriesItsUpdateInfo()
+        public void CheckUpdatesFindsTheUpdateWithItsNameVersionAndChanges()
         {
-            var check = new UpdateCheckTask { StartData = { SourceUrl = _webUrl + "check/", Product = SyviVex.ProductName, Version = "2.0.0.0" } };
-            check.Properties["ManualCheck"] = true;
-            var checkId = _client.AddTask(check);
-            WaitFor(() => _done.ContainsKey(checkId));
+            string server = Path.Combine(_folder, "server");
+            Directory.CreateDirectory(Path.Combine(server, "updates", "hq"));
+            File.WriteAllText(Path.Combine(server, "products.xml"),
+                "<Registration><ProductCategory name=\"Software\"><ProductType name=\"" + SyviVex.ProductName + "\" model=\"hq\" /></ProductCategory></Registration>");
+            File.WriteAllBytes(Path.Combine(server, "updates", "hq", "9.1.0.2.zip"), _payload);
+            File.WriteAllText(Path.Combine(server, "updates", "hq", "9.1.0.2.txt"), "Faster uploads\r\nFixes");
+            _updates = new RegistrationServer("http://127.0.0.1:" + FreePort() + "/", server);
+            _updates.Start();
+            // The HQ program's own check, which it adds to the service at its start.
+            var recurring = new UpdateCheckTask { StartData = { SourceUrl = _updates.Prefix + "update/check", Product = "hq", Version = "2.0.0.0" }, Recurrence = TimeSpan.FromDays(1) };
+            var recurringId = _client.AddTask(recurring);
 
-            // What the view model does with a completed update check.
-            Assert.Equal(TaskStatusCode.Success, _done[checkId].Status);
-            var updateInfo = ((UpdateCheckTaskOutputData)_done[checkId].OutputData).UpdateList.Single();
-            Assert.True((bool)_added[checkId].GetProperty("ManualCheck"));
-            Assert.Equal(ProductVersion.VersionCompareResult.LatestVersionNewer,
-                ProductVersion.CompareVersions(((UpdateCheckTask)_added[checkId].Task).StartData.Version, updateInfo.LatestVersion));
-            var download = new FileDownloadTask
-            {
-                StartData =
-                {
-                    DestinationPath = Path.Combine(_folder, updateInfo.DestinationFileName),
-                    DownloadPath = updateInfo.SourceUrl,
-                    DisplayName = updateInfo.ProductName + " update " + updateInfo.LatestVersion,
-                    CRC = updateInfo.CRC
-                }
-            };
-            download.Properties["ManualCheck"] = true;
-            download.Properties["UpdateInfo"] = updateInfo;
-            var downloadId = _client.AddTask(download);
-            WaitFor(() => _done.ContainsKey(downloadId));
+            WithTaskWindow(taskWindow => taskWindow.CheckForUpdate());
 
-            // What the view model reads to open the update window and run the installer.
-            Assert.Equal(TaskStatusCode.Success, _done[downloadId].Status);
-            var carried = Assert.IsType<UpdateInfo>(_added[downloadId].GetProperty("UpdateInfo"));
-            Assert.Equal(SyviVex.ProductName, carried.ProductName);
-            Assert.Equal("msiexec", carried.Command);
-            Assert.Equal(new[] { "fixes" }, carried.Changes);
-            var output = (FileDownloadTaskOutputData)_done[downloadId].OutputData;
-            Assert.Equal(updateInfo.CRC, HashGenerator.FileCRC32(output.FilePath));
+            WaitFor(() => _added.Values.Any(t => t.Id != recurringId && t.Type == "UpdateCheckTask" && _done.ContainsKey(t.Id)));
+            var check = _added.Values.Single(t => t.Id != recurringId && t.Type == "UpdateCheckTask");
+            Assert.True((bool)check.GetProperty("ManualCheck"));
+            Assert.Equal("2.0.0.0", ((UpdateCheckTask)check.Task).StartData.Version);
+            Assert.Equal(TaskStatusCode.Success, _done[check.Id].Status);
+            var update = ((UpdateCheckTaskOutputData)_done[check.Id].OutputData).UpdateList.Single();
+            Assert.Equal(SyviVex.ProductName, update.ProductName);
+            Assert.Equal("9.1.0.2", update.LatestVersion);
+            Assert.Equal(new[] { "Faster uploads", "Fixes" }, update.Changes);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Dynamic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
 using Hardcodet.Wpf.TaskbarNotification;
@@ -87,8 +88,25 @@ namespace TorveZo.Hqx.Notifications.ViewModels
             ShowToast(balloonViewModel);
         }
 
+        /// <summary>
+        /// Checks again, as asked for by the user, with the start data of the update check that the
+        /// HQ program keeps in the service; the completion below shows what it finds.
+        /// </summary>
         public void CheckForUpdate()
         {
+            try
+            {
+                var check = _webApiClient.RefreshTaskList().Select(t => t.Task).OfType<UpdateCheckTask>().FirstOrDefault();
+                if (check == null) return;
+
+                var task = new UpdateCheckTask { StartData = check.StartData };
+                task.Properties["ManualCheck"] = true;
+                _webApiClient.AddTask(task);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
         }
 
         protected override async System.Threading.Tasks.Task OnActivatedAsync(System.Threading.CancellationToken cancellationToken)
