@@ -10,7 +10,7 @@ using Xunit;
 
 namespace ConnectLink.JobWindow.Tests
 {
-    /// <summary>Temp folders, test media made with Debian's ffmpeg and dvdauthor, and the video tools folder setting.</summary>
+    /// <summary>Temp folders, test media made with Debian's ffmpeg and dvdauthor, and the program's video tools folder setting.</summary>
     internal static class Tools
     {
         public static string NewTempFolder()
@@ -20,17 +20,11 @@ namespace ConnectLink.JobWindow.Tests
             return path;
         }
 
-        /// <summary>What AppLauncher sets at start: the video tools folder (ffmpeg.exe) and the temp folder.</summary>
+        /// <summary>What AppLauncher sets at start: the program's video tools folder (ffmpeg.exe) and the temp folder.</summary>
         public static void SetUpTranscoder()
         {
-            string tools = Path.Combine(Path.GetTempPath(), "cljw-tools");
-            Directory.CreateDirectory(tools);
-            if (!File.Exists(Path.Combine(tools, "ffmpeg.exe")))
-            {
-                Run("ln", string.Format("-sf /usr/bin/ffmpeg \"{0}/ffmpeg.exe\"", tools));
-            }
             Transcoder.TempDirectoryBase = NewTempFolder();
-            Transcoder.ToolPath = tools;
+            Transcoder.ToolPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../030_ConnectLink/bin/Debug/net48/VideoTools"));
         }
 
         public static void Run(string tool, string args)

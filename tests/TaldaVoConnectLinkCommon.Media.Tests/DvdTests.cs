@@ -21,7 +21,7 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
         {
             string video = MediaTools.MakeVideo(work, 2);
             var bookmark = new Bookmark { Type = "Video", IsSelected = true };
-            var maker = new DvdReportMaker(new Job(), MediaTools.MakeToolsFolder(), work, CultureInfo.InvariantCulture);
+            var maker = new DvdReportMaker(new Job(), MediaTools.ToolsFolder(), work, CultureInfo.InvariantCulture);
             var feature = new DvdFeature(video, DvdFeatureType.SegmentVideo, 0, DvdFeatureFormat.Video) { Data = bookmark };
             maker.DvdBuilder.Features.Add(feature);
             feature.Bookmarks.Add(new DvdBookmark("Segment 1 Video", new DvdBookmark.DvdTimeMark(0, 0), new Bitmap(150, 100), null));
@@ -48,7 +48,7 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
             Assert.Throws<FileNotFoundException>(() => new DvdReportMaker(new Job(), work, work, CultureInfo.InvariantCulture));
             string notAVideo = Path.Combine(work, "note.txt");
             File.WriteAllText(notAVideo, "not a video");
-            using (var maker = new DvdReportMaker(new Job(), MediaTools.MakeToolsFolder(), work, CultureInfo.InvariantCulture))
+            using (var maker = new DvdReportMaker(new Job(), MediaTools.ToolsFolder(), work, CultureInfo.InvariantCulture))
             {
                 Assert.Throws<InvalidOperationException>(() => maker.DvdBuilder.FinalizeContent(true));
                 var bad = new DvdFeature(notAVideo, DvdFeatureType.SegmentVideo, 0, DvdFeatureFormat.Video);

@@ -10,9 +10,7 @@ using Xunit;
 namespace TaldaVoConnectLinkCommon.Media.Tests
 {
     /// <summary>
-    /// The video tools folder that the code is given as its setting: menutemplate.png from the
-    /// build output, and links named as the code expects to Debian's ffmpeg and dvdauthor and to
-    /// the spumux stand-in in stubs/VideoTools.
+    /// Temp folders, test media made with Debian's ffmpeg, and the program's video tools folder.
     /// </summary>
     internal static class MediaTools
     {
@@ -23,19 +21,13 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
             return path;
         }
 
-        public static string MakeToolsFolder()
+        /// <summary>
+        /// The video tools folder that the build puts beside SyviVex.exe (030_ConnectLink/bin/Debug/net48):
+        /// menutemplate.png and the adapters of stubs/VideoTools to Debian's ffmpeg, dvdauthor, spumux and genisoimage.
+        /// </summary>
+        public static string ToolsFolder()
         {
-            string tools = NewTempFolder();
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "stubs")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            }
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VideoTools", "menutemplate.png"), Path.Combine(tools, "menutemplate.png"));
-            Run("ln", string.Format("-s /usr/bin/ffmpeg \"{0}/ffmpeg.exe\"", tools));
-            Run("ln", string.Format("-s \"{0}/stubs/VideoTools/dvdauthor.exe\" \"{1}/dvdauthor.exe\"", root, tools));
-            Run("ln", string.Format("-s \"{0}/stubs/VideoTools/spumux.exe\" \"{1}/spumux.exe\"", root, tools));
-            return tools;
+            return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../030_ConnectLink/bin/Debug/net48/VideoTools"));
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
             string work = MediaTools.NewTempFolder();
             string source = MediaTools.MakeVideo(work, 3);
             // As the program sets it up: the tools folder and temp folder as settings.
-            Transcoder.ToolPath = MediaTools.MakeToolsFolder();
+            Transcoder.ToolPath = MediaTools.ToolsFolder();
             Transcoder.TempDirectoryBase = work;
             using (var transcoder = new Transcoder())
             {
@@ -62,7 +62,7 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
         {
             string work = MediaTools.NewTempFolder();
             string source = MediaTools.MakeVideo(work, 1);
-            using (var transcoder = new Transcoder(MediaTools.MakeToolsFolder(), work))
+            using (var transcoder = new Transcoder(MediaTools.ToolsFolder(), work))
             {
                 Assert.Throws<NotSupportedException>(() => transcoder.Transcode(source, Path.Combine(work, "a.mp3"), Transcoder.FormatType.MP3_Audio));
                 var failed = Assert.Throws<Exception>(() => transcoder.Transcode(Path.Combine(work, "missing.mp4"), Path.Combine(work, "b.mpg"), Transcoder.FormatType.MPEG2));
