@@ -1,7 +1,8 @@
 // Stand-in start for the HQ web servers: "HqSupportServer.exe <folder>" serves registration and
 // updates (products.xml and updates/ in the folder) on 127.0.0.1:12931 and the OTRS support
-// services on 127.0.0.1:12932 until Enter is pressed.
+// services on 127.0.0.1:12932 until it is stopped.
 using System;
+using System.Threading;
 
 namespace HqSupportServer
 {
@@ -19,8 +20,8 @@ namespace HqSupportServer
             {
                 registration.Start();
                 otrs.Start();
-                Console.WriteLine("Registration and updates on {0}, OTRS on {1}; Enter stops.", registration.Prefix, otrs.Prefix);
-                Console.ReadLine();
+                Console.WriteLine("Registration and updates on {0}, OTRS on {1}; Ctrl+C stops.", registration.Prefix, otrs.Prefix);
+                Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }
