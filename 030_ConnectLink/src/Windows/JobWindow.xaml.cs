@@ -47,6 +47,7 @@ namespace ConnectLink.Windows
         public JobWindow(Job job, double left, double top)
         {
             Job = job;
+            Dispatcher.UnhandledException += Dispatcher_UnhandledException;
             InitializeComponent();
 
             // AppLauncher hands in the place of the last window open; this one opens a little below it.
@@ -389,6 +390,18 @@ namespace ConnectLink.Windows
             }
             base.OnClosed(e);
             Dispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Background);
+        }
+
+        /// <summary>
+        /// An error on this window's thread (a failed DVD or clip) is reported by the application with
+        /// the job's folder, and the window stays open.
+        /// </summary>
+        private void Dispatcher_UnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+        {
+            e.Handled = true;
+            _logger.CreateLogEntry(e.Exception, "Dispatcher_UnhandledException", "Job window error", e.Exception.Message);
+            Application.Current.Dispatcher.BeginInvoke(new Action<Exception, string>(((App)Application.Current).WindowReportException),
+                                                       e.Exception, Job.AbsoluteFolderPath);
         }
 
         /// <summary>
