@@ -453,6 +453,7 @@ namespace ConnectLink.Windows
             SaveWindow();
             var maker = new DvdReportMaker(Job, Path.Combine(AppLauncher.Instance.ConnectLinkPath, "VideoTools"),
                                            Utilities.GetAppTempDirectoryPath(), CultureInfo.CurrentCulture);
+            maker.DvdBuilder.DvdTvFormat = Utilities.SystemData.Preferences.DvdTvFormat;
             DvdReportMaker.DvdReportComplete processed = null;
             processed = (s, args) =>
             {
