@@ -318,12 +318,13 @@ namespace ConnectLink.Windows
                 return false;
             }
             Close();
-            return true;
+            return _closeConfirmed;
         }
 
         /// <summary>
         /// Asks the children (JobClosing) and, for a changed job, the user whether to save. Runs once per
-        /// close: CloseJobWindow asks before Close, and OnClosing then lets it pass.
+        /// close: CloseJobWindow asks before Close, and OnClosing then lets it pass; a Closing handler
+        /// (a running burn) that keeps the window open makes it ask again next time.
         /// </summary>
         private bool ConfirmClose()
         {
@@ -366,6 +367,7 @@ namespace ConnectLink.Windows
                 return;
             }
             base.OnClosing(e);
+            _closeConfirmed = !e.Cancel;
         }
 
         /// <summary>
