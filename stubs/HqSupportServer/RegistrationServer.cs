@@ -324,6 +324,7 @@ namespace HqSupportServer
                 new XAttribute("basesite", Prefix + "updates"),
                 new XAttribute("update", model + "/" + Path.GetFileName(package)),
                 new XAttribute("update_crc", Crc32(package)),
+                Instructions(model),
                 new XAttribute("update_renameto", model + "_" + version + Path.GetExtension(package)),
                 new XAttribute("update_cmd", "install"),
                 new XElement("changes", File.Exists(notes) ? File.ReadAllText(notes) : string.Empty)));
@@ -343,6 +344,16 @@ namespace HqSupportServer
                 .Select(f => new { File = f, Version = Version.TryParse(Path.GetFileNameWithoutExtension(f), out parsed) ? parsed : null })
                 .Where(p => p.Version != null && (current == null || p.Version > current))
                 .OrderByDescending(p => p.Version).Select(p => p.File).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The model's update guide (&lt;Instructions&gt;&lt;Step .../&gt;...&lt;/Instructions&gt;) from
+        /// updates/&lt;model&gt;/instructions.xml, if there is one; its step images are served as the packages are.
+        /// </summary>
+        private XElement Instructions(string model)
+        {
+            string file = Path.Combine(mFolder, "updates", Path.GetFileName(model), "instructions.xml");
+            return File.Exists(file) ? XElement.Load(file) : null;
         }
 
         private void Download(string path, HttpListenerRequest request, HttpListenerResponse response)
