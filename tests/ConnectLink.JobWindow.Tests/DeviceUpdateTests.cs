@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using ConnectLink.Instruction;
 using Guide = ConnectLink.Instruction.Instruction;
 using TaldaVo.ConnectLink.Common;
 using TaldaVo.ConnectLink.Common.Products;
+using TaldaVo.ConnectLink.Common.Registration;
 using Xunit;
 
 namespace ConnectLink.JobWindow.Tests
@@ -46,27 +48,48 @@ namespace ConnectLink.JobWindow.Tests
         }
 
         /// <summary>
-        /// The update guide that comes with the update check: steps in order, a failed action to its
-        /// error step (or the first one), a cancelled update to the cancel step, Back along the steps taken.
+        /// The update guide that comes with the update check (UpdateInstructionWindow), from the update
+        /// server (the stand-in at the address of SyviVex.exe's config): steps in order, a step's device
+        /// action run by StepActionHandler as the guide's Next runs it, a failed action to its error step
+        /// (or the first one), a cancelled update to the cancel step, Back along the steps taken.
         /// </summary>
         [Fact]
         public void TheUpdateGuideWalksItsSteps()
         {
-            const string xml = "<Instructions>" +
-                "<Step id='plug' text='Connect the SR-24' image='http://u/plug.png' action='getdeviceinfo' error='nodrive'/>" +
+            string folder = Tools.NewTempFolder();
+            string packages = Path.Combine(folder, "updates", "ccu-5");
+            Directory.CreateDirectory(packages);
+            File.WriteAllText(Path.Combine(folder, "products.xml"), "<Registration/>");
+            File.WriteAllBytes(Path.Combine(packages, "2.1.0.zip"), new byte[1000]);
+            File.WriteAllText(Path.Combine(packages, "instructions.xml"), "<Instructions>" +
+                "<Step id='plug' text='Connect the CCU' image='http://u/plug.png' action='checkconnected' error='nodrive'/>" +
                 "<Step id='update' action='updatefirmware'/>" +
                 "<Step id='done' text='Disconnect' action='checkdisconnected'/>" +
                 "<Step id='failed' type='error'/><Step id='nodrive' type='error' text='No drive' next='plug'/>" +
-                "<Step id='stopped' type='cancel'/></Instructions>";
-            var product = new Product();
-            var guide = new Guide(product, xml, "http://u/sr24.zip", null);
+                "<Step id='stopped' type='cancel'/></Instructions>");
+            if (Utilities.SystemData == null)
+            {
+                Utilities.LoadSystemData();
+            }
+            var product = new Product("C-7", "Truck 2", new ProductType("CCU", "ccu-5", new ProductCategory("Camera control units", "CCU"))) { SoftwareVersion = "2.0.0" };
+            UpdateCheckVersionInfo info;
+            using (new SupportServer(folder))
+            {
+                info = new UpdateCheck(product).CheckForUpdate("ann@hq.example", null);
+            }
+            var guide = new Guide(product, info.instructions, info.url, null);
             int changes = 0;
             guide.StepChanged += (s, e) => changes++;
+            var results = new List<StepActionHandler.StepResultValues>();
+            var actions = new StepActionHandler();
+            actions.StepActionPerformed += (s, e) => results.Add(e);
 
             Assert.Same(product, guide.Product);
             Assert.Equal(6, guide.Steps.Count);
             Assert.Equal("http://u/plug.png", guide.Steps[0].ImageLocation);
             Assert.Equal("plug", guide.GetUpdateStep().Id);
+            actions.PerformStepAction(null, guide, guide.CurrentStep.Action);
+            Assert.Equal(StepActionHandler.StepActionResult.Incomplete, Assert.Single(results).ResultType);
             guide.MoveErrorStep(null);
             Assert.Equal("nodrive", guide.CurrentStep.Id);
             guide.MoveNextStep();

@@ -1,13 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Google.Apis.Auth.OAuth2.Responses;
 using TaldaVo.ConnectLink.Common;
+using TaldaVo.ConnectLink.Common.Locale;
+using TaldaVo.ConnectLink.Common.Products;
+using TaldaVo.ConnectLink.Common.Video;
 using TorveZo.Hqx.Service.Engine;
 using TorveZo.Hqx.Service.WebApi.Client;
 using TorveZo.Hqx.Service.WebApi.DataModels;
@@ -16,16 +16,17 @@ using Xunit;
 namespace ConnectLink.JobWindow.Tests
 {
     /// <summary>
-    /// The uploads and the update check go through the local service: the tasks and start data that
-    /// AppLauncher builds (UploadFtpFile, CreateUploadTask, CheckForUpdate) are sent by the client, run
-    /// by the service's engine, and their completion comes back to the client as AppLauncher reads it.
+    /// The uploads and the update check go through the local service: the tasks that AppLauncher (a WPF
+    /// window) builds in UploadFtpFile, CreateUploadTask and CheckForUpdate, with the values it fills in,
+    /// are sent by the client, run by the service's engine, and their completion comes back to the
+    /// client as AppLauncher reads it.
     /// </summary>
     public class ServiceTaskTests : IDisposable
     {
         /// <summary>
-        /// The service runs in an application domain of its own, as in its own program: Web API looks
-        /// through every loaded assembly for controllers, and under Mono TaldaVo.ConnectLink.Common's
-        /// WPF commands (loaded here by the other tests) then fail to load.
+        /// The service runs in an application domain of its own, with its own config, as in its own
+        /// program: Web API looks through every loaded assembly for controllers, and under Mono
+        /// TaldaVo.ConnectLink.Common's WPF commands (loaded here by the other tests) then fail to load.
         /// </summary>
         public class LocalService : MarshalByRefObject
         {
@@ -44,7 +45,11 @@ namespace ConnectLink.JobWindow.Tests
         }
 
         private const string Port = "16990";
-        private readonly AppDomain _domain = AppDomain.CreateDomain("service", null, AppDomain.CurrentDomain.SetupInformation);
+        private readonly AppDomain _domain = AppDomain.CreateDomain("service", null, new AppDomainSetup
+        {
+            ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+            ConfigurationFile = typeof(ServiceEngine).Assembly.Location + ".config"
+        });
         private readonly LocalService _service;
         private readonly Client _client = new Client("http://localhost:" + Port + "/");
 
@@ -88,7 +93,10 @@ namespace ConnectLink.JobWindow.Tests
             return path;
         }
 
-        /// <summary>UploadFtpFile: the file goes to the folder on the server that Utilities.FtpAddress names.</summary>
+        /// <summary>
+        /// UploadFtpFile: the file goes to the folder on the server that Utilities.FtpAddress names (with the
+        /// account of the FTP server here; UploadFtpFile's own is a placeholder that no server here knows).
+        /// </summary>
         [Fact]
         public void UploadsAFileToTheFtpServer()
         {
@@ -127,47 +135,48 @@ namespace ConnectLink.JobWindow.Tests
         }
 
         /// <summary>
-        /// CheckForUpdate, asked by the user: the update server's newer version comes back, and the
-        /// ManualCheck mark with it, which decides that the result is shown.
+        /// CheckForUpdate, asked by the user: the newer version of the HQ program on the update server
+        /// (the stand-in at the address of SyviVex.exe's config) comes back, and the ManualCheck mark with
+        /// it, which decides that the result is shown.
         /// </summary>
         [Fact]
         public void ChecksForASoftwareUpdate()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/update/check/");
-            listener.Start();
-            new Thread(() =>
+            string folder = Tools.NewTempFolder();
+            File.WriteAllText(Path.Combine(folder, "products.xml"), "<Registration/>");
+            Directory.CreateDirectory(Path.Combine(folder, "updates", Utilities.HqProductModel));
+            File.WriteAllBytes(Path.Combine(folder, "updates", Utilities.HqProductModel, "9.1.0.2.zip"), new byte[2000]);
+            if (Utilities.SystemData == null)
             {
-                var ctx = listener.GetContext();
-                string form = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                string product = WebUtility.UrlDecode(form.Split('&').First(f => f.StartsWith("product=")).Substring(8));
-                var xml = Encoding.UTF8.GetBytes("<services><service name='" + product + "' version='2.1.0.7' date='2024-03-10' " +
-                    "productcode='5A1D0C7E-0000-4000-8000-00000000E005' basesite='http://127.0.0.1/u' update='setup.msi'/></services>");
-                ctx.Response.OutputStream.Write(xml, 0, xml.Length);
-                ctx.Response.Close();
-            }) { IsBackground = true }.Start();
-
-            var task = new UpdateCheckTask
+                Utilities.LoadSystemData();
+            }
+            using (new SupportServer(folder))
             {
-                StartData = new UpdateCheckTaskStartData
+                var task = new UpdateCheckTask
                 {
-                    SourceUrl = "http://127.0.0.1:" + port + "/update/check/", Product = "syvivex", Version = "2.0.0.1", Sn = "SN-7", Language = "en", Locale = "en-US"
-                }
-            };
-            task.Properties["ManualCheck"] = true;
-            ClientTask clientTask;
-            var completion = Run(task, out clientTask);
-            listener.Stop();
+                    StartData = new UpdateCheckTaskStartData
+                    {
+                        SourceUrl = Utilities.SoftwareUpdaterDefaultAddress,
+                        Language = LocaleSelector.Instance.Locale.Language,
+                        Locale = Utilities.SystemData.Preferences.SelectedLocale,
+                        // The entry assembly's version: SyviVex.exe's.
+                        Version = typeof(DvdRipper).Assembly.GetName().Version.ToString(),
+                        Devmode = Utilities.IsAllowedDevelopmentBuilds().ToString(),
+                        Devrole = Utilities.GetDevelopmentBuildDeveloperRole(),
+                        Sn = Utilities.SystemData.SerialNumber.Serial,
+                        Product = Utilities.HqProductModel.ToLowerInvariant()
+                    }
+                };
+                task.Properties["ManualCheck"] = true;
+                ClientTask clientTask;
+                var completion = Run(task, out clientTask);
 
-            Assert.Equal(TaskStatusCode.Success, completion.Status);
-            Assert.Equal(true, clientTask.GetProperty("ManualCheck"));
-            var update = ((UpdateCheckTaskOutputData)completion.OutputData).UpdateList.Single();
-            Assert.Equal("syvivex", update.ProductName);
-            Assert.Equal("2.1.0.7", update.LatestVersion);
+                Assert.Equal(TaskStatusCode.Success, completion.Status);
+                Assert.Equal(true, clientTask.GetProperty("ManualCheck"));
+                var update = ((UpdateCheckTaskOutputData)completion.OutputData).UpdateList.Single();
+                Assert.Equal("9.1.0.2", update.LatestVersion);
+                Assert.Equal(ProductVersion.VersionCompareResult.SecondIsGreater, ProductVersion.CompareVersions(task.StartData.Version, update.LatestVersion));
+            }
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using ConnectLink.DeviceUpdates;
 using ConnectLink.Hardware;
 using TaldaVo.ConnectLink.Common;
@@ -63,7 +62,7 @@ namespace ConnectLink.Instruction
         public bool UpdateFirmware(object wind, InstructionStep step)
         {
             var window = wind as UpdateInstructionWindow;
-            UserControl control = CreateUpdateControl(step, complete =>
+            object control = CreateUpdateControl(step, complete =>
             {
                 if (window == null)
                 {
@@ -93,7 +92,11 @@ namespace ConnectLink.Instruction
         /// <summary>Finds the device: its path, "CANCEL" when the user gave up, or null.</summary>
         public abstract object GetDeviceInformation(object wind, InstructionStep step, string url);
 
-        protected abstract UserControl CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed);
+        /// <summary>
+        /// The device's update control, for UpdateInstructionWindow.SetInstruction, which takes it as an object:
+        /// a WPF type here would keep Mono (no WPF) from setting up these classes, which the guide's steps run.
+        /// </summary>
+        protected abstract object CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed);
 
         /// <summary>Devices that show up as a removable drive: the user picks the drive (ThumbSelect).</summary>
         protected object SelectDrive(object wind, InstructionStep step)
@@ -137,7 +140,7 @@ namespace ConnectLink.Instruction
             return SelectDrive(wind, step);
         }
 
-        protected override UserControl CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed)
+        protected override object CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed)
         {
             var control = new UpdateCCU(Device, DevicePath as string, step);
             control.UpdateComplete += (s, e) => completed(e);
@@ -158,7 +161,7 @@ namespace ConnectLink.Instruction
             return SelectDrive(wind, step);
         }
 
-        protected override UserControl CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed)
+        protected override object CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed)
         {
             var control = new UpdateSR24(Device, DevicePath as string, step);
             control.UpdateComplete += (s, e) => completed(e);
@@ -181,7 +184,7 @@ namespace ConnectLink.Instruction
             return qring != null ? qring.DevicePath : null;
         }
 
-        protected override UserControl CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed)
+        protected override object CreateUpdateControl(InstructionStep step, Action<UpdateCompleteType> completed)
         {
             var control = new UpdateST33Qplus(Device, DevicePath as string, step);
             control.UpdateComplete += (s, e) => completed(e);
