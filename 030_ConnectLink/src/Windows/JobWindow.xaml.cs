@@ -45,6 +45,7 @@ namespace ConnectLink.Windows
         public JobWindow(Job job, double left, double top)
         {
             Job = job;
+            Dispatcher.UnhandledException += Dispatcher_UnhandledException;
             InitializeComponent();
 
             // AppLauncher hands in the place of the last window open; this one opens a little below it.
@@ -126,10 +127,10 @@ namespace ConnectLink.Windows
 
         public SubMenus CurrentChildMenu { get; private set; }
 
-        /// <summary>The devices this window captures from; AppLauncher.CheckOpenControls keeps each on one window.</summary>
-        public VideoCaptureDevice CurrentCapture { get; set; }
+        /// <summary>The devices chosen in this window's HardwareSelector; AppLauncher.CheckOpenControls keeps each on one window.</summary>
+        public VideoCaptureDevice CurrentCapture { get { return HardwareSelector.CurrentVideo; } }
 
-        public AudioInputDevice CurrentAudio { get; set; }
+        public AudioInputDevice CurrentAudio { get { return HardwareSelector.CurrentAudio; } }
 
         /// <summary>The audio note dialog while it is open, else null.</summary>
         public AudioImage AudioImage { get; private set; }
@@ -302,12 +303,13 @@ namespace ConnectLink.Windows
                 return false;
             }
             Close();
-            return true;
+            return _closeConfirmed;
         }
 
         /// <summary>
         /// Asks the children (JobClosing) and, for a changed job, the user whether to save. Runs once per
-        /// close: CloseJobWindow asks before Close, and OnClosing then lets it pass.
+        /// close: CloseJobWindow asks before Close, and OnClosing then lets it pass; a Closing handler
+        /// (a running burn) that keeps the window open makes it ask again next time.
         /// </summary>
         private bool ConfirmClose()
         {
@@ -350,6 +352,7 @@ namespace ConnectLink.Windows
                 return;
             }
             base.OnClosing(e);
+            _closeConfirmed = !e.Cancel;
         }
 
         /// <summary>
@@ -374,6 +377,18 @@ namespace ConnectLink.Windows
             }
             base.OnClosed(e);
             Dispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Background);
+        }
+
+        /// <summary>
+        /// An error on this window's thread (a failed DVD or clip) is reported by the application with
+        /// the job's folder, and the window stays open.
+        /// </summary>
+        private void Dispatcher_UnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+        {
+            e.Handled = true;
+            _logger.CreateLogEntry(e.Exception, "Dispatcher_UnhandledException", "Job window error", e.Exception.Message);
+            Application.Current.Dispatcher.BeginInvoke(new Action<Exception, string>(((App)Application.Current).WindowReportException),
+                                                       e.Exception, Job.AbsoluteFolderPath);
         }
 
         /// <summary>
@@ -420,6 +435,7 @@ namespace ConnectLink.Windows
             SaveWindow();
             var maker = new DvdReportMaker(Job, Path.Combine(AppLauncher.Instance.ConnectLinkPath, "VideoTools"),
                                            Utilities.GetAppTempDirectoryPath(), CultureInfo.CurrentCulture);
+            maker.DvdBuilder.DvdTvFormat = Utilities.SystemData.Preferences.DvdTvFormat;
             DvdReportMaker.DvdReportComplete processed = null;
             processed = (s, args) =>
             {
