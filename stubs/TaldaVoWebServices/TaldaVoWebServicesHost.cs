@@ -58,8 +58,8 @@ namespace TaldaVo.WebServices
 
             using (new TaldaVoWebServicesHost(baseAddress, firmwareFolder, storeFolder))
             {
-                Console.WriteLine("TaldaVo web services on {0}; press Enter to stop.", baseAddress);
-                Console.ReadLine();
+                Console.WriteLine("TaldaVo web services on {0}; Ctrl+C stops.", baseAddress);
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
         }
     }

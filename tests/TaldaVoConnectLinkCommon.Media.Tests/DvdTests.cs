@@ -80,6 +80,7 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
                 DvdBurner.DvdBurnerProgressEventAction lastAction = DvdBurner.DvdBurnerProgressEventAction.ValidatingMedia;
                 burner.OnDvdBurnerProgress += (s, e) => lastAction = e.CurrentAction;
                 burner.OnDvdBurnerComplete += (s, e) => { complete = e; done.Set(); };
+                burner.SetToolsFolder(MediaTools.ToolsFolder());
                 burner.BurnDvd(device, maker.DvdBuilder);
                 Assert.True(done.WaitOne(TimeSpan.FromMinutes(1)));
                 Assert.Null(complete.ErrorInfo);
