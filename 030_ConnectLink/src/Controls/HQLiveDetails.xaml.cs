@@ -1296,6 +1296,9 @@ namespace ConnectLink.Controls
             _audioDevice = control.AudioInputDevice;
             _captureDevice = control.VideoCaptureDevice;
 
+            _window.CurrentCapture = _captureDevice;
+            _window.CurrentAudio = _audioDevice;
+
             // With no video device the new control is dropped, and the panel falls back to
             // selecting job data instead.
             if (_captureDevice == null)

@@ -127,10 +127,10 @@ namespace ConnectLink.Windows
 
         public SubMenus CurrentChildMenu { get; private set; }
 
-        /// <summary>The devices chosen in this window's HardwareSelector; AppLauncher.CheckOpenControls keeps each on one window.</summary>
-        public VideoCaptureDevice CurrentCapture { get { return HardwareSelector.CurrentVideo; } }
+        /// <summary>The devices this window captures from; AppLauncher.CheckOpenControls keeps each on one window.</summary>
+        public VideoCaptureDevice CurrentCapture { get; set; }
 
-        public AudioInputDevice CurrentAudio { get { return HardwareSelector.CurrentAudio; } }
+        public AudioInputDevice CurrentAudio { get; set; }
 
         /// <summary>The audio note dialog while it is open, else null.</summary>
         public AudioImage AudioImage { get; private set; }
