@@ -53,9 +53,12 @@ namespace ConnectLink
         WorkSpace GetWorkspace()
         {
             // The workspace that the selected tab of the job list holds (a workspace, archive,
-            // drive or folder tab); null for a tab that holds none, such as a device's.
+            // drive or folder tab), if it can take a job: online or removable, as Split and Join
+            // check; null for a tab that holds none, such as a device's, or an offline or
+            // read-only one (New Job then takes the default workspace).
             var t = JobSelector.SelectedTab;
-            return t != null ? t.ContentData as WorkSpace : null;
+            var ws = t != null ? t.ContentData as WorkSpace : null;
+            return ws != null && (ws.Status == WorkspaceStatus.Online || ws.Status == WorkspaceStatus.Removable) ? ws : null;
         }
 
         void ConfigureConnectLinkPaths()

@@ -68,7 +68,7 @@ namespace HqSupportServer
             else if (path == "registration/reset")
                 ResetPassword(request.QueryString, response);
             else if ((path == "update/check" || path == "update/secure") && request.HttpMethod == "POST")
-                Reply(response, 200, "text/xml", CheckUpdate(ReadForm(request), path == "update/secure").ToString());
+                Reply(response, 200, "text/xml", CheckUpdate(ReadForm(request), path == "update/secure").ToString(SaveOptions.DisableFormatting));
             else if (path.StartsWith("updates/"))
                 Download(path.Substring("updates/".Length), request, response);
             else
@@ -327,7 +327,9 @@ namespace HqSupportServer
                 Instructions(model),
                 new XAttribute("update_renameto", model + "_" + version + Path.GetExtension(package)),
                 new XAttribute("update_cmd", "install"),
-                new XElement("changes", (File.Exists(notes) ? File.ReadAllLines(notes) : new string[0]).Select(note => new XElement("change", note)))));
+                // One <change> a note; the line breaks between them are kept for readers that take the text of <changes>.
+                new XElement("changes", new XAttribute(XNamespace.Xml + "space", "preserve"),
+                    (File.Exists(notes) ? File.ReadAllLines(notes) : new string[0]).Select((note, i) => new object[] { i > 0 ? "\n" : null, new XElement("change", note) }))));
         }
 
         /// <summary>

@@ -25,9 +25,10 @@ namespace ConnectLink.JobWindow.Tests
         }
 
         /// <summary>
-        /// BtnBurn_Click's report in the TV format that the DVD settings page stored, made in BurnCdDetails'
-        /// order (ProcessJobTitles, then FinalizeJob): titles and menu come out PAL. ProcessJob's preview
-        /// stage takes WPF images, which Mono lacks, so the feature and menu that it makes are made here.
+        /// The library calls of BtnBurn_Click's report (JobWindow is WPF, so they are made here with its arguments):
+        /// the DvdBuilder takes the TV format that the DVD settings page stored, and BurnCdDetails' order
+        /// (ProcessJobTitles, then FinalizeJob) makes titles and menu in PAL. ProcessJob's preview stage takes WPF
+        /// images, which Mono lacks, so the feature and menu that it makes are made here.
         /// </summary>
         [Fact]
         public void TheDvdIsMadeInTheStoredTvFormat()

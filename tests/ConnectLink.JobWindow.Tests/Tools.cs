@@ -20,11 +20,14 @@ namespace ConnectLink.JobWindow.Tests
             return path;
         }
 
-        /// <summary>What AppLauncher sets at start: the program's video tools folder (ffmpeg.exe) and the temp folder.</summary>
+        /// <summary>
+        /// What AppLauncher sets at start: the video tools folder beside the program (SyviVex.exe, which comes here with
+        /// it) and the temp folder.
+        /// </summary>
         public static void SetUpTranscoder()
         {
             Transcoder.TempDirectoryBase = NewTempFolder();
-            Transcoder.ToolPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../030_ConnectLink/bin/Debug/net48/VideoTools"));
+            Transcoder.ToolPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VideoTools");
         }
 
         public static void Run(string tool, string args)

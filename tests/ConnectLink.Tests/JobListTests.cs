@@ -14,8 +14,9 @@ namespace ConnectLink.Tests
 {
     /// <summary>
     /// The library calls under the job list's recycle bin (JobSelector.RecycleJobs, RefreshRecycledItems,
-    /// RestoreJob, the recycle entry of the action history), its archive (AppLauncher.ArchiveJob_Executed and
-    /// ConfigureConnectLinkPaths), split and join (AppLauncher.CreateJobFromSession, JoinJobs), its import from a
+    /// RestoreJob, the recycle entry of the action history), its archive folder kept over a restart
+    /// (ConfigureConnectLinkPaths), the session moves of split and join (AppLauncher.CreateJobFromSession, JoinJobs;
+    /// the workspace lookup and JobAction's archive move are not reached from here), its import from a
     /// folder (AppLauncher.SelectJobFolder) and the checks before a folder is added as a workspace
     /// (AppLauncher.AddWorkspace). AppLauncher and JobAction themselves are WPF types, which Mono cannot load.
     /// Each runs in an AppDomain of its own, which reads this assembly's config (the SQLite provider), since the

@@ -33,13 +33,13 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
             string packages = Path.Combine(mServers.Root, "server", "updates", "HQ");
             File.Copy(mServers.NewFile("old.zip", 1000), Path.Combine(packages, "1.9.0.zip"), true);
             File.Copy(mServers.NewFile("new.zip", 300 * 1024), Path.Combine(packages, "2.1.0.zip"), true);
-            File.WriteAllText(Path.Combine(packages, "2.1.0.txt"), "Faster capture");
+            File.WriteAllText(Path.Combine(packages, "2.1.0.txt"), "Faster capture\nFixes");
             var product = new Product("12345678", "Van", new ProductType("HQ Camera", "HQ")) { SoftwareVersion = "2.0.0" };
 
             var check = new UpdateCheck(product);
             UpdateCheckVersionInfo info = check.CheckForUpdate("ann@hq.example");
             Assert.Equal("2.1.0", info.version);
-            Assert.Equal("Faster capture", info.releaseNotes);
+            Assert.Equal("Faster capture\nFixes", info.releaseNotes);
             string destination = Path.Combine(mServers.Root, info.rename_filename);
             Assert.Null(Download(check, info, destination));
             Assert.Equal(File.ReadAllBytes(Path.Combine(packages, "2.1.0.zip")), File.ReadAllBytes(destination));
