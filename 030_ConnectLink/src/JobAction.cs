@@ -645,7 +645,7 @@ namespace ConnectLink {
         private static void backgroundWorker_DoWork(object sender, DoWorkEventArgs e) {
             if (_option == ActionType.Delete) {
                 e.Result = RemoveJobs();
-            } else if(_option == ActionType.File ) {
+            } else if(_option == ActionType.File || _option == ActionType.ExportJobBookmarks) {
                 e.Result = CopyFiles(_files, _dstDir);
             } else {
                 e.Result = WalkJobs();

@@ -333,18 +333,18 @@ namespace HqSupportServer
         }
 
         /// <summary>
-        /// The package of the model with the highest version, if it is newer than the given one.
+        /// The package of the model with the highest version, if it is not older than the given one.
         /// </summary>
-        private string LatestPackage(string model, string newerThan)
+        private string LatestPackage(string model, string notOlderThan)
         {
             string folder = Path.Combine(mFolder, "updates", Path.GetFileName(model ?? string.Empty));
             if (string.IsNullOrEmpty(model) || !Directory.Exists(folder))
                 return null;
             Version current, parsed;
-            Version.TryParse(newerThan ?? string.Empty, out current);
+            Version.TryParse(notOlderThan ?? string.Empty, out current);
             return Directory.GetFiles(folder, "*.zip")
                 .Select(f => new { File = f, Version = Version.TryParse(Path.GetFileNameWithoutExtension(f), out parsed) ? parsed : null })
-                .Where(p => p.Version != null && (current == null || p.Version > current))
+                .Where(p => p.Version != null && (current == null || p.Version >= current))
                 .OrderByDescending(p => p.Version).Select(p => p.File).FirstOrDefault();
         }
 

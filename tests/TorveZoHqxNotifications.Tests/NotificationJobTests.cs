@@ -224,12 +224,10 @@ namespace TorveZoHqxNotifications.Tests
         }
 
         /// <summary>
-        /// The tray's "Check updates" checks again with the HQ program's update check, marked as asked
-        /// for by the user; the update server's reply gives the update's product name, which the
-        /// completion compares with the product's, its version and its changes.
+        /// The tray's "Check updates" checks again with the HQ program's update check at the given
+        /// version, marked as asked for by the user; returns the one entry of the update server's reply.
         /// </summary>
-        [Fact]
-        public void CheckUpdatesFindsTheUpdateWithItsNameVersionAndChanges()
+        private UpdateInfo CheckUpdatesAt(string version)
         {
             string server = Path.Combine(_folder, "server");
             Directory.CreateDirectory(Path.Combine(server, "updates", "hq"));
@@ -240,7 +238,7 @@ namespace TorveZoHqxNotifications.Tests
             _updates = new RegistrationServer("http://127.0.0.1:" + FreePort() + "/", server);
             _updates.Start();
             // The HQ program's own check, which it adds to the service at its start.
-            var recurring = new UpdateCheckTask { StartData = { SourceUrl = _updates.Prefix + "update/check", Product = "hq", Version = "2.0.0.0" }, Recurrence = TimeSpan.FromDays(1) };
+            var recurring = new UpdateCheckTask { StartData = { SourceUrl = _updates.Prefix + "update/check", Product = "hq", Version = version }, Recurrence = TimeSpan.FromDays(1) };
             var recurringId = _client.AddTask(recurring);
 
             WithTaskWindow(taskWindow => taskWindow.CheckForUpdate());
@@ -248,12 +246,32 @@ namespace TorveZoHqxNotifications.Tests
             WaitFor(() => _added.Values.Any(t => t.Id != recurringId && t.Type == "UpdateCheckTask" && _done.ContainsKey(t.Id)));
             var check = _added.Values.Single(t => t.Id != recurringId && t.Type == "UpdateCheckTask");
             Assert.True((bool)check.GetProperty("ManualCheck"));
-            Assert.Equal("2.0.0.0", ((UpdateCheckTask)check.Task).StartData.Version);
+            Assert.Equal(version, ((UpdateCheckTask)check.Task).StartData.Version);
             Assert.Equal(TaskStatusCode.Success, _done[check.Id].Status);
-            var update = ((UpdateCheckTaskOutputData)_done[check.Id].OutputData).UpdateList.Single();
+            return ((UpdateCheckTaskOutputData)_done[check.Id].OutputData).UpdateList.Single();
+        }
+
+        /// <summary>
+        /// The reply gives the update's product name, which the completion compares with the
+        /// product's, its version and its changes.
+        /// </summary>
+        [Fact]
+        public void CheckUpdatesFindsTheUpdateWithItsNameVersionAndChanges()
+        {
+            var update = CheckUpdatesAt("2.0.0.0");
             Assert.Equal(SyviVex.ProductName, update.ProductName);
             Assert.Equal("9.1.0.2", update.LatestVersion);
             Assert.Equal(new[] { "Faster uploads", "Fixes" }, update.Changes);
+        }
+
+        /// <summary>
+        /// At the latest version the reply names that version, which the completion tells the
+        /// user is up to date.
+        /// </summary>
+        [Fact]
+        public void CheckUpdatesAtTheLatestVersionFindsItInstalled()
+        {
+            Assert.Equal("9.1.0.2", CheckUpdatesAt("9.1.0.2").LatestVersion);
         }
     }
 }

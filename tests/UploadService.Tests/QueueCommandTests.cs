@@ -23,6 +23,14 @@ namespace UploadService.Tests
         }
 
         [Fact]
+        public void Greeting_NamesTheServiceAndItsVersion()
+        {
+            var info = mService.WaitFor(c => c.CommandText == "Info");
+            Assert.Equal("UploadService", Text(info, "ServiceName"));
+            Assert.Equal(typeof(ServiceEntry).Assembly.GetName().Version.ToString(), Text(info, "ServiceVersion"));
+        }
+
+        [Fact]
         public void CancelQueue_IsNeverUploaded()
         {
             string file = mService.NewFile("cancel-queue.bin", 1000);

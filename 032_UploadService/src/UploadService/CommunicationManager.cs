@@ -34,8 +34,8 @@ namespace UploadService
             // the time this manager was constructed.
             mVersionCommand = new UploadServiceCommon.Parsers.Command();
             mVersionCommand.CommandText = "Info";
-            mVersionCommand.PrimaryScope.Commands.AddCmdScopeChild("ServiceName", new UploadServiceCommon.Parsers.CommandScope() { Text = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString() });
-            mVersionCommand.PrimaryScope.Commands.AddCmdScopeChild("ServiceVersion", new UploadServiceCommon.Parsers.CommandScope() { Text = System.Reflection.Assembly.GetEntryAssembly().GetName().Name });
+            mVersionCommand.PrimaryScope.Commands.AddCmdScopeChild("ServiceName", new UploadServiceCommon.Parsers.CommandScope() { Text = System.Reflection.Assembly.GetEntryAssembly().GetName().Name });
+            mVersionCommand.PrimaryScope.Commands.AddCmdScopeChild("ServiceVersion", new UploadServiceCommon.Parsers.CommandScope() { Text = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString() });
             mVersionCommand.PrimaryScope.Commands.AddCmdScopeChild("ServiceStarted", new UploadServiceCommon.Parsers.CommandScope() { Text = DateTime.Now.ToString() });
             mVersionCommand.PrimaryScope.Commands.AddCmdScopeChild("ProtocalVersion", new UploadServiceCommon.Parsers.CommandScope() { Text = "1.0" });
             mVersionCommand.Freeze();
