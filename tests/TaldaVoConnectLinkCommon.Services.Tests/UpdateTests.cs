@@ -54,9 +54,9 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
             Assert.Null(Download(new UpdateCheck(product), info, destination));
             Assert.Equal(info.updateCRC, HashGenerator.FileCRC32(destination));
 
-            // The newest version has no update.
+            // At the newest version the reply names that version, which the programs count as up to date.
             product.SoftwareVersion = "2.1.0";
-            Assert.Null(new UpdateCheck(product).CheckForUpdate("ann@hq.example").version);
+            Assert.Equal("2.1.0", new UpdateCheck(product).CheckForUpdate("ann@hq.example").version);
         }
     }
 }
