@@ -116,8 +116,9 @@ namespace HQTools.Displays
                 else
                 {
                     // Contacts that match neither rule set the country box to the region's display
-                    // name.
-                    txtCountry.Text = regionInfo.DisplayName;
+                    // name when it is still empty.
+                    if (String.IsNullOrEmpty(txtCountry.Text))
+                        txtCountry.Text = regionInfo.DisplayName;
                 }
             }
         }
@@ -237,10 +238,9 @@ namespace HQTools.Displays
                 // preference.
                 SqliteDatabaseConnection.Instance.SaveContact(m_contact);
 
-                // A registered user replaces the default inspector only when a default is already
-                // set. With an empty default it stays empty, while inspector mode always points
-                // the default at this contact.
-                if ((m_displayType == ContactInfoDisplayType.RegisteredUser && SystemData.Preferences.DefaultUserGuid != Guid.Empty) ||
+                // A registered user becomes the default inspector only when no default is set
+                // yet, while inspector mode always points the default at this contact.
+                if ((m_displayType == ContactInfoDisplayType.RegisteredUser && SystemData.Preferences.DefaultUserGuid == Guid.Empty) ||
                     m_displayType == ContactInfoDisplayType.DefaultInspector)
                 {
                     SystemData.Preferences.DefaultUserGuid = m_contact.UniqueId;
