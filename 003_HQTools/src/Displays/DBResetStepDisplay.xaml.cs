@@ -31,9 +31,9 @@ namespace HQTools.Displays
             }
             tbProgress.Text = string.Format(TaldaVo.ConnectLink.Common.Locale.LocaleSelector.GetValue("Trouble_DBResetProgress"), count, total);
             // Ratio of completed to total jobs scaled to the bar's 0 to 100 range, e.g. 3 of 12
-            // gives 25. A zero total yields NaN or infinity rather than an exception, because the
-            // division is in floating point.
-            progressJobs.Value = count * 100.0 / total;
+            // gives 25. A zero total shows an empty bar, since the ratio would be NaN or infinity,
+            // which the bar rejects.
+            progressJobs.Value = total != 0 ? count * 100.0 / total : 0;
         }
 
         #region Event Handlers
