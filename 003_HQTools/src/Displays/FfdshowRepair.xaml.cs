@@ -59,11 +59,12 @@ namespace HQTools.Displays
       #endregion
 
 	  /// <summary>
-	  /// Called on Unload. It releases only the process handle and leaves the installer itself
-	  /// running.
+	  /// Called on Unload. It stops the watchdog timer and releases the process handle, and leaves
+	  /// the installer itself running.
 	  /// </summary>
 	  public void Dispose()
 	  {
+		  this.StopReinstallCheckTimer();
 		  if (m_installProcess == null) {
 			  return;
 		  }
