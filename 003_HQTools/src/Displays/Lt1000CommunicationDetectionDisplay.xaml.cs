@@ -148,8 +148,8 @@ namespace HQTools.Displays
                 if (m_squid != null && m_squid.IsConnected)
                 {
                     bool disableProceedButton = false;
-                    // The LT driver is checked first. A camera arrival is only considered once the
-                    // LT driver wait is over, so a camera event that comes first is dropped.
+                    // The LT driver and the camera driver are checked independently, so either
+                    // may arrive first.
                     if (m_waitingForLTDriver)
                     {
                         // Interfaces whose path contains this class GUID are skipped, so only the
@@ -161,7 +161,7 @@ namespace HQTools.Displays
                             disableProceedButton = true;
                         }
                     }
-                    else if (m_waitingForCameraDriver)
+                    if (m_waitingForCameraDriver)
                     {
                         if (e.VID == 0x1C06 && e.PID == 0x111         // Sees LT1000
                             && !e.DevicePath.Contains("a5dcbf10-6530-11d2-901f-00c04fb951ed"))
