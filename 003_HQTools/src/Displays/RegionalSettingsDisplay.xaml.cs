@@ -223,7 +223,15 @@ namespace HQTools.Displays
         /// </summary>
         private void LoadCountryDefaults()
         {
-            RegionInfo ri = new RegionInfo(CultureInfo.CurrentUICulture.LCID);
+            RegionInfo ri;
+            try
+            {
+                ri = new RegionInfo(CultureInfo.CurrentUICulture.LCID);
+            }
+            catch (ArgumentException)
+            {
+                ri = RegionInfo.CurrentRegion;
+            }
             if (ri.IsMetric)
             {
                 this.DisplayUnits = DistanceDisplayUnits.Meters;
@@ -252,9 +260,10 @@ namespace HQTools.Displays
         {
             TaldaVo.ConnectLink.Common.Utilities.SystemData.Preferences.DecimalPrecision = this.DecimalPrecision;
             TaldaVo.ConnectLink.Common.Utilities.SystemData.Preferences.DisplayUnits = this.DisplayUnits;
-            // This needs a selected language; with none selected the cast gives null and reading
-            // FullName throws.
-            TaldaVo.ConnectLink.Common.Utilities.SystemData.Preferences.SelectedLocale = ((LocaleItem)cmboxLanguage.SelectedItem).FullName;
+            // With no language selected the stored locale keeps its previous value.
+            LocaleItem selectedLanguage = cmboxLanguage.SelectedItem as LocaleItem;
+            if (selectedLanguage != null)
+                TaldaVo.ConnectLink.Common.Utilities.SystemData.Preferences.SelectedLocale = selectedLanguage.FullName;
             // One value fills both the capture camera type and the preferred format, so the two
             // settings always match after saving.
             TaldaVo.ConnectLink.Common.Utilities.SystemData.CaptureSettings.CameraType = TaldaVo.ConnectLink.Common.Utilities.SystemData.Preferences.DvdTvFormat = this.DvdTvFormat;
