@@ -100,14 +100,14 @@ namespace HQTools.Steps
             }
             catch (Exception ex)
             {
-                // On failure the failure page replaces the display, but Next is still raised
-                // below, so callers get Next even when the move failed.
+                // On failure the failure page replaces the display, and Next is not raised.
                 CreateFailureDisplay();
                 m_failureDisplay.tbCause.Text = LocaleSelector.Instance.Strings["Trouble_PleaseReportProblem"];
                 m_failureDisplay.tbDetails.Foreground = System.Windows.Media.Brushes.Black;
                 m_failureDisplay.tbDetails.Text = LocaleSelector.Instance.Strings["Trouble_ResetDBErrorDetails"] + ":\r\n" + ex.Message;
                 this.Display = m_failureDisplay;
                 FireDisplayChanged();
+                return;
             }
 
             if (this.Next != null)
