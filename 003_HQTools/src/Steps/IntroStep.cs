@@ -29,6 +29,7 @@ namespace HQTools.Steps {
 		private System.Threading.Timer m_hqCheckTimer;
 
 		private bool m_restartUpdater;
+		private string m_updaterPath;
 
 		private bool m_restartHQ;
 		private bool m_alwaysRestartHqOnExit;
@@ -146,6 +147,7 @@ namespace HQTools.Steps {
 					Process.Start(Path.Combine(Utilities.InstallPath, "DraraRio.Updater.exe"), "close");
 				}
 				else {
+					m_updaterPath = getProcessPath(m_updaterProcess);
 					m_updaterProcess.Kill();
 				}
 				
@@ -177,10 +179,29 @@ namespace HQTools.Steps {
 				return;
 			}
 
+			string updaterPath = string.IsNullOrEmpty(Utilities.InstallPath)
+				? m_updaterPath
+				: Path.Combine(Utilities.InstallPath, "DraraRio.Updater.exe");
+			if(string.IsNullOrEmpty(updaterPath)) {
+				return;
+			}
+
 			m_updaterProcess = new Process {
-				StartInfo = { FileName = Path.Combine(Utilities.InstallPath, "DraraRio.Updater.exe") }
+				StartInfo = { FileName = updaterPath }
 			};
 			m_updaterProcess.Start();
+		}
+
+		private static string getProcessPath(Process process) {
+			try {
+				return process.MainModule.FileName;
+			}
+			catch(System.ComponentModel.Win32Exception) {
+				return null;
+			}
+			catch(InvalidOperationException) {
+				return null;
+			}
 		}
 
 		private void restartHq() {
