@@ -536,8 +536,8 @@ namespace TaldaVo.ConnectLink.Common.ActionHistory
 
         /// <summary>
         /// Only the Started event is acted on; every other event code leaves the handlers attached.
-        /// Once Started arrives, all three handlers are removed, so later progress and completion
-        /// no longer update this item.
+        /// Once Started arrives, only the status handler is removed, so later progress and
+        /// completion still update this item.
         /// </summary>
         void task_OnEventStatus(ClientTask sender, TaskEvent eventData)
         {
@@ -547,11 +547,9 @@ namespace TaldaVo.ConnectLink.Common.ActionHistory
 
             // Once we are running we don't need to check this one any more
             sender.OnStatusEvent -= task_OnEventStatus;
-            sender.OnProgress -= task_OnProgress;
-            sender.OnCompletion -= task_OnCompletion;
 
-            Progress = 100;
-            HasProgress = false;
+            Progress = 0;
+            HasProgress = true;
         }
 
         void task_OnProgress(ClientTask sender, TaskProgress data)
