@@ -136,7 +136,7 @@ namespace TaldaVo.ConnectLink.Common
 
 		public static RoutedUICommand Execute
 		{
-			get { return OpenRoutedCommand; }
+			get { return ExecuteRoutedCommand; }
 		}
 
 		/// <summary>
@@ -428,7 +428,7 @@ namespace TaldaVo.ConnectLink.Common
 
 		public static RoutedUICommand SortType
 		{
-			get { return ViewEditRoutedCommand; }
+			get { return SortTypeRoutedCommand; }
 		}
 
 		public static RoutedUICommand LiveTakeSnapshot
