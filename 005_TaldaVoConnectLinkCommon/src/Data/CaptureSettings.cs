@@ -1,6 +1,7 @@
 using TaldaVo.ConnectLink.Common.Database;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 
 namespace TaldaVo.ConnectLink.Common.Data
@@ -275,7 +276,7 @@ namespace TaldaVo.ConnectLink.Common.Data
 
         /// <summary>
         /// Produces nineteen pairs, one for each name SetPropertyValue reads back; values use the
-        /// default ToString of each type.
+        /// ToString of each type, with rectangles written in the invariant culture.
         /// </summary>
         public List<KeyValuePair<String, String>> GetPropertyValues()
         {
@@ -287,9 +288,9 @@ namespace TaldaVo.ConnectLink.Common.Data
 
             // Rect.ToString and Rect.Parse are used in pairs so a stored rectangle reads back in
             // the same form.
-            pairList.Add(new KeyValuePair<String, String>("mCountRect", mCountRect.ToString()));
-            pairList.Add(new KeyValuePair<String, String>("mDateRect", mDateRect.ToString()));
-            pairList.Add(new KeyValuePair<String, String>("mTimeRect", mTimeRect.ToString()));
+            pairList.Add(new KeyValuePair<String, String>("mCountRect", mCountRect.ToString(CultureInfo.InvariantCulture)));
+            pairList.Add(new KeyValuePair<String, String>("mDateRect", mDateRect.ToString(CultureInfo.InvariantCulture)));
+            pairList.Add(new KeyValuePair<String, String>("mTimeRect", mTimeRect.ToString(CultureInfo.InvariantCulture)));
 
             pairList.Add(new KeyValuePair<String, String>("mCameraType", mCameraType.ToString()));
             pairList.Add(new KeyValuePair<String, String>("mVideoCodec", mVideoCodec.ToString()));
