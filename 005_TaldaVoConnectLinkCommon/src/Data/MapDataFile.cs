@@ -244,8 +244,8 @@ namespace TaldaVo.ConnectLink.Common.Data
             // The time and date fields are joined and parsed exactly. A field that does not match
             // throws, which aborts the parse of the entire file. For example "93015" and
             // "20140102" give 9:30:15 on 2 January 2014.
-            mMapData.StartTime = DateTime.ParseExact(string.Format("{0}{1}", stringArray[2], stringArray[3]),
-                                                      "HmmssyyyyMMdd", CultureInfo.InvariantCulture);
+            mMapData.StartTime = DateTime.ParseExact(string.Format("{0}{1}", stringArray[2].PadLeft(6, '0'), stringArray[3]),
+                                                      "HHmmssyyyyMMdd", CultureInfo.InvariantCulture);
             mMapData.Product = stringArray[4];
             mMapData.Serial = stringArray[5];
 
@@ -424,11 +424,11 @@ namespace TaldaVo.ConnectLink.Common.Data
         /// </summary>
         private bool ProcessGGA(string[] stringArray, DataPoint dataPoint)
         {
-            if (!CheckIndex(3, stringArray))
+            if (!CheckIndex(4, stringArray))
                 return false;
 
             dataPoint.Fix.Latitude = stringArray[2];
-            dataPoint.Fix.Longitude = stringArray[3];
+            dataPoint.Fix.Longitude = stringArray[4];
             return ParseDefaultFloat(dataPoint.Fix.Latitude) != 0 && ParseDefaultFloat(dataPoint.Fix.Longitude) != 0;
         }
 
@@ -542,7 +542,7 @@ namespace TaldaVo.ConnectLink.Common.Data
         private bool ProcessZDA(string[] stringArray, DataPoint dataPoint)
         {
             var timeStamp = DateTime.ParseExact(string.Format("{0}{1}{2}{3}", stringArray[1], stringArray[2], stringArray[3], stringArray[4]),
-                                                "HmmssMMddyyyy", CultureInfo.InvariantCulture);
+                                                "HmmssddMMyyyy", CultureInfo.InvariantCulture);
 
             dataPoint.TimeStamp = timeStamp;
             mMapData.EndTime = timeStamp;
@@ -611,13 +611,12 @@ namespace TaldaVo.ConnectLink.Common.Data
         }
 
         /// <summary>
-        /// Uses the current culture, so a decimal separator other than '.' may make values read as
-        /// 0.
+        /// Uses the invariant culture, so '.' is always the decimal separator.
         /// </summary>
         private static float ParseDefaultFloat(string text)
         {
             float result;
-            float.TryParse(text, out result);
+            float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             return result;
         }
     }
