@@ -42,9 +42,8 @@ namespace TaldaVo.ConnectLink.Common.Data
                         VideoFrame frame = frames[i];
                         int diff = frame.FrameNumber - previousFrameNumber;
 
-                        // previousFrameNumber is still 0 only before the first frame, so this
-                        // branch sets the zero origin.
-                        if(previousFrameNumber == 0)
+                        // The first frame sets the zero origin.
+                        if(i == 0)
                         {
                             frameNumberOut = 0;
                         }
@@ -267,12 +266,12 @@ namespace TaldaVo.ConnectLink.Common.Data
                                                                     CountString = frame.Attribute("count").Value,
                                                                 };
                         // Sorting by frame number is what lets GetCount stop its scan early and
-                        // lets Last() give the highest frame number.
+                        // lets LastOrDefault() give the highest frame number.
                         listOfFrames = listOfFrames.OrderBy(i => i.FrameNumber);
 
-                        VideoFrame tempStopFrame = listOfFrames.Last();
+                        VideoFrame tempStopFrame = listOfFrames.LastOrDefault();
                         m_frames = listOfFrames.ToList();
-                        m_numberOfFrames = tempStopFrame.FrameNumber;
+                        m_numberOfFrames = tempStopFrame == null ? 0 : tempStopFrame.FrameNumber;
 
                         m_isLoaded = true;
                     }
@@ -316,8 +315,8 @@ namespace TaldaVo.ConnectLink.Common.Data
                 char[] headBuf = new char[300];
                 stream = new FileStream(m_filePath, System.IO.FileMode.Open);
                 StreamReader stmRdr = new StreamReader(stream);
-                stmRdr.Read(headBuf, 0, 300);
-                string headStr = new string(headBuf);
+                int charsRead = stmRdr.Read(headBuf, 0, 300);
+                string headStr = new string(headBuf, 0, charsRead);
                 if (headStr.Contains(spuriousString))
                 {
                     int foundAt = headStr.IndexOf(spuriousString);
@@ -328,7 +327,7 @@ namespace TaldaVo.ConnectLink.Common.Data
                     }
                     stream.Seek(0, SeekOrigin.Begin);
                     StreamWriter stmWtr = new StreamWriter(stream);
-                    stmWtr.Write(headBuf, 0, 300);
+                    stmWtr.Write(headBuf, 0, charsRead);
                     stmWtr.Flush();
                 }
             }
