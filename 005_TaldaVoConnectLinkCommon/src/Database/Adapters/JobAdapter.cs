@@ -192,7 +192,8 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
                 
             }
 
-            // hiddenSegmentAdapter and jobHistoryAdapter are not disposed here.
+            // jobHistoryAdapter is not disposed here.
+            hiddenSegmentAdapter.Dispose();
             segmentAdapter.Dispose();
             contactAdapter.Dispose();
             addressAdapter.Dispose();
