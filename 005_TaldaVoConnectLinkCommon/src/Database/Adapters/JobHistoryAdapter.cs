@@ -86,9 +86,10 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
         public List<JobHistory> GetJobHistory()
         {
             List<JobHistory> history = new List<JobHistory>();
-            // Re-runs the base query from CommandText, so this reflects mQueryString rather than
-            // anything Execute(long) loaded.
-            Execute();
+            // Re-runs the base query from CommandText when one is set; otherwise the rows loaded
+            // by Execute(long) are used.
+            if (!string.IsNullOrEmpty(mQueryString))
+                Execute();
             DataRow[] rows = ResultsTable.Select();
 
             foreach (DataRow row in rows)
