@@ -188,10 +188,10 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
                     // the object.
                     SetContact(customers[0], segment.Customer);
                 }
-                else if (customerId == DatabaseItem.InvalidId)
+                else if (customerId == DatabaseItem.InvalidId && mjob != null)
                 {
-                    // This shares the job's contact object instead of copying it; mjob null throws
-                    // here.
+                    // This shares the job's contact object instead of copying it; without a job
+                    // the customer is left as is.
                     segment.Customer = mjob.Customer;
                     mjob.HasChanged = true;
                 }
