@@ -425,9 +425,12 @@ namespace TaldaVo.ConnectLink.Common.Database
                         });
                 }
 
-                // EnableTriggers does nothing when mLastVersion is 6 or more, so for those
-                // versions the TriggerBlock row inserted above stays in place after this call.
-                EnableTriggers();
+                // This clears every TriggerBlock row on a separate executer after the save call
+                // returns, for every version that reaches this branch.
+                using (var rse = new RawSqlExecuter(DatabaseType.SqliteClient, ConnectionString, "DELETE FROM TriggerBlock"))
+                {
+                    rse.Execute();
+                }
             }
             else
             {
