@@ -37,6 +37,7 @@ namespace TaldaVo.ConnectLink.Common.Database
             {
                 DbCommand command    = connection.CreateCommand();
                 command.Connection   = connection;
+                command.Transaction  = transaction;
                 command.CommandText  = this.mCommandText;
 
                 // Returns the provider's affected-row count.
