@@ -141,8 +141,8 @@ namespace TaldaVo.ConnectLink.Common.Database
                 {
                     logger.CreateLogEntry(ErrorSeverity.Error, "CheckDatabase", ex.ToString(), "Error backing up database");
                     // If the backup fails, no update scripts run and the database stays at its old
-                    // version. The method returns instead of throwing, so callers are not told.
-                    return;
+                    // version. The method throws, so callers are told.
+                    throw new DatabaseIntegrityException("Error backing up database", ex);
                 }
             }
 
