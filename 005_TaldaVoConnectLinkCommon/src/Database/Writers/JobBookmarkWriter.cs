@@ -179,9 +179,8 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
 
                     foreach (Jobs.Bookmark e in mBookmarks)
                     {
-                        // sqlCommand is reassigned to the find-unique command. The DELETE text set
-                        // further down is therefore applied to this same command object, and it
-                        // still carries the "@guid" parameter.
+                        // sqlCommand is reassigned to the find-unique command here. It is set back
+                        // to the delete command before the DELETE text is applied further down.
                         sqlCommand = CommandList["FindUnique"];
                         sqlCommand.Connection = connection;
                         sqlCommand.Parameters["@guid"].Value = e.UniqueId;
@@ -206,6 +205,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
 
                 // The ids are row ids taken from the database or from ItemId values, and they are
                 // spliced into the SQL text. If the list is empty the statement becomes "IN(  )".
+                sqlCommand = CommandList["Delete"];
                 sqlCommand.CommandText = string.Format(mDeleteSql,string.Join(",",bookmarkIds));
                 sqlCommand.Connection = connection;
 
