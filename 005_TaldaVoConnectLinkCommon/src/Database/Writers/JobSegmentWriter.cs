@@ -217,6 +217,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers {
 				}
 				// The Delete command starts with no text and is given its IN list anew on each
 				// call, so an earlier call's list is never reused.
+				command = CommandList["Delete"];
 				command.CommandText = string.Format(mDeleteSql, String.Join(",", ids));
 				command.Connection = connection;
 				command.ExecuteNonQuery();
