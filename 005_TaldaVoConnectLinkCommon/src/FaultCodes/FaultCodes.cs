@@ -311,6 +311,10 @@ namespace TaldaVo.ConnectLink.Common.FaultCodes
                     //process child subcodes
                     foreach (XmlNode faultSubCodeNode in faultNode.ChildNodes)
                     {
+                        if (faultSubCodeNode.Attributes == null)
+                        {
+                            continue;
+                        }
                         var subCode = ParseAttributes(faultSubCodeNode.Attributes);
                         subCode.MajorCode = primaryCode.Code;
                         // A full code is the major code followed by the minor code; for example,
@@ -495,7 +499,7 @@ namespace TaldaVo.ConnectLink.Common.FaultCodes
                 // becomes a required String attribute holding its raw text, "x:Null" included.
                 // FaultType is left at its default.
                 FaultSubCode unknownFault = new FaultSubCode();
-                unknownFault.MajorCode = code;
+                unknownFault.MajorCode = unknownFault.Code = code;
                 foreach (XmlAttribute attribute in faultCode.Attributes)
                 {
                     if (attribute.Name == "FaultType" || attribute.Name == "Code")
