@@ -301,7 +301,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
 
         public String ToHashString()
         {
-            int size = Street.Length + GetLength(mAddressType.ToString()) +
+            int size = GetLength(mStreet) + GetLength(mAddressType.ToString()) +
                        GetLength(mStreet) + GetLength(mCity) + GetLength(mState) + GetLength(mPostalCode) +
                        GetLength(mCountry) + 10;
 
@@ -607,8 +607,8 @@ namespace TaldaVo.ConnectLink.Common.Jobs
             {
                 if (mStaticMap == null)
                 {
-                    // Lazily read from metadata, and the change handler is hooked only on this
-                    // first read.
+                    // Lazily read from metadata, and the change handler is hooked on the read
+                    // that loads it.
                     mStaticMap = GetValue(mMetaData, Keys.Map, new StaticMap());
                     mStaticMap.PropertyChanged += mStaticMap_PropertyChanged;
                 }
@@ -617,8 +617,13 @@ namespace TaldaVo.ConnectLink.Common.Jobs
             }
             set
             {
-                // The setter does not reset the cached instance, so the getter keeps returning the
-                // earlier map.
+                // The cached instance is dropped, so the next read loads the assigned map.
+                if (mStaticMap != null)
+                {
+                    mStaticMap.PropertyChanged -= mStaticMap_PropertyChanged;
+                    mStaticMap = null;
+                }
+
                 UpdateDataItemValue(mMetaData, Keys.Map, value);
                 OnPropertyChanged("Map");
             }
