@@ -1094,13 +1094,13 @@ namespace TaldaVo.ConnectLink.Common.Jobs
                 {
                     // In session fields the incoming text comes first. For job fields above, this
                     // job's text comes first.
-                    seg.SegmentTitle = MergeStrings(seg.SegmentTitle, currentSegment.SegmentTitle, " - ");
-                    seg.SegmentPurpose = MergeStrings(seg.SegmentPurpose, currentSegment.SegmentPurpose, " - ");
-                    seg.SegmentRecommendedAction = MergeStrings(seg.SegmentRecommendedAction, currentSegment.SegmentRecommendedAction, " - ");
-                    seg.SegmentSummary = MergeStrings(seg.SegmentSummary, currentSegment.SegmentSummary, " - ");
-                    seg.SegmentReasonForCall = MergeStrings(seg.SegmentReasonForCall, currentSegment.SegmentReasonForCall, " - ");
-                    seg.SegmentDescription = MergeStrings(seg.SegmentDescription, currentSegment.SegmentDescription, " - ");
-                    seg.SegmentPrivateNote = MergeStrings(seg.SegmentPrivateNote, currentSegment.SegmentPrivateNote, " - ");
+                    currentSegment.SegmentTitle = MergeStrings(seg.SegmentTitle, currentSegment.SegmentTitle, " - ");
+                    currentSegment.SegmentPurpose = MergeStrings(seg.SegmentPurpose, currentSegment.SegmentPurpose, " - ");
+                    currentSegment.SegmentRecommendedAction = MergeStrings(seg.SegmentRecommendedAction, currentSegment.SegmentRecommendedAction, " - ");
+                    currentSegment.SegmentSummary = MergeStrings(seg.SegmentSummary, currentSegment.SegmentSummary, " - ");
+                    currentSegment.SegmentReasonForCall = MergeStrings(seg.SegmentReasonForCall, currentSegment.SegmentReasonForCall, " - ");
+                    currentSegment.SegmentDescription = MergeStrings(seg.SegmentDescription, currentSegment.SegmentDescription, " - ");
+                    currentSegment.SegmentPrivateNote = MergeStrings(seg.SegmentPrivateNote, currentSegment.SegmentPrivateNote, " - ");
 
                     foreach (Bookmark bm in seg.Bookmarks)
                     {
@@ -1108,8 +1108,8 @@ namespace TaldaVo.ConnectLink.Common.Jobs
                         bm.Segment = seg;
                         if (currentBookmark != null)
                         {
-                            bm.Note = MergeStrings(bm.Note, currentBookmark.Note, " - ");
-                            bm.PrivateNote = MergeStrings(bm.PrivateNote, currentBookmark.PrivateNote, " - ");
+                            currentBookmark.Note = MergeStrings(bm.Note, currentBookmark.Note, " - ");
+                            currentBookmark.PrivateNote = MergeStrings(bm.PrivateNote, currentBookmark.PrivateNote, " - ");
                         }
                         else
                             currentSegment.AddBookmark(bm, true, false);
