@@ -874,7 +874,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
             // at 0, so counts above and below zero widen the range from zero outward.
             if (maxCount > mMaxCount)
             {
-                mMaxCount = bookmark.CountInCentimeters;
+                mMaxCount = (float)maxCount;
                 OnPropertyChanged("MaximumCount");
                 if (mSortType == BookmarkSortType.Distance)
                 {
@@ -884,7 +884,7 @@ namespace TaldaVo.ConnectLink.Common.Jobs
             }
             if (minCount < mMinCount)
             {
-                mMinCount = bookmark.CountInCentimeters;
+                mMinCount = (float)minCount;
                 OnPropertyChanged("MinimumCount");
                 if (mSortType == BookmarkSortType.Distance)
                 {
