@@ -25,9 +25,8 @@ namespace TaldaVo.ConnectLink.Common.Locale
 
       public LocaleEnumExtension(Enum enum_key) : base()
       {
-         // Writes the field directly, skipping the setter, so this constructor alone sets up no
-         // binding or fallback text.
-         mEnum = enum_key;
+         // Goes through the setter so the binding or fallback text is set up.
+         Enum = enum_key;
       }
 
       public System.Enum Enum
@@ -118,8 +117,8 @@ namespace TaldaVo.ConnectLink.Common.Locale
       /// <returns></returns>
       public override object ProvideValue(IServiceProvider serviceProvider)
       {
-         // Returning this when the target is not a dependency property (for example inside a
-         // template) lets WPF call again later with the real target.
+         // When the target is not a dependency property (for example a setter value or inside a
+         // template) the binding itself is handed back, to be applied later to the real target.
          IProvideValueTarget target = serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
          if (target == null)
          {
@@ -129,7 +128,7 @@ namespace TaldaVo.ConnectLink.Common.Locale
          DependencyProperty property = target.TargetProperty as DependencyProperty;
          if (property == null)
          {
-            return this;
+            return mBindingValue.ProvideValue(serviceProvider);
          }
 
          // Throws if Key was never set, since the binding is only made in the Key setter.
