@@ -74,6 +74,8 @@ namespace TaldaVo.ConnectLink.Common.Mapping
                 // Recorded after the image is built. SetMapData uses it with _mapDataSet to skip
                 // repeat fetches.
                 _lastLocation = _location;
+                OnPropertyChanged("Location");
+                OnPropertyChanged("LinkUrl");
             }
         }
 
@@ -262,8 +264,9 @@ namespace TaldaVo.ConnectLink.Common.Mapping
                 return;
             }
 
-            // Remove any commas
-            location = location.Replace(",", "");
+            // Remove any commas, except between the coordinates of a lat,lon pair
+            if (!CheckLatLon(location))
+                location = location.Replace(",", "");
             // Strip out line breaks, replace spaces with +            
             location = location.Replace("\r\n", "");
             location = location.Replace(" ", "+");
@@ -365,15 +368,17 @@ namespace TaldaVo.ConnectLink.Common.Mapping
         }
 
         /// <summary>
-        /// _location is inserted as it stands, so it has to be in URL form already.
+        /// _location has to be in URL form already; only "&amp;" and "#" are escaped here.
         /// </summary>
         private void SetLocationStrings()
         {
+            var location = (_location ?? string.Empty).Replace("&", "%26").Replace("#", "%23");
+
             // Geocoding request for the location
-            _documentUrl = string.Format("{0}geocode/xml?key={1}&address={2}&sensor=false", MapsApiUrl, MapsKey, _location);
+            _documentUrl = string.Format("{0}geocode/xml?key={1}&address={2}&sensor=false", MapsApiUrl, MapsKey, location);
 
             // Link to the location on the maps site
-            _linkUrl = string.Format("{0}maps?q={1}", MapsUrl, _location);
+            _linkUrl = string.Format("{0}maps?q={1}", MapsUrl, location);
         }
 
         /// <summary>
@@ -469,7 +474,7 @@ namespace TaldaVo.ConnectLink.Common.Mapping
             // "%7C" is the encoded "|" that separates marker options. With the default size the
             // request reads "size=500x400".
             string mapString = string.Format("{0}staticmap?size={1}x{2}&markers=size:mid%7Ccolor:red%7C{3}&zoom={4}&maptype={5}&sensor=false&key={6}",                
-                MapsApiUrl, _mapWidth, _mapHeight, _location, _zoomLevel, mapTypeString, MapsKey);
+                MapsApiUrl, _mapWidth, _mapHeight, _location.Replace("&", "%26").Replace("#", "%23"), _zoomLevel, mapTypeString, MapsKey);
             return new BitmapImage(new Uri(mapString));          
         }
 
