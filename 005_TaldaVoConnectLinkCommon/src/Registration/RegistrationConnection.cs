@@ -316,6 +316,10 @@ namespace TaldaVo.ConnectLink.Common.Registration {
             } catch (Exception ex) {
                 ClassLogger logger = new ClassLogger(LoggingLibrary.Common, "RegistrationConnection");
                 logger.CreateLogEntry(ex.GetBaseException() as Exception, "GetRequestStream", "Error in request stream callback", ex.Message);
+                RegistrationRequest failedRequest = asyncResult.AsyncState as RegistrationRequest;
+                if (failedRequest != null) {
+                    mRequests.Remove(failedRequest.request);
+                }
                 OnResponseComplete(this, new RegistrationArgs(RegStatus.GENERIC_FAIL, null));
             }
         }
@@ -328,7 +332,10 @@ namespace TaldaVo.ConnectLink.Common.Registration {
 
                 WebResponse response = webRequest.EndGetResponse(asyncResult);
                 Stream responseStream = response.GetResponseStream();
-                if (responseStream == null) return;
+                if (responseStream == null) {
+                    mRequests.Remove(webRequest);
+                    return;
+                }
                 StreamReader readStream = new StreamReader(responseStream, mEncoding);
                 String responseString = readStream.ReadToEnd();
                 // Closing the reply frees its connection for the next request.
@@ -359,6 +366,10 @@ namespace TaldaVo.ConnectLink.Common.Registration {
             } catch (Exception ex) {
                 ClassLogger logger = new ClassLogger(LoggingLibrary.Common, "RegistrationConnection");
                 logger.CreateLogEntry(ex.GetBaseException() as Exception, "GetResponse", "Error in response callback", ex.Message);
+                RegistrationRequest failedRequest = asyncResult.AsyncState as RegistrationRequest;
+                if (failedRequest != null) {
+                    mRequests.Remove(failedRequest.request);
+                }
                 OnResponseComplete(this, new RegistrationArgs(RegStatus.GENERIC_FAIL, null));
             }
         }
