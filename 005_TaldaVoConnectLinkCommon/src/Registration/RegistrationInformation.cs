@@ -525,6 +525,10 @@ namespace TaldaVo.ConnectLink.Common.Registration
         public Product  AddEquipmentToProducts(string model, string serial, string name, string version)
         {
             Product prod;
+            if (model.ToLower() == "hq")
+            {
+                model = Utilities.HqProductModel;
+            }
             lock (((ICollection)_productList).SyncRoot)
             {
                 foreach (var product in _productList)
