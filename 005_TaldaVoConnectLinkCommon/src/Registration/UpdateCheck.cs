@@ -50,7 +50,7 @@ namespace TaldaVo.ConnectLink.Common.Registration
                                               Utilities.GetDevelopmentBuildDeveloperRole(),
                                               ProductToUpdate.Serial,
                                               ProductToUpdate.ProductType.Model,
-                                              string.IsNullOrEmpty(user) ? string.Empty : user);
+                                              string.IsNullOrEmpty(user) ? string.Empty : Uri.EscapeDataString(user));
                 }
                 else
                 {
@@ -61,7 +61,7 @@ namespace TaldaVo.ConnectLink.Common.Registration
                                               Utilities.GetDevelopmentBuildDeveloperRole(),
                                               ProductToUpdate.Serial,
                                               ProductToUpdate.ProductType.Model,
-                                              string.IsNullOrEmpty(user) ? string.Empty : user, password);
+                                              string.IsNullOrEmpty(user) ? string.Empty : Uri.EscapeDataString(user), Uri.EscapeDataString(password));
                 }
                 string outString = string.Empty;
                 var urlEncoder = new ASCIIEncoding();
@@ -182,7 +182,10 @@ namespace TaldaVo.ConnectLink.Common.Registration
             }
             catch (Exception ex)
             {
-                OnProgress.Invoke(this, BytesDownloaded, TotalBytes, true, ex);
+                if (OnProgress != null)
+                {
+                    OnProgress.Invoke(this, BytesDownloaded, TotalBytes, true, ex);
+                }
             }
         }
 
@@ -190,8 +193,11 @@ namespace TaldaVo.ConnectLink.Common.Registration
         {
 	        if(Cancelled)
 	        {
-				DestFileStream.Flush();
-				DestFileStream.Dispose();
+				if(DestFileStream != null)
+				{
+					DestFileStream.Flush();
+					DestFileStream.Dispose();
+				}
 				DestFileStream = null;
 				DownloadStream.Dispose();
 				DownloadStream = null;
