@@ -130,6 +130,20 @@ namespace TaldaVo.ConnectLink.Common.Streams
 					}
 				}
 			}
+
+			mFileEntries.Clear();
+			using (FileStream readStream = new FileStream(mTarFileName, FileMode.Open, FileAccess.Read))
+			{
+				using (TarInputStream tarStream = new TarInputStream(readStream))
+				{
+					TarEntry readEntry = tarStream.GetNextEntry();
+					while (readEntry != null)
+					{
+						mFileEntries.Add(readEntry);
+						readEntry = tarStream.GetNextEntry();
+					}
+				}
+			}
 		}
 		#endregion
 
