@@ -330,7 +330,7 @@ namespace TaldaVo.ConnectLink.Common.Streams
 					wrapper.TotalSize += ((FileInfo)fsObject).Length;
 
 					string relative = fsObject.FullName.Substring(baseDirectory.Length, fsObject.FullName.Length - baseDirectory.Length);
-					relative = relative.Replace('\\', '/');
+					relative = relative.Replace('\\', '/').TrimStart('/');
 
 					zf.Add(new FileSource(fsObject.FullName, wrapper), relative, method);
 
