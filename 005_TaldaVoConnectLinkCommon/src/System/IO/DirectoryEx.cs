@@ -19,6 +19,9 @@ namespace System.IO
     [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
     public static extern int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp);
 
+    [DllImport("shell32.dll", EntryPoint = "SHFileOperation", CharSet = CharSet.Unicode)]
+    private static extern int SHFileOperation64(ref SHFILEOPSTRUCT64 lpFileOp);
+
     [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
     static extern bool GetDiskFreeSpaceEx(string lpDirectoryName, out ulong lpFreeBytesAvailable,
       out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
@@ -38,7 +41,7 @@ namespace System.IO
         FileSystemAccessRule directoryRule = new FileSystemAccessRule(new SecurityIdentifier("S-1-5-32-545"),
                                                                                               FileSystemRights.FullControl,
                                                                                               InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
-                                                                                              PropagationFlags.InheritOnly,
+                                                                                              PropagationFlags.None,
                                                                                               AccessControlType.Allow);
 
         directorySecurity.AddAccessRule(directoryRule);
@@ -308,13 +311,23 @@ namespace System.IO
       objFOData.pTo = IntPtr.Zero;
 
       // Do the deed
-      int result = SHFileOperation(ref objFOData);
+      int result;
+      if (IntPtr.Size == 8)
+      {
+        var objFOData64 = new SHFILEOPSTRUCT64 { hwnd = objFOData.hwnd, wFunc = objFOData.wFunc, pFrom = objFOData.pFrom, pTo = objFOData.pTo, fFlags = objFOData.fFlags };
+        result = SHFileOperation64(ref objFOData64);
+        objFOData.fAnyOperationsAborted = objFOData64.fAnyOperationsAborted;
+      }
+      else
+      {
+        result = SHFileOperation(ref objFOData);
+      }
 
       // Free the allocated memory.
       Marshal.FreeHGlobal(objFOData.pFrom);
 
       // Check for success.
-      if (result != 0)
+      if (result != 0 && objFOData.fAnyOperationsAborted == 0)
       {
         // A non-zero result is a shell error code, not a user cancel, so it is raised; on this
         // path pFrom has already been freed above.
@@ -370,7 +383,7 @@ namespace System.IO
     /// <summary>
     /// Pack = 1 lays the fields out with no padding, so fFlags (2 bytes) is followed directly by
     /// fAnyOperationsAborted; the field order must stay as declared to match what SHFileOperation
-    /// reads.
+    /// reads in a 32-bit process.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct SHFILEOPSTRUCT
@@ -391,6 +404,22 @@ namespace System.IO
       /// <summary>
       /// Flags that control the file operation.
       /// </summary>
+      [MarshalAs(UnmanagedType.U2)]
+      public FO_FLAG fFlags;
+      public Int32 fAnyOperationsAborted;
+      public IntPtr hNameMappings;
+      [MarshalAs(UnmanagedType.LPWStr)]
+      public string lpszProgressTitle;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    private struct SHFILEOPSTRUCT64
+    {
+      public IntPtr hwnd;
+      [MarshalAs(UnmanagedType.U4)]
+      public FO_FUNC wFunc;
+      public IntPtr pFrom;
+      public IntPtr pTo;
       [MarshalAs(UnmanagedType.U2)]
       public FO_FLAG fFlags;
       public Int32 fAnyOperationsAborted;
