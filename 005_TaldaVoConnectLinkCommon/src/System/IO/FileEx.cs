@@ -62,10 +62,8 @@ namespace System.IO
                 // goes to the recycle bin where the shell allows it rather than removing the file
                 // outright.
                 fileop.fFlags = FileOperationFlags.FOF_ALLOWUNDO | flags;
-                // The integer result is ignored and only a managed exception turns into false, so
-                // a shell failure that returns an error code still reports true.
-                SHFileOperation(ref fileop);
-                return true;
+                // A nonzero result from the shell, like a managed exception, turns into false.
+                return SHFileOperation(ref fileop) == 0;
             }
             catch(Exception)
             {
