@@ -772,6 +772,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
         this.Transcoder.Transcode(videoFilePath, repackagedVideoPath, Video.Transcoder.FormatType.VideoCodec_Copy, VideoBitRate);
 
         this.Transcoder.Transcode(repackagedVideoPath, vobFilePath, this.DvdTvFormat == DvdTvFormat.NTSC ? Video.Transcoder.FormatType.NtscVideo : Video.Transcoder.FormatType.PalVideo);
+        return;
       }
 
       this.Transcoder.Transcode(videoFilePath, vobFilePath, this.DvdTvFormat == DvdTvFormat.NTSC ? Video.Transcoder.FormatType.NtscVideo : Video.Transcoder.FormatType.PalVideo, VideoBitRate);
@@ -813,6 +814,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
           );
 
         string vobFile = Path.Combine(m_tempDir, "menutemplate" + page.PageNumber + ".vob");
+        File.Delete(vobFile);
         File.Move(menuBackgroundVideoFilePath, vobFile);
 
         if (thisWorker != null && thisWorker.CancellationPending) {
