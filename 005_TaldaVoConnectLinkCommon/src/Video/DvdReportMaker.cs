@@ -1316,7 +1316,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                     if (e.Result is Exception)
                     {
                         completeEvtArgs.Error = (Exception)e.Result;
-                        completeEvtArgs.Status = DvdReportProgressStatus.Error;
+                        m_status = DvdReportProgressStatus.Error;
                     }
                     else
                     {
