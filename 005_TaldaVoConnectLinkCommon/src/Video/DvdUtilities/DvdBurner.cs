@@ -507,6 +507,7 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
                 if (thisWorker != null && thisWorker.CancellationPending)
                 {
                     p.Kill();
+                    p.WaitForExit();
                     return ISOCREATION_CANCELLED;
                 }
             }
@@ -573,6 +574,9 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
                 tempPath = Path.Combine(Utilities.GetAppTempDirectoryPath(), tmpPathName);
             }
 
+            try
+            {
+
             // Reports FormattingMedia with all-zero times before the ISO build, since the external
             // tool gives no progress of its own.
             if (OnDvdBurnerProgress != null)
@@ -619,7 +623,11 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
             //-------------------------------------
             // Determine whether recorder supports writing mounted ISO image
             MsftDiscFormat2Data discData = new MsftDiscFormat2DataClass();
-            if (!discData.IsRecorderSupported(discRecorder)) return returnCode;
+            if (!discData.IsRecorderSupported(discRecorder))
+            {
+                Marshal.FinalReleaseComObject(inputStream);
+                return returnCode;
+            }
             
             m_logger.CreateLogEntry(ErrorSeverity.Info, MethodInfo.GetCurrentMethod().Name, "Disc recorder supported.", "Disc recorder supported.");
  
@@ -710,6 +718,25 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
             }
 
             return returnCode;
+            }
+            finally
+            {
+                DeleteTempIso(tempPath);
+            }
+        }
+
+        private void DeleteTempIso(string path)
+        {
+            try
+            {
+                File.Delete(path);
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
         }
 
         private int DoBurnTask_ImapiIso(BackgroundWorker thisWorker, DvdBurnerBurnData burnData)
