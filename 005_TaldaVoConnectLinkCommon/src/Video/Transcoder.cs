@@ -318,6 +318,7 @@ namespace TaldaVo.ConnectLink.Common.Video
 
         public void TranscodeAsyncWait(string inputFile, string outputFile, FormatType outputType, TranscodeAudioMode audioMode, long videoBitRate)
         {
+            IsWaitRunning = true;
             m_worker = new BackgroundWorker();
             m_worker.WorkerSupportsCancellation = true;
             m_worker.DoWork += backgroundWorkerWait_DoWork;
@@ -655,9 +656,9 @@ namespace TaldaVo.ConnectLink.Common.Video
                     //Get size
                     if (streamInfo.StreamType == StreamType.Video)
                     {
-                        // The pattern requires exactly three digits on each side of the 'x', as in
-                        // "720x480".
-                        Regex regex = new Regex("[0-9]{3}x[0-9]{3}");
+                        // The pattern requires a whole number of at least two digits on each side
+                        // of the 'x', as in "720x480" or "1920x1080".
+                        Regex regex = new Regex("\\b[0-9]{2,}x[0-9]{2,}\\b");
                         Match result = regex.Match(part);
                         if (result.Success)
                         {
@@ -699,7 +700,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                             part = part.Substring(0, index);
                             try
                             {
-                                streamInfo.VideoInfo.FramesPerSecond = double.Parse(part);
+                                streamInfo.VideoInfo.FramesPerSecond = double.Parse(part, CultureInfo.InvariantCulture);
                             }
                             catch (Exception ex)
                             {
@@ -1544,8 +1545,8 @@ namespace TaldaVo.ConnectLink.Common.Video
 
         private int ExecuteFfmpegNoAsync(string args, bool logIfError = true, uint msTimeOut = uint.MaxValue)
         {
-            // Unlike ExecuteFfmpeg, this version collects stdout and stderr only after the process
-            // exits. ParseOutput is never called here, so no intermediate progress is reported.
+            // Unlike ExecuteFfmpeg, this version adds stdout and stderr to the output only after the
+            // process exits. ParseOutput is never called here, so no intermediate progress is reported.
             m_outputStream = new StringBuilder(string.Empty);
 
             Process proc = new Process();
@@ -1561,7 +1562,13 @@ namespace TaldaVo.ConnectLink.Common.Video
                 OnTranscoderOutput(this, string.Format("Command Line Started: {0} {1}", proc.StartInfo.FileName,
                                                        proc.StartInfo.Arguments));
             }
+            StringBuilder stdOut = new StringBuilder();
+            StringBuilder stdErr = new StringBuilder();
+            proc.OutputDataReceived += (s, e) => { if (e.Data != null) stdOut.AppendLine(e.Data); };
+            proc.ErrorDataReceived += (s, e) => { if (e.Data != null) stdErr.AppendLine(e.Data); };
             proc.Start();
+            proc.BeginOutputReadLine();
+            proc.BeginErrorReadLine();
             DateTime abortTime = DateTime.Now;
             while (!proc.HasExited)
             {
@@ -1573,6 +1580,14 @@ namespace TaldaVo.ConnectLink.Common.Video
                     m_logger.CreateLogEntry(ErrorSeverity.Critical, System.Reflection.MethodBase.GetCurrentMethod().Name,
                         string.Format("FFMPEG command line timed out after {3} ms... {0}Cmdline Args: {1}{0}Output Stream: {2}{0}", Environment.NewLine, args, m_outputStream, msTimeOut),
                         "Video Processing Failed");
+                    try
+                    {
+                        proc.Kill();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    proc.Dispose();
                     return TRANSCODE_TIMED_OUT;
                 }
                 proc.WaitForExit(100);
@@ -1588,8 +1603,9 @@ namespace TaldaVo.ConnectLink.Common.Video
                 OnTranscoderProgress(this, 100);
             }
 
-            m_outputStream.Append(proc.StandardOutput.ReadToEnd());
-            m_outputStream.Append(proc.StandardError.ReadToEnd());
+            proc.WaitForExit();
+            m_outputStream.Append(stdOut.ToString());
+            m_outputStream.Append(stdErr.ToString());
 
             Trace.WriteLine("Transcoder Progress: 100%");
 
