@@ -37,7 +37,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
 
         public bool? IsChecked
         {
-            get { return _isChecked; }
+            get { Initialize(); return _isChecked; }
             set { SetIsChecked(value, true, true); }
         }
 
