@@ -191,8 +191,9 @@ namespace TaldaVo.ConnectLink.Gui.Controls
 		private void cbAddressType_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			// A null selection raises SelectionChanged with no added items, which returns early,
-			// so AddressEditor keeps its current DataContext.
+			// so AddressEditor is cleared here until an address type is picked again.
 			this.CbAddressType.SelectedItem = null;
+			this.AddressEditor.DataContext = null;
 		}
 		#endregion
 
