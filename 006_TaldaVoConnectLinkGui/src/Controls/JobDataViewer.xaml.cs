@@ -209,6 +209,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                 for (var i = 0; i < parent.Items.Count; i++)
                 {
                     var childContainer = parent.ItemContainerGenerator.ContainerFromIndex(i) as ItemsControl;
+                    if (childContainer == null) continue;
 
                     TreeViewItem childFound = null;
 
@@ -277,7 +278,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                     _selectedItem = null;
                     _focusedItem = null;
                 }
-                treeViewItem = GetContainerFromItem(JobReportTreeView, JobTreeView.SelectedItem);
+                treeViewItem = GetContainerFromItem(JobReportTreeView, JobReportTreeView.SelectedItem);
                 if (treeViewItem == null) return;
                 treeViewItem.IsSelected = false;
                 JobTreeView.Focus();
@@ -576,7 +577,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
             var element = sender as UIElement;
             if (frameworkElement == null) return;
             var treeViewItem = GetPartentControl<TreeViewItem>(sender);
-            if (treeViewItem == null || treeViewItem.DataContext == null ) return;
+            if (treeViewItem == null || !(treeViewItem.DataContext is Bookmark)) return;
             string[] fileList;
             if (treeViewItem.DataContext is Bookmark && ((Bookmark)treeViewItem.DataContext).IsVideoBookmark)
             {
@@ -1039,7 +1040,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
             var segment = SelectedItem as Segment;
             if (segment == null) return;
 
-            segment.IsSelected = !segment.IsSelected;
+            segment.IsSelected = true;
             foreach (var bookmark in segment.Bookmarks)
             {
                 bookmark.IsSelected = true;
@@ -1118,6 +1119,11 @@ namespace TaldaVo.ConnectLink.Gui.Controls
             if (selectedSession != null)
             {
                 selectedSession.IsActiveSession = true;
+                foreach (var sessionSegment in _job.Segments)
+                {
+                    if (sessionSegment == selectedSession) continue;
+                    sessionSegment.IsActiveSession = false;
+                }
             }
 
         }
