@@ -512,7 +512,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                     // out, not kept.
                     IntPtr lpOfNotify = new IntPtr((long)lParam);
                     OfNotify ofNotify = (OfNotify)Marshal.PtrToStructure(lpOfNotify, typeof(OfNotify));
-                    ushort code = ofNotify.hdr.code;
+                    ushort code = IntPtr.Size == 8 ? (ushort)Marshal.ReadInt16(lpOfNotify, 16) : ofNotify.hdr.code;
                     IntPtr hwndParent = FileDialogNativeMethods.GetParent(hWnd);
                     if (code == CommonDlgNotification.SelChange)
                     {
@@ -529,6 +529,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                         // Makes the current selection readable through SelectedPath while the
                         // dialog is still open.
                         Marshal.Copy(converted, 0, _fileNameBuffer, converted.Length);
+                        Marshal.WriteInt16(_fileNameBuffer, converted.Length, 0);
                         if (this.SelectionChanged != null)
                         {
                             this.SelectionChanged(p);
