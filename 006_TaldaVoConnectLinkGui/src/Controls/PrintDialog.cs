@@ -176,8 +176,8 @@ namespace TaldaVo.ConnectLink.Gui.Controls
 			dialog.PageRangeEnabled = false;
 			// Clamped to the dialog's MinPage and MaxPage of 1 to 200.
 			dialog.PageRange = new PageRange(
-				Math.Max(1, mPageRange.PageFrom),
-				Math.Min(200, mPageRange.PageTo));
+				Math.Min(200, Math.Max(1, mPageRange.PageFrom)),
+				Math.Max(1, Math.Min(200, mPageRange.PageTo)));
 			dialog.PageRangeSelection = mPageRangeSelection;
 
 			var result = dialog.ShowDialog(window);
