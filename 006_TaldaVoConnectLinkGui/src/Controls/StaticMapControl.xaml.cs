@@ -118,6 +118,8 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                 return;
             }
 
+            bool sizeChanged = map.MapHeight != (int)this.ActualHeight || map.MapWidth != (int)this.ActualWidth;
+
             //set the width and height of the map
             map.MapHeight = (int)this.ActualHeight;
             // The size is set before the ShowMap check so the map holds the current size even when
@@ -131,8 +133,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
             }
 
             //regenerate the map if the size differs or there is no image yet
-            if (map.MapHeight != (int)this.ActualHeight ||
-                map.MapWidth != (int)this.ActualWidth ||
+            if (sizeChanged ||
                 map.MapImage == null)
             {
                 // Sizes are truncated to whole pixels, so 300.7 becomes 300.
