@@ -153,11 +153,13 @@ namespace TaldaVo.ConnectLink.Gui.Controls
 		}
 
 		/// <summary>
-		/// Back, Delete and the arrow keys always pass. Only the top-row digit keys can add text.
+		/// Back, Delete, the arrow keys, Tab, Home and End always pass. Only the top-row digit keys
+		/// can add text.
 		/// </summary>
 		private void TextBox_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Back || e.Key == Key.Delete || e.Key == Key.Left || e.Key == Key.Right)
+			if (e.Key == Key.Back || e.Key == Key.Delete || e.Key == Key.Left || e.Key == Key.Right
+				|| e.Key == Key.Tab || e.Key == Key.Home || e.Key == Key.End)
 				return;
 
 			TextBox tb = (TextBox)sender;
