@@ -266,8 +266,9 @@ namespace TaldaVo.ConnectLink.Gui.DragDrop
 
         void mElement_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (!mMouseTracking)
+            if (!mMouseTracking || e.LeftButton != MouseButtonState.Pressed)
             {
+                mMouseTracking = false;
                 return;
             }
 
