@@ -133,7 +133,7 @@ namespace TaldaVo.ConnectLink.Gui
             CopyWrapper cw = (CopyWrapper)state;
             foreach (CopyFileTask task in cw.Files)
             {
-                task.Completed = true;
+                task.Completed = false;
                 cw.Progress.SetText("Copying: " + Path.GetFileName(task.Source));
                 try
                 {
