@@ -116,13 +116,16 @@ namespace TaldaVo.ConnectLink.Gui.Windows
                 return;
                 }
 
+            closedByCode = true;
             base.Close();
             }
+
+        private bool closedByCode;
 
         protected override void OnClosed(EventArgs e)
             {
             // raise CancelButtonClicked event
-            if (CancelButtonClicked != null)
+            if (CancelButtonClicked != null && !closedByCode)
                 {
                 CancelButtonClicked(this, EventArgs.Empty);
                 }
