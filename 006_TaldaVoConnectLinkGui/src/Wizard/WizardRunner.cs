@@ -117,6 +117,7 @@ namespace TaldaVo.ConnectLink.Gui.Wizard
 
           OnPropertyChanged("CurrentStepNumber");
           OnPropertyChanged("CurrentStep");
+          showStepCountTitle();
         }
       }
     }
