@@ -81,7 +81,7 @@ namespace TaldaVo.ConnectLink.ImageEditor.Tools
                 bool changed = false;
                 // The casts to int mean changes under one unit or one degree do not count as a
                 // change.
-                if ((int)_initialAngleDegrees != 0)
+                if (_rotateTransform != null && (int)_rotateTransform.Angle != 0)
                     changed = true;
                 else if ((int)this._adorner.Position.X != 0)
                     changed = true;
