@@ -223,6 +223,10 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
                     {
                         this.border_controls.Visibility = Visibility.Collapsed;
                     }
+                    else
+                    {
+                        this.border_controls.Visibility = Visibility.Visible;
+                    }
                 }
                 else
                 {
