@@ -101,9 +101,14 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
             }
             
             // Image.FromFile keeps the file locked while the image is alive. The previous image is
-            // replaced without being disposed.
+            // disposed once it has been replaced.
             System.Drawing.Image img = System.Drawing.Image.FromFile(filePath);
+            System.Drawing.Image oldImg = m_pictureBox.Image;
             m_pictureBox.Image = img;
+            if (oldImg != null)
+            {
+                oldImg.Dispose();
+            }
             m_pictureBox.Dock = DockStyle.Fill;
             m_pictureBox.SizeMode = PictureBoxSizeMode.StretchImage;
             m_pictureBox.BackColor = System.Drawing.Color.Black;
@@ -121,6 +126,12 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
                 // The panel and the box are both cleared, so the next DisplayImage creates a new
                 // PictureBox.
                 m_displayControl.Controls.Remove(m_pictureBox);
+                System.Drawing.Image oldImg = m_pictureBox.Image;
+                m_pictureBox.Image = null;
+                if (oldImg != null)
+                {
+                    oldImg.Dispose();
+                }
                 m_pictureBox.Dispose();
                 m_pictureBox = null;
             }
