@@ -711,9 +711,9 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
             setPosition(position);
             setSpeedRatio(speedRatio);
             setCurrentPositionFormat(currentPositionFormat);
-            // Each open resets the player's balance to centre. The Balance property is not
-            // re-applied here, so after opening it keeps whatever value it held.
-            Player.Balance = 0.0;
+            // Each open re-applies the Balance property to the player, so a value set before
+            // opening takes effect.
+            Player.Balance = Balance;
 
             base.OnMediaPlayerOpened();
         }
