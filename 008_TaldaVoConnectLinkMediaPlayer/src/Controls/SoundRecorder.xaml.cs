@@ -298,7 +298,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 				if (m_capture == null)
 				{
                     // Status.Recording is raised and IsRecording set before the capture starts, so
-                    // both hold even if CreateRecorder fails.
+                    // both hold even if CreateRecorder throws.
                     if (PlayStatusChanged != null)
 						PlayStatusChanged(this, Status.Recording);
 					IsRecording = true;
@@ -377,10 +377,19 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 
 				// Create the audio capture player.
                 m_capture = new SoundCapturePlayer { AudioInputDevice = MediaUtilities.GetDeviceFromPath(m_AudioDevicePath) };
-                // Without a device the capture object stays assigned but never starts. The next
-                // Record call therefore takes the stop-and-transcode branch.
+                // Without a device the capture object is released and the state returns to
+                // stopped, so the next Record call starts a new capture.
                 if (m_capture.AudioInputDevice == null)
+                {
+                    m_capture.Dispose();
+                    m_capture = null;
+                    m_outputFile = null;
+                    IsRecording = false;
+                    ConfigureButtons(ButtonConfigurations.Stopped);
+                    if (PlayStatusChanged != null)
+                        PlayStatusChanged(this, Status.Idle);
                     return;
+                }
 
 				m_capture.StartRecord(m_outputFile);
 				ConfigureButtons(ButtonConfigurations.Recording);
@@ -389,7 +398,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
 			{
                 m_logger.CreateLogEntry(ex, MethodInfo.GetCurrentMethod().Name,
                     string.Format("Creation of SoundRecorder object failed (Record mode).  SoundInputDeviceId is {0}.  Output file is {1}",
-                                  m_capture.AudioInputDevice, m_outputFile),
+                                  m_capture != null ? (object)m_capture.AudioInputDevice : null, m_outputFile),
                                   "Failed to capture microphone input.");
                 m_outputFile = null;
 				ConfigureButtons(ButtonConfigurations.Stopped);
