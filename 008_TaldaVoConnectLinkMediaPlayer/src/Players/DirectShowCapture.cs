@@ -451,7 +451,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
           if (amix != null)
           {
-            amix.put_Enable(value);
+            amix.put_Enable(!value);
           }
         }
       }
@@ -2413,6 +2413,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
     {
       // Make sure record is stopped
       this.StopUserVideoRecord();
+      this.StopAutologVideoRecord();
 
 
       if (this._frameDropperFilter != null)
@@ -2498,6 +2499,8 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         this._userCaptureGraph = null;
       }
 
+      this._currentUserFilePath = null;
+
       // Forces collection so that COM wrappers released above let go of the file and the devices
       // before a new graph is built.
       GC.Collect();
@@ -2546,6 +2549,8 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         Marshal.ReleaseComObject(this._autologCaptureGraph);
         this._autologCaptureGraph = null;
       }
+
+      this._currentAutologFilePath = null;
 
       GC.Collect();
     }
