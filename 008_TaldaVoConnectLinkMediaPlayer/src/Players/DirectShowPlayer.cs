@@ -169,6 +169,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 						CreateLogEntry(ErrorSeverity.Info, "set_Source", "setting source to null");
 					}
 
+					m_source = null;
 					SetSource(value);
 					
 					OnPropertyChanged("Source");
@@ -545,12 +546,11 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 						}
 					}
 
-					// The manual exception is rethrown only when both builds failed. If automatic
-					// building was preferred and it alone failed, execution continues without an
-					// exception.
-					if ((manualGraphException != null) && (directShowGraphException != null))
+					// When both builds failed, the manual exception is rethrown. If automatic
+					// building was preferred and it alone failed, its exception is thrown.
+					if (directShowGraphException != null)
 					{
-						throw manualGraphException;
+						throw manualGraphException ?? directShowGraphException;
 					}
 					
 					// The seeking interface comes from the whole graph, so it must be taken after
@@ -731,7 +731,8 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 				throw new Exception("Videos source file not found.  Path = " + filePath);
 			}
 
-			GraphBuilder.RenderFile(filePath, "DraraRio HQ Video");
+			int hr = GraphBuilder.RenderFile(filePath, "DraraRio HQ Video");
+			DsError.ThrowExceptionForHR(hr);
 		}
 
 		private IPin getOutputPin(IBaseFilter filter)
@@ -934,9 +935,9 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
 			if (useFfdshowDuringTranscode)
 			{
+				IBaseFilter ffdshowDecoder = null;
 				try
 				{
-					IBaseFilter ffdshowDecoder = null;
 					m_failureMode = MediaFailureMode.ErrorFindingFfdshowDecoder;
 					ffdshowDecoder = AddFfdShowDecoderToGraph(GraphBuilder);
 
@@ -984,6 +985,10 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
 					// Any decoder failure falls back to connecting the pins directly, as if the
 					// decoder had not been requested.
+					if (ffdshowDecoder != null)
+					{
+						GraphBuilder.RemoveFilter(ffdshowDecoder);
+					}
 					hooked = false;
 				}
 			}
