@@ -255,7 +255,10 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
                     // param1 and param2 are captured after FreeEventParams, so OnMediaEvent must
                     // treat them as plain values and never as pointers.
-                    Dispatcher.BeginInvoke((Action) (() => OnMediaEvent(code, param1, param2)));
+                    EventCode queuedCode = code;
+                    IntPtr queuedParam1 = param1;
+                    IntPtr queuedParam2 = param2;
+                    Dispatcher.BeginInvoke((Action) (() => OnMediaEvent(queuedCode, queuedParam1, queuedParam2)));
 
                     // Just go ahead and write Dvd events for now - may need them later
                     if(PlayStatusChanged != null)
@@ -484,6 +487,13 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         protected override void FreeResources()
         {
             stopGraphTimer();
+
+            if(null != m_playEvent)
+            {
+                m_playEvent.SetNotifyWindow(IntPtr.Zero, WM_GRAPH_NOTIFY, (IntPtr) PLAY_GRAPH_ID);
+                MessageWindow.RemoveHook(eventHookPlay);
+                m_playEvent = null;
+            }
 
             // m_mediaSeeking do not free.  It is a reference cast of IGraphBuilder
             m_mediaSeeking = null;
@@ -1096,6 +1106,22 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
         {
         }
 
+        private bool waitWhilePumping(WaitHandle handle, int timeout)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while(!handle.WaitOne(1))
+            {
+                if(watch.ElapsedMilliseconds >= timeout)
+                {
+                    return false;
+                }
+                DispatcherFrame frame = new DispatcherFrame();
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+                System.Windows.Threading.Dispatcher.PushFrame(frame);
+            }
+            return true;
+        }
+
         private void onGraphTimerTick(object sender, EventArgs e)
         {
             long currentPos;
@@ -1643,7 +1669,14 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                     CheckDsReturnValue("RecordClip", hr);
 
                     // Set times
-                    SetStartAndStopTimes(startTimeInMediaTime, endTimeInMediaTime);
+                    IMediaSeeking capSeeking = (IMediaSeeking) captureGraph;
+                    hr = capSeeking.SetPositions(startTimeInMediaTime, AMSeekingSeekingFlags.AbsolutePositioning,
+                                                 endTimeInMediaTime, AMSeekingSeekingFlags.AbsolutePositioning);
+                    if(hr != 0)
+                    {
+                        CreateLogEntry(ErrorSeverity.Error, "RecordClip",
+                                       "SetPositions on capture graph returned " + hr);
+                    }
 
                     // Construct an instance of an AsyncRecording class
                     m_recordFinishedEvent = new AutoResetEvent(false);
@@ -1664,7 +1697,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
                     // Record mode
                     capGraphControl.Run();
-                    m_recordFinishedEvent.WaitOne(timeout);
+                    waitWhilePumping(m_recordFinishedEvent, timeout);
 
                     // Stop recording
                     capGraphControl.Stop();
