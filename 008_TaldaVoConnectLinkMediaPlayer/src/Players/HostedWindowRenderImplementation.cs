@@ -208,7 +208,9 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                 {
                     long currentPosition;
                     string filePath;
-                    Bitmap bmp = BitmapFromDIB(imagePointer);
+                    Bitmap dibBitmap = BitmapFromDIB(imagePointer);
+                    Bitmap bmp = (dibBitmap == null) ? null : new Bitmap(dibBitmap);
+                    if (dibBitmap != null) dibBitmap.Dispose();
                     mediaPlayer.GetImageInfo(out currentPosition, out filePath);
                     ImageInfo imageInfo = new ImageInfo(bmp, currentPosition, filePath);
                     mediaPlayer.OnImageCaptured(imageInfo);
@@ -289,10 +291,10 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
             }
 
             // Each palette entry is a 4-byte RGBQUAD: 40-byte header plus no palette at 24 bpp
-            // puts the pixels at offset 40. ToInt32 limits this to 32-bit addresses.
-            palette = (palette * 4) + (int)bitmapInfoHeader.biSize + bmpPtr.ToInt32();
+            // puts the pixels at offset 40. The address is computed in 64 bits.
+            long pixelAddress = (palette * 4) + (long)bitmapInfoHeader.biSize + bmpPtr.ToInt64();
 
-            return new IntPtr(palette);
+            return new IntPtr(pixelAddress);
         }
 
         /// <summary>
