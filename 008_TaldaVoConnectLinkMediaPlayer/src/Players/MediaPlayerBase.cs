@@ -1335,6 +1335,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                     // Any failure while opening leaves the flag FALSE and passes the exception on
                     // to the caller. MediaOpened is not raised.
                     Interlocked.Exchange(ref this.m_graphInstantiated, MediaPlayerBase.FALSE);
+                    this.FreeResources();
                     throw;
                 }
             }
