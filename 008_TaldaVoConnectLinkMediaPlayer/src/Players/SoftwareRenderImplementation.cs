@@ -143,7 +143,12 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                         long currentPosition;
 
                         // create the bitmap
-                        Bitmap bitmap = new Bitmap(m_width, m_height, m_stride, PixelFormat.Format24bppRgb, ip);
+                        Bitmap bitmap;
+                        using (Bitmap frame = new Bitmap(m_width, m_height, m_stride, PixelFormat.Format24bppRgb, ip))
+                        {
+                            bitmap = new Bitmap(frame);
+                        }
+                        bitmap.RotateFlip(RotateFlipType.RotateNoneFlipY);
 
                         // get some useful info for the event arg
                         string filePath;
