@@ -131,7 +131,7 @@ namespace TaldaVo.Data.Base
             GeneralUtilities.VerifyNotNull(version, "version", LoggingLibrary.Development);
 
             //If version doesn't exist
-            if (!VersionExists(version.ItemId))
+            if (!ContainsVersion(version.VersionNumber))
             {
                 //Add version
                 this.m_versions.Add(version.VersionNumber, version);
