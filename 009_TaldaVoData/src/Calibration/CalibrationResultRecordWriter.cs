@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.Text;
 using TaldaVo.Common;
 using TaldaVo.Data.Base;
@@ -71,13 +72,13 @@ namespace TaldaVo.Data.Calibration
                 paramValues.Append(",");
                 paramValues.Append(calData.FrequencyId);
                 paramValues.Append(",");
-                // Booleans and doubles use default ToString, so the text depends on the current
-                // culture.
+                // Booleans use default ToString; doubles use the invariant culture, so the text
+                // does not depend on the current culture.
                 paramValues.Append(calData.Attenuated);
                 paramValues.Append(",");
                 paramValues.Append(calData.ChannelNumber);
                 paramValues.Append(",");
-                paramValues.Append(calData.ChannelValue);
+                paramValues.Append(calData.ChannelValue.ToString(CultureInfo.InvariantCulture));
             }
 
             // Drops the leading comma. The record constructor rejects empty data, so the string is
