@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.Text;
 
 using TaldaVo.Common;
@@ -63,11 +64,11 @@ namespace TaldaVo.Data.Calibration
                 builder.Append(",");
                 builder.Append(dataItem.FrequencyId);
                 builder.Append(",");
-                // The numbers are appended using the current culture's formatting. A culture with
-                // a comma as the decimal separator would add extra commas to the list.
-                builder.Append(dataItem.MeritTarget0);
+                // The numbers are appended using invariant culture formatting, so the decimal
+                // separator is always a period and never adds extra commas to the list.
+                builder.Append(Convert.ToString(dataItem.MeritTarget0, CultureInfo.InvariantCulture));
                 builder.Append(",");
-                builder.Append(dataItem.MeritTarget1);
+                builder.Append(Convert.ToString(dataItem.MeritTarget1, CultureInfo.InvariantCulture));
             }
             String serializedData = builder.Length > 0 ? builder.ToString().Substring(1) : String.Empty;
             param = command.CreateParameter();
