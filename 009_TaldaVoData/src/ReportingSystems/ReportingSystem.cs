@@ -400,15 +400,14 @@ namespace TaldaVo.Data.ReportingSystems
             results.AddError(error);
          }
 
-         // The description is only reported as Information severity even though the developer
-         // message says saving it will throw.
+         // The description is reported as an error because saving it to the database will throw.
          if(m_description.Length > MAX_DESCRIPTION_LENGTH)
          {
             error = new ValidationError("Description", m_description,
                string.Format("The description is too long.  The maximum allowed length is {0}.",
                MAX_DESCRIPTION_LENGTH));
 
-            error.Severity = ErrorSeverity.Information;
+            error.Severity = ErrorSeverity.Error;
             error.DeveloperMessage = "This error will cause an exception when saving the description information to the database";
             error.UserMessage = Properties.Resources.DataValidationError;
 
