@@ -689,9 +689,13 @@ namespace TaldaVo.Data
 				List<KnownHardware> hardware = new List<KnownHardware>() { locator.Locator};
 				ReadOnlyCollection<KnownHardware> hardwareResult = hardwareWriter.Execute(hardware);
 
-				// The antenna is not written here; only the object passed in is placed on the new
-				// locator.
+				// The antenna (if any) is written the same way, so it has an ID before the new
+				// locator refers to it.
 				List<KnownHardware> antenna = new List<KnownHardware>() { locator.Antenna };
+				if (locator.Antenna != null)
+				{
+					antenna = new List<KnownHardware>(hardwareWriter.Execute(antenna));
+				}
 
 				// Update the locator.
 				KnownLocatorWriter locatorWriter = new KnownLocatorWriter(m_connectionString);
