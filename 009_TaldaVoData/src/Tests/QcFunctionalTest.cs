@@ -60,13 +60,13 @@ namespace TaldaVo.Data.Tests
 
         #region Properties
         /// <summary>
-        /// True only when all three checks failed; a single failed check leaves this false.
+        /// True when any of the three checks failed.
         /// </summary>
         public Boolean Failed
         {
             get
             {
-                return this.m_rotationalVarCheckFailed && this.m_signalStrCheckFailed && this.m_depthCheckFailed;
+                return this.m_rotationalVarCheckFailed || this.m_signalStrCheckFailed || this.m_depthCheckFailed;
             }
         }
 
