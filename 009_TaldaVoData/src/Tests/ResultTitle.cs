@@ -10,6 +10,7 @@ namespace TaldaVo.Data.Tests
    /// <summary>
    /// The ResultTitle class describes the title of a list of results, such as Estimated Values and Calculated Values.
    /// </summary>
+   [System.Serializable]
    public class ResultTitle : DatabaseItem
    {
       #region Constants
