@@ -11,6 +11,7 @@ namespace TaldaVo.Data.Tests
     /// Encapsulates the normal result of completing a test step, including information
     /// about the step and specific information 
     /// </summary>
+    [System.Serializable]
     public class TestStepResults : TestResultsBase
     {
         //
