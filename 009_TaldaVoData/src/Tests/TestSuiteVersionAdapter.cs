@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 
 using TaldaVo.Common;
 using TaldaVo.Data.Base;
@@ -145,10 +146,10 @@ namespace TaldaVo.Data.Tests
                 foreach (Single version in versions)
                 {
                     Single feature = (Single)version;
-                    // This filter matches on TestItemId, whereas the lookup above uses
-                    // TestSuiteId. The float is also formatted with the current culture, so a
-                    // comma decimal separator changes the filter text.
-                    String filter = String.Format("TestItemId = {0} AND VersionNumber = {1}", suiteId, feature);
+                    // This filter matches on TestSuiteId, as the lookup above does. The float is
+                    // formatted with the invariant culture, so the decimal separator is always a
+                    // period in the filter text.
+                    String filter = String.Format(CultureInfo.InvariantCulture, "TestSuiteId = {0} AND VersionNumber = {1}", suiteId, feature);
                     DataRow[] foundRows = ResultsTable.Select(filter);
 
                     if ((foundRows != null) && (foundRows.Length == 1))
