@@ -9,10 +9,8 @@ namespace TaldaVo.DeviceCommunications {
         }
 
         public static bool UnregisterWindowForHIDNotifications( IntPtr notificationHandle ) {
-            // The boolean result is ignored, so success is judged only by the thread's last error
-            // code below.
-            NativeMethods.UnregisterDeviceNotification( notificationHandle );
-            return NativeMethods.GetLastError() == 0;
+            // Success is judged by the boolean result of the call.
+            return NativeMethods.UnregisterDeviceNotification( notificationHandle );
         }
     }
 }
