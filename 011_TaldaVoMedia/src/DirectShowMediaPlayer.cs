@@ -204,10 +204,15 @@ namespace TaldaVo.Media
                     // Only the header at the start of the buffer is read here, to get width,
                     // height and bit depth.
                     Marshal.PtrToStructure(nativeBits, bih);
+                    IntPtr pixelBits = new IntPtr(nativeBits.ToInt64() + bih.Size);
 
                     // Stride is bytes per row. For example, 32 bits per pixel and a width of 640
                     // gives 4 * 640 = 2560.
-                    Bitmap bm = new Bitmap(bih.Width, bih.Height, bih.BitCount / 8 * bih.Width, PixelFormat.Format32bppRgb, nativeBits);
+                    Bitmap bm;
+                    using (Bitmap nativeBm = new Bitmap(bih.Width, bih.Height, bih.BitCount / 8 * bih.Width, PixelFormat.Format32bppRgb, pixelBits))
+                    {
+                        bm = new Bitmap(nativeBm);
+                    }
                     // Rotate180FlipX amounts to a vertical flip. It puts the DIB's bottom-up rows
                     // top-down.
                     bm.RotateFlip(RotateFlipType.Rotate180FlipX);
