@@ -204,14 +204,14 @@ namespace TaldaVo.Networking
 
         public Dictionary<string, ConnectionState> GetCurrentConnectionStates()
         {
-            Dictionary<string, IConnectedItem>.ValueCollection connectedItems;
+            List<IConnectedItem> connectedItems;
             int polling;
 
             lock (lockObject)
             {
-                // Values is a live view of the dictionary, so enumerating it outside the lock can
-                // fail if items are added or removed concurrently.
-                connectedItems = itemsToMonitor.Values;
+                // Values are copied so enumerating them outside the lock is unaffected by items
+                // added or removed concurrently.
+                connectedItems = new List<IConnectedItem>(itemsToMonitor.Values);
                 polling = currentlyPolling;
             }
 
@@ -240,12 +240,12 @@ namespace TaldaVo.Networking
 
         public ReadOnlyCollection<string> GetMonitoredItemNames()
         {
-            Dictionary<string, IConnectedItem>.KeyCollection keys;
+            List<string> keys;
 
             lock (lockObject)
             {
-                // Keys is a live view; Count and CopyTo run outside the lock.
-                keys = itemsToMonitor.Keys;
+                // Keys are copied so Count and CopyTo outside the lock see a stable snapshot.
+                keys = new List<string>(itemsToMonitor.Keys);
             }
 
             var itemCount = keys.Count;
@@ -439,11 +439,11 @@ namespace TaldaVo.Networking
 
             if (accessPollingItems == GlobalInt.False)
             {
-                Dictionary<string, IConnectedItem>.ValueCollection connectedItems;
+                List<IConnectedItem> connectedItems;
 
                 lock (lockObject)
                 {
-                    connectedItems = itemsToMonitor.Values;
+                    connectedItems = new List<IConnectedItem>(itemsToMonitor.Values);
                 }
 
                 foreach (var connectedItem in connectedItems)
