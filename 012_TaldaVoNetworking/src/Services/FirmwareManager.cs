@@ -15,6 +15,7 @@ namespace TaldaVo.Networking.Services
         private readonly TaldaVoDataServices mDataServices = new TaldaVoDataServices();
         private readonly TaldaVoDownloadServices mDownloadServices = new TaldaVoDownloadServices();
         private bool mDataReachable = true;
+        private System.Timers.Timer mPingTimer;
         private bool mDownloadReachable = true; 
 
         public FirmwareManager(TaldaVo.Data.IFirmwareProvider firmwareProvider, bool periodicallyQueryServices, int queryIntervalMs)
@@ -22,6 +23,12 @@ namespace TaldaVo.Networking.Services
         {
             mLocalFirmwareProvider = firmwareProvider;
             mDownloadFirmwareFileHandler = new DownloadFirmwareFileHandler(this.DownloadFirmwareFile);
+            if (periodicallyQueryServices)
+            {
+                mPingTimer = new System.Timers.Timer(queryIntervalMs);
+                mPingTimer.Elapsed += mPingTimer_Tick;
+                mPingTimer.Start();
+            }
         }
 
 #region Public Members
