@@ -35,7 +35,14 @@ namespace TaldaVo.Networking
         {
             if (dataClient != null)
             {
-                dataClient.Close();
+                if (dataClient.State == CommunicationState.Faulted)
+                {
+                    dataClient.Abort();
+                }
+                else
+                {
+                    dataClient.Close();
+                }
             }
         }
     }
