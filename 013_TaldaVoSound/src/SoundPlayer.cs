@@ -14,9 +14,10 @@ namespace TaldaVo.Sound
         private AutoResetEvent m_resumeEvent = new AutoResetEvent(false);
         private AutoResetEvent m_closeEvent = new AutoResetEvent(false);
         private ManualResetEvent m_openCompleteEvent = new ManualResetEvent(false);
+        private ManualResetEvent m_workerExitedEvent = new ManualResetEvent(true);
                 
         private string m_command;
-        private static StringBuilder m_returnValue = new StringBuilder(256);
+        private StringBuilder m_returnValue = new StringBuilder(256);
         [DllImport("winmm.dll")]
         private static extern long mciSendString(string strCommand, StringBuilder strReturn, int iReturnLength, IntPtr hwndCallback);
         private bool m_isOpen;
@@ -39,8 +40,10 @@ namespace TaldaVo.Sound
             {
                 // Close is signalled before cancellation is requested, so the loop can run
                 // CloseInternal before it reads CancellationPending and exits.
-                m_closeEvent.Set();
+                if (m_worker != null)
+                { m_closeEvent.Set(); }
                 CancelWorker();
+                m_workerExitedEvent.WaitOne();
                 DestroyWorker();
             }
        
@@ -139,6 +142,8 @@ namespace TaldaVo.Sound
 
             // All MCI commands for this player are sent from the worker thread, beginning with the
             // open.
+            try
+            {
             this.OpenInternal(this.m_fileName);
           
             while (!isExiting)
@@ -180,6 +185,15 @@ namespace TaldaVo.Sound
                     stoppedSignaled = true;
                 }
             }
+            // A close signalled after the last wait is still carried out before the loop ends.
+            if (m_closeEvent.WaitOne(0))
+            { this.CloseInternal(); }
+            }
+            finally
+            {
+                // Set even when an MCI call throws, so Close never waits for a worker that is gone.
+                m_workerExitedEvent.Set();
+            }
         }
 
 
@@ -218,6 +232,9 @@ namespace TaldaVo.Sound
             m_worker = new BackgroundWorker();
             m_worker.DoWork += new DoWorkEventHandler(worker_DoWork);
             m_worker.WorkerSupportsCancellation = true;
+            // A close left from a worker that ended early must not close the file this worker opens.
+            m_closeEvent.Reset();
+            m_workerExitedEvent.Reset();
             m_worker.RunWorkerAsync(this);
         }
 
