@@ -254,7 +254,7 @@ namespace TaldaVo.Squid
         /// </summary>
         public void Shutdown()
         {   
-            this.sendFormattedCommand("ShutDown",false);
+            this.sendFormattedCommand("ShutDown\n",false);
         }
 
         public bool CancelPowerOff(uint waitDelay)
@@ -612,11 +612,11 @@ namespace TaldaVo.Squid
             switch (commMode)
             {
                 case SquidCommMode.Slave:
-                    command = "SetOnlineMode";
+                    command = "SetOnlineMode\n";
                     break;
                 case SquidCommMode.Master:
                 default:
-                    command = "SetOfflineMode";
+                    command = "SetOfflineMode\n";
                     break;
             }
 
@@ -1582,10 +1582,10 @@ namespace TaldaVo.Squid
                     string statusMessage = m_encoding.GetString(report, 2, commaIndex - 2);
 
                     // Enum.Parse is case-sensitive and throws on any word other than UNKNOWN,
-                    // BUSY, SUCCEED or FAILED. CommandStatus records only that a word parsed;
+                    // BUSY, SUCCEED or FAILED. CommandStatus is true only for SUCCEED;
                     // StatusMessage keeps which one.
                     eventData.StatusMessage = (CommandStatusMessage)Enum.Parse(typeof(CommandStatusMessage), statusMessage);
-                    eventData.CommandStatus = true;
+                    eventData.CommandStatus = eventData.StatusMessage == CommandStatusMessage.SUCCEED;
                 }
                 
             }
@@ -1595,9 +1595,16 @@ namespace TaldaVo.Squid
                 eventData.CommandStatus = false;
             }
 
-            // Signalled on every path past the lookup, so the sender wakes as soon as any echo for
-            // its id arrives.
-            eventData.ResetEvent.Set();
+            // Signalled on every path past the lookup while the entry is still registered, so the
+            // sender wakes as soon as any echo for its id arrives.
+            lock (m_threadLockObject)
+            {
+                CommandData current;
+                if (m_commandEvents.TryGetValue(commandId, out current) && current == eventData)
+                {
+                    eventData.ResetEvent.Set();
+                }
+            }
         }
 
         private enum CommandStatusMessage
@@ -1621,7 +1628,7 @@ namespace TaldaVo.Squid
             public AutoResetEvent ResetEvent;
 
             /// <summary>
-            /// Stays null until an echo arrives. True means a status word was parsed.
+            /// Stays null until an echo arrives. True means the device answered SUCCEED.
             /// </summary>
             public bool? CommandStatus = null;
 
@@ -1843,9 +1850,9 @@ namespace TaldaVo.Squid
             }
 
             byte[] tempBytes = new byte[4];
-            tempBytes[0] = data[2];
-            tempBytes[1] = data[1];
-            tempBytes[2] = data[0];
+            tempBytes[1] = data[2];
+            tempBytes[2] = data[1];
+            tempBytes[3] = data[0];
             int cableLength = this.getIntFromBytes(tempBytes);
             SquidInfo squidInfo = new SquidInfo()
                                       {
