@@ -38,6 +38,7 @@ namespace UploadServiceCommon.Database
                 var command = cnn.CreateCommand();
                 command.Connection = cnn;
                 command.CommandText = mCommandText;
+                command.Transaction = transaction;
 
                 // Commit is reached only after ExecuteNonQuery returns, so a failing statement
                 // leaves the transaction disposed without a commit.
@@ -83,6 +84,7 @@ namespace UploadServiceCommon.Database
                 var command = cnn.CreateCommand();
                 command.Connection = cnn;
                 command.CommandText = mCommandText;
+                command.Transaction = transaction;
                 command.ExecuteNonQuery();
 
                 // The action runs after the SQL and before Commit. An exception from either skips
