@@ -134,12 +134,12 @@ namespace UploadServiceCommon.Parsers {
                 foreach (CommandScope scope in pair.Value) {
                     // Simple children are written inline as "key {text}" with text escaped; nested
                     // ones get their own indented block.
-                    if (!scope.mCommandScopes.HasMultipleChildren) {
+                    if (!scope.HasChildren()) {
                         builder.AppendFormat("{0}{1} {{{2}}}\r\n", indent, pair.Key, GenericParser.EncodeString(scope.mText));
                     } else {
                         builder.AppendFormat("{0}{1}\r\n", indent, pair.Key);
                         builder.AppendFormat("{0}{{\r\n", indent);
-                        builder.Append(scope.CreateData(depth + 1));
+                        builder.Append(scope.EndIndex > scope.StartIndex ? scope.mData.Substring(scope.StartIndex + 1, scope.EndIndex - scope.StartIndex - 1) : scope.CreateData(depth + 1));
                         builder.AppendFormat("\r\n{0}}}\r\n", indent);
                     }
                 }
@@ -148,6 +148,15 @@ namespace UploadServiceCommon.Parsers {
             // Freezes after serializing so the cached data cannot go stale.
             Freeze();
             return mData;
+        }
+
+        private bool HasChildren() {
+            foreach (KeyValuePair<string, List<CommandScope>> pair in mCommandScopes) {
+                if (pair.Value.Count > 0) {
+                    return true;
+                }
+            }
+            return false;
         }
 
         #region IFreezer Members
