@@ -7,6 +7,7 @@ namespace UploadServiceCommon.Parsers {
     /// </summary>
     public class GenericParser {        
         private Encoding mEncoding = new UTF8Encoding();
+        private Decoder mDecoder = new UTF8Encoding().GetDecoder();
         /// <summary>
         /// Capacity is the hard limit on a buffered command: 1024*1000 = 1,024,000 chars. Exceeding
         /// it switches to purge mode.
@@ -62,15 +63,21 @@ namespace UploadServiceCommon.Parsers {
             if (data == null || data.Length == 0) {
                 return null;
             }
-            // A multi-byte UTF-8 character split across two reads decodes to replacement
-            // characters here, since each chunk is decoded on its own.
-            string text = mEncoding.GetString(data, 0, length);
+            // A multi-byte UTF-8 character split across two reads is completed on the next read,
+            // since the decoder keeps the trailing partial bytes between calls.
+            char[] chars = new char[mDecoder.GetCharCount(data, 0, length)];
+            int charCount = mDecoder.GetChars(data, 0, length, chars, 0);
+            string text = new string(chars, 0, charCount);
             // In purge mode everything up to and including the next "};" belongs to the oversized
             // command and is dropped.
             if (mPurging) {
+                if (text.Length == 0) {
+                    return null;
+                }
                 int delimiterIndex = text.IndexOf(EndingDelimiter);
                 if (delimiterIndex >= 0) {
                     text = text.Substring(delimiterIndex + EndingDelimiter.Length);
+                    mStringBuffer.Length = 0;
                     mPurging = false;
                 } else {
                     // The delimiter may be split across reads, so the last char is kept to match
