@@ -77,7 +77,7 @@ public class UploadServiceConnector
 
     public Server ConectToServer(IPAddress address, int port)
     {
-        return StartServer(address, 12922);
+        return StartServer(address, port);
     }
 
     private Server StartServer(IPAddress address, int port)
