@@ -59,6 +59,44 @@ namespace UploadServiceCommon.Utilities
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         public static extern int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp);
 
+        // Layout used by 64-bit processes, where the native structure is naturally aligned.
+        [StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private struct SHFILEOPSTRUCT64
+        {
+            public IntPtr hwnd;
+            [MarshalAs(UnmanagedType.U4)]
+            public FO_FUNC wFunc;
+            public IntPtr pFrom;
+            public IntPtr pTo;
+            [MarshalAs(UnmanagedType.U2)]
+            public FO_FLAG fFlags;
+            public int fAnyOperationsAborted;
+            public IntPtr hNameMappings;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public String lpszProgressTitle;
+        }
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHFileOperation")]
+        private static extern int SHFileOperation64(ref SHFILEOPSTRUCT64 lpFileOp);
+
+        private static int SHFileOperationForProcess(ref SHFILEOPSTRUCT op)
+        {
+            if (IntPtr.Size != 8)
+                return SHFileOperation(ref op);
+            var op64 = new SHFILEOPSTRUCT64();
+            op64.hwnd = op.hwnd;
+            op64.wFunc = op.wFunc;
+            op64.pFrom = op.pFrom;
+            op64.pTo = op.pTo;
+            op64.fFlags = op.fFlags;
+            op64.hNameMappings = op.hNameMappings;
+            op64.lpszProgressTitle = op.lpszProgressTitle;
+            int ret = SHFileOperation64(ref op64);
+            op.fAnyOperationsAborted = op64.fAnyOperationsAborted;
+            op.hNameMappings = op64.hNameMappings;
+            return ret;
+        }
+
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         static extern bool GetDiskFreeSpaceEx(string lpDirectoryName,
         out ulong lpFreeBytesAvailable,
@@ -216,7 +254,7 @@ namespace UploadServiceCommon.Utilities
             fileop.pFrom = Marshal.StringToHGlobalUni(directory + "\0");
             fileop.pTo = IntPtr.Zero;
 
-            int ret = SHFileOperation(ref fileop);
+            int ret = SHFileOperationForProcess(ref fileop);
             // Freed before checking the result so the buffer is released even when this throws.
             Marshal.FreeHGlobal(fileop.pFrom);
             if (ret != 0)
