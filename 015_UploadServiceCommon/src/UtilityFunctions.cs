@@ -15,9 +15,9 @@ namespace UploadServiceCommon
                 string path = string.Empty;
                 try
                 {
-                    // Opened writable, which can fail without admin rights; that failure falls
+                    // Opened read-only, so admin rights are not needed; any failure falls
                     // into the catch and yields an empty path.
-                    RegistryKey preferenceRegistryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\DraraRio\DraraRio HQ", true);
+                    RegistryKey preferenceRegistryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\DraraRio\DraraRio HQ", false);
                     if (preferenceRegistryKey != null)
                         path = preferenceRegistryKey.GetValue("InstallPath") as String ?? string.Empty;
                 }
