@@ -213,8 +213,8 @@ namespace TorveZo.Core.Communication
         public void Shutdown()
         {
             StopReading();
-            _inputStream.Close();
-            _outputStream.Close();
+            _inputStream?.Close();
+            _outputStream?.Close();
         }
 
         private void CheckBufferLength(int lengthofMessage)
@@ -287,7 +287,7 @@ namespace TorveZo.Core.Communication
                     _deserializer.Deserialize(_buffer);
                 }
             }
-            catch (IOException ex)
+            catch (Exception ex)
             {
                 Logger.WriteToLog<Channel<TReceive, TSend>>(LoggingLevel.ERROR, "ReadMessages() : " + ex.Message);
                 CloseChannel();
