@@ -100,6 +100,7 @@ namespace TorveZo.Core.Communication
         /// </summary>
         public virtual void Stop()
         {
+            IsConnected = false;
             if (_channel == null) return;
             _channel.StopReading();
             _channel = null;
@@ -158,6 +159,7 @@ namespace TorveZo.Core.Communication
             channel.ChannelClosed -= ChannelClosedHandler;
             channel.MessageReceived -= ChannelMessageReceivedHandler;
             _channel = null;
+            IsConnected = false;
 
             OnDisconnected();
         }
