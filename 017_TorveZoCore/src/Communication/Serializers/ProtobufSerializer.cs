@@ -115,7 +115,13 @@ namespace TorveZo.Core.Communication.Serializers
             if (length <= chunkSize)
             {
                 var packet = new byte[length];
-                source.Read(packet, 0, length);
+                int offset = 0;
+                while (offset < length)
+                {
+                    int count = source.Read(packet, offset, length - offset);
+                    if (count <= 0) break;
+                    offset += count;
+                }
                 return packet;
             }
             using (var buffer = new MemoryStream())
