@@ -99,7 +99,7 @@ namespace TorveZo.Core.Communication
             lock (_channels)
             {
                 var serializedMessage = Serializer.SerializeToStream(message);
-                foreach (var channel in _channels)
+                foreach (var channel in _channels.ToList())
                 {
                     SendMessage(channel, serializedMessage);
                 }
