@@ -94,7 +94,13 @@ namespace TorveZo.Core.Communication.Xml
         public void Deserialize(Stream message)
         {
             var buffer = new byte[NextPacketLength];
-            message.Read(buffer, 0, buffer.Length);
+            var offset = 0;
+            while (offset < buffer.Length)
+            {
+                var read = message.Read(buffer, offset, buffer.Length - offset);
+                if (read == 0) throw new EndOfStreamException();
+                offset += read;
+            }
 
             if (_packetToRead == PacketType.Header)
             {
