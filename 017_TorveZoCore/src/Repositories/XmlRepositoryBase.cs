@@ -59,7 +59,7 @@ namespace TorveZo.Core.Repositories
         {
             get
             {
-                if (!_loaded) LoadRepository();
+                if (!_loaded) Initialize();
 
                 return _repositoryContents;
             }
@@ -128,7 +128,7 @@ namespace TorveZo.Core.Repositories
                 if (_loaded) //pessimistic
                     return;
 
-                _loaded = true;
+                _repositoryContents.Clear();
 
                 LoadRepository();
             }
@@ -136,6 +136,7 @@ namespace TorveZo.Core.Repositories
 
         public void Commit()
         {
+            if (!_loaded) Initialize();
             SaveRepository();
         }
 
