@@ -20,6 +20,10 @@ namespace NETWORKLIST
             throw new NotSupportedException("The network list stand-in does not enumerate networks.");
         }
 
+        void INetworkListManager._VtblGap1_3()
+        {
+        }
+
         public bool IsConnectedToInternet
         {
             get { return Connectivity.HasFlag(NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET); }

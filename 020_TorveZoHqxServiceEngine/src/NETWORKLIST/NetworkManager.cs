@@ -13,6 +13,7 @@ namespace NETWORKLIST
         [return: MarshalAs(UnmanagedType.Interface)]
         [DispId(1), MethodImpl(MethodImplOptions.InternalCall)]
         IEnumNetworks GetNetworks([In] NLM_ENUM_NETWORK Flags);
+        void _VtblGap1_3();
         [DispId(5)]
         bool IsConnectedToInternet { [DispId(5), MethodImpl(MethodImplOptions.InternalCall)] get; }
         [DispId(6)]
