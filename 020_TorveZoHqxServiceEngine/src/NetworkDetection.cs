@@ -31,8 +31,8 @@ namespace TorveZo.Hqx.Service.Engine
 				if (!IsConnected)
 					return false;
 
-				// Traffic counts only when neither the IPv4 nor the IPv6 no-traffic flag is set.
-				return !_connectivityFlag.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_NOTRAFFIC) &&
+				// Traffic counts when either the IPv4 or the IPv6 no-traffic flag is not set.
+				return !_connectivityFlag.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_NOTRAFFIC) ||
 				       !_connectivityFlag.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_NOTRAFFIC);
 			}
 		}
@@ -56,7 +56,15 @@ namespace TorveZo.Hqx.Service.Engine
 		private int _cookie = 0;
 
 		public List<NETWORKLIST.INetwork> ConnectedNetworks =>
-			(List<NETWORKLIST.INetwork>) _nlm.GetNetworks(NETWORKLIST.NLM_ENUM_NETWORK.NLM_ENUM_NETWORK_CONNECTED);
+			ToNetworkList((System.Collections.IEnumerable) _nlm.GetNetworks(NETWORKLIST.NLM_ENUM_NETWORK.NLM_ENUM_NETWORK_CONNECTED));
+
+		private static List<NETWORKLIST.INetwork> ToNetworkList(System.Collections.IEnumerable networks)
+		{
+			List<NETWORKLIST.INetwork> list = new List<NETWORKLIST.INetwork>();
+			foreach (NETWORKLIST.INetwork network in networks)
+				list.Add(network);
+			return list;
+		}
 
 		public bool IsConnectedToInternet => _nlm.IsConnectedToInternet;
 
