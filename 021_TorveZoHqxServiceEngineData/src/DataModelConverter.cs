@@ -688,9 +688,7 @@ namespace TorveZo.Hqx.Service.Engine.Data
         #region Google Drive
 
         /// <summary>
-        /// Unlike the other upload jobs, this one never sets OutputData, so the model keeps
-        /// whatever default it has. Drive upload output reaches the API only through
-        /// ThreadTaskCompletedConverter.
+        /// Like the other upload jobs, this one sets OutputData from output of the matching type.
         /// </summary>
         public static WebApi.DataModels.GoogleDriveUploadTask Convert(TorveZo.Hqx.Service.Engine.Tasks.Google.GoogleDriveUploadTask source)
         {
@@ -701,6 +699,8 @@ namespace TorveZo.Hqx.Service.Engine.Data
             task.Type = WebApi.DataModels.GoogleDriveUploadTask.DefaultTypeName;
 
             task.StartData = Convert(source.StartData);
+
+            task.OutputData = (TaskOutputData)Convert(source.OutputData as TorveZo.Hqx.Service.Engine.Tasks.Google.GoogleDriveUploadOutputData);
 
             return task;
         }
@@ -739,7 +739,7 @@ namespace TorveZo.Hqx.Service.Engine.Data
 
         /// <summary>
         /// No baseDataOnly pass and no Copy happens here. Only the fields listed are set, and
-        /// Status is not among them.
+        /// Status is among them.
         /// </summary>
         public static SSDPDevice Convert(SSDPDeviceTask source)
         {
@@ -756,6 +756,7 @@ namespace TorveZo.Hqx.Service.Engine.Data
             device.Properties = source.CustomProperties;
             device.CreateDateTime = source.CreateDateTime;
             device.Version = source.Version;
+            device.Status = DeviceStatusConverter(source.Status);
 
             return device;
         }
