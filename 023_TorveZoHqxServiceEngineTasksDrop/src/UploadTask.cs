@@ -205,6 +205,11 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                     catch(Exception e)
                     {
                         Console.WriteLine(e.ToString());
+                        // A cancel, pause or timeout ends the run quietly; the engine sets its status.
+                        if (e is OperationCanceledException)
+                            return;
+                        _outputData = new UploadOutputData() { Error = e.Message };
+                        Status = ThreadTaskStatus.Failed;
                         return;
                     }
 
@@ -246,6 +251,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
         }
         async Task<String> GetAccessToken()
         {
+            HttpListener http = null;
             try
             {
 
@@ -258,7 +264,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
 
                 // Listens on the loopback host so the browser redirect after sign-in comes back to
                 // this process.
-                HttpListener http = new HttpListener();
+                http = new HttpListener();
                 http.Prefixes.Add(Settings.Default.LoopbackHost);
                 http.Start();
 
@@ -288,6 +294,13 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                 // Any failure in sign-in returns null instead of throwing.
                 Console.WriteLine("Error: {0}", e.Message);
                 return null;
+            }
+            finally
+            {
+                if (http != null)
+                {
+                    http.Close();
+                }
             }
 
             return Settings.Default.AccessToken;
