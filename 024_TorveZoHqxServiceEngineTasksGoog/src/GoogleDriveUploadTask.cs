@@ -134,6 +134,8 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
           CancelToken.ThrowIfCancellationRequested();
 
           var resultLocal = await request.UploadAsync(CancelToken);
+          if (resultLocal.Status == UploadStatus.Failed)
+            throw resultLocal.Exception ?? new GoogleApiException("Drive", "Upload failed");
         }
       }
       catch (TaskCanceledException ex)
@@ -176,9 +178,15 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
       };
 
       var dataStore = new FileDataStore(Environment.GetFolderPath(Environment.SpecialFolder.Personal), true);
-      // Authorization goes through the broker with a file store in the user's Personal folder;
-      // credentialToken above is not passed in.
-      var credential = GoogleWebAuthorizationBroker.AuthorizeAsync(clientSecrets, Scopes, "user", CancellationToken.None, dataStore, null).Result;
+      // Authorization goes through a code flow with a file store in the user's Personal folder:
+      // a token cached there is used, else the stored refresh token passed in.
+      var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+      {
+        ClientSecrets = clientSecrets,
+        Scopes = Scopes,
+        DataStore = dataStore
+      });
+      var credential = new UserCredential(flow, "user", await flow.LoadTokenAsync("user", CancellationToken.None) ?? credentialToken);
 
       _driveService = new DriveService(new BaseClientService.Initializer()
       {
