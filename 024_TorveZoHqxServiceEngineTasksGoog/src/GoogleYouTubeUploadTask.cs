@@ -120,6 +120,8 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
           CancelToken.ThrowIfCancellationRequested();
 
           var resultLocal = await videosInsertRequest.UploadAsync(CancelToken);
+          if (resultLocal.Status == UploadStatus.Failed)
+            throw resultLocal.Exception ?? new GoogleApiException("YouTube", "Upload failed");
         }
       }
       catch (TaskCanceledException ex)
