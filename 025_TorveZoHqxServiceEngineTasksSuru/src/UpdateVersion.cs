@@ -23,10 +23,10 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Suru
                     return DateTime.MinValue;
                 }
 
-                // YYYY-MM-DD
+                // YYYY-MM-DD or YYYYMMDD
                 var yearString = _dateString.Substring(0, 4);
-                var dayString = _dateString.Substring(8, 2);
-                var monthString = _dateString.Substring(5, 2);
+                var dayString = _dateString.Length == 8 ? _dateString.Substring(6, 2) : _dateString.Substring(8, 2);
+                var monthString = _dateString.Length == 8 ? _dateString.Substring(4, 2) : _dateString.Substring(5, 2);
                 return new DateTime(int.Parse(yearString), int.Parse(monthString), int.Parse(dayString));
             }
         }
