@@ -112,6 +112,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Web.Ftp
 							browseRequest.Timeout = 10000;
 
 							var resp2 = (FtpWebResponse)browseRequest.GetResponse();
+							resp2.Close();
 						}
 						catch (WebException exc)
 						{
@@ -137,6 +138,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Web.Ftp
 							createDirRequest.Timeout = 10000;
 
 							var resp =(FtpWebResponse) createDirRequest.GetResponse();
+							resp.Close();
 						}
 					}
 
