@@ -28,7 +28,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return d;
         }
