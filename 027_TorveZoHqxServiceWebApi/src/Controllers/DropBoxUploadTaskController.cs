@@ -25,7 +25,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             try
             {
                 // Both the type and the case-insensitive id must match. First throws when nothing
-                // matches, and the catch returns 404 with null.
+                // matches, and the catch answers with 404.
                 task =
                     DataModelConverter.Convert(
                         TorveZo.Hqx.Service.Engine.Data.EngineData.Instance.Tasks.First(
@@ -33,7 +33,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return task;
         }
