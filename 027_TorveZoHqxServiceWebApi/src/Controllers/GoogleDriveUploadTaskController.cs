@@ -22,7 +22,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <param name="taskId">The id of the upload task to retrieve.</param>
     public DataModels.GoogleDriveUploadTask Get(string taskId)
     {
-      // Stays null when no matching task exists, so the body is null alongside the 404 status.
+      // Stays null until a matching task is found; a missing task ends in a 404 response.
       DataModels.GoogleDriveUploadTask task = null;
       try
       {
@@ -34,7 +34,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       {
         // Every failure maps to 404, including a null taskId or a null task passed to the
         // converter.
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
 
       return task;
