@@ -18,10 +18,10 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <param name="signupInfo">The signup info.</param>
     [HttpPost]
     [ActionName("Signup")]
-    public async void Signup([FromBody]SuruSignupInfo signupInfo)
+    public async Task Signup([FromBody]SuruSignupInfo signupInfo)
     {
-      // The method is async void, so the response may already be sent before the await finishes,
-      // and setting the status in the catch may not reach the client.
+      // The method returns a Task, so the response is sent only after the await finishes,
+      // and the status thrown in the catch answers the same request.
       try
       {
         // The token is handed to the engine only after sign-up succeeds. A failed sign-up stores
@@ -32,7 +32,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       catch
       {
         // Any sign-up failure is reported as 404, whatever the cause was.
-        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+        throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
       }
     }
 
@@ -42,7 +42,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <param name="loginInfo">The login info.</param>
     [HttpPost]
     [ActionName("Login")]
-    public async void Login([FromBody]SuruLoginInfo loginInfo)
+    public async Task Login([FromBody]SuruLoginInfo loginInfo)
     {
       try
       {
@@ -54,7 +54,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       {
         // A failed login is reported as 401 Unauthorized, unlike the other actions here, which use
         // 404.
-        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.Unauthorized);
+        throw new HttpResponseException(System.Net.HttpStatusCode.Unauthorized);
       }
     }
 
@@ -63,9 +63,9 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// </summary>
     [HttpGet]
     [ActionName("Logout")]
-    public async void Logout()
+    public async Task Logout()
     {
-      // Logout has no try/catch. An exception thrown after the await escapes an async void method
+      // Logout has no try/catch. An exception thrown by the await propagates through the returned Task
       // and is not caught here.
       await EngineData.Instance.SuruDeviceAuthentication.Logout();
     }
@@ -82,7 +82,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
 
       try
       {
-        // This action returns a Task, so it is awaited properly, unlike the async void actions.
+        // This action returns a Task, so it is awaited properly.
         output = await EngineData.Instance.SuruDeviceAuthentication.GetAllProducts();
       }
       catch
@@ -99,7 +99,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <param name="productInfo">The product info.</param>
     [HttpPost]
     [ActionName("RegisterProduct")]
-    public async void RegisterProduct([FromBody]RegisterProductInfo productInfo)
+    public async Task RegisterProduct([FromBody]RegisterProductInfo productInfo)
     {
       try
       {
@@ -108,7 +108,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+        throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
       }
     }
 
@@ -118,7 +118,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <param name="deviceInfo">The device info.</param>
     [HttpPost]
     [ActionName("RegisterDevice")]
-    public async void RegisterDevice([FromBody]RegisterDeviceInfo deviceInfo)
+    public async Task RegisterDevice([FromBody]RegisterDeviceInfo deviceInfo)
     {
       try
       {
@@ -128,7 +128,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+        throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
       }
     }
 
@@ -138,7 +138,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <param name="productInfo">The product info.</param>
     [HttpPut]
     [ActionName("UpdateProduct")]
-    public async void UpdateRegisteredProducts([FromBody]UpdateProductInfo productInfo)
+    public async Task UpdateRegisteredProducts([FromBody]UpdateProductInfo productInfo)
     {
       try
       {
@@ -147,7 +147,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+        throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
       }
     }
 
@@ -157,7 +157,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <param name="productInfo">The product info.</param>
     [HttpDelete]
     [ActionName("UnregisterProduct")]
-    public async void UnregisterProduct([FromBody]UpdateProductInfo productInfo)
+    public async Task UnregisterProduct([FromBody]UpdateProductInfo productInfo)
     {
       try
       {
@@ -166,7 +166,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+        throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
       }
     }
   }
