@@ -31,7 +31,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch 
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
 
       return task;
@@ -57,12 +57,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
 
       return output;
@@ -138,7 +138,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
     }
 
@@ -176,7 +176,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
     }
 
@@ -222,7 +222,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
     }
 
@@ -248,7 +248,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
     }
 
