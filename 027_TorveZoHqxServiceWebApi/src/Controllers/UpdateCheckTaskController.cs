@@ -24,7 +24,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = System.Net.HttpStatusCode.NotFound;
+                throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
             }
 
             return dataModelTask;
@@ -50,9 +50,8 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             else
             {
-                // A missing or unparsable body yields 406 and an empty id.
-                this.ActionContext.Response.StatusCode = System.Net.HttpStatusCode.NotAcceptable;
-                return string.Empty;
+                // A missing or unparsable body yields 406.
+                throw new HttpResponseException(System.Net.HttpStatusCode.NotAcceptable);
             }
         }
 
