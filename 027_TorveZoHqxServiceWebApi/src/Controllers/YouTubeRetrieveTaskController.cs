@@ -31,7 +31,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       catch
       {
         // All failures, including a null taskId, are reported as 404.
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
 
       return task;
