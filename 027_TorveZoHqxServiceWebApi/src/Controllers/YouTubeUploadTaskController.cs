@@ -30,7 +30,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
 
       return task;
