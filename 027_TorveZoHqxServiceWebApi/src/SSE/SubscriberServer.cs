@@ -173,6 +173,11 @@ namespace TorveZo.Hqx.Service.WebApi.SSE
 				CreateSubscriber(body, tcs);
 
 			}
+			else
+			{
+				context.Response.StatusCode = 404;
+				tcs.SetResult(true);
+			}
 			return tcs.Task;
 		}
 
