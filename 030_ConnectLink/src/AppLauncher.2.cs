@@ -138,6 +138,18 @@ namespace ConnectLink
 				e.Cancel = true;
 				return;
 			}
+			// On logoff or shutdown, SessionEnding has already closed the job windows, so that
+			// step is skipped here.
+			if (!_systemClose && _settingsWindow != null)
+			{
+				// If any job window refuses to close, the main window stays open.
+				if (!CloseAllJobWindows())
+				{
+					e.Cancel = true;
+					base.OnClosing(e);
+					return;
+				}
+			}
 			// Handlers are unhooked before the API client stops, so late task events do not reach
 			// a window that is closing.
 			RegConnection.OnResponseComplete -= this._regConnection_OnResponseComplete;
@@ -155,19 +167,9 @@ namespace ConnectLink
 				}
 				mApiClient.Stop();
 			}
-			// On logoff or shutdown, SessionEnding has already closed the job windows, so that
-			// step is skipped here.
 			if (_systemClose)
 			{
 				return;
-			}
-			if (_settingsWindow != null)
-			{
-				// If any job window refuses to close, the main window stays open.
-				if (!CloseAllJobWindows())
-				{
-					e.Cancel = true;
-				}
 			}
 			base.OnClosing(e);
 		}
