@@ -273,6 +273,12 @@ namespace ConnectLink
 
         private void SplitSessions_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
+            if (JobSelector.SelectedJobs == null || JobSelector.SelectedTab == null || JobSelector.SelectedJob == null)
+            {
+                e.Handled = true;
+                return;
+            }
+
             // CanExecute stays true once any joined job qualifies. It is reset to false and the
             // loop stops when the focused job has uploads.
             foreach (var j in JobSelector.SelectedJobs)
