@@ -261,7 +261,7 @@ namespace ConnectLink
                 {
                     _loadingJobsProgress.Close();
                 }
-                if (args.Result is WorkSpace)
+                if (args.Error == null && args.Result is WorkSpace)
                 {
                     workspace = (WorkSpace)args.Result;
                 }
