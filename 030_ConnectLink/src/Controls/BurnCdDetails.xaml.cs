@@ -327,6 +327,7 @@ namespace ConnectLink.Controls
 						Alert.ShowMessage(m_jobWindow, "Error", "DVDSelectEmptyFolder");
 						Cancel.Visibility = Visibility.Collapsed;
             Burn.Visibility = Visibility.Visible;
+						StopProgress();
 					}
 					else
 					{
@@ -357,6 +358,10 @@ namespace ConnectLink.Controls
 						try { this.Close(); }
 						catch { }
 					}
+				}
+				else
+				{
+					StopProgress();
 				}
 	    }
 	    else
