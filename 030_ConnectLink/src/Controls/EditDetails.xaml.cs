@@ -759,11 +759,10 @@ namespace ConnectLink.Controls
                     Bookmark newBookmark = new Bookmark();
                     newBookmark.Segment = this._jobDataViewer.CurrentSegment;
 
-                    newBookmark.Segment.RelativePath = Path.GetDirectoryName(newVideoFilePath);
-                    newBookmark.RelativeVideoFilePath = newVideoRelativeFilePath;
+                    newBookmark.RelativeVideoFilePath = string.IsNullOrEmpty(relativeNewVideoFolder) ? newVideoRelativeFilePath : Path.Combine(relativeNewVideoFolder, newVideoRelativeFilePath);
 
                     if (dataFileCreated)
-                        newBookmark.RelativeDataFilePath = Path.GetFileName(dataFilePath);
+                        newBookmark.RelativeDataFilePath = string.IsNullOrEmpty(relativeNewVideoFolder) ? Path.GetFileName(dataFilePath) : Path.Combine(relativeNewVideoFolder, Path.GetFileName(dataFilePath));
 
                     // A recorded source becomes VideoClip. Other sources are kept.
                     newBookmark.Source = bm.Source == BookmarkSource.Recorded ? BookmarkSource.VideoClip : bm.Source;
@@ -773,7 +772,7 @@ namespace ConnectLink.Controls
 
                     DateTime timestamp = bm.TimeStamp;
                     string imageName = Utilities.GetVideoImageFileName(newBookmark.RelativeVideoFilePath);
-                    Utilities.CreateImageFromVideo(Path.Combine(this._jobDataViewer.CurrentSegment.RelativePath, imageName), newBookmark.VideoFilePath);
+                    Utilities.CreateImageFromVideo(Path.Combine(this._jobDataViewer.CurrentSegment.Path, imageName), newBookmark.VideoFilePath);
 
                     newBookmark.RelativeImageFilePath = imageName;
 
