@@ -1031,6 +1031,11 @@ namespace ConnectLink.Controls
             {
                 // The device becomes current and its events are attached before it is queried. If
                 // a query throws, the catch calls ShutdownSquid to detach them again.
+                if (_currentSquid != null)
+                {
+                    _currentSquid.KeyPressed -= SquidDevice_KeyPressed;
+                    _currentSquid.ResponseAvailable -= m_squidDevice_ResponseAvailable;
+                }
                 _currentSquid = squid;
                 _currentSquid.KeyPressed += SquidDevice_KeyPressed;
                 _currentSquid.ResponseAvailable += m_squidDevice_ResponseAvailable;
@@ -1620,6 +1625,20 @@ namespace ConnectLink.Controls
             catch (Exception ex)
             {
                 _logger.CreateLogEntry(ex, "StartRecordingUserVideo", "Error starting user video record", ex.Message);
+                _recordingUserVideo = false;
+                ButtonUserVideo.Content = FindResource("GrayVideo");
+                Utilities.ResumeSleep();
+                if (_currentSquid != null)
+                {
+                    try
+                    {
+                        _currentSquid.SetRecordLedState(SquidDeviceState.Off);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.CreateLogEntry(e, "StartRecordingUserVideo", "Error setting Record LED", e.Message);
+                    }
+                }
             }
         }
 
@@ -1731,6 +1750,9 @@ namespace ConnectLink.Controls
             catch (Exception ex)
             {
                 _logger.CreateLogEntry(ex, "StartRecordingAutologVideo", "Error starting autolog", ex.Message);
+                _recordingAutologVideo = false;
+                ButtonLogger.Content = FindResource("GrayLogger");
+                Utilities.ResumeSleep();
             }
         }
 
