@@ -319,6 +319,8 @@ namespace ConnectLink.Controls
                 mCurrentAudio = aud;
                 SetControl(false);
             }
+            else
+                mSelectionChanging = false;
         }
 
         /// <summary>
@@ -377,6 +379,8 @@ namespace ConnectLink.Controls
                 mCurrentAudio = aud;
                 SetControl(false);
             }
+            else
+                mSelectionChanging = false;
         }
 
         public void SetControlNone()
@@ -565,8 +569,8 @@ namespace ConnectLink.Controls
             controlArg.RoutedEvent = ControlChangedEvent;
             this.RaiseEvent(controlArg);
 
-            // This is the only place the flag is cleared. Every path that sets it is expected to
-            // end in a call to this method.
+            // The flag is cleared here, or by the device overloads of SetControl when the device
+            // asked for is already current.
             mSelectionChanging = false;
         }
 
