@@ -205,18 +205,23 @@ namespace ConnectLink.Controls
                 _this.ResetImages();
             }
 
-            // A new worker per change; the previous one is not cancelled, and each completion
-            // calls ResetImages.
+            // A new worker per change; the previous one is not cancelled, but a completion for a
+            // job that is no longer current is ignored.
+            var job = _this.Job;
             _this._backgroundWorker = new BackgroundWorker { WorkerReportsProgress = false };
             _this._backgroundWorker.DoWork += (s, e) =>
                                                  {
                                                      if (!(e.Argument is Job))
                                                          return;
-                                                     _this.Cloned = ((Job) e.Argument).Clone();
-                                                     _this.Cloned.LoadForDisplay();
+                                                     var clone = ((Job) e.Argument).Clone();
+                                                     clone.LoadForDisplay();
+                                                     e.Result = clone;
                                                  };
             _this._backgroundWorker.RunWorkerCompleted += (a, b) =>
                                                              {
+                                                                 if (!ReferenceEquals(job, _this.Job))
+                                                                     return;
+                                                                 _this.Cloned = b.Error == null ? b.Result as Job : null;
                                                                  _this.ResetImages();
                                                                  _this._backgroundWorker = null;
                                                              };
@@ -340,15 +345,18 @@ namespace ConnectLink.Controls
                                 // Dictionary.Add throws on a key that already exists; the catch
                                 // below then stops loading.
                                 _bookmarksKeys.Add(bm2.ToString(), bm);
-                                if (_imageTemplate.Content == null) { return; }
-                                DraggableListView dli = _imageTemplate.Content as DraggableListView;
-                                if (dli == null) { return; }
-                                // Scrolls to the newest thumbnail. Its container may not exist
-                                // yet, in which case the scroll is skipped.
-                                var itemCont = dli.ItemContainerGenerator.ContainerFromIndex(_imageThumbs.Count -1);
-                                if (!(itemCont is ListViewItem))
-                                    return;
-                                ((ListViewItem) itemCont).BringIntoView();
+                                if (_imageTemplate.Content != null)
+                                {
+                                    DraggableListView dli = _imageTemplate.Content as DraggableListView;
+                                    if (dli != null)
+                                    {
+                                        // Scrolls to the newest thumbnail. Its container may not exist
+                                        // yet, in which case the scroll is skipped.
+                                        var itemCont = dli.ItemContainerGenerator.ContainerFromIndex(_imageThumbs.Count -1);
+                                        if (itemCont is ListViewItem)
+                                            ((ListViewItem) itemCont).BringIntoView();
+                                    }
+                                }
                             }
 
                         }
