@@ -36,6 +36,7 @@ namespace ConnectLink.Controls
         private DvdRipper m_ripper;
         private bool m_currentlyRipping;
         private string m_currentFolderName;
+        private string m_discSerial;
         private bool m_maxItemsSet;
         private int m_currentTitleNumber;
         private int m_currentItemProgress;
@@ -132,8 +133,8 @@ namespace ConnectLink.Controls
 
         private void FinalizeReport()
         {
-            // The serial is read from the drive as it is when Done is clicked.
-            string serial = Utilities.GetDVDUniqueID(new DriveInfo(m_currentdrive.DriveName));
+            // The serial was read from the disc when the rip started.
+            string serial = m_discSerial;
             DvdImportJob importJob = new DvdImportJob(RemoveDuplicateTitles(m_ripper.VideoTitles), m_currentFolderName, m_tempJobData)
             {
                 WorkSpace = mDefaultWorkspace,
@@ -217,6 +218,7 @@ namespace ConnectLink.Controls
                 if (!Directory.Exists(folder))
                     DirectoryEx.CreateDirectory(folder);
 
+                m_discSerial = Utilities.GetDVDUniqueID(new DriveInfo(m_currentdrive.DriveName));
                 m_ripper = new DvdRipper();
                 m_ripper.SetToolsFolder(Path.Combine(AppLauncher.Instance.ConnectLinkPath, "VideoTools"));
 
