@@ -227,9 +227,10 @@ namespace ConnectLink.Controls
             }
             else
             {
-                // The ContentData cast assumes every non recycle target that got this far is a
-                // WorkSpace.
-                if (!Utilities.CheckSameDrive(dropLocation, ((WorkSpace)mDropTarget.ContentData).Location))
+                // Non recycle targets that are not a WorkSpace take no drop here.
+                if (workspace == null)
+                    return;
+                if (!Utilities.CheckSameDrive(dropLocation, workspace.Location))
                 {
                     if (args.DragEventArgs.KeyStates == (DragDropKeyStates.ControlKey | DragDropKeyStates.LeftMouseButton))
                     {
@@ -511,7 +512,7 @@ namespace ConnectLink.Controls
                 }
                 else if (tab.ContentData is WorkSpace || tab.Type == TabType.Backup)
                 {
-                    if (((WorkSpace)tab.ContentData).Type != TaldaVo.ConnectLink.Common.WorkspaceType.Import)
+                    if (!(tab.ContentData is WorkSpace) || ((WorkSpace)tab.ContentData).Type != TaldaVo.ConnectLink.Common.WorkspaceType.Import)
                         return this.WorkspaceTemplate;
                     else
                         return this.ImportTemplate;
