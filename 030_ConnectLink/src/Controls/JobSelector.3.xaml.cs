@@ -529,13 +529,13 @@ namespace ConnectLink.Controls
                         }
 
                         tutorialJob = item.TryGetTutorialJob(tutorialContents);
-                        // With no tutorial job and prompting turned off, the else branch adds a
-                        // null tutorialJob to importJobs and removes the tutorial file.
+                        // With no tutorial job and prompting turned off, nothing is imported and
+                        // the tutorial file is kept.
                         if (tutorialJob == null && TaldaVo.ConnectLink.Common.Utilities.SystemData.Preferences.PromptImportJobs)
                         {
                             importJobs.AddRange(GetNewJobs(item));
                         }
-                        else
+                        else if (tutorialJob != null)
                         {
                             importJobs.AddRange(new List<Job> { tutorialJob });
                             item.RemoveTutorialFile();
@@ -664,6 +664,7 @@ namespace ConnectLink.Controls
                 _repairJobsProgress.SetText(LocaleSelector.GetValue("RepairingMedia"));
                 _repairJobsProgress.SetPercentDone(0);
                 BackgroundWorker worker = new BackgroundWorker() { WorkerReportsProgress = true };
+                Exception workerError = null;
                 // This runs on a worker thread and calls the progress popup from there.
                 worker.DoWork += (sender, args) =>
                 {
@@ -690,6 +691,7 @@ namespace ConnectLink.Controls
 
                 worker.RunWorkerCompleted += (sender, args) =>
                 {
+                    workerError = args.Error;
                     if (_repairJobsProgress != null)
                     {
                         _repairJobsProgress.Close();
@@ -702,7 +704,14 @@ namespace ConnectLink.Controls
                 // repaired are full by the time they are read below.
                 _repairJobsProgress.ShowDialog();
 
-                if (notFixed.Count == 0)
+                // After a worker error, the files it did not get to count as not fixed, so their
+                // status files are kept.
+                if (workerError != null)
+                {
+                    notFixed.AddRange(videoList.Where(v => !repaired.Contains(v) && !notFixed.Contains(v)));
+                }
+
+                if (notFixed.Count == 0 && workerError == null)
                 {
                     success = true;
                 }
