@@ -463,7 +463,7 @@ namespace ConnectLink.Controls
             if (!(action.Destination is WorkSpace workspace)) return;
             if (!(action.Target is IEnumerable<Job> jobs) && !(action.Target is IEnumerable<DatabaseJob> dbJobs)) return;
 
-            foreach (var job in (ObservableCollection<Job>)action.Target)
+            foreach (var job in ((IEnumerable)action.Target).OfType<DatabaseItem>())
             {
                 _preSelectedJobs.Add(job);
             }
