@@ -146,6 +146,9 @@ namespace ConnectLink.DeviceUpdates
         private void ReloadRemovableDriveList()
         {
             // Save current selection when refreshing list
+            string previousName = DriveList.SelectedItem is SpaceDriveInfo
+                ? ((SpaceDriveInfo)DriveList.SelectedItem).Info.Name
+                : null;
             DriveInfo selectedDrive = null;
 
             // Clearing the bound collection drops the ListView selection, which is why the
@@ -175,12 +178,18 @@ namespace ConnectLink.DeviceUpdates
                         Info = driveInfo,
                         SpaceNeeded = mNeeded
                     });
+                    if (previousName != null && driveInfo.Name == previousName)
+                    {
+                        selectedDrive = driveInfo;
+                        continue;
+                    }
                     // NOTE: Required drives will always be unique, only if they exist
                     if (string.IsNullOrEmpty(mDevicePath))
                     {
                         continue;
                     }
-                    if (driveInfo.Name == mDevicePath)
+                    if (driveInfo.Name == mDevicePath &&
+                        (selectedDrive == null || selectedDrive.Name != previousName))
                     {
                         selectedDrive = driveInfo;
                     }
@@ -225,26 +234,36 @@ namespace ConnectLink.DeviceUpdates
                 return;
             }
 
-            // The formats are lowered first, so "xfat" matches "exFAT" in any casing.
-            if (((SpaceDriveInfo)DriveList.SelectedItem).Info.DriveFormat.ToLowerInvariant().Contains("ntfs") ||
-                ((SpaceDriveInfo)DriveList.SelectedItem).Info.DriveFormat.ToLowerInvariant().Contains("xfat"))
+            try
             {
-                Alert.ShowMessage(Window.GetWindow(this),
-                    LocaleSelector.GetValue("NotSupported"),
-                    String.Format(LocaleSelector.GetValue("DriveType_NotSupported"),
-                        ((SpaceDriveInfo)DriveList.SelectedItem).Info.DriveFormat));
-                return;
-            }
+                // The formats are lowered first, so "xfat" matches "exFAT" in any casing.
+                if (((SpaceDriveInfo)DriveList.SelectedItem).Info.DriveFormat.ToLowerInvariant().Contains("ntfs") ||
+                    ((SpaceDriveInfo)DriveList.SelectedItem).Info.DriveFormat.ToLowerInvariant().Contains("xfat"))
+                {
+                    Alert.ShowMessage(Window.GetWindow(this),
+                        LocaleSelector.GetValue("NotSupported"),
+                        String.Format(LocaleSelector.GetValue("DriveType_NotSupported"),
+                            ((SpaceDriveInfo)DriveList.SelectedItem).Info.DriveFormat));
+                    return;
+                }
 
-            // Free space must be strictly greater than needed: with 4,000,000,000 bytes needed,
-            // exactly 4,000,000,000 free is rejected.
-            if (((SpaceDriveInfo)DriveList.SelectedItem).Info.AvailableFreeSpace <=
-                mNeeded)
+                // Free space must be strictly greater than needed: with 4,000,000,000 bytes needed,
+                // exactly 4,000,000,000 free is rejected.
+                if (((SpaceDriveInfo)DriveList.SelectedItem).Info.AvailableFreeSpace <=
+                    mNeeded)
+                {
+                    Alert.ShowMessage(Window.GetWindow(this),
+                        LocaleSelector.GetValue("NotEnoughSpace"),
+                        String.Format(LocaleSelector.GetValue("DriveSpace_Exceeded"),
+                            Utilities.BytesToString(mNeeded)));
+                    return;
+                }
+            }
+            catch (IOException ioException)
             {
-                Alert.ShowMessage(Window.GetWindow(this),
-                    LocaleSelector.GetValue("NotEnoughSpace"),
-                    String.Format(LocaleSelector.GetValue("DriveSpace_Exceeded"),
-                        Utilities.BytesToString(mNeeded)));
+                var nm = MethodBase.GetCurrentMethod().Name;
+                new ClassLogger(LoggingLibrary.DeviceUpdate, "ThumbUpdate").CreateLogEntry(ioException, nm,
+                    "An exception occurred accessing a removable drive", string.Empty);
                 return;
             }
 
