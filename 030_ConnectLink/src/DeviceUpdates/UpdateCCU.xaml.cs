@@ -83,7 +83,7 @@ namespace ConnectLink.DeviceUpdates
 
             InitializeComponent();
 
-            GetUpdateVersion();
+            Dispatcher.BeginInvoke(new Action(GetUpdateVersion));
         }
 
         #endregion
@@ -146,6 +146,12 @@ namespace ConnectLink.DeviceUpdates
                 {
                     ClassLogger log = new ClassLogger(LoggingLibrary.ConnectLink, "UpdateChanges");
                     log.CreateLogEntry(ex, MethodBase.GetCurrentMethod().Name, "An exception occurred downloading files in Updater Program", string.Empty);
+                    // A stopped download reports OperationCanceledException; the cancel was already raised.
+                    if (ex is OperationCanceledException)
+                        return;
+                    SetProgress(0);
+                    UpdateFailure(LocaleSelector.GetValue("DeviceError"));
+                    RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                 }));
             }
             else if (isDone)
@@ -359,7 +365,10 @@ namespace ConnectLink.DeviceUpdates
             }
 
             if (UpdateItemList.Count <= 0)
+            {
+                UpdateItemList.Add(new UpdateItem(details, string.Empty, UpdateItemStatus.Failure));
                 return;
+            }
 
             UpdateItem last = UpdateItemList.Last();
 
