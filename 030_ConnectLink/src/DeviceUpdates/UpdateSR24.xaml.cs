@@ -76,9 +76,9 @@ namespace ConnectLink.DeviceUpdates
             DataContext     = this;
             
             InitializeComponent();
-            // The constructor starts the whole pipeline: download, extract, verify and copy, each
-            // step triggered by the end of the previous one.
-            GetUpdateVersion();
+            // The constructor queues the whole pipeline on the dispatcher: download, extract, verify
+            // and copy, each step triggered by the end of the previous one.
+            Dispatcher.BeginInvoke(new Action(GetUpdateVersion));
         }
 
         public event UpdateCompleteEventHandler UpdateComplete;
@@ -358,7 +358,7 @@ namespace ConnectLink.DeviceUpdates
                         updatesAvail.AppendLine(PICUPDATE);
                         mUpdateFileList.Add(jumpToBootFile);
                     }
-                    if(latestDSPARMPICVersion.Length > 3 && latestDSPARMPICVersion[3] > currentDSPARMPICVersion[3])
+                    if(latestDSPARMPICVersion.Length > 3 && (currentDSPARMPICVersion.Length <= 3 || latestDSPARMPICVersion[3] > currentDSPARMPICVersion[3]))
                     {
                         mUpdateFileList.Add(bleUpdateFile);
                         mUpdateFileList.Add(btUpdateFile);
@@ -379,7 +379,8 @@ namespace ConnectLink.DeviceUpdates
                         mUpdateFileList.Add(jumpToBootFile);
                         updatesAvail.AppendLine(PICUPDATE);
                         mUpdateFileList.Add(picBootFile);
-                        mUpdateFileList.Add(bleUpdateFile);
+                        if (!string.IsNullOrEmpty(bleUpdateFile))
+                            mUpdateFileList.Add(bleUpdateFile);
                         mUpdateFileList.Add(btUpdateFile);
                     }
 
@@ -446,6 +447,7 @@ namespace ConnectLink.DeviceUpdates
             // dispatcher pumping. Progress updates and the Cancel button therefore still work
             // while the checksum is computed.
             DispatcherFrame mFrame = new DispatcherFrame();
+            Exception error = null;
 
             // This replaces any earlier worker in mProgramWorker, so Cancel() reaches this
             // checksum worker until PerformLocatorUpdate creates the copy worker.
@@ -457,11 +459,17 @@ namespace ConnectLink.DeviceUpdates
             };
             mProgramWorker.RunWorkerCompleted += (a, b) =>
             {
+                error = b.Error;
                 mFrame.Continue = false;
             };
             mProgramWorker.RunWorkerAsync();
 
             Dispatcher.PushFrame(mFrame);
+
+            if (error != null)
+            {
+                throw error;
+            }
 
             return result;
         }
@@ -788,11 +796,17 @@ namespace ConnectLink.DeviceUpdates
         /// </summary>
         private void ExtractWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
-            // The next step runs only when the extraction reports true. Any other result leaves
-            // the screen at the extraction step without raising UpdateComplete.
-            if (args.Result is bool && (bool)args.Result == true)
+            // The next step runs only when the extraction reports true. Any other result marks
+            // the extraction step failed and raises UpdateComplete.
+            if (args.Error == null && args.Result is bool && (bool)args.Result == true)
             {
                 VerifyLocator();
+            }
+            else
+            {
+                SetProgress(0);
+                UpdateFailure(LocaleSelector.GetValue("DeviceExtractFailed"));
+                RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
             }
         }
 
@@ -854,6 +868,14 @@ namespace ConnectLink.DeviceUpdates
                 {
                     ClassLogger logger = new ClassLogger(LoggingLibrary.UPLOAD_SERVICE, "UpdateChanges");
                     logger.CreateLogEntry(ex, MethodInfo.GetCurrentMethod().Name, "An exception occurred downloading files in Updater Program", String.Empty);
+                    // A stopped download reports OperationCanceledException; the cancel was already raised.
+                    if (ex is OperationCanceledException)
+                    {
+                        return;
+                    }
+                    SetProgress(0);
+                    UpdateFailure(LocaleSelector.GetValue("DeviceError"));
+                    RaiseUpdateCompleteEvent(UpdateCompleteType.Error);
                 }));
             }
             else if (isDone)
@@ -862,13 +884,14 @@ namespace ConnectLink.DeviceUpdates
                 // Downloaded bytes are checked against updateCRC by UpdateCheck.
                 Dispatcher.BeginInvoke(new Action(ExtractPackage));
             }
-            else if (mCancellation)
+            else if (mCancellation && !mUpdateCheck.Cancelled)
             {
                 UpdateFailure(LocaleSelector.GetValue("DeviceCancelled"));
                 SetProgress(0);
                 // This tells UpdateCheck to stop the download. It only happens on a progress
                 // report after Cancel has been pressed.
                 mUpdateCheck.Cancelled = true;
+                Dispatcher.BeginInvoke(new Action(() => RaiseUpdateCompleteEvent(UpdateCompleteType.Cancelled)));
             }
         }
     }
