@@ -602,11 +602,19 @@ namespace ConnectLink.DeviceUpdates
         /// </summary>
         private void ExtractWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
-            // A false or missing result ends the chain here with no event raised. Exceptions in
-            // the worker instead report failure through FireFailed.
-            if (args.Result is bool && (bool)args.Result)
+            // A pending cancel is reported as cancelled. A false or missing result, including
+            // one from an exception in the worker, reports failure through FireFailed.
+            if (mCancellation)
+            {
+                FireCancelled();
+            }
+            else if (args.Result is bool && (bool)args.Result)
             {
                 VerifyQRing();
+            }
+            else
+            {
+                FireFailed();
             }
         }
 
@@ -638,7 +646,7 @@ namespace ConnectLink.DeviceUpdates
             }
             catch (Exception)
             {
-                FireFailed();
+                doWorkEventArgs.Result = false;
             }
         }
 
@@ -647,7 +655,7 @@ namespace ConnectLink.DeviceUpdates
         /// </summary>
         private void CopyStreamProgress(object sender, CopyStreamEventArgs args)
         {
-            if (args.CopyFileAction == CopyFileAction.Cancel)
+            if (mCancellation)
             {
                 args.CopyFileAction = CopyFileAction.Cancel;
 
@@ -701,8 +709,8 @@ namespace ConnectLink.DeviceUpdates
                         progress.Value = (int)((bytesDownloaded * 100) / totalBytes);
                     }));
 
-            // A download exception is logged and reported only. No completion event is raised on
-            // this path.
+            // A download exception is logged and reported, then the update is reported as
+            // failed.
             if (ex != null)
             {
                 Dispatcher.BeginInvoke(
@@ -713,8 +721,9 @@ namespace ConnectLink.DeviceUpdates
                             logger.CreateLogEntry(ex, System.Reflection.MethodBase.GetCurrentMethod().Name, "An exception occurred downloading files in Updater Program", string.Empty);
                             ExceptionReporter.ReportException(ex, "");
                         }));
+                FireFailed();
             }
-            else if (isDone)
+            else if (isDone && !mCancellation)
             {
                 // Extraction is started on the UI thread because ExtractPackage starts a worker
                 // and writes UI-bound state.
@@ -723,9 +732,11 @@ namespace ConnectLink.DeviceUpdates
             else
             {
                 // Cancellation during download is only observed when the next progress callback
-                // arrives. The download itself is not stopped here.
-                if (mCancellation)
+                // arrives. The download is stopped here and the cancel reported once.
+                if (mCancellation && !mUpdateCheck.Cancelled)
                 {
+                    mUpdateCheck.OnProgress -= mFirmware_OnProgress;
+                    mUpdateCheck.Cancelled = true;
                     FireCancelled();
                 }
             }
