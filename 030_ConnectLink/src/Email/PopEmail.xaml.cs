@@ -73,17 +73,19 @@ namespace ConnectLink.Email
         }
 
         /// <summary>
-        /// Sending is not blocked by validation errors, so int.Parse throws on an empty or
-        /// non-numeric port.
+        /// Sending is not blocked by validation errors, so an empty or non-numeric port
+        /// stops the send before it starts.
         /// </summary>
         private void btnSend_Click(object sender, RoutedEventArgs e)
         {
+            int port;
+            if (!int.TryParse(tbPort.Text, out port)) return;
             lblMessage.Text = LocaleSelector.Instance.Strings["Sending"];
             // Hides Send and shows Cancel; only the completion handler switches them back.
             DisableControls();
 
             _emailSettings = new EmailSettings(
-                int.Parse(tbPort.Text),
+                port,
                 tbClient.Text,
                 cbSsl.IsChecked != null && cbSsl.IsChecked.Value,
                 tbUsername.Text,
@@ -135,8 +137,8 @@ namespace ConnectLink.Email
 
 
         /// <summary>
-        /// Because the checkbox is bound, setting IsChecked on load also fires this and overwrites
-        /// the loaded port with 587.
+        /// Because the checkbox is bound, setting IsChecked on load also fires this, so the load
+        /// sets the saved port after it.
         /// </summary>
         private void cbSsl_Checked(object sender, RoutedEventArgs e)
         {
@@ -157,14 +159,14 @@ namespace ConnectLink.Email
 
             //if not correct type then dont update settings
             if (SystemData.EmailSettings.Type != EmailType.Smtp) return;
-            // The port is set before IsChecked, so a saved SSL flag that changes the checkbox
-            // replaces the saved port with 587 or 25.
+            // IsChecked is set before the port, so a saved SSL flag that changes the checkbox
+            // does not replace the saved port.
             tbClient.Text = SystemData.EmailSettings.Server;
             tbEmailAddress.Text = SystemData.EmailSettings.EmailAddress;
             tbUsername.Text = SystemData.EmailSettings.UserName;
+            cbSsl.IsChecked = SystemData.EmailSettings.Ssl;
             tbPort.Text = Convert.ToString(SystemData.EmailSettings.Port);
             pwbPassword.Password = SystemData.EmailSettings.Password;
-            cbSsl.IsChecked = SystemData.EmailSettings.Ssl;
         }
     }
 }
