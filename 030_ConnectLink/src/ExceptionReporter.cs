@@ -147,15 +147,19 @@ namespace ConnectLink
             m_worker.DoWork -= m_worker_DoWork;
             m_worker.RunWorkerCompleted -= m_worker_RunWorkerCompleted;
 
-            // DoWork sets Cancel only when ZipEmail succeeded and cancellation was requested, so a
-            // failed zip still falls through to opening the message.
+            // DoWork sets Cancel only when ZipEmail succeeded and cancellation was requested; a
+            // failed zip arrives as e.Error and is reported instead of opening the message.
+            if (e.Error != null)
+            {
+                ShowExceptionReportWindow(m_owner, e.Error, null);
+                return;
+            }
+
             if (e.Cancelled)
             {
                 return;
             }
 
-            // If ZipEmail threw before m_content was assigned, m_content is null or left from an
-            // earlier run.
             m_message.Open(Utilities.SystemData.EmailSettings, m_content, m_owner);
         }
 
@@ -173,8 +177,8 @@ namespace ConnectLink
             {
                 string logPath = Path.Combine(Utilities.LoggingPath, Settings.Default.LogFileName);
                 // hh is the 12-hour clock, so 09:30 and 21:30 give the same name; with
-                // CreateNewMode an existing file makes Open throw, which the catch turns into
-                // false.
+                // CreateNewMode an existing file makes Open throw, which the catch passes on to
+                // the worker.
                 string zipPath = Path.Combine(Utilities.GetAppTempDirectoryPath(), Environment.UserName + String.Format("{0:yyMMddhhmmss}", DateTime.Now) + ".zip");
                 m_message = new EmailMessage();
 
@@ -199,7 +203,7 @@ namespace ConnectLink
             }
             catch
             {
-                return false;
+                throw;
             }
         }
 
