@@ -39,7 +39,7 @@ namespace ConnectLink.Hardware
                 0, hwndParent, (int)(Native.DIGCF.DIGCF_DEVICEINTERFACE | Native.DIGCF.DIGCF_PRESENT));
             // SetupDiGetClassDevs signals failure with INVALID_HANDLE_VALUE rather than zero, so
             // the check compares against that constant.
-            if (mDeviceInfoSet.ToInt32() == Native.INVALID_HANDLE_VALUE)
+            if (mDeviceInfoSet.ToInt64() == Native.INVALID_HANDLE_VALUE)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
@@ -135,7 +135,7 @@ namespace ConnectLink.Hardware
                         }
 
                         // get the device path from the detail data buffer
-                        IntPtr pDevicePath = (IntPtr)((int)detailDataBuffer + Marshal.SizeOf(typeof(int)));
+                        IntPtr pDevicePath = new IntPtr(detailDataBuffer.ToInt64() + Marshal.SizeOf(typeof(int)));
                         // DevicePath follows the 4-byte cbSize field, so it starts at buffer + 4.
                         // The string is copied out before the buffer is freed.
                         string devicePath = Marshal.PtrToStringAuto(pDevicePath);
