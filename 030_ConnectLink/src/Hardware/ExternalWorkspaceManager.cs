@@ -154,8 +154,9 @@ namespace ConnectLink.Hardware
                 {
                     try
                     {
-                        // The whole scan of the drive runs inside this lock, so queue removals
-                        // that take the same lock wait until the scan finishes.
+                        // Only the queue access runs inside this lock. The scan runs outside it,
+                        // because it waits on the dispatcher thread, which takes the same lock
+                        // when a drive arrives or leaves.
                         lock (((ICollection)mDriveQueue).SyncRoot)
                         {
                             // The head entry stays in the queue while it is scanned. IsProcessing
@@ -164,19 +165,26 @@ namespace ConnectLink.Hardware
                             {
                                 mDriveQueue[0].IsProcessing = true;
                                 drive = mDriveQueue[0];
-                                AppLauncher.Instance.JobSelector.AddLoadingTab(LocaleSelector.GetValue("LoadingDrives"));
-                                WorkSpace wrk = CreateWorkSpacesFromDrive(drive.Drive);
-                                AppLauncher.Instance.JobSelector.RemoveLoadingTab(LocaleSelector.GetValue("LoadingDrives"));
-                                if (wrk != null)
-                                {
-                                    // The collection is bound to the UI, so the add has to run on
-                                    // the dispatcher thread. Invoke blocks the worker until the
-                                    // add completes.
-                                    Application.Current.Dispatcher.Invoke(new Action(() => AddWorkspace(wrk)));
-                                }
+                            }
+                        }
 
-                                mDriveQueue[0].IsProcessing = false;
-                                mDriveQueue.Remove(mDriveQueue[0]);
+                        if (drive != null)
+                        {
+                            AppLauncher.Instance.JobSelector.AddLoadingTab(LocaleSelector.GetValue("LoadingDrives"));
+                            WorkSpace wrk = CreateWorkSpacesFromDrive(drive.Drive);
+                            AppLauncher.Instance.JobSelector.RemoveLoadingTab(LocaleSelector.GetValue("LoadingDrives"));
+                            if (wrk != null)
+                            {
+                                // The collection is bound to the UI, so the add has to run on
+                                // the dispatcher thread. Invoke blocks the worker until the
+                                // add completes.
+                                Application.Current.Dispatcher.Invoke(new Action(() => AddWorkspace(wrk)));
+                            }
+
+                            lock (((ICollection)mDriveQueue).SyncRoot)
+                            {
+                                drive.IsProcessing = false;
+                                mDriveQueue.Remove(drive);
                             }
                         }
                     }
@@ -185,10 +193,12 @@ namespace ConnectLink.Hardware
                         mLogger.CreateLogEntry(ErrorSeverity.Error, "WorkspaceWorker", e.ToString(), "Error processing queue");
                         AppLauncher.Instance.JobSelector.RemoveLoadingTab(LocaleSelector.GetValue("LoadingDrives"));
                         // The failing drive is dropped so the loop does not retry it every 500 ms.
-                        // This removal runs outside the queue lock.
-                        if (drive != null && mDriveQueue.Contains(drive))
+                        lock (((ICollection)mDriveQueue).SyncRoot)
                         {
-                            mDriveQueue.Remove(drive);
+                            if (drive != null && mDriveQueue.Contains(drive))
+                            {
+                                mDriveQueue.Remove(drive);
+                            }
                         }
 
                         AppLauncher.Instance.JobSelector.RemoveLoadingTab(LocaleSelector.GetValue("LoadingDrives"));
@@ -470,12 +480,15 @@ namespace ConnectLink.Hardware
         {
             // Matches on the DriveInfo reference, so only the instance that was queued is removed.
             // An entry that is being scanned is kept, and the worker removes it when it finishes.
-            foreach (QueueDrive drive in mDriveQueue)
+            lock (((ICollection)mDriveQueue).SyncRoot)
             {
-                if (drive.Drive == info && drive.IsProcessing == false)
+                foreach (QueueDrive drive in mDriveQueue)
                 {
-                    mDriveQueue.Remove(drive);
-                    break;
+                    if (drive.Drive == info && drive.IsProcessing == false)
+                    {
+                        mDriveQueue.Remove(drive);
+                        break;
+                    }
                 }
             }
         }
@@ -492,9 +505,12 @@ namespace ConnectLink.Hardware
             {
                 // Arriving drives are only queued here; the worker thread scans them later so this
                 // handler does not block.
-                foreach (DriveInfo info in e.NewItems)
+                lock (((ICollection)mDriveQueue).SyncRoot)
                 {
-                    mDriveQueue.Add(new QueueDrive { Drive = info });
+                    foreach (DriveInfo info in e.NewItems)
+                    {
+                        mDriveQueue.Add(new QueueDrive { Drive = info });
+                    }
                 }
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove)
