@@ -116,11 +116,10 @@ namespace ConnectLink {
         }
 
         private static bool ShowProgressBar() {
-            // The worker starts before the dialog exists; its handlers check for a null window
-            // only in FileCopyCallback, and ShowDialog blocks here until RunWorkerCompleted closes
-            // the window.
-            _backgroundWorker.RunWorkerAsync();
+            // The worker starts once the dialog exists; ShowDialog blocks here until
+            // RunWorkerCompleted closes the window.
             _progressWindow = new ProgressPopup(_parentWindow);
+            _backgroundWorker.RunWorkerAsync();
 
             if (_option == ActionType.Delete) {
                 _progressWindow.ShowSpinner = true;
@@ -223,7 +222,7 @@ namespace ConnectLink {
                     if (TaldaVo.ConnectLink.Common.Utilities.CheckSameDrive(src.FullName, dest.FullName)) {
                         if (_option == ActionType.Recycle || _option == ActionType.Restore || _option == ActionType.Move) {
                             if (isDataLogJob) {
-                                if (!MoveFile(((DataLogJob)j).DataLogFile, sub, String.Empty, count, _jobs.Count)) {
+                                if (!MoveFile(((DataLogJob)j).DataLogFile, sub, ((DataLogJob)j).DataLogFile.Name, count, _jobs.Count)) {
                                     break;
                                 }
                             } else {
@@ -593,10 +592,10 @@ namespace ConnectLink {
                             // name built from that prefix in place of the source name.
                             temp = new FileInfo(System.IO.Path.Combine(dst.FullName, TaldaVo.ConnectLink.Common.Utilities.GetNextFileName(dst.FullName, TaldaVo.ConnectLink.Common.Utilities.GetPrefixByType(f.Name, _name), f.Extension, false)));
                         }
-                        // When merging, the first file that already exists ends the whole batch
-                        // and reports success, so the files after it are not copied.
+                        // When merging, a file that already exists is skipped and the files after
+                        // it are still copied.
                         if(File.Exists(temp.FullName) && _merging) { // Do not overwrite when merging
-                            return true;
+                            continue;
                         }
                         _copyCompleted = FileEx.Copy(f.FullName, temp.FullName, (CopyFileOptions.Restartable | CopyFileOptions.AllowDecryptedDestination), FileCopyCallback);
                     }
@@ -659,7 +658,10 @@ namespace ConnectLink {
         }
 
         private static void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            if (e.Cancelled || _error) {
+            if (e.Error != null) {
+                _copyCompleted = false;
+                _importSuccess = false;
+            } else if (e.Cancelled || _error) {
                 _importSuccess = false;
                 if (_option == ActionType.Import || _option == ActionType.Copy) {
                     // On a failed or cancelled import or copy, only the job directory being
