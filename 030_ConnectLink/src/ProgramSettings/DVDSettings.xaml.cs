@@ -219,7 +219,16 @@ namespace ConnectLink.ProgramSettings
             if (mResizeAspectRatio)
             {
                 var target = new System.Drawing.Bitmap(720, 480);
-                var original = new System.Drawing.Bitmap(fileDialog.FileName);
+                System.Drawing.Bitmap original;
+                try
+                {
+                    original = new System.Drawing.Bitmap(fileDialog.FileName);
+                }
+                catch (ArgumentException)
+                {
+                    alert.AlertClose();
+                    return;
+                }
 
                 btnImageClear.Visibility = Visibility.Visible;
 
