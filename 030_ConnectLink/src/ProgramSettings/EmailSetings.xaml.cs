@@ -53,6 +53,9 @@ namespace ConnectLink.ProgramSettings
             {
                 m_cancel = true;
                 Utilities.SystemData.EmailSettings = m_savedEmail;
+                rbGmail.IsChecked = false;
+                rbDefault.IsChecked = false;
+                rbPop.IsChecked = false;
                 // Re-checking the stored type raises a Checked handler, which replaces the editor
                 // with a new one for the restored type.
                 SetRadioButtons();
