@@ -91,8 +91,12 @@ namespace ConnectLink.ProgramSettings
             TempLocale.SelectedItem = LocaleSelector.Instance.Locale;
             m_reloadingLanguageList = false;
             // Refreshes the distance sample so it is formatted under the newly chosen locale.
-            updateSampleString((DistanceDisplayUnits) cbComboUnits.SelectedValue,
-                (DecimalPointPrecision) cbPrecision.SelectedValue);
+            if (cbComboUnits != null && cbComboUnits.SelectedValue != null &&
+                cbPrecision != null && cbPrecision.SelectedValue != null && tbDistanceDisplay != null)
+            {
+                updateSampleString((DistanceDisplayUnits) cbComboUnits.SelectedValue,
+                    (DecimalPointPrecision) cbPrecision.SelectedValue);
+            }
         }
 
         private void cbComboUnits_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -178,9 +182,7 @@ namespace ConnectLink.ProgramSettings
                 Utilities.SystemData.Preferences.SelectedLocaleUnits = string.Empty;
                 return;
             }
-            // Choosing the current culture stores nothing and leaves the example text unchanged.
-            if (item.Name == System.Globalization.CultureInfo.CurrentCulture.Name)
-                return;
+            // Choosing the current culture is stored like any other, replacing an earlier choice.
             Utilities.SystemData.Preferences.SelectedLocaleUnits = item.Name;
             // Example uses the chosen culture for both the number and the current date.
             unitsExample.Text = string.Format(item, "Num: {0} Dates: {1}", 12345.12, System.DateTime.Now);
