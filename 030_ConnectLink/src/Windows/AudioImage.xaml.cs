@@ -233,6 +233,13 @@ namespace ConnectLink.Windows
             base.OnClosing(e);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            ConnectLink.Hardware.HardwareManager.Instance.AudioInputDevices.CollectionChanged -= AudioInputDevices_CollectionChanged;
+
+            base.OnClosed(e);
+        }
+
 		#endregion
 
 
