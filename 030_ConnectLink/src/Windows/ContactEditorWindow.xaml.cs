@@ -37,7 +37,7 @@ namespace ConnectLink.Windows
         /// <returns>If edit/add confirmed, matching Contact, else null</returns>
         public static Contact ShowSelectionWindow(Window owner, Contact contact)
         {
-            ContactEditorWindow win = new ContactEditorWindow() { Owner = owner, EditContact = contact };
+            ContactEditorWindow win = new ContactEditorWindow() { Owner = owner, EditContact = contact ?? new Contact() };
             // Bound directly to the passed contact, so field edits change the caller's object even
             // when the dialog is cancelled; only the return value tells save from cancel.
             win.contactInfo.DataContext = win.EditContact;
