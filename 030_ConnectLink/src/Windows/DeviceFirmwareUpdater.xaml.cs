@@ -396,9 +396,8 @@ namespace ConnectLink.Windows
 					// Check the versions
 					var latestVersion = mProduct.LatestSoftwareVersion.Split('.').Select(n => Convert.ToInt32(n)).ToArray();
 					var currentVersion = mProduct.SoftwareVersion.Split('.').Select(n => Convert.ToInt32(n)).ToArray();
-					// At least three parts are required. Index 3 is also read further down when
-					// comparing the BLU version. If either version has only three parts, that read
-					// throws and lands in the outer catch.
+					// At least three parts are required. Index 3 is read further down when
+					// comparing the BLU version, and only if both versions have a fourth part.
 					if (latestVersion.Length < 3 || currentVersion.Length < 3)
 					{
 						SetStatus(LocaleSelector.GetValue("DeviceIncorrectVersion"));
@@ -443,9 +442,12 @@ namespace ConnectLink.Windows
 					}
 
 					// BLE
-					if (latestVersion[3] > currentVersion[3])
+					if (latestVersion.Length > 3 && currentVersion.Length > 3 && latestVersion[3] > currentVersion[3])
 					{
-						mUpdateFileList.Add(bluFile);
+						if (!string.IsNullOrEmpty(bluFile))
+						{
+							mUpdateFileList.Add(bluFile);
+						}
 						mUpdateFileList.Add(btFile);
 					}
 
@@ -465,7 +467,10 @@ namespace ConnectLink.Windows
 						mUpdateFileList.Add(picFile);
 						updateSb.AppendLine(PICUPDATE);
 						mUpdateFileList.Add(bootFile);
-						mUpdateFileList.Add(bluFile);
+						if (!string.IsNullOrEmpty(bluFile))
+						{
+							mUpdateFileList.Add(bluFile);
+						}
 						mUpdateFileList.Add(btFile);
 					}
 
@@ -1081,7 +1086,7 @@ namespace ConnectLink.Windows
 		private void ExtractWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
 		{
 			// Extract Complete
-			if (args.Result is bool && (bool)args.Result)
+			if (args.Error == null && args.Result is bool && (bool)args.Result)
 			{
 				if (mProduct.ProductType.Model.ToLowerInvariant() == QRINGMODEL)
 				{
@@ -1091,6 +1096,14 @@ namespace ConnectLink.Windows
 				{
 					VerifyLocator();
 				}
+			}
+			else
+			{
+				SetConnection(false);
+				ShowCancel(false);
+				SetStatus(LocaleSelector.GetValue("DeviceExtractFailed"));
+				SetDetails(string.Empty);
+				SetNotice(LocaleSelector.GetValue("DeviceExtractFailMessage"));
 			}
 		}
 
