@@ -279,6 +279,7 @@ namespace ConnectLink.Windows
             {
                 this.SelectedFormat = countryInfo.DvdTvFormat;
             }
+            this.DialogResult = true;
             this.Close();
         }
 
