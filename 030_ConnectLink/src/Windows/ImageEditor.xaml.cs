@@ -148,7 +148,15 @@ namespace ConnectLink.Windows
                 if (result == 0)
                 {
                     // save changes
+                    string previousPath = _imagePath;
                     Replace();
+
+                    // Replace only moves _imagePath after the new file is written; keep the
+                    // window open when that did not happen.
+                    if (_imagePath == previousPath)
+                    {
+                        e.Cancel = true;
+                    }
                 }
                 else if (result == 1)
                 {
