@@ -112,7 +112,10 @@ namespace ConnectLink.Windows
                 _this.mBackgroundWorker.RunWorkerAsync(_this.Job);
             }
             else
+            {
+                _this.Cloned = _this.Job;
                 _this.SetData();
+            }
         }
 
         private void Done_Click(object sender, RoutedEventArgs e)
