@@ -93,6 +93,7 @@ namespace ConnectLink.Windows
             // The shared template list is mirrored into LocalStyleList from here on, so additions
             // and removals made anywhere show in this combo box.
             SystemData.NoteStyles.CollectionChanged += LocalStyleList_CollectionChanged;
+            Closed += (s, e) => SystemData.NoteStyles.CollectionChanged -= LocalStyleList_CollectionChanged;
         }
         #endregion
             
