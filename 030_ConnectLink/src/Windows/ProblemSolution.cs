@@ -58,6 +58,8 @@ namespace ConnectLink.Windows
 
         private void BtnFaq_Click(object sender, RoutedEventArgs e)
         {
+            if (string.IsNullOrEmpty(m_url))
+                return;
             System.Diagnostics.Process.Start(m_url); 
         }
 
