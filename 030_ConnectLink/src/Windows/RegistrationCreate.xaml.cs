@@ -173,6 +173,10 @@ namespace ConnectLink.Windows
             // Each user contact overwrites the previous values. The loop stops at the first
             // contact marked default, even a non-user one, so the last user contact up to that
             // point wins. With no default, the last user contact in the list wins.
+            // Without a contact object a new one takes the copied values.
+            if (((RegistrationInformation)gridRoot.DataContext).Contact == null)
+                ((RegistrationInformation)gridRoot.DataContext).Contact = new Contact();
+
             foreach (var contact in SqliteDatabaseConnection.Instance.GetAllContacts())
             {
                 // Choose first contact that is user.
