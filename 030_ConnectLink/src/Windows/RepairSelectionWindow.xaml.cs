@@ -13,9 +13,9 @@ namespace ConnectLink.Windows
     public partial class RepairSelectionWindow : Window
     {
         /// <summary>
-        /// The result is static and shared by every dialog, so it carries over from the previous
-        /// dialog; it is reset only by a button. Closing the window with its frame button returns
-        /// whatever the last click set, which starts out as 2.
+        /// The result is static and shared by every dialog; it is reset to 2 when a dialog is
+        /// created and then set by a button. Closing the window with its frame button returns
+        /// 2, which means cancel.
         /// </summary>
         private static int mSelection = 2;
 
@@ -87,6 +87,7 @@ namespace ConnectLink.Windows
         /// </summary>
         private void SetStyle(int type)
         {
+            mSelection = 2;
             switch (type)
             {
                 case 0:
