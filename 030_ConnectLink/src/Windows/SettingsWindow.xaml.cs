@@ -331,9 +331,9 @@ namespace ConnectLink.Windows
                 // Find the 'Default' setting and remove it
                 foreach (DVDTemplates template in SystemData.DvdTemplates)
                 {
-                    // Matched by the fixed name, while the new template takes its name from the
-                    // locale string, so outside English a later restore may not find it.
-                    if (template.Name == "Default")
+                    // Matched by the fixed name or by the locale string the new template takes
+                    // its name from.
+                    if (template.Name == "Default" || template.Name == defaultTemplate.Name)
                     {
                         deleteTemplate = template;
                     }
