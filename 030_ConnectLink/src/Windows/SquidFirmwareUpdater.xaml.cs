@@ -575,8 +575,8 @@ namespace ConnectLink.Windows
                         string fileExtension = string.IsNullOrEmpty(m_latestVersion.VersionInfoFileRtf) ? m_latestVersion.VersionInfoFilePdf : m_latestVersion.VersionInfoFileRtf;
 
                         mPackageFile = System.IO.Path.Combine(m_firmwareDataPath, m_latestVersion.FileName);
-                        mUserManual = System.IO.Path.Combine(m_firmwareDataPath, fileExtension);
-                        mReleaseNotes = System.IO.Path.Combine(m_firmwareDataPath, m_latestVersion.UserManualName);
+                        mUserManual = System.IO.Path.Combine(m_firmwareDataPath, m_latestVersion.UserManualName);
+                        mReleaseNotes = System.IO.Path.Combine(m_firmwareDataPath, fileExtension);
 
                         SetProgressStatus(Status.DownloadingFirmware, 0);
 
@@ -586,11 +586,11 @@ namespace ConnectLink.Windows
 
                         if (mCancelAsyncOperation)
                             return;
-                        DownloadFirmwareFileIfNeeded(fileExtension, mUserManual, Status.DownloadingManual);
+                        DownloadFirmwareFileIfNeeded(fileExtension, mReleaseNotes, Status.DownloadingReleaseNotes);
 
                         if (mCancelAsyncOperation)
                             return;
-                        DownloadFirmwareFileIfNeeded(m_latestVersion.UserManualName, mReleaseNotes, Status.DownloadingReleaseNotes);
+                        DownloadFirmwareFileIfNeeded(m_latestVersion.UserManualName, mUserManual, Status.DownloadingManual);
 
                         if (mCancelAsyncOperation)
                             return;
@@ -1014,6 +1014,7 @@ namespace ConnectLink.Windows
                     Cancel.IsEnabled = false;
                     StartBootloader.IsEnabled = false;
 
+                    IsUpdating = false;
                     Close();
 
                     if (e.Error == null)
