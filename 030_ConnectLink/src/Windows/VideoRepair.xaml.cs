@@ -79,8 +79,9 @@ namespace ConnectLink.Windows
 					break;
 			}
 
-		    // If parsing fails FramesPerSecond becomes 0, and a null SelectedValue throws here.
-		    double.TryParse(comboFramrates.SelectedValue.ToString(), out FramesPerSecond);
+		    // If parsing fails FramesPerSecond becomes 0; with no selection the current value is kept.
+		    if (comboFramrates.SelectedValue != null)
+		        double.TryParse(comboFramrates.SelectedValue.ToString(), out FramesPerSecond);
 			
 			Close();
 		}
