@@ -193,8 +193,8 @@ namespace UploadService.Services.Galberix
             if (fc == null) throw new ArgumentNullException("FileClient");
             if (string.IsNullOrEmpty(name)) throw new ArgumentNullException("FileName");
 
-            // Two attempts; a failure re-verifies credentials first, and the second failure ends
-            // in the exception after the loop.
+            // Two attempts; a failure re-verifies credentials first, and the second failure
+            // rethrows the original exception.
             for (int i = 0; i < 2; i++)	// retry for authentication issue 
             {
                 try
@@ -215,6 +215,7 @@ namespace UploadService.Services.Galberix
                         // new token, for example after a network error.
                         Thread.Sleep(10);
                     }
+                    if (i == 1) throw;
                 }
             }
             throw new Exception("Unable to begin file upload");
