@@ -52,7 +52,15 @@ namespace HQTools.Displays
         {
             // The region of the current UI culture gives the default country text when none is
             // stored.
-            RegionInfo regionInfo = new RegionInfo(CultureInfo.CurrentUICulture.LCID);
+            RegionInfo regionInfo;
+            try
+            {
+                regionInfo = new RegionInfo(CultureInfo.CurrentUICulture.LCID);
+            }
+            catch (ArgumentException)
+            {
+                regionInfo = RegionInfo.CurrentRegion;
+            }
 
             if (m_displayType == ContactInfoDisplayType.RegisteredUser) //default mode
             {
