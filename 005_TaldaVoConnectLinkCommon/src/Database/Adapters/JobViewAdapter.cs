@@ -130,7 +130,8 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
 					   row["InspectorHomeNumber"] as string, row["InspectorBusinessNumber"] as string, row["InspectorMobileNumber"] as string, row["InspectorFaxNumber"] as string,
 					   new Address(), new Address(), new Address(), new Address(), row["InspectorMetaData"] as string),
 					   tempJob.Inspector);
-				   Address temp = new Address((long)row["LocationId"], new Guid((byte[])row["LocationUniqueId"]), (long)row["LocationContactId"], AddressType.Home,
+				   Address temp = new Address((long)row["LocationId"], new Guid((byte[])row["LocationUniqueId"]), (long)row["LocationContactId"],
+					   row["LocationAddressType"] is string && Enum.IsDefined(typeof(AddressType), row["LocationAddressType"]) ? (AddressType)Enum.Parse(typeof(AddressType), (string)row["LocationAddressType"]) : AddressType.Home,
 					   row["LocationStreet"] as string, row["LocationCity"] as string, row["LocationState"] as string, row["LocationPostalCode"] as string,
 					   row["LocationCountry"] as string, (double)row["LocationLatitude"], (double)row["LocationLongitude"], row["LocationMetaData"] as string);
 				   // Values are copied into the job's own Location object instead of replacing it,
