@@ -204,7 +204,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
                 {
                     SetContact(inspectors[0], segment.Inspector);
                 }
-                else if (inspectorId == DatabaseItem.InvalidId)
+                else if (inspectorId == DatabaseItem.InvalidId && mjob != null)
                 {
                     segment.Inspector = mjob.Inspector;
                     mjob.HasChanged = true;
@@ -220,7 +220,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
                 {
                     SetAddress(addresses[0], segment.Location);
                 }
-                else if (locationId == DatabaseItem.InvalidId)
+                else if (locationId == DatabaseItem.InvalidId && mjob != null)
                 {
                     segment.Location = mjob.Location;
                     mjob.HasChanged = true;
