@@ -64,6 +64,7 @@ namespace TaldaVo.ConnectLink.Common.Database
             {
                 DbCommand command = connection.CreateCommand();
                 command.Connection = connection;
+                command.Transaction = transaction;
                 command.CommandText = this.mCommandText;
 
                 command.ExecuteNonQuery();
