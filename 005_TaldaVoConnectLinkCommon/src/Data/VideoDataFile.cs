@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using TaldaVo.Common;
@@ -423,7 +424,7 @@ namespace TaldaVo.ConnectLink.Common.Data
                 m_countString = value;
 
                 double num;
-                if (!string.IsNullOrEmpty(m_countString) && Double.TryParse(m_countString, out num))
+                if (!string.IsNullOrEmpty(m_countString) && Double.TryParse(m_countString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num))
                 {
                     m_count = num;
                 }
