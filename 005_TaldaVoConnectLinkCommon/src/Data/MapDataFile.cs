@@ -541,8 +541,8 @@ namespace TaldaVo.ConnectLink.Common.Data
         /// </summary>
         private bool ProcessZDA(string[] stringArray, DataPoint dataPoint)
         {
-            var timeStamp = DateTime.ParseExact(string.Format("{0}{1}{2}{3}", stringArray[1], stringArray[2], stringArray[3], stringArray[4]),
-                                                "HmmssddMMyyyy", CultureInfo.InvariantCulture);
+            var timeStamp = DateTime.ParseExact(string.Format("{0}{1}{2}{3}", stringArray[1].PadLeft(6, '0'), stringArray[2], stringArray[3], stringArray[4]),
+                                                "HHmmssddMMyyyy", CultureInfo.InvariantCulture);
 
             dataPoint.TimeStamp = timeStamp;
             mMapData.EndTime = timeStamp;
