@@ -81,9 +81,9 @@ namespace TaldaVo.ConnectLink.Common.Tests
             File.WriteAllLines(log, new[]
             {
                 "$SEEKT,HEAD,120000,20240305,RD8200,SN123*00",
-                "$GPGGA,120000,51.5,-0.12*00$GPSIG,SIG,33000,DEPCM,120.5*00$GPZDA,120001,03,05,2024*00",
+                "$GPGGA,120000,51.5,N,0.12,W*00$GPSIG,SIG,33000,DEPCM,120.5*00$GPZDA,120001,05,03,2024*00",
                 "$GPSIG,SIG,512,DEPCM,80*00",
-                "$GPGGA,120002,51.6,-0.13*00",
+                "$GPGGA,120002,51.6,N,0.13,W*00",
                 "$SEEKT,EOF*00"
             });
 
