@@ -115,6 +115,20 @@ namespace TaldaVo.ConnectLink.Common.Tests
         }
 
         [Fact]
+        public void ViewJobsKeepTheLocationAddressType()
+        {
+            WorkSpace ws = NewWorkSpace("view");
+            var job = new DatabaseJob(Path.Combine(ws.Location, "Job3"), "Job3") { WorkSpace = ws, WorkSpaceLocation = ws.Location };
+            job.Location.AddressType = AddressType.Business;
+            job.Segments[0].Location.AddressType = AddressType.Business;
+            job.Save();
+
+            Job view = new JobConnector(Path.Combine(Utilities.GetAppStoragePath(), "jobs.jdb3"), false, true).GetViewJobs().Single(j => j.UniqueId == job.UniqueId);
+            Assert.Equal(AddressType.Business, view.Location.AddressType);
+            Assert.Equal(AddressType.Business, view.Segments.Single().Location.AddressType);
+        }
+
+        [Fact]
         public void JobErrorsAreReported()
         {
             Assert.Throws<JobFileNotFoundJobException>(() => Load(TestEnvironment.NewFolder("nojob")));
