@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using TaldaVo.ConnectLink.Common.ActionHistory;
 using TaldaVo.ConnectLink.Common.Data;
 using TaldaVo.ConnectLink.Common.FaultCodes;
@@ -126,6 +128,52 @@ namespace TaldaVo.ConnectLink.Common.Tests
             data.GetCountRange(out min, out max);
             Assert.Equal(90, min);
             Assert.Equal(150.5, max);
+        }
+
+        [Fact]
+        public void RenumberFramesFromZero()
+        {
+            string file = Path.Combine(TestEnvironment.NewFolder("frames"), "clip.xml");
+            var frames = new[] { "0:50", "10:60", "20:70" }.Select(f => new VideoFrame
+            {
+                FrameNumberString = f.Split(':')[0],
+                FrameTypeString = "I",
+                CountString = f.Split(':')[1]
+            }).ToList();
+            Assert.True(VideoDataFile.CreateDataFile(new ReadOnlyCollection<VideoFrame>(frames), file, true));
+
+            var data = new VideoDataFile(file);
+            data.Load();
+            Assert.Equal(new[] { 0, 10, 20 }, data.Frames.Select(f => f.FrameNumber));
+        }
+
+        [Fact]
+        public void LoadShortFrameFileWithStrayNamespace()
+        {
+            string file = Path.Combine(TestEnvironment.NewFolder("frames"), "cam.xml");
+            File.WriteAllText(file, "<?xml version=\"1.0\"?><video xmlns=\"www.taldavo.com\"><frame frameNo=\"10\" frameType=\"I\" count=\"120.5\" /></video>");
+
+            var data = new VideoDataFile(file);
+            data.Load();
+            Assert.Equal(120.5, data.GetCount(10));
+        }
+
+        [Fact]
+        public void ParseLocatorDataLogUnderCommaCulture()
+        {
+            string log = Path.Combine(TestEnvironment.NewFolder("maplog"), "locator.log");
+            File.WriteAllLines(log, new[] { "$GPGGA,120000,51.5,N,0.12,W*00$GPSIG,SIG,33000,DEPCM,120.5*00" });
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(120.5f, new MapDataFile(log).MapData.DataPoints.Single().Signal.DepthCM);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
