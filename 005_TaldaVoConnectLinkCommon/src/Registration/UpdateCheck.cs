@@ -245,7 +245,10 @@ namespace TaldaVo.ConnectLink.Common.Registration
             }
             catch (Exception ex)
             {
-                OnProgress.Invoke(this, BytesDownloaded, TotalBytes, true, ex);
+                if (OnProgress != null)
+                {
+                    OnProgress.Invoke(this, BytesDownloaded, TotalBytes, true, ex);
+                }
             }
         }
 
