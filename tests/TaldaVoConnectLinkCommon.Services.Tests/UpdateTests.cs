@@ -58,5 +58,26 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
             product.SoftwareVersion = "2.1.0";
             Assert.Equal("2.1.0", new UpdateCheck(product).CheckForUpdate("ann@hq.example").version);
         }
+
+        /// <summary>
+        /// A logged-in check sends the account's email and password, as the programs pass them.
+        /// </summary>
+        [Fact]
+        public void LoggedInCheckWithAPasswordHoldingAnAmpersand()
+        {
+            const string email = "cy+vans@hq.example";
+            var account = new RegistrationInformation { Password = "s3cret&pass" };
+            account.Contact.EmailAddress = email;
+            var created = new ManualResetEventSlim();
+            var connection = new RegistrationConnection(Utilities.RegistrationAddress);
+            connection.OnResponseComplete += (sender, args) => created.Set();
+            connection.UserCreate(account);
+            Assert.True(created.Wait(20000), "no reply");
+
+            string packages = Directory.CreateDirectory(Path.Combine(mServers.Root, "server", "updates", "CAM")).FullName;
+            File.Copy(mServers.NewFile("cam.zip", 1000), Path.Combine(packages, "1.0.1.zip"), true);
+            var product = new Product("12345678", "Van", new ProductType("Camera", "CAM")) { SoftwareVersion = "1.0.0" };
+            Assert.Equal("1.0.1", new UpdateCheck(product).CheckForUpdate(email, "s3cret&pass").version);
+        }
     }
 }
