@@ -77,6 +77,26 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
             Assert.Empty(((RegistrationInformation)Call(c => c.UserLogin(email, "s3cret&pass")).Data).ProductList);
         }
 
+        /// <summary>
+        /// A request that fails (an error status, or no server listening) is no longer counted as
+        /// waiting, so the login stays offered.
+        /// </summary>
+        [Fact]
+        public void FailedRequestsAreNotLeftWaiting()
+        {
+            foreach (string address in new[] { "http://127.0.0.1:12931/registration/none", "http://127.0.0.1:1/registration/register" })
+            {
+                var connection = new RegistrationConnection(address);
+                var done = new ManualResetEventSlim();
+                RegistrationArgs result = null;
+                connection.OnResponseComplete += (sender, args) => { result = args; done.Set(); };
+                connection.UserLogin("ann@hq.example", "s3cret&pass");
+                Assert.True(done.Wait(20000), "no reply");
+                Assert.Equal(RegStatus.GENERIC_FAIL, result.Message);
+                Assert.False(connection.IsWaiting);
+            }
+        }
+
         [Fact]
         public void ResetPasswordLinkIsSignedForItsAddress()
         {
