@@ -32,12 +32,12 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
         }
 
         /// <summary>
-        /// A short test video (MPEG-4 part 2 in MP4, 320x240 at 25 fps, with a 44.1 kHz tone).
+        /// A short test video (MPEG-4 part 2 in MP4, 320x240 unless another size is given, at 25 fps, with a 44.1 kHz tone).
         /// </summary>
-        public static string MakeVideo(string folder, int seconds)
+        public static string MakeVideo(string folder, int seconds, string size = "320x240")
         {
             string path = Path.Combine(folder, "source.mp4");
-            Run("ffmpeg", string.Format("-v error -f lavfi -i testsrc=size=320x240:rate=25 -f lavfi -i sine=frequency=440:sample_rate=44100 -t {0} -c:v mpeg4 -c:a aac -y \"{1}\"", seconds, path));
+            Run("ffmpeg", string.Format("-v error -f lavfi -i testsrc=size={2}:rate=25 -f lavfi -i sine=frequency=440:sample_rate=44100 -t {0} -c:v mpeg4 -c:a aac -y \"{1}\"", seconds, path, size));
             return path;
         }
 

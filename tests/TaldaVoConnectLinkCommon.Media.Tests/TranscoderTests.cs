@@ -58,6 +58,18 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
         }
 
         [Fact]
+        public void ReadsTheSizeOfAFullHdVideo()
+        {
+            string work = MediaTools.NewTempFolder();
+            string source = MediaTools.MakeVideo(work, 1, "1920x1080");
+            using (var transcoder = new Transcoder(MediaTools.ToolsFolder(), work))
+            {
+                Transcoder.StreamInfo video = transcoder.GetMediaInfo(source).Streams.Single(s => s.StreamType == Transcoder.StreamType.Video);
+                Assert.Equal("1920x1080", video.VideoInfo.ImageSize.ToString());
+            }
+        }
+
+        [Fact]
         public void FailedOrUnsupportedTranscodesThrow()
         {
             string work = MediaTools.NewTempFolder();
