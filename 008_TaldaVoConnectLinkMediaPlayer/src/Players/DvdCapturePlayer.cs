@@ -1517,7 +1517,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
 
                     // Record mode
                     capGraphControl.Run();
-                    m_recordFinishedEvent.WaitOne(timeout);
+                    waitWhilePumping(m_recordFinishedEvent, timeout);
 
                     // Stop recording
                     capGraphControl.Stop();
