@@ -1,3 +1,4 @@
+using System.ServiceModel;
 using TaldaVo.Common;
 using TaldaVo.Common.EventArgs;
 using TaldaVo.Common.Interfaces;
@@ -34,7 +35,14 @@ namespace TaldaVo.Networking
         {
             if (downloadClient != null)
             {
-                downloadClient.Close();
+                if (downloadClient.State == CommunicationState.Faulted)
+                {
+                    downloadClient.Abort();
+                }
+                else
+                {
+                    downloadClient.Close();
+                }
             }
         }
     }
