@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
+using TaldaVo.Common;
+using TaldaVo.Data.Calibration;
 using TaldaVo.Data.Hardware;
 using TaldaVo.Data.Tests;
 using Xunit;
@@ -67,6 +73,53 @@ namespace TaldaVo.Data.UnitTests
             Assert.Equal("lt1000-3.pkg", version.FileName);
             Assert.Equal("public", version.Visibility);
             Assert.Equal(636000000000000000L, version.TimeStamp);
+        }
+
+        [Fact]
+        public void NewVersionsWithoutDatabaseIdsCanBothBeAdded()
+        {
+            Firmware firmware = new Firmware(7, "LT1000", "Locator firmware");
+            firmware.AddVersion(new FirmwareVersion(GeneralUtilities.InvalidInt, "LT1000 4", "", 4, "lt1000-4.pkg", ""));
+            firmware.AddVersion(new FirmwareVersion(GeneralUtilities.InvalidInt, "LT1000 5", "", 5, "lt1000-5.pkg", ""));
+
+            Assert.Equal(new[] { 4, 5 }, firmware.VersionNumbers.OrderBy(n => n));
+        }
+
+        [Fact]
+        public void ResultTitlesCanBeCopied()
+        {
+            ResultTitle copy = new ResultTitle(3, 12, "Estimated Values").Copy();
+
+            Assert.Equal(12, copy.ListValueResultsId);
+            Assert.Equal("Estimated Values", copy.Title);
+        }
+
+        /// <summary>The writer's own parameters for one record, as it hands them to its stored procedure.</summary>
+        private class SelfCalParameters : SelfCalMeritRecordWriter
+        {
+            public SelfCalParameters() : base("Server=127.0.0.1;Database=TaldaVoConnected") { }
+
+            public object Value(SelfCalMeritRecord record, string name)
+            {
+                return GetParameters(new SqlCommand(), record).Single(p => p.ParameterName == name).Value;
+            }
+        }
+
+        [Fact]
+        public void SelfCalMeritListKeepsPeriodsOnACommaDecimalMachine()
+        {
+            var data = new Dictionary<int, SelfCalMeritData> { { 7, new SelfCalMeritData(7, 8192, 0.5, 1.25) } };
+            var record = new SelfCalMeritRecord(GeneralUtilities.InvalidInt, 2, 40, DateTime.UtcNow, 1, 9, "G100", data);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("7,0.5,1.25", new SelfCalParameters().Value(record, "SelfCalDataList"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
