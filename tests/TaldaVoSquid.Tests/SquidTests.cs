@@ -80,6 +80,45 @@ namespace TaldaVo.Squid.Tests
             Assert.Equal(0, level);
         }
 
+        private static Task Ask(Action<Squid> command, Action<ReportingHid> device)
+        {
+            var hid = new ReportingHid();
+            using (var squid = new Squid(hid))
+            {
+                Assert.False(squid.Connect());
+                Task asked = Task.Run(() => command(squid));
+                while (!((IAsyncResult)asked).AsyncWaitHandle.WaitOne(100))
+                {
+                    device(hid);
+                }
+                return asked;
+            }
+        }
+
+        [Fact]
+        public void ASetCommandTheDeviceRejectsThrows()
+        {
+            Task zero = Ask(squid => squid.SetCounterZero(), hid => hid.Receive(Report("1,FAILED,", null, 0)));
+
+            Assert.True(zero.IsFaulted);
+            Assert.IsType<SquidCommandFailedException>(zero.Exception.InnerException);
+        }
+
+        [Fact]
+        public void GetReelInfoReadsTheCableLength()
+        {
+            SquidInfo info = new SquidInfo();
+            Task asked = Ask(squid => info = squid.GetReelInfo(), hid =>
+            {
+                hid.Receive(Report("1,SUCCEED,", null, 0));
+                hid.Receive(Report("\0\01\0REE", new byte[] { 0x10, 0x27, 0x00, 0x02 }, 0));
+            });
+
+            Assert.False(asked.IsFaulted);
+            Assert.Equal(10000, info.CableLength);
+            Assert.Equal(2, info.ReelType);
+        }
+
         [Fact]
         public void FindHidDevicesFindsNoSquidOnThisMachine()
         {
