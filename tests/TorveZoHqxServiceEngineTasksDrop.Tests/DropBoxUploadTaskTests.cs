@@ -57,4 +57,26 @@ public class DropBoxUploadTaskTests
         File.Delete(local);
         Directory.Delete(root, true);
     }
+
+    [Fact]
+    public void UploadThatCannotReachDropboxFails()
+    {
+        var local = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mp4");
+        File.WriteAllBytes(local, new byte[3000]);
+        Settings.Default.AccessToken = "token";
+        try
+        {
+            // No Dropbox service is running, so every call fails.
+            ulong lastDone;
+            var done = RunToCompletion(new UploadTask(new UploadStartData { LocalFilePath = local, UploadDestination = "/HQX" }) { Id = "x3" }, out lastDone);
+
+            Assert.Equal(ThreadTaskStatus.Failed, done.Status);
+            Assert.NotNull(((UploadOutputData)done.OutputData).Error);
+            Assert.Null(((UploadOutputData)done.OutputData).Url);
+        }
+        finally
+        {
+            File.Delete(local);
+        }
+    }
 }
