@@ -87,12 +87,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
         }
 
@@ -123,12 +123,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
         }
 
@@ -162,7 +162,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
          }
 
@@ -181,12 +181,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
         }
     }

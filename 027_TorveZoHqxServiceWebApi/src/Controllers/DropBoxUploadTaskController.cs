@@ -41,7 +41,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         //GET api/DropBoxUploadTask/1/result
         public TaskOutputData Get(string taskId, string command)
         {
-            // This object is always returned, so a 404 still carries an empty TaskOutputData.
+            // Returned only when the task is found; otherwise the answer is a 404.
             var taskStatus = new TaskOutputData();
             try
             {
@@ -58,12 +58,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return taskStatus;
         }
@@ -125,12 +125,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
         }
     }

@@ -33,7 +33,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return task;
         }
@@ -50,12 +50,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 // maps it to 404 as well.
                 if (com != "result")
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return taskStatus;
         }
@@ -117,12 +117,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
         }
     }

@@ -33,7 +33,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return task;
         }
@@ -58,11 +58,9 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             else
             {
-                // Unlike the other task controllers, a null body here is answered with 406 as well
-                // as an empty string.
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotAcceptable;
+                // A null body here is answered with 406.
+                throw new HttpResponseException(HttpStatusCode.NotAcceptable);
             }
-            return string.Empty;
         }
 
         // POST api/FileDownloadTask/10/command
@@ -94,12 +92,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
         }
     }

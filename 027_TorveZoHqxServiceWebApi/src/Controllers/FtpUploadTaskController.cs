@@ -32,7 +32,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return task;
         }
@@ -40,8 +40,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         //GET api/FtpUploadTask/1/result
         public TaskOutputData Get(string taskId, string command)
         {
-            // This object is always returned, so a 404 response still has an empty TaskOutputData
-            // body.
+            // Returned only when the task is found; otherwise the answer is a 404.
             var taskStatus = new TaskOutputData();
             try
             {
@@ -58,12 +57,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
             return taskStatus;
         }
@@ -125,12 +124,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                    throw new HttpResponseException(HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
         }
     }

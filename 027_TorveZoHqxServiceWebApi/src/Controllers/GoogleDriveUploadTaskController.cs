@@ -62,12 +62,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
 
       return output;
@@ -149,12 +149,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
     }
 

@@ -77,7 +77,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     [ActionName("GetAllProducts")]
     public async Task<System.Collections.Generic.List<SuruProductInfo.SuruProductCategory>> GetAllProducts()
     {
-      // Stays null on failure, so the body is null together with the 404.
+      // A failure answers 404 instead of a list.
       System.Collections.Generic.List<SuruProductInfo.SuruProductCategory> output = null;
 
       try
@@ -87,7 +87,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
       }
       catch
       {
-        ActionContext.Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+        throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
       }
 
       return output;

@@ -133,7 +133,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch
@@ -171,7 +171,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch
@@ -243,7 +243,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch

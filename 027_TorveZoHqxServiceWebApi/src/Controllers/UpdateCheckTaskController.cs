@@ -84,12 +84,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
                 }
                 else
                 {
-                    this.ActionContext.Response.StatusCode = System.Net.HttpStatusCode.NotFound;
+                    throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
                 }
             }
             catch
             {
-                this.ActionContext.Response.StatusCode = System.Net.HttpStatusCode.NotFound;
+                throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
             }
         }
     }

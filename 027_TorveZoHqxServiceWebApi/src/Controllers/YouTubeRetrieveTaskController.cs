@@ -75,12 +75,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
     }
 
@@ -99,8 +99,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         return task.Id;
       }
 
-      ActionContext.Response.StatusCode = HttpStatusCode.NotAcceptable;
-      return string.Empty;
+      throw new HttpResponseException(HttpStatusCode.NotAcceptable);
     }
 
     #endregion

@@ -74,12 +74,12 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         }
         else
         {
-          ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+          throw new HttpResponseException(HttpStatusCode.NotFound);
         }
       }
       catch
       {
-        ActionContext.Response.StatusCode = HttpStatusCode.NotFound;
+        throw new HttpResponseException(HttpStatusCode.NotFound);
       }
     }
 
@@ -90,7 +90,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// <returns>The upload task id</returns>
     public string Post([FromBody]DataModels.YouTubeUploadTask task)
     {
-      // A null body gets 406 and an empty id.
+      // A null body gets 406.
       if (task != null)
       {
         WebApiData.Instance.SignalAddTask(task);
@@ -98,9 +98,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         return task.Id;
       }
 
-      ActionContext.Response.StatusCode = HttpStatusCode.NotAcceptable;
-
-      return string.Empty;
+      throw new HttpResponseException(HttpStatusCode.NotAcceptable);
     }
 
     #endregion
