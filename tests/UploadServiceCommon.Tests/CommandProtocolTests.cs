@@ -46,5 +46,22 @@ namespace UploadServiceCommon.Tests
             Assert.Equal("Next", next.CommandText);
             Assert.Equal(1, next.PrimaryScope.Commands.GetFirstCmdItemTextInt("A", 0));
         }
+
+        [Fact]
+        public void CharacterSplitBetweenTwoReadsIsReadWhole()
+        {
+            var command = new Command { CommandText = "Queue" };
+            Add(command.PrimaryScope, "Caption", "Bäckerstraße");
+            byte[] bytes = new GenericParser().GetBytes(command.Data);
+            // The first read ends after the first byte of "ä".
+            int split = System.Array.IndexOf(bytes, (byte)0xC3) + 1;
+            var parser = new GenericParser();
+            Assert.Null(parser.Feed(bytes, split));
+            byte[] rest = new byte[bytes.Length - split];
+            System.Array.Copy(bytes, split, rest, 0, rest.Length);
+            Command read = parser.Feed(rest, rest.Length);
+
+            Assert.Equal("Bäckerstraße", read.PrimaryScope.Commands.GetFirstCmdItemText("Caption", true));
+        }
     }
 }
