@@ -61,5 +61,27 @@ namespace TorveZoCore.Tests
                 if (Directory.Exists(directory)) Directory.Delete(directory, true);
             }
         }
+
+        [Fact]
+        public void RepositoryFileThatCannotBeReadIsNotOverwritten()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "torvezo-repo-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                // A file cut short, as a crash while saving leaves it.
+                Directory.CreateDirectory(directory);
+                var file = Path.Combine(directory, "items.xml");
+                File.WriteAllText(file, "<Item><Item><Name>a</Name>");
+
+                var repository = new ItemRepository(directory);
+                Assert.ThrowsAny<Exception>(() => repository.Initialize());
+                Assert.ThrowsAny<Exception>(() => repository.Commit());
+                Assert.Equal("<Item><Item><Name>a</Name>", File.ReadAllText(file));
+            }
+            finally
+            {
+                if (Directory.Exists(directory)) Directory.Delete(directory, true);
+            }
+        }
     }
 }
