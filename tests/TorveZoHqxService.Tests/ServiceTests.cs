@@ -214,5 +214,15 @@ namespace TorveZoHqxService.Tests
                 }
             }
         }
+
+        [Fact]
+        public void SuruLoginOfAnUnknownDeviceIsRefused()
+        {
+            using (new SuruAccountServer.SuruAccountServer(16989))
+            {
+                var e = Assert.Throws<WebException>(() => _client.PostJson("api/suru/Login", new { Identifier = "unknown-device" }));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)e.Response).StatusCode);
+            }
+        }
     }
 }
