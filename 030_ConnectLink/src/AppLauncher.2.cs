@@ -583,7 +583,7 @@ namespace ConnectLink
 		{
 			// Opening needs a selected job that exists, and is not allowed in disc, defined
 			// workspace, folder or equipment tabs.
-			if (((JobSelector.SelectedJob != null) 
+			if (((JobSelector.SelectedJob != null) && (JobSelector.SelectedTab != null)
 						&& ((JobSelector.SelectedJob.Exists == true) 
 						&& ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.CdRom) 
 						&& ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.DefinedWorkspace) 
@@ -607,7 +607,7 @@ namespace ConnectLink
 
 		private void CreateJob_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			if ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.CdRom) && (JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Folder))
+			if ((JobSelector.SelectedTab != null) && (JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.CdRom) && (JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Folder))
 			{
 				if ((JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace))
 				{
@@ -643,7 +643,7 @@ namespace ConnectLink
 			foreach (TaldaVo.ConnectLink.Common.Jobs.Job job in JobSelector.SelectedJobs)
 			{
 				// Jobs in disc, folder, archive and equipment tabs are never archivable.
-				if (job.Exists == true && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.CdRom) && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Folder) && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Archive) && (JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Equipment)))))
+				if (job.Exists == true && JobSelector.SelectedTab != null && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.CdRom) && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Folder) && ((JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Archive) && (JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.Equipment)))))
 				{
 					if ((JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.CdRom) || ((JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.UsbTicket) || (JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace && (((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Online || ((TaldaVo.ConnectLink.Common.JobLocation.WorkSpace)(JobSelector.SelectedTab.ContentData)).Status == TaldaVo.ConnectLink.Common.WorkspaceStatus.Removable))))
 					{

@@ -543,7 +543,7 @@ namespace ConnectLink {
         private void ImportBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) {
             // Import needs a selected job, and the selected tab must be either ExternalJobs or
             // Search.
-            if ((this.JobSelector.SelectedJob != null)) {
+            if ((this.JobSelector.SelectedJob != null) && (this.JobSelector.SelectedTab != null)) {
                 if ((this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RemovableDrive)) {
                     if ((this.JobSelector.SelectedJobs.Count > 0)) {
                         e.CanExecute = true;
@@ -600,7 +600,7 @@ namespace ConnectLink {
         }
         
         private void RemoveAllImportedBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) {
-            if (((this.JobSelector.SelectedJob == null) 
+            if (((this.JobSelector.SelectedJob == null) || (this.JobSelector.SelectedTab == null)
                         || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.RemovableDrive) 
                         || ((this.JobSelector.SelectedTab.Type != TaldaVo.ConnectLink.Common.TabType.RemovableDrive) 
                         || (this.JobSelector.SelectedTab.ContentData is TaldaVo.ConnectLink.Common.JobLocation.WorkSpace == false))))) {
@@ -620,7 +620,7 @@ namespace ConnectLink {
         
         private void RemoveImportedBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) {
             if (((this.JobSelector.SelectedJobs != null) 
-                        && ((this.JobSelector.SelectedJobs.Count > 0) 
+                        && ((this.JobSelector.SelectedJobs.Count > 0) && (this.JobSelector.SelectedTab != null)
                         && (this.JobSelector.SelectedTab.Type == TaldaVo.ConnectLink.Common.TabType.RemovableDrive)))) {
                 System.Collections.Generic.IEnumerable<TaldaVo.ConnectLink.Common.Jobs.Job> queryResult = System.Linq.Enumerable.Where(this.JobSelector.SelectedJobs, (TaldaVo.ConnectLink.Common.Jobs.Job job)=>{
                         return (job.IsNew == true);
