@@ -159,7 +159,7 @@ namespace ConnectLink.DeviceUpdates
                 UpdateDetails(mProduct.LatestSoftwareVersion);
                 Dispatcher.BeginInvoke(new Action(ExtractPackage));
             }
-            else if (mCancellation)
+            else if (mCancellation && !mUpdateCheck.Cancelled)
             {
                 UpdateFailure(LocaleSelector.GetValue("DeviceCancelled"));
                 SetProgress(0);
