@@ -55,9 +55,9 @@ namespace ConnectLink.DeviceUpdates
 
 
         /// <summary>
-        /// Starts the device check immediately, so the control begins working as soon as it is
-        /// constructed. DataContext is set before InitializeComponent so the list binding resolves
-        /// on load.
+        /// Queues the device check on the dispatcher, so a caller can subscribe to UpdateComplete
+        /// before an early failure is raised. DataContext is set before InitializeComponent so the
+        /// list binding resolves on load.
         /// </summary>
         public UpdateST33Qplus(Product product, string devicePath, InstructionStep step)
         {
@@ -70,7 +70,7 @@ namespace ConnectLink.DeviceUpdates
 
             InitializeComponent();
 
-            GetDeviceInfo();
+            Dispatcher.BeginInvoke(new Action(GetDeviceInfo));
         }
 
         public delegate void UpdateCompleteEventHandler(object sender, UpdateCompleteType e);
