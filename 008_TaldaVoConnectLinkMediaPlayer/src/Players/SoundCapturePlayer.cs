@@ -147,7 +147,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                     // in the catch below.
                     IAMCrossbar crossBar = (IAMCrossbar)m_crossBar;
 
-                    // Routes crossbar input 0 to output 0, then input 3 to output 1; the two
+                    // Routes crossbar input 1 to output 0, then input 3 to output 1; the two
                     // outputs feed the capture filter's first two inputs.
                     hr = crossBar.Route(0, 1);
                     CheckDsReturnValue("OpenSource", hr);
