@@ -16,7 +16,7 @@ namespace GMFBridgeLib {
 			IConnectionPoint pCP = null;
 			System.Guid tmp = new System.Guid(new byte[] { 214, 212, 50, 7, 245, 150, 246, 70, 182, 135, 29, 183, 205, 54, 212, 19 });
 			this.m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pCP);
-			this.m_ConnectionPoint = ((IConnectionPoint)(pCP));
+			this.m_ConnectionPoint = pCP;
 			this.m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 		
