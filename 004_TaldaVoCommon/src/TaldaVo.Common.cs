@@ -248,10 +248,10 @@ namespace TaldaVo.Common
             bool val;
             switch (globalInt)
             {
-                case 0:
+                case GlobalInt.False:
                     val = false;
                     break;
-                case 1:
+                case GlobalInt.True:
                     val = true;
                     break;
                 default:
