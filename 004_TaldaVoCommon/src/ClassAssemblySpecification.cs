@@ -151,8 +151,7 @@ namespace TaldaVo.Common
         /// <returns></returns>
         public ValidationResult Validate()
         {
-            var result = new ValidationResult("ClassAssemblySpecification", GeneralUtilities.InvalidString);
-            return result;
+            return new ValidationResult("ClassAssemblySpecification", GeneralUtilities.InvalidString);
         }
 
         #region IXmlSerializable Methods

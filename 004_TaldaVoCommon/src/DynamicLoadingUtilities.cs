@@ -22,9 +22,7 @@ namespace TaldaVo.Common
 
                     // The class name must include the namespace. Case is ignored, and the result
                     // is null when no such type exists.
-                    object o = aDLL.CreateInstance(className, true);
-
-                    return o;
+                    return aDLL.CreateInstance(className, true);
                 }
             }
 

@@ -224,8 +224,7 @@ namespace TaldaVo.Common
             MethodBase method = new StackTrace().GetFrame(1).GetMethod();
             string className = method.ReflectedType.Name;
             string methodName = method.Name;
-            LoggedMessageInfo ll = new LoggedMessageInfo(libraryTrace, className, methodName);
-            return ll;
+            return new LoggedMessageInfo(libraryTrace, className, methodName);
         }
 
         public static object DeserializeObjectFromByteArray(byte[] bytes)
@@ -414,8 +413,7 @@ namespace TaldaVo.Common
 
         public static string[] GetSerialPortNames()
         {
-            string[] portNames = SerialPort.GetPortNames();
-            return portNames;
+            return SerialPort.GetPortNames();
         }
 
         public static string GetStringValue(this string value)
@@ -663,8 +661,7 @@ namespace TaldaVo.Common
 
         public static string GetZuluTimeString(DateTime time)
         {
-            string timeString = time.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ssZ");
-            return timeString;
+            return time.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ssZ");
         }
 
         /// <summary>

@@ -31,21 +31,18 @@ namespace TaldaVo.ConnectLink.Gui.Converters
                 case ViewType.Medium:
 		    	    {
                         Uri typeUri = new Uri("pack://application:,,,/TaldaVo.ConnectLink.Gui;component/Images/view_medium.png");
-                        BitmapImage imageSource = new BitmapImage(typeUri);
-                        return imageSource;
+                        return new BitmapImage(typeUri);
 		    	    }
                 case ViewType.Small:
                     {
                         Uri typeUri = new Uri("pack://application:,,,/TaldaVo.ConnectLink.Gui;component/Images/view_small.png");
-                        BitmapImage imageSource = new BitmapImage(typeUri);
-                        return imageSource;
+                        return new BitmapImage(typeUri);
                     }
                 // Large, and every ViewType not listed above, shows the large-view icon.
                 default:
                     {
                         Uri typeUri = new Uri("pack://application:,,,/TaldaVo.ConnectLink.Gui;component/Images/view_large.png");
-                        BitmapImage imageSource = new BitmapImage(typeUri);
-                        return imageSource;
+                        return new BitmapImage(typeUri);
                     } 
 		    }
 		}
