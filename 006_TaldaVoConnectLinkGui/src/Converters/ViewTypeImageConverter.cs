@@ -25,8 +25,8 @@ namespace TaldaVo.ConnectLink.Gui.Converters
 		{
             // A value that is not a ViewType falls back to default(ViewType), the enum's zero
             // value, and gets whichever image that member maps to below.
-            ViewType sortType = value is ViewType ? (ViewType)value : default(ViewType);
-		    switch (sortType)
+            ViewType viewType = value is ViewType ? (ViewType)value : default(ViewType);
+		    switch (viewType)
 		    {
                 case ViewType.Medium:
 		    	    {
