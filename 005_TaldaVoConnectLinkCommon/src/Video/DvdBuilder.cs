@@ -818,7 +818,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
         File.Move(menuBackgroundVideoFilePath, vobFile);
 
         if (thisWorker != null && thisWorker.CancellationPending) {
-          return -1;
+          return FINALIZE_CANCELLED;
         }
 
         // step 2 - create xml for the mpeg2 file
@@ -840,7 +840,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
 
         foreach (DvdBookmark marker in page.Bookmarks) {
           if (thisWorker != null && thisWorker.CancellationPending) {
-            return -1;
+            return FINALIZE_CANCELLED;
           }
 
           if (!marker.MenuLocation.HasValue) {
@@ -928,7 +928,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
         }
 
         if (thisWorker != null && thisWorker.CancellationPending) {
-          return -1;
+          return FINALIZE_CANCELLED;
         }
 
         SetCurrentStatus(DvdBuilderBuildAction.GeneratingMenus);
@@ -959,7 +959,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
       SetCurrentStatus(DvdBuilderBuildAction.MenusCreated);
 
       if (thisWorker != null && thisWorker.CancellationPending) {
-        return -1;
+        return FINALIZE_CANCELLED;
       }
 
       //step 3: create xml for all features and map menus
@@ -985,7 +985,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
       foreach (DvdMenuPage page in MenuPages) {
 
         if (thisWorker != null && thisWorker.CancellationPending) {
-          return -1;
+          return FINALIZE_CANCELLED;
         }
 
         // Page 0 is the titleset root menu. Page p is menu p + 1, so Prev jumps to menu p and Next
@@ -1127,7 +1127,7 @@ namespace TaldaVo.ConnectLink.Common.Video {
 
     private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e) {
       // run the worker function on the work thread indicated in the DoWork event args
-      if (this.FinalizeContentTask((BackgroundWorker)sender) == -1) {
+      if (this.FinalizeContentTask((BackgroundWorker)sender) == FINALIZE_CANCELLED) {
         e.Cancel = true;
       }
     }

@@ -339,7 +339,7 @@ namespace TaldaVo.ConnectLink.Common.Video
             // arrives through the TranscodeResult branch with ReturnCode TRANSCODE_CANCELLED.
             if (e.Cancelled)
             {
-                result.ReturnCode = -1;
+                result.ReturnCode = TRANSCODE_CANCELLED;
                 result.Error = null;
             }
             else if (e.Result is int)
@@ -1669,7 +1669,7 @@ namespace TaldaVo.ConnectLink.Common.Video
             }
             if (OnTranscoderOutput != null)
             {
-                OnTranscoderOutput(this, string.Format("Command Line Completed With Code {0}", cancelled ? -1 : proc.ExitCode));
+                OnTranscoderOutput(this, string.Format("Command Line Completed With Code {0}", cancelled ? TRANSCODE_CANCELLED : proc.ExitCode));
             }
             proc.Refresh();
             proc.CancelErrorRead();
@@ -1696,7 +1696,7 @@ namespace TaldaVo.ConnectLink.Common.Video
             proc.OutputDataReceived -= proc_OutputDataReceived;
             proc.ErrorDataReceived -= proc_ErrorDataReceived;
 
-            return (cancelled ? -1 : (int)proc.ExitCode);
+            return (cancelled ? TRANSCODE_CANCELLED : (int)proc.ExitCode);
 
         }
 

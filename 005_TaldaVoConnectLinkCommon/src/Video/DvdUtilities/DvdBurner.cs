@@ -803,7 +803,7 @@ namespace TaldaVo.ConnectLink.Common.Video.DvdUtilities
             {
                 fsImage.Update -= new DFileSystemImage_EventHandler(fileSystemImage_Update);
                 discRecorder.ReleaseExclusiveAccess();
-                return -1;
+                return BURNTASK_CANCELLED;
             }
 
             // Add folderPath to the DVD image
