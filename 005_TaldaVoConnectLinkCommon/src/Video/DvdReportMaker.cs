@@ -459,7 +459,7 @@ namespace TaldaVo.ConnectLink.Common.Video
 					break;
 			}
 			FileInfo fi = new FileInfo(imgPath);
-			return (long)((double)(expansionMultiplier) * fi.Length);
+			return (long)(expansionMultiplier * fi.Length);
 
 		}
 		#endregion

@@ -1620,7 +1620,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                         Environment.NewLine, proc.ExitCode, args),
                     (proc.ExitCode != 0) ? "Video Processing Failed" : "Video Processing Succeeded");
 
-            return (int)proc.ExitCode;
+            return proc.ExitCode;
         }
 
         private int ExecuteFfmpeg(string args)
@@ -1696,7 +1696,7 @@ namespace TaldaVo.ConnectLink.Common.Video
             proc.OutputDataReceived -= proc_OutputDataReceived;
             proc.ErrorDataReceived -= proc_ErrorDataReceived;
 
-            return (cancelled ? TRANSCODE_CANCELLED : (int)proc.ExitCode);
+            return (cancelled ? TRANSCODE_CANCELLED : proc.ExitCode);
 
         }
 

@@ -305,7 +305,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
                 deleteCommand.Connection = database;
                 // Ids become text to be joined into the IN list; for example ids 4 and 9 give
                 // "DELETE FROM Addresses WHERE Id IN( 4,9 );".
-                var addressIds = mAddresses.Select(i => (long) i.ItemId).Where(i => i != DatabaseItem.InvalidId).Select(i => i.ToString()).ToArray();
+                var addressIds = mAddresses.Select(i => i.ItemId).Where(i => i != DatabaseItem.InvalidId).Select(i => i.ToString()).ToArray();
 
                 //
                 // Replace the format {0} with address Ids specified to delete
@@ -385,7 +385,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
                     {
                         // Int64.MinValue marks a contact that could not be found, so the cast
                         // below always gets a long and the row is still written.
-                        result = ((long)Int64.MinValue);
+                        result = Int64.MinValue;
                     }
                 }
                 contactId = (long) result;

@@ -213,7 +213,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers {
 				} else {
 					// On the "jobs" source ItemId is used directly, and segments still carrying
 					// InvalidId are left out of the delete.
-					ids = mSegments.Select(i => (long)i.ItemId).Where(i => i != DatabaseItem.InvalidId).Select(i => i.ToString()).ToArray();
+					ids = mSegments.Select(i => i.ItemId).Where(i => i != DatabaseItem.InvalidId).Select(i => i.ToString()).ToArray();
 				}
 				// The Delete command starts with no text and is given its IN list anew on each
 				// call, so an earlier call's list is never reused.
@@ -257,7 +257,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers {
 					}
 					ids = idList.ToArray();
 				} else {
-					ids = mSegments.Select(i => (long)i.ItemId).Where(i => i != DatabaseItem.InvalidId).Select(i => i.ToString()).ToArray();
+					ids = mSegments.Select(i => i.ItemId).Where(i => i != DatabaseItem.InvalidId).Select(i => i.ToString()).ToArray();
 				}
 
 				// The unloaded contacts and addresses are gathered while the segment rows still
