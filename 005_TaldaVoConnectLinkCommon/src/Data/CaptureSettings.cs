@@ -76,8 +76,7 @@ namespace TaldaVo.ConnectLink.Common.Data
             {
                 // A new list is built on each read, so a caller that changes the returned list
                 // does not change what the next read returns.
-                IList<Int32> frameRates = new List<Int32>(new Int32[] {30, 25, 20, 15, 10, 5});
-                return frameRates;
+                return new List<Int32>(new Int32[] {30, 25, 20, 15, 10, 5});
             }
         }
 

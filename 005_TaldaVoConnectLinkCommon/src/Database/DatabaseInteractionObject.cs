@@ -166,8 +166,7 @@ namespace TaldaVo.ConnectLink.Common.Database
         {
             if (mDatabaseType == DatabaseType.SqlClient)
             {
-                var cmd = new SqlCommand();
-                return cmd;
+                return new SqlCommand();
             }
             return mProviderFactory.CreateCommand();
         }

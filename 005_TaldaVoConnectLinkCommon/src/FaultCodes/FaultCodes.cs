@@ -526,8 +526,7 @@ namespace TaldaVo.ConnectLink.Common.FaultCodes
 
         private FaultSubCode CreateFault(Dictionary<string, Object> attributeList)
         {
-            FaultSubCode retVal = new FaultSubCode();
-            return retVal;
+            return new FaultSubCode();
         }
 
         private FaultType FaultType

@@ -446,8 +446,7 @@ namespace TaldaVo.ConnectLink.Common.Locale
                 // Called with no arguments, "Loaded {0} of {1} jobs" comes back unchanged. A
                 // translation with fewer placeholders than arguments formats normally and drops
                 // the extra ones.
-                var result = string.Format(value, values);
-                return result;
+                return string.Format(value, values);
             }
             catch
             {

@@ -344,9 +344,7 @@ namespace TaldaVo.ConnectLink.Common.RapidReports
                 }
             }
 
-            var rapidReportArgs = new RapidReportArgs( status, info );
-
-            return rapidReportArgs;
+            return new RapidReportArgs( status, info );
         }
 
         private static RapidApiStatus ParseReturnInfo( string jsonString )

@@ -41,8 +41,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
             DataRow aRow = dbRow[0];
             // The direct cast requires the column to hold a 64-bit integer; any other stored type
             // throws.
-            long version = (long)aRow["Version"];
-            return version;
+            return (long)aRow["Version"];
         }
 
         public List<long> GetAllVersionNumbers()

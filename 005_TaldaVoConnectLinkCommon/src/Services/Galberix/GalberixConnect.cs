@@ -261,8 +261,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix {
       if(string.IsNullOrEmpty(name)) throw new ArgumentNullException("FileName");
       for(int i = 0; i < 3; ++i) {
         try {
-          var file = fc.SetupUpload(name, this.Token);
-          return file;
+          return fc.SetupUpload(name, this.Token);
         } catch {
           bool needsUserName, needsPassword;
           if(!mCreator.TryVerifyCredentials(out needsPassword, out needsUserName)) {
