@@ -778,7 +778,7 @@ namespace TaldaVo.ConnectLink.Common.Video
 
                     // This is true only for the first slide of each segment. That slide carries
                     // the segment's menu bookmark and, if enabled, the slideshow intro slide.
-                    bool bInserted = true;
+                    bool bFirstSlide = true;
 
                     if (!string.IsNullOrEmpty(seg.SegmentPurpose)) sbSegmentOverview.AppendLine(LocaleSelector.Instance.Strings["Purpose:"] + " " + seg.SegmentPurpose);
                     if (!string.IsNullOrEmpty(seg.SegmentRecommendedAction)) sbSegmentOverview.AppendLine(LocaleSelector.Instance.Strings["Recommended Action:"] + " " + seg.SegmentRecommendedAction);
@@ -872,7 +872,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                             }
 
                             //IF SEGMENT OVERVIEW is ON, then slip a segment title slide into the slideshow/video list.
-                            if (bInserted)
+                            if (bFirstSlide)
                             {
                                 // The bookmark thumbnail is loaded from the original image, not
                                 // from the captioned copy.
@@ -927,7 +927,7 @@ namespace TaldaVo.ConnectLink.Common.Video
                                     }
                                 }
 
-                                bInserted = false;
+                                bFirstSlide = false;
                             }
                             else
                             {
