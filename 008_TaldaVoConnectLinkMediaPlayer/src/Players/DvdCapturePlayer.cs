@@ -337,12 +337,12 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                             args.PlayState = DvdPlayState.Play;
                             // For a title change, param1 carries the new title number and the
                             // chapter is reported as 1.
-                            args.TitleNumber = ((IntPtr)param1).ToInt32();
+                            args.TitleNumber = param1.ToInt32();
                             args.ChapterNumber = 1;
                             break;
                         case EventCode.DvdChapterStart:
                             args.PlayState = DvdPlayState.Play;
-                            args.ChapterNumber = ((IntPtr)param1).ToInt32();
+                            args.ChapterNumber = param1.ToInt32();
 
                             DvdPlaybackLocation2 loc3;
                             DvdInfo.GetCurrentLocation(out loc3);
@@ -355,7 +355,7 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Players
                             args.PlayState = DvdPlayState.DvdWarning;
                             // For a warning, param1 is stored as the title number and the chapter
                             // is reported as 1.
-                            args.TitleNumber = ((IntPtr)param1).ToInt32();
+                            args.TitleNumber = param1.ToInt32();
                             args.ChapterNumber = 1;
                             break;
                         }

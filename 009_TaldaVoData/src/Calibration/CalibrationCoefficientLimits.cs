@@ -82,15 +82,15 @@ namespace TaldaVo.Data.Calibration
          // branch here.
          int version = 0;
 
-         version = (int)info.GetInt32("CalibrationCoefficientLimitsVersion");
+         version = info.GetInt32("CalibrationCoefficientLimitsVersion");
 
-         mHardwareVersionId = (int)info.GetInt32("HardwareVersionId");
-         mChannelNumber = (int)info.GetInt32("ChannelNumber");
+         mHardwareVersionId = info.GetInt32("HardwareVersionId");
+         mChannelNumber = info.GetInt32("ChannelNumber");
          // Keys must match GetObjectData exactly; a missing key throws on deserialization.
-         mMinimumCoefficientError = (double)info.GetDouble("MinimumCoefficientError");
-         mMaximumCoefficientError = (double)info.GetDouble("MaximumCoefficientError");
-         mMinimumCoefficientErrorAttenuated = (double)info.GetDouble("MinimumCoefficientErrorAttenuated");
-         mMaximumCoefficientErrorAttenuated = (double)info.GetDouble("MaximumCoefficientErrorAttenuated");
+         mMinimumCoefficientError = info.GetDouble("MinimumCoefficientError");
+         mMaximumCoefficientError = info.GetDouble("MaximumCoefficientError");
+         mMinimumCoefficientErrorAttenuated = info.GetDouble("MinimumCoefficientErrorAttenuated");
+         mMaximumCoefficientErrorAttenuated = info.GetDouble("MaximumCoefficientErrorAttenuated");
       }
 
       #endregion Serialization

@@ -121,7 +121,7 @@ namespace TaldaVo.Data.ReportingSystems
 
          // The version is written as a string in GetObjectData but read here with GetInt32; the
          // formatter's converter parses it, so the key name and format must stay paired.
-         int version = (int)info.GetInt32("ReportingSystemVersion"); //// can be used in the future to determine version of the object to create
+         int version = info.GetInt32("ReportingSystemVersion"); //// can be used in the future to determine version of the object to create
 
          m_location = (Location)info.GetValue("Location", typeof(Location));
          m_SystemSerialNumber = info.GetString("SystemSerialNumber");

@@ -58,11 +58,11 @@ namespace TaldaVo.Data.Tests
          : base(info, context)
       {
          // The version is read but not used; a stream without this key throws.
-         int version = (int)info.GetInt32("ResultTitleVersion");
+         int version = info.GetInt32("ResultTitleVersion");
 
-         m_listValueResultsId = (int)info.GetInt32("ListValueResultsId");
+         m_listValueResultsId = info.GetInt32("ListValueResultsId");
 
-         m_title = (string)info.GetString("Title");         
+         m_title = info.GetString("Title");         
       }
 
       #endregion Serialization
@@ -106,7 +106,7 @@ namespace TaldaVo.Data.Tests
          info.AddValue("ListValueResultsId", m_listValueResultsId);
 
          // A null title is written as null and read back as null by GetString.
-         info.AddValue("Title", (string)m_title);                  
+         info.AddValue("Title", m_title);                  
 
          base.GetObjectData(info, context);
       }
