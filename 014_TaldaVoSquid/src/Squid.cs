@@ -840,7 +840,7 @@ namespace TaldaVo.Squid
                 }
                 else
                 {
-                    throw new Exception(string.Format("Uploading missed page #{0}.", i/32));
+                    throw new Exception(string.Format("Uploading missed page #{0}.", i / PAGE_LENGTH));
                 }
                 Thread.Sleep(50);
            
