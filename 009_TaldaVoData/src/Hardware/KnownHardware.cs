@@ -49,7 +49,7 @@ namespace TaldaVo.Data.Hardware
             : base(info, context)
         {
             // Get the version.
-            int databseHardwareVersionVersion = info.GetInt32("KnownHardwareVersion");
+            int databaseKnownHardwareVersion = info.GetInt32("KnownHardwareVersion");
 
             // Deserialize data.
             m_deviceVersionId = info.GetInt32("DeviceVersionId");

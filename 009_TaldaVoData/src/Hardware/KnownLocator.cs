@@ -48,7 +48,7 @@ namespace TaldaVo.Data.Hardware
             : base(info, context)
         {
             // Get the version.
-            int databseHardwareVersionVersion = info.GetInt32("KnownLocatorVersion");
+            int databaseKnownLocatorVersion = info.GetInt32("KnownLocatorVersion");
 
             // Deserialize data.
             mHardwareVersionId = info.GetInt32("HardwareVersionId");
