@@ -45,12 +45,12 @@ namespace TorveZo.Hqx.Notifications
             _mainWindow.MinWidth = 320;
 
             // set title bar text
-            var tp = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            var assemblyDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             // With no assembly directory, startup stops here: the title stays unset and no update
             // toast is shown.
-            if (tp == null)
+            if (assemblyDirectory == null)
                 return;
-            var defaultLocaleFolder = System.IO.Path.Combine(tp, "Locale");
+            var defaultLocaleFolder = System.IO.Path.Combine(assemblyDirectory, "Locale");
             // An empty Locale folder is created so LoadDataPath always gets a folder that exists.
             if (!Directory.Exists(defaultLocaleFolder)) Directory.CreateDirectory(defaultLocaleFolder);
             LocaleSelector.Instance.LoadDataPath(defaultLocaleFolder);
@@ -85,11 +85,11 @@ namespace TorveZo.Hqx.Notifications
 
             if (parameters.ContainsKey("p") && parameters.ContainsKey("v"))
             {
-                var tl = LocaleSelector.GetValue("ProductUpdatedTitle");
+                var title = LocaleSelector.GetValue("ProductUpdatedTitle");
                 // The ProductUpdatedText resource takes the product as {0} and the version as {1}.
                 var msg = string.Format(LocaleSelector.GetValue("ProductUpdatedText"), parameters["p"], parameters["v"]);
-                var btn1 = LocaleSelector.GetValue("HQxTaskBalloon_RunHQText");
-                tasksVM.CreateHqxTaskToast(tl, msg, btn1, TorveZo.Hqx.Common.Path.SyviVex.ApplicationExecutablePath);
+                var linkName = LocaleSelector.GetValue("HQxTaskBalloon_RunHQText");
+                tasksVM.CreateHqxTaskToast(title, msg, linkName, TorveZo.Hqx.Common.Path.SyviVex.ApplicationExecutablePath);
             }
         }
 

@@ -50,7 +50,7 @@ namespace TorveZo.Hqx.Service.Engine
         }
 
         VolumeDetection _volumeDetector;
-        SSDPDeviceDetection _ssdDeviceDetector;
+        SSDPDeviceDetection _ssdpDeviceDetector;
         NetworkDetection _networkDetector;
         /// <summary>
         /// Progress reaches clients only when the throttle allows it. PercentThrottle is 0.5 and
@@ -77,13 +77,13 @@ namespace TorveZo.Hqx.Service.Engine
             _networkDetector.OnNetworkEvent += _networkDetector_OnNetworkEvent;
 
             _volumeDetector = new VolumeDetection();
-            _volumeDetector.OnDriveEvent += _deviceDetector_OnDriveEvent;
+            _volumeDetector.OnDriveEvent += _volumeDetector_OnDriveEvent;
             _volumeDetector.Start();
 
-            _ssdDeviceDetector = new SSDPDeviceDetection();
-            _ssdDeviceDetector.Devices.OnDeviceAdded += _ssdpDevice_OnDeviceAdded;
-            _ssdDeviceDetector.Devices.OnDeviceRemoved += _ssdpDevice_OnDeviceRemoved;
-            _ssdDeviceDetector.Start();
+            _ssdpDeviceDetector = new SSDPDeviceDetection();
+            _ssdpDeviceDetector.Devices.OnDeviceAdded += _ssdpDevice_OnDeviceAdded;
+            _ssdpDeviceDetector.Devices.OnDeviceRemoved += _ssdpDevice_OnDeviceRemoved;
+            _ssdpDeviceDetector.Start();
 
             // Each "*.task" file left by Stop is reloaded. Only Ready or WaitingForNetwork tasks
             // are wired to events and started, while others are listed but stay idle with no
@@ -126,11 +126,11 @@ namespace TorveZo.Hqx.Service.Engine
             _networkDetector.OnNetworkEvent -= _networkDetector_OnNetworkEvent;
 
             _volumeDetector.Stop();
-            _volumeDetector.OnDriveEvent -= _deviceDetector_OnDriveEvent;
+            _volumeDetector.OnDriveEvent -= _volumeDetector_OnDriveEvent;
 
-            _ssdDeviceDetector.Stop();
-            _ssdDeviceDetector.Devices.OnDeviceAdded -= _ssdpDevice_OnDeviceAdded;
-            _ssdDeviceDetector.Devices.OnDeviceRemoved -= _ssdpDevice_OnDeviceRemoved;
+            _ssdpDeviceDetector.Stop();
+            _ssdpDeviceDetector.Devices.OnDeviceAdded -= _ssdpDevice_OnDeviceAdded;
+            _ssdpDeviceDetector.Devices.OnDeviceRemoved -= _ssdpDevice_OnDeviceRemoved;
 
             // Tasks are copied into a separate list first because the second loop removes them
             // from EngineData.Instance.Tasks, which cannot change while it is being enumerated.
@@ -393,7 +393,7 @@ namespace TorveZo.Hqx.Service.Engine
             WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.StatusUpdated, TaskId = sender.Id, Status = DataModelConverter.ThreadTaskStatusConverter(status) }, SubscriberEventTypes.TaskEvent);
         }
 
-        void _deviceDetector_OnDriveEvent(object sender, DriveDetectionData volumeData)
+        void _volumeDetector_OnDriveEvent(object sender, DriveDetectionData volumeData)
         {
         }
 

@@ -176,11 +176,11 @@ namespace TorveZo.Hqx.Service.Engine.Tasks
 					_timeoutTokenSource.CancelAfter((int)Timeout.TotalMilliseconds);
 				}
 
-				var ttask = Run();
-				ttask.Wait(_cancellationTokenSource.Token);
-				if (ttask.IsFaulted && ttask.Exception != null)
+				var runTask = Run();
+				runTask.Wait(_cancellationTokenSource.Token);
+				if (runTask.IsFaulted && runTask.Exception != null)
 				{
-					throw ttask.Exception;
+					throw runTask.Exception;
 				}
 			}
 			catch (OperationCanceledException e)

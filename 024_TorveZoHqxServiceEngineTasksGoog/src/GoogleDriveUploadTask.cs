@@ -91,10 +91,9 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
 
     protected override async Task Run()
     {
-      // MimeMapping picks the upload content type from the file extension; despite the variable
-      // name this is a MIME type, not a title.
-      string ls_PlaylistTitle = MimeMapping.GetMimeMapping(_startData.FilePath);
-      string ls_PlaylistFilename = System.IO.Path.GetFileNameWithoutExtension(_startData.FilePath);
+      // MimeMapping picks the upload content type from the file extension.
+      string mimeType = MimeMapping.GetMimeMapping(_startData.FilePath);
+      string fileName = System.IO.Path.GetFileNameWithoutExtension(_startData.FilePath);
 
       try
       {
@@ -113,7 +112,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
 
       var fileMetadata = new global::Google.Apis.Drive.v3.Data.File()
       {
-        Name = ls_PlaylistFilename
+        Name = fileName
       };
 
       // Taken before the upload so progress events have a total; files of 4 GiB or more wrap when
@@ -123,7 +122,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
       {
         using (var stream = new FileStream(_startData.FilePath, FileMode.Open, FileAccess.Read))
         {
-          var request = _driveService.Files.Create(fileMetadata, stream, ls_PlaylistTitle);
+          var request = _driveService.Files.Create(fileMetadata, stream, mimeType);
           // webViewLink must be requested here or the response handler receives a file without a
           // link.
           request.Fields = "id, webViewLink";

@@ -181,7 +181,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
         ClientSecret = Path.Google.ApiSecret
       };
 
-      var gap = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+      var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
       {
         ClientSecrets = clientSecrets,
         Scopes = new[]
@@ -198,7 +198,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
 
       // No refresh happens here; the library refreshes the token from the flow when a request
       // needs it.
-      var result = new UserCredential(gap, Path.Google.ApiUserName, credentialToken);
+      var result = new UserCredential(flow, Path.Google.ApiUserName, credentialToken);
 
       _service = new YouTubeService(new BaseClientService.Initializer()
       {

@@ -150,7 +150,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
         ClientId = Path.Google.ApiClientName,
         ClientSecret = Path.Google.ApiSecret
       };
-      var gap = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+      var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
       {
         ClientSecrets = clientSecrets,
         Scopes = new[] {
@@ -164,7 +164,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Google
       }
       );
 
-      var result = new UserCredential(gap, Path.Google.ApiUserName, credentialToken);
+      var result = new UserCredential(flow, Path.Google.ApiUserName, credentialToken);
 
       _service = new YouTubeService(new BaseClientService.Initializer()
       {

@@ -67,8 +67,8 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Suru
 
                 var response = await client.PostAsync(_startData.SourceUrl, content, CancelToken);
 
-                var content1 = response.Content.ReadAsStringAsync();
-                var updateItems = ParseUpdateXml(content1.Result);
+                var responseTextTask = response.Content.ReadAsStringAsync();
+                var updateItems = ParseUpdateXml(responseTextTask.Result);
 
                 _outputData.Updates = new List<UpdateInfo>();
                 foreach (var updateItem in updateItems)

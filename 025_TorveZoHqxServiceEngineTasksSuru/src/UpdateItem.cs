@@ -87,11 +87,11 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Suru
             var nodeList = s.SelectNodes("changes/change");
             foreach (XmlElement xmlElement in nodeList)
             {
-                var s1 = xmlElement.InnerText;
-                var strings = s1.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (var s2 in strings)
+                var changeText = xmlElement.InnerText;
+                var strings = changeText.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (var line in strings)
                 {
-                    Changes.Add(s2);
+                    Changes.Add(line);
                 }
             }
 

@@ -302,10 +302,10 @@ namespace TorveZo.Hqx.Service.WebApi.Client
         }
 
         /// <summary>
-        /// Returns true only when there are no policy errors, so in fact it accepts only
-        /// certificates that pass standard validation.
+        /// Returns true only when there are no policy errors, so it accepts only certificates
+        /// that pass standard validation.
         /// </summary>
-        protected bool AcceptALlCertifications(object sender, System.Security.Cryptography.X509Certificates.X509Certificate cert,
+        protected bool AcceptValidCertificates(object sender, System.Security.Cryptography.X509Certificates.X509Certificate cert,
                                                System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors errors)
         {
             return errors == SslPolicyErrors.None;

@@ -314,7 +314,7 @@ namespace TorveZo.Hqx.Notifications.ViewModels
 
         void _clientTask_OnCompletion(ClientTask sender, TaskCompletionData data)
         {
-            var balloonVieWModel = new HqxTaskBalloonViewModel();
+            var balloonViewModel = new HqxTaskBalloonViewModel();
 
             switch (data.Status)
             {
@@ -322,138 +322,138 @@ namespace TorveZo.Hqx.Notifications.ViewModels
                 case TaskStatusCode.Aborted:
                     if (sender.Task.Type == "YouTubeUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_YouTubeUploadCancelled"),
                                 Path.GetFileName(((YouTubeUploadTask) sender.Task).StartData.FilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_YouTubeUploadCancelledTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "FtpUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadCancelled"),
                                 Path.GetFileName(((FtpUploadTask) sender.Task).StartData.LocalFilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadCancelledTitle");
+                        balloonViewModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadCancelledTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "FileDownloadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_FileDownloadCancelled"),
                                 Path.GetFileName(((FileDownloadTask) sender.Task).StartData.DestinationPath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_FileDownloadCancelledTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "DropBoxUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_DropBoxUploadCancelled"),
                                 Path.GetFileName(((DropBoxUploadTask) sender.Task).StartData.LocalFilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_DropBoxUploadCancelledTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "GoogleDriveUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_GoogleDriveUploadCancelled"),
                                 Path.GetFileName(((GoogleDriveUploadTask) sender.Task).StartData.FilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_GoogleDriveUploadCancelledTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     break;
                 case TaskStatusCode.Failed:
                     if (sender.Task.Type == "YouTubeUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_YouTubeUploadFailed"),
                                 Path.GetFileName(((YouTubeUploadTask) sender.Task).StartData.FilePath), data.Error);
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_UploadFailedTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "FtpUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadFailed"),
                                 Path.GetFileName(((FtpUploadTask) sender.Task).StartData.LocalFilePath), data.Error);
 
-                        balloonVieWModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadFailedTitle");
+                        balloonViewModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadFailedTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "FileDownloadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_FileDownloadFailed"),
                                 Path.GetFileName(((FileDownloadTask) sender.Task).StartData.DestinationPath), data.Error);
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_FileDownloadFailedTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "DropBoxUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_DropBoxUploadFailed"),
                                 Path.GetFileName(((DropBoxUploadTask) sender.Task).StartData.LocalFilePath), data.Error);
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_DropBoxUploadFailedTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "GoogleDriveUploadTask")
                     {
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_GoogleDriveUploadFailed"),
                                 Path.GetFileName(((GoogleDriveUploadTask) sender.Task).StartData.FilePath), data.Error);
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_GoogleDriveUploadFailedTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     break;
                 case TaskStatusCode.Success:
@@ -461,36 +461,36 @@ namespace TorveZo.Hqx.Notifications.ViewModels
                     {
                         var output = (YouTubeUploadTaskOutputData) data.OutputData;
 
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_YouTubeUploadComplete"),
                                 Path.GetFileName(((YouTubeUploadTask) sender.Task).StartData.FilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_YouTubeUploadCompleteTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
-                        balloonVieWModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
-                        balloonVieWModel.BalloonUrl = output.Url;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
+                        balloonViewModel.BalloonUrl = output.Url;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "FtpUploadTask")
                     {
                         var output = (FtpUploadTaskOutputData) data.OutputData;
 
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadComplete"),
                                 Path.GetFileName(((FtpUploadTask) sender.Task).StartData.LocalFilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadCompleteTitle");
+                        balloonViewModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FtpUploadCompleteTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
-                        balloonVieWModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
-                        balloonVieWModel.BalloonUrl = output.Url;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
+                        balloonViewModel.BalloonUrl = output.Url;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "FileDownloadTask")
                     {
@@ -522,28 +522,28 @@ namespace TorveZo.Hqx.Notifications.ViewModels
                                 }
                             }
 
-                            balloonVieWModel.BalloonCommand = updateInfo.Command;
-                            balloonVieWModel.BalloonArgs = updateInfo.CommandLine;
+                            balloonViewModel.BalloonCommand = updateInfo.Command;
+                            balloonViewModel.BalloonArgs = updateInfo.CommandLine;
                         }
                         else
                         {
                             string linkUrl = output.FilePath;
 
-                            balloonVieWModel.LinkName = sender.GetProperty("LinkText") != null
+                            balloonViewModel.LinkName = sender.GetProperty("LinkText") != null
                                 ? sender.GetProperty("LinkText").ToString()
                                 : LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
 
-                            balloonVieWModel.BalloonText =
+                            balloonViewModel.BalloonText =
                                 string.Format(LocaleSelector.GetValue("HQxTaskBalloon_FileDownloadComplete"),
                                     !string.IsNullOrEmpty(output.DisplayName)
                                         ? output.DisplayName
                                         : Path.GetFileName(((FileDownloadTask) sender.Task).StartData.DestinationPath),
                                     DateTime.Now.ToShortTimeString());
 
-                            balloonVieWModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FileDownloadCompleteTitle");
-                            balloonVieWModel.BalloonUrl = linkUrl;
-                            balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
-                            Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                            balloonViewModel.BalloonTitle = LocaleSelector.GetValue("HQxTaskBalloon_FileDownloadCompleteTitle");
+                            balloonViewModel.BalloonUrl = linkUrl;
+                            balloonViewModel.ProgressVisibility = Visibility.Collapsed;
+                            Execute.OnUIThread(() => ShowToast(balloonViewModel));
                         }
                     }
                     else if (sender.Task.Type == "UpdateCheckTask")
@@ -650,37 +650,37 @@ namespace TorveZo.Hqx.Notifications.ViewModels
                     {
                         var output = (DropBoxUploadTaskOutputData) data.OutputData;
 
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_DropBoxUploadComplete"),
                                 Path.GetFileName(((DropBoxUploadTask) sender.Task).StartData.LocalFilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_DropBoxUploadCompleteTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
-                        balloonVieWModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
-                        balloonVieWModel.BalloonUrl = output.Url;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
+                        balloonViewModel.BalloonUrl = output.Url;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     else if (sender.Task.Type == "GoogleDriveUploadTask")
                     {
                         var output = (GoogleDriveUploadTaskOutputData) data.OutputData;
 
-                        balloonVieWModel.BalloonText =
+                        balloonViewModel.BalloonText =
                             string.Format(LocaleSelector.GetValue("HQxTaskBalloon_GoogleDriveUploadComplete"),
                                 Path.GetFileName(((GoogleDriveUploadTask) sender.Task).StartData.FilePath),
                                 DateTime.Now.ToShortTimeString());
 
-                        balloonVieWModel.BalloonTitle =
+                        balloonViewModel.BalloonTitle =
                             LocaleSelector.GetValue("HQxTaskBalloon_GoogleDriveUploadCompleteTitle");
 
-                        balloonVieWModel.ProgressVisibility = Visibility.Collapsed;
-                        balloonVieWModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
-                        balloonVieWModel.BalloonUrl = output.Url;
+                        balloonViewModel.ProgressVisibility = Visibility.Collapsed;
+                        balloonViewModel.LinkName = LocaleSelector.GetValue("HQxTaskBalloon_LinkTextDefault");
+                        balloonViewModel.BalloonUrl = output.Url;
 
-                        Execute.OnUIThread(() => ShowToast(balloonVieWModel));
+                        Execute.OnUIThread(() => ShowToast(balloonViewModel));
                     }
                     break;
             }

@@ -154,10 +154,10 @@ namespace UploadService.Uploading
         
         private void ParseQueryQueue(Client client, Command command, uint messageId)
         {
-            string queueLits = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.QueueIds, false);
+            string queueList = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.QueueIds, false);
             string[] queueIds = null;
-            if (string.IsNullOrEmpty(queueLits) == false)
-                queueIds = queueLits.Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
+            if (string.IsNullOrEmpty(queueList) == false)
+                queueIds = queueList.Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
 
             string allHistoryFlag = command.PrimaryScope.Commands.GetFirstCmdItemText(Queue.Keys.AllHistory, false);
             List<Queue> results = null;
