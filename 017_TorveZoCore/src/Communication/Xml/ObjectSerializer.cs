@@ -163,7 +163,7 @@ namespace TorveZo.Core.Communication.Xml
 
             idBytes.CopyTo(output, 4);
 
-            bytes.CopyTo(output, 8);
+            bytes.CopyTo(output, HeaderSize);
 
             return output;
         }
@@ -192,12 +192,12 @@ namespace TorveZo.Core.Communication.Xml
 
         private long SerializeObject<T>(T obj)
         {
-            _serializationStream.SetLength(8);
-            _serializationStream.Position = 8;
+            _serializationStream.SetLength(HeaderSize);
+            _serializationStream.Position = HeaderSize;
 
             XmlSerializer serializer = GetSerializer(obj.GetType());
             serializer.Serialize(_serializationStream, obj);
-            return (_serializationStream.Length - 8);
+            return (_serializationStream.Length - HeaderSize);
         }
 
         #endregion
