@@ -174,7 +174,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                                 }
                                 // Progress is reported after each chunk is sent, before the index
                                 // moves on.
-                                CalculatePercentage(i, _numChunks, BufferChunkSize, (int)fileSize);
+                                CalculatePercentage(i, _numChunks, BufferChunkSize, fileSize);
 
                             }
                             i++;

@@ -198,8 +198,8 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Web.FileDownload
         {
             InvokeProgressEvent(new ThreadTaskProgress
             {
-                ItemsDone = (ulong)done,
-                ItemsTotal = (ulong)total,
+                ItemsDone = done,
+                ItemsTotal = total,
                 NumberOfSteps = 2,
                 Step = 2,
                 StepName = "Downloading",
