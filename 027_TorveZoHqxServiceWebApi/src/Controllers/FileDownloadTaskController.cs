@@ -43,10 +43,8 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
         {
             // OfType filters and casts in one step, and ToList takes a snapshot before
             // serialization.
-            var tasks = TorveZo.Hqx.Service.Engine.Data.EngineData.Instance.Tasks
+            return TorveZo.Hqx.Service.Engine.Data.EngineData.Instance.Tasks
                 .OfType<TorveZo.Hqx.Service.Engine.Tasks.Web.FileDownload.FileDownloadTask>().Select(DataModelConverter.Convert).ToList();
-
-            return tasks;
         }
 
         public string Post([FromBody] FileDownloadTask task)

@@ -103,14 +103,12 @@ namespace TorveZo.Hqx.Service.WebApi.DataModels.UpdateCheckInfo
         /// </summary>
         public bool IsValidUpdate()
         {
-            bool bValid =
+            return
                 !string.IsNullOrEmpty(string.IsNullOrEmpty(ProductCode) ? ProductCodeAfterUpdate : ProductCode) &&
                 !string.IsNullOrEmpty(LatestVersion) &&
                 !string.IsNullOrEmpty(DisplayName) &&
                 !string.IsNullOrEmpty(BaseSite) &&
                 !string.IsNullOrEmpty(File);
-
-            return bValid;
         }
 
         /// <summary>
