@@ -111,8 +111,8 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.Web.Ftp
 							browseRequest.Credentials = new NetworkCredential(_startData.Username, _startData.Password);
 							browseRequest.Timeout = 10000;
 
-							var resp2 = (FtpWebResponse)browseRequest.GetResponse();
-							resp2.Close();
+							var browseResponse = (FtpWebResponse)browseRequest.GetResponse();
+							browseResponse.Close();
 						}
 						catch (WebException exc)
 						{

@@ -140,8 +140,8 @@ namespace TorveZo.Core.Communication.Xml
 
         public MemoryStream SerializeToStream<T>(T message)
         {
-            var l = (int) SerializeObject(message);
-            byte[] lenBytes = BitConverter.GetBytes(l);
+            var length = (int) SerializeObject(message);
+            byte[] lenBytes = BitConverter.GetBytes(length);
             _serializationStream.Position = 0;
             _serializationStream.Write(lenBytes, 0, 4);
             var id = GetIDFromType(message.GetType());
