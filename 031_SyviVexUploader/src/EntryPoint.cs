@@ -46,10 +46,10 @@ namespace SyviVex.Uploader
                 string commandArgs = GetCommandArgs();
                 if (!string.IsNullOrEmpty(commandArgs))
                 {
-                    var args2 = CommandLineToArgs(commandArgs).ToList();
-                    if (args2.Any())
+                    var parsedArgs = CommandLineToArgs(commandArgs).ToList();
+                    if (parsedArgs.Any())
                     {
-                        CommandArgs.AddRange(args2);
+                        CommandArgs.AddRange(parsedArgs);
                     }
                 }
             }

@@ -340,11 +340,11 @@ namespace ConnectLink.Controls
                                 // reads it again from disk, so the file is not held open
                                 // afterwards.
                                 BitmapDecoder bmd = BitmapDecoder.Create(new Uri(filename), BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.OnLoad);
-                                var bm2 = bmd.Frames[0];
-                                _imageThumbs.Add(bm2);
+                                var thumbFrame = bmd.Frames[0];
+                                _imageThumbs.Add(thumbFrame);
                                 // Dictionary.Add throws on a key that already exists; the catch
                                 // below then stops loading.
-                                _bookmarksKeys.Add(bm2.ToString(), bm);
+                                _bookmarksKeys.Add(thumbFrame.ToString(), bm);
                                 if (_imageTemplate.Content != null)
                                 {
                                     DraggableListView dli = _imageTemplate.Content as DraggableListView;

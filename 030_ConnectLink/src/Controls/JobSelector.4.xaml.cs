@@ -51,20 +51,20 @@ namespace ConnectLink.Controls
                     foreach (var job in jobs)
                     {
                         var files = GetRepairFiles(new List<Job> { job });
-                        long total = 0;
-                        long total2 = 0;
+                        long spaceNeeded = 0;
+                        long spaceAvailable = 0;
                         foreach (var f in files)
                         {
                             // Assigned rather than summed, so if the job has no repair files both
-                            // totals stay 0 and the check below still defers the job.
-                            total2 = Mp4Recovery.GetSpaceAvailable(f);
-                            total += Mp4Recovery.GetSpaceNeeded(f);
+                            // values stay 0 and the check below still defers the job.
+                            spaceAvailable = Mp4Recovery.GetSpaceAvailable(f);
+                            spaceNeeded += Mp4Recovery.GetSpaceNeeded(f);
                         }
                         // The job is deferred when the repair needs at least as much space as is
-                        // free, or when its folder cannot be written. total2 holds the free space
-                        // reported for the last file only, while total sums the need of every
+                        // free, or when its folder cannot be written. spaceAvailable holds the free space
+                        // reported for the last file only, while spaceNeeded sums the need of every
                         // file.
-                        if (total >= total2 || !job.HasWriteAccess)
+                        if (spaceNeeded >= spaceAvailable || !job.HasWriteAccess)
                         {
                             // Only the first job in the list with the same folder path gets the
                             // flag. Scanning from the end means that when paths repeat, the entry
@@ -496,8 +496,8 @@ namespace ConnectLink.Controls
                 {
                     if (existingJobs[i].UniqueId != match.UniqueId)
                         continue;
-                    var match2 = existingJobs[i];
-                    var result = CompareJobHistory(new List<Job> { match2 }, match, out _);
+                    var existingJob = existingJobs[i];
+                    var result = CompareJobHistory(new List<Job> { existingJob }, match, out _);
                     // Each existing job is matched only once, so duplicates in the new list need
                     // separate existing copies to be removed.
                     existingJobs.RemoveAt(i);
