@@ -754,7 +754,7 @@ namespace ConnectLink
             // The flag is set before the checks below, so it stays true even when no rename box is
             // shown.
             _renamingWorkspace = true;
-            TreeViewItem item = JobSelector.Tabs.ContainerFromItem(MainContent.SelectedTab) as TreeViewItem;
+            TreeViewItem item = JobSelector.Tabs.ContainerFromItem(MainContent.SelectedTab);
 
             if (item == null || !(item.DataContext is JobTabView)) return;
             if (((JobTabView)item.DataContext).Type != TabType.Workspace

@@ -700,7 +700,7 @@ namespace ConnectLink.Controls
 					SetStatusText("DVDBurnSuccess");
 					StopProgress();
 
-					Alert.ShowMessage((Window)m_jobWindow, "Success", "DVDSuccess");
+					Alert.ShowMessage(m_jobWindow, "Success", "DVDSuccess");
 				}
 
 				return;

@@ -329,7 +329,7 @@ namespace ConnectLink.Controls
         void videoControl_ImageCaptured(object sender, RoutedEventArgs e)
         {
             //check to see if the job is a .cljz compressed file (read-only), if so return;
-            if (!(bool)this._jobWindow.Job.HasWriteAccess)
+            if (!this._jobWindow.Job.HasWriteAccess)
             {
                 Alert.ShowMessage(this._jobWindow, LocaleSelector.GetValue("ReadOnlyJob"), LocaleSelector.GetValue("ReadOnlyMessage"));
                 return;
@@ -398,7 +398,7 @@ namespace ConnectLink.Controls
         void videoControl_VideoClipRequested(object sender, RoutedEventArgs e)
         {
             //check to see if the job is a .cljz compressed file (read-only), if so return;
-            if (!(bool)this._jobWindow.Job.HasWriteAccess)
+            if (!this._jobWindow.Job.HasWriteAccess)
             {
                 Alert.ShowMessage(this._jobWindow, LocaleSelector.GetValue("ReadOnlyJob"), LocaleSelector.GetValue("ReadOnlyMessage"));
                 return;
@@ -678,7 +678,7 @@ namespace ConnectLink.Controls
             {
                 // This step ignores the incoming code, because it is reached from the WAV merge
                 // completion, or directly when there is no audio track.
-                Bookmark videoBookmark = ((VideoEditorControl)VideoControl).DataContext as Bookmark;
+                Bookmark videoBookmark = VideoControl.DataContext as Bookmark;
                 _tempNewVideo = Path.Combine(Utilities.GetAppTempDirectoryPath(), Utilities.GetNextFileName(Utilities.GetAppTempDirectoryPath(), "user", ".avi"));
 
                 _audioMixStep = AudioMixStep.RecombineAudioVideo;
@@ -705,7 +705,7 @@ namespace ConnectLink.Controls
 
                 if (previousTaskReturnCode == 0)
                 {
-                    Bookmark videoBookmark = ((VideoEditorControl)VideoControl).DataContext as Bookmark;
+                    Bookmark videoBookmark = VideoControl.DataContext as Bookmark;
 
                     float countPerCentimeter = 0.0f;
                     bool dataFileCreated = false;
@@ -750,7 +750,7 @@ namespace ConnectLink.Controls
                         }
                     }
                     // Add bookmark to Job
-                    Bookmark bm = (Bookmark)((VideoEditorControl)this.VideoControl).DataContext;
+                    Bookmark bm = (Bookmark)this.VideoControl.DataContext;
                     if (bm == null)
                     {
                         return;

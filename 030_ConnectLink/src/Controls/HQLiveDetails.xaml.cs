@@ -2179,7 +2179,7 @@ namespace ConnectLink.Controls
                 }
 
                 brightness += step;
-                _currentSquid.SetLedBrightnessPercentage((short)brightness);
+                _currentSquid.SetLedBrightnessPercentage(brightness);
             }
             catch (Exception e)
             {
@@ -2208,7 +2208,7 @@ namespace ConnectLink.Controls
                 }
 
                 brightness += _step;
-                _currentSquid.SetLedBrightnessPercentage((short)brightness);
+                _currentSquid.SetLedBrightnessPercentage(brightness);
             }
             catch (Exception e)
             {

@@ -208,7 +208,7 @@ namespace ConnectLink.Controls
 			{
 				// Bookmarks are loaded on a clone, so the job instance shown in the list is not
 				// changed.
-				Job jobClone = (Job)job.Clone();
+				Job jobClone = job.Clone();
 				jobClone.LoadForDisplay();
 
 				// Video bookmarks contribute their video file and all others their image.
