@@ -171,7 +171,7 @@ namespace ConnectLink.Controls
                 }
                 // A drive can report itself ready while holding an empty disc, so the disc name is
                 // checked as well.
-                if (!m_currentdrive.IsDiscReady() || m_currentdrive.DiscName == "Blank disc")
+                if (!m_currentdrive.IsDiscReady() || m_currentdrive.DiscName == CdDvdDrive.BLANK_DISC)
                 {
                     label_messages.Text = LocaleSelector.GetValue("DVDImportBlankDisk");
                     return;

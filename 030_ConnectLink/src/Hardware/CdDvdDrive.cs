@@ -158,7 +158,7 @@ namespace ConnectLink.Hardware
             }
             else
             {
-                DiscName = "No disc loaded";
+                DiscName = NO_DISC;
                 DiscIsLoaded = false;
             }
 
