@@ -1,5 +1,5 @@
 // Stand-in for DirectShowLib's DVD and GMFBridge (GDCL) interop, which no registry serves: the
-// members that the media player (008) calls, written from its calls. Only the called members are
+// members that the media player (TaldaVo.ConnectLink.MediaPlayer) calls, written from its calls. Only the called members are
 // declared, so the vtable slots are not those of the native interfaces: this builds the callers;
 // DVD playback and bridged capture need Windows, the native filters and the real interop library.
 using System;

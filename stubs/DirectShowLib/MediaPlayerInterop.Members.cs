@@ -1,6 +1,6 @@
 // Stand-in for DirectShowLib (DirectShow COM interop), which no registry serves: the members that
-// the media player (008) calls on the constant and error classes of Types.cs, and DsFindPin. The
-// interface members that 008 calls stand in Interfaces.cs, in one declaration each, so that their
+// the media player (TaldaVo.ConnectLink.MediaPlayer) calls on the constant and error classes of Types.cs, and DsFindPin. The
+// interface members that TaldaVo.ConnectLink.MediaPlayer calls stand in Interfaces.cs, in one declaration each, so that their
 // vtable order does not hang on the order in which the files are compiled.
 using System;
 using System.Runtime.InteropServices;

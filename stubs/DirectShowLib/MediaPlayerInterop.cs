@@ -1,5 +1,5 @@
 // Stand-in for DirectShowLib (DirectShow COM interop), which no registry serves: the interfaces,
-// coclasses, structures, enums and helpers that the media player (008) calls, written from its
+// coclasses, structures, enums and helpers that the media player (TaldaVo.ConnectLink.MediaPlayer) calls, written from its
 // calls. Only the called members are declared, so the vtable slots are not those of the native
 // interfaces: this builds the callers; playing, capturing and ripping need Windows and the real
 // interop library.

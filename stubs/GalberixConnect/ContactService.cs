@@ -1,5 +1,5 @@
 // Stand-in for the GALBERIX Connect web service, contact part: the IContact operations that
-// 005_TaldaVoConnectLinkCommon calls (same SOAP actions and data contract names). Contacts are
+// TaldaVo.ConnectLink.Common calls (same SOAP actions and data contract names). Contacts are
 // kept in memory under the ids the service gives them; the list can be filtered, sorted and paged.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the GALBERIX Connect web service: the service side of the IAccount, IFile and IJob
-// operations that 032_UploadService calls, with the same SOAP actions and data contract names.
+// operations that UploadService calls, with the same SOAP actions and data contract names.
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;

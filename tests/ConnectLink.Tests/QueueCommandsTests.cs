@@ -12,7 +12,7 @@ using static UploadService.Tests.ServiceFixture;
 namespace ConnectLink.Tests
 {
     /// <summary>
-    /// The HQ program's upload commands (031 QueueCommands through ServiceInterface.Connector)
+    /// The HQ program's upload commands (SyviVex.Uploader QueueCommands through ServiceInterface.Connector)
     /// against the running upload service and its GALBERIX Connect stand-in.
     /// </summary>
     [Collection("Service")]

@@ -22,13 +22,13 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
         }
 
         /// <summary>
-        /// The video tools folder that the build puts beside SyviVex.exe (030_ConnectLink/bin/&lt;configuration&gt;/net48):
+        /// The video tools folder that the build puts beside SyviVex.exe (ConnectLink/bin/&lt;configuration&gt;/net48):
         /// menutemplate.png and the adapters of stubs/VideoTools to Debian's ffmpeg, dvdauthor, spumux and genisoimage.
         /// </summary>
         public static string ToolsFolder()
         {
             string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
-            return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../030_ConnectLink/bin", configuration, "net48/VideoTools"));
+            return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../ConnectLink/bin", configuration, "net48/VideoTools"));
         }
 
         /// <summary>

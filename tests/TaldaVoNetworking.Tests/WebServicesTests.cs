@@ -16,7 +16,7 @@ using Xunit;
 
 namespace TaldaVo.Networking.Tests
 {
-    /// <summary>Starts the web services stand-in on the address that 012's app.config names.</summary>
+    /// <summary>Starts the web services stand-in on the address that TaldaVo.Networking's app.config names.</summary>
     public sealed class ServerFixture : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "taldavo-ws-" + Guid.NewGuid().ToString("N"));
