@@ -313,8 +313,8 @@ namespace ConnectLink.DeviceUpdates
 
                 SetProgress(0);
 
-                // All four images must be present in the package, but the BLE image is optional.
-                // If it is missing, an empty path is queued when BLU is newer.
+                // All four images must be present in the package, but the BLE image is optional
+                // and is queued only when the package holds it.
                 if (!string.IsNullOrEmpty(dspFile) && !string.IsNullOrEmpty(jumpToBootFile) && !string.IsNullOrEmpty(armFile) &&
                     !string.IsNullOrEmpty(picBootFile))
                 {
@@ -360,7 +360,8 @@ namespace ConnectLink.DeviceUpdates
                     }
                     if(latestDSPARMPICVersion.Length > 3 && (currentDSPARMPICVersion.Length <= 3 || latestDSPARMPICVersion[3] > currentDSPARMPICVersion[3]))
                     {
-                        mUpdateFileList.Add(bleUpdateFile);
+                        if (!string.IsNullOrEmpty(bleUpdateFile))
+                            mUpdateFileList.Add(bleUpdateFile);
                         mUpdateFileList.Add(btUpdateFile);
                     }
                     if (bootloaderChanged)
