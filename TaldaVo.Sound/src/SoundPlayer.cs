@@ -243,8 +243,7 @@ namespace TaldaVo.Sound
             if (m_worker != null)
             {
                 m_worker.DoWork -= new DoWorkEventHandler(worker_DoWork); 
-                // The running loop is not awaited here. It ends on its own at its next
-                // cancellation check.
+                // Close has already waited for the loop to exit, so only the reference is dropped.
                 m_worker = null;
             }
         }

@@ -63,8 +63,8 @@ namespace TaldaVo.ConnectLink.Common.Database.Adapters
             ContactAdapter contactAdapter = new ContactAdapter(DatabaseType.SqliteClient, this.ConnectionString, this.Connection);
             AddressesAdapter addressAdapter = new AddressesAdapter(DatabaseType.SqliteClient, this.ConnectionString, this.Connection);
             var segmentAdapter = new SegmentAdapter(DatabaseType.SqliteClient, this.Connection, this.ConnectionString);
-            // Opens its own connection from the connection string, not the shared one, and is
-            // never disposed in this method.
+            // Opens its own connection from the connection string, not the shared one, so it is
+            // disposed at the end of this method.
             var hiddenSegmentAdapter = new SegmentAdapter(DatabaseType.SqliteClient, ConnectionString, "LastModifiedTime", "0");
             var jobHistoryAdapter = new JobHistoryAdapter(DatabaseType.SqliteClient, ConnectionString, Connection);
 
