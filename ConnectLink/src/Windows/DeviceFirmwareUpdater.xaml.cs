@@ -396,8 +396,8 @@ namespace ConnectLink.Windows
 					// Check the versions
 					var latestVersion = mProduct.LatestSoftwareVersion.Split('.').Select(n => Convert.ToInt32(n)).ToArray();
 					var currentVersion = mProduct.SoftwareVersion.Split('.').Select(n => Convert.ToInt32(n)).ToArray();
-					// At least three parts are required. Index 3 is read further down when
-					// comparing the BLU version, and only if both versions have a fourth part.
+					// At least three parts are required. Index 3 is read further down when the
+					// latest version has a fourth part; a current version without one counts as older.
 					if (latestVersion.Length < 3 || currentVersion.Length < 3)
 					{
 						SetStatus(LocaleSelector.GetValue("DeviceIncorrectVersion"));
@@ -442,7 +442,7 @@ namespace ConnectLink.Windows
 					}
 
 					// BLE
-					if (latestVersion.Length > 3 && currentVersion.Length > 3 && latestVersion[3] > currentVersion[3])
+					if (latestVersion.Length > 3 && (currentVersion.Length <= 3 || latestVersion[3] > currentVersion[3]))
 					{
 						if (!string.IsNullOrEmpty(bluFile))
 						{
