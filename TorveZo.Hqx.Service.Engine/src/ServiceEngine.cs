@@ -85,9 +85,9 @@ namespace TorveZo.Hqx.Service.Engine
             _ssdpDeviceDetector.Devices.OnDeviceRemoved += _ssdpDevice_OnDeviceRemoved;
             _ssdpDeviceDetector.Start();
 
-            // Each "*.task" file left by Stop is reloaded. Only Ready or WaitingForNetwork tasks
-            // are wired to events and started, while others are listed but stay idle with no
-            // handlers attached.
+            // Each "*.task" file left by Stop is reloaded and wired to events. Only Ready or
+            // WaitingForNetwork tasks are started, while others are listed but stay idle until a
+            // client starts them.
             foreach (var taskArchive in Directory.GetFiles(_taskArchiveFolder, "*.task"))
             {
                 try
@@ -96,11 +96,11 @@ namespace TorveZo.Hqx.Service.Engine
                     EngineData.Instance.Tasks.Add(task);
 
                     WebApiServer.Instance.SseServer.WriteDataToSubscribers(new TaskEvent { EventCode = TaskEventCode.Added, TaskId = task.Id, Status = DataModelConverter.ThreadTaskStatusConverter(task.Status) }, SubscriberEventTypes.TaskEvent);
+                    task.ProgressChanged += task_ProgressChanged;
+                    task.StatusChanged += task_StatusChanged;
+                    task.Completed += task_Completed;
                     if ((task.Status == ThreadTaskStatus.Ready || task.Status == ThreadTaskStatus.WaitingForResource))
                     {
-                        task.ProgressChanged += task_ProgressChanged;
-                        task.StatusChanged += task_StatusChanged;
-                        task.Completed += task_Completed;
                         task.Start();
                     }
                 }

@@ -134,6 +134,29 @@ namespace TorveZoHqxService.Tests
         }
 
         [Fact]
+        public void TaskPausedByStopSendsEventsWhenStartedAfterRestart()
+        {
+            var id = AddDummy(false, 20, 100);
+            var task = ClientTaskOf(id);
+            task.Start();
+            WaitFor(() => _client.LookupTask(id).Status == TaskStatusCode.Running);
+            _engine.Stop();
+
+            _engine = new ServiceEngine();
+            _engine.Start(Port);
+            // The client reconnects 3 s after its event stream has ended, then lists the restored task.
+            Thread.Sleep(4000);
+            _client.RefreshTaskList();
+            task = ClientTaskOf(id);
+            TaskCompletionData completion = null;
+            task.OnCompletion += (t, c) => completion = c;
+
+            task.Start();
+            WaitFor(() => completion != null, 15);
+            Assert.Equal(TaskStatusCode.Success, completion.Status);
+        }
+
+        [Fact]
         public void ClientEventsResumeAfterServiceRestart()
         {
             _engine.Stop();
