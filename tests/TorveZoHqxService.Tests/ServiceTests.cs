@@ -187,6 +187,13 @@ namespace TorveZoHqxService.Tests
         }
 
         [Fact]
+        public void BodiesPostedToTheDeviceAndTaskCollectionsAreAccepted()
+        {
+            _client.AddDevice(new Device { Name = "Camera" });
+            _client.AddTask(new Task { AutoStart = false });
+        }
+
+        [Fact]
         public void SsdpDeviceAnnouncedOnLoopbackAppearsAndGoes()
         {
             ClientDevice added = null, removed = null;

@@ -48,6 +48,7 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
             WebApiData.Instance.SignalAddDevice(device);
         }
 
+        [NonAction]
         public void Post([FromBody] DataModels.DummyTask task)
         {
             WebApiData.Instance.SignalAddTask(task);

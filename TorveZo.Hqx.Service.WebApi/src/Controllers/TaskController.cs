@@ -93,9 +93,10 @@ namespace TorveZo.Hqx.Service.WebApi.Controllers
     /// Adds a dummy task.
     /// </summary>
     /// <param name="task">The task to add.</param>
+    [NonAction]
     public void Post([FromBody]DataModels.DummyTask task)
     {
-      // This overload exists so dummy tasks go through the same add signal as ordinary ones.
+      // Not an action: Post(Task) takes the same route and reads a dummy task by its type name.
       WebApiData.Instance.SignalAddTask(task);
     }
 
