@@ -149,6 +149,7 @@ namespace TorveZo.Hqx.Service.WebApi
             );
 
             config.Formatters.JsonFormatter.SerializerSettings.TypeNameHandling = TypeNameHandling.Auto;
+            config.Formatters.JsonFormatter.SerializerSettings.SerializationBinder = new DataModelBinder();
             ((DefaultContractResolver)config.Formatters.JsonFormatter.SerializerSettings.ContractResolver).IgnoreSerializableAttribute = true;
             
             appBuilder.UseWebApi(config);
@@ -177,6 +178,26 @@ namespace TorveZo.Hqx.Service.WebApi
             {
                 return WebApiServer.Instance.SseServer.Invoke(context);
             });
+        }
+
+        /// <summary>
+        /// Reads only type names of plain, non-generic types of the data model assembly, the ones
+        /// the clients send and accept; any other type name fails the body.
+        /// </summary>
+        class DataModelBinder : DefaultSerializationBinder
+        {
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                var modelAssembly = typeof(DataModels.Task).Assembly;
+                var type = assemblyName != null && assemblyName.Split(',')[0].Trim() == modelAssembly.GetName().Name && typeName.IndexOf('[') < 0
+                    ? modelAssembly.GetType(typeName)
+                    : null;
+                if (type == null)
+                {
+                    throw new JsonSerializationException(string.Format("Unexpected type name '{0}, {1}'", typeName, assemblyName));
+                }
+                return type;
+            }
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TorveZo.Hqx.Service.Engine;
 using TorveZo.Hqx.Service.Engine.Data;
@@ -184,6 +185,24 @@ namespace TorveZoHqxService.Tests
 
             task.UnsetProperty("Colour");
             WaitFor(() => !_client.LookupTask(id).Properties.ContainsKey("Colour"));
+        }
+
+        [Fact]
+        public void TaskBodyTypeNamesOutsideTheDataModelAreNotInstantiated()
+        {
+            var json = "{\"AutoStart\":false,\"Properties\":{\"Tags\":{\"$type\":\"System.Collections.Generic.List`1[[System.String, mscorlib]], mscorlib\",\"$values\":[\"a\"]}}}";
+            var id = JsonConvert.DeserializeObject<string>(_client.PostJson("api/task/dummytask", json));
+            _taskIds.Add(id);
+            object tags;
+            EngineData.Instance.Tasks.First(t => t.Id == id).CustomProperties.TryGetValue("Tags", out tags);
+            Assert.IsNotType<List<string>>(tags);
+
+            // A type of the data model assembly, as the tray notifier sends it, is still read.
+            var task = new DummyTask { AutoStart = false };
+            task.Properties["UpdateInfo"] = new UpdateInfo { ProductName = "HQ" };
+            id = _client.AddTask(task);
+            _taskIds.Add(id);
+            Assert.IsType<UpdateInfo>(EngineData.Instance.Tasks.First(t => t.Id == id).CustomProperties["UpdateInfo"]);
         }
 
         [Fact]
