@@ -103,5 +103,18 @@ namespace TorveZoCore.Tests
             Assert.ThrowsAny<Exception>(() => deserializer.Deserialize(BitConverter.GetBytes(-1L)));
             Assert.ThrowsAny<Exception>(() => serializer.Serialize("not registered"));
         }
+
+        // A header announcing a body far beyond any message is refused before a buffer of that size is made.
+        [Theory]
+        [InlineData("xml")]
+        [InlineData("protobuf")]
+        public void DeserializerRefusesAHeaderOfAnOversizedLength(string kind)
+        {
+            var deserializer = (IMessageDeserializer<Note>)NewSerializer(kind);
+            var header = new byte[8];
+            BitConverter.GetBytes(int.MaxValue).CopyTo(header, 0);
+            BitConverter.GetBytes(7).CopyTo(header, 4);
+            Assert.ThrowsAny<Exception>(() => deserializer.Deserialize(header));
+        }
 }
 }

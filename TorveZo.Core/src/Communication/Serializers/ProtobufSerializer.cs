@@ -17,6 +17,7 @@ namespace TorveZo.Core.Communication.Serializers
     {
         private const int InitialBufferSize = 1024;
         private const int HeaderSize = 8;
+        private const int MaxMessageSize = 16 * 1024 * 1024;
         private PacketType _packetToRead;
         private Header _header;
         private readonly Dictionary<int, Type> _deserializationDictionary;
@@ -156,10 +157,10 @@ namespace TorveZo.Core.Communication.Serializers
         private void DeserializeHeader(Byte[] header)
         {
             int length = BitConverter.ToInt32(header, 0);
-            if (length < 0)
+            if (length < 0 || length > MaxMessageSize)
             {
                 throw new InvalidMessageException(
-                    string.Format("Invalid Mesage: header has negative length {0}", length));
+                    string.Format("Invalid Mesage: header has invalid length {0}", length));
             }
             _header.BytesToReadNext = length;
             _header.MessageType = BitConverter.ToInt32(header, 4);

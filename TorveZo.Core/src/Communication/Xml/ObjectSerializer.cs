@@ -29,6 +29,9 @@ namespace TorveZo.Core.Communication.Xml
         //length of message header
         private const int HeaderSize = 8;
 
+        //largest message body a header may announce
+        private const int MaxMessageSize = 16 * 1024 * 1024;
+
         //first we have to read message header
         private PacketType _packetToRead;
         private Header _header;
@@ -207,7 +210,7 @@ namespace TorveZo.Core.Communication.Xml
         private void DeserializeHeader(byte[] header)
         {
             var length = BitConverter.ToInt32(header, 0);
-            if (length < 0)
+            if (length < 0 || length > MaxMessageSize)
             {
                 throw new InvalidMessageException(string.Format("Invalid Mesage: message has invalid length {0}", length));
             }
