@@ -171,5 +171,31 @@ namespace TaldaVo.ConnectLink.Common.Tests
             Assert.Equal("Manhole 2 - Manhole 1", segment.SegmentTitle);
             Assert.Equal("crack - root intrusion", segment.Bookmarks[0].Note);
         }
+
+        [Fact]
+        public void JobHistoryRowsAreDeleted()
+        {
+            string connectionString = string.Format("data source=\"{0}\"", Path.Combine(TestEnvironment.NewFolder("history"), "joblog.jdb3"));
+            using (var connection = System.Data.Common.DbProviderFactories.GetFactory("TaldaVo_System.Data.SQLite").CreateConnection())
+            {
+                connection.ConnectionString = connectionString;
+                connection.Open();
+                var create = connection.CreateCommand();
+                create.CommandText = "CREATE TABLE History (Id INTEGER PRIMARY KEY AUTOINCREMENT, JobId INTEGER NOT NULL, Revision BLOB, TimeStamp DATETIME, Type INTEGER NOT NULL DEFAULT 0);";
+                create.ExecuteNonQuery();
+                var entries = Enumerable.Range(1, 3).Select(i => new JobHistory(DatabaseItem.InvalidId, i, DateTime.Now, 0, Guid.NewGuid())).ToList();
+                using (var writer = new Database.Writers.JobHistoryWriter(DatabaseType.SqliteClient, connectionString, entries, connection))
+                    writer.Execute();
+
+                using (var writer = new Database.Writers.JobHistoryWriter(DatabaseType.SqliteClient, connectionString, entries.Take(1).ToList(), connection))
+                    writer.ExecuteDelete();
+                using (var writer = new Database.Writers.JobHistoryWriter(DatabaseType.SqliteClient, connectionString, entries, connection))
+                    writer.ExecuteDeleteById(new List<string> { entries[1].ItemId.ToString() });
+
+                var left = connection.CreateCommand();
+                left.CommandText = "SELECT group_concat(JobId) FROM History;";
+                Assert.Equal("3", left.ExecuteScalar().ToString());
+            }
+        }
     }
 }

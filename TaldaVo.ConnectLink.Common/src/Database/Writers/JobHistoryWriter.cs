@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Linq;
 using TaldaVo.Common.Exceptions;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common.Jobs;
@@ -37,9 +38,9 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
         private List<JobHistory> mJobHistory;
 
         /// <summary>
-        /// An empty constant, so both delete methods send empty command text.
+        /// The delete format; both delete methods fill {0} with the ids to delete.
         /// </summary>
-        private const string mDeleteSql = "";
+        private const string mDeleteSql = "DELETE FROM History WHERE Id IN( {0} );";
         #endregion
 
         #region Methods
@@ -118,6 +119,11 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
             findCommand.Parameters.Add(CreateParameter(findCommand, "@Id"));
 
             CommandList.Add("Find", findCommand);
+
+            //
+            // Deletes History, its text is set by the delete methods
+            //
+            CommandList.Add("Delete", CreateCommand());
         }
 
         /// <summary>
@@ -177,7 +183,7 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
         }
 
         /// <summary>
-        /// Uses the "Delete" command, which CreateCommands in this class never registers.
+        /// Deletes the rows of the entries in the list.
         /// </summary>
         public void ExecuteDelete()
         {
@@ -190,8 +196,9 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
                 DbCommand deleteCommand = CommandList["Delete"];
 
                 deleteCommand.Connection = database;
+                var ids = mJobHistory.Select(i => i.ItemId.ToString()).ToArray();
 
-                deleteCommand.CommandText = string.Format(mDeleteSql);
+                deleteCommand.CommandText = string.Format(mDeleteSql, string.Join(",", ids));
                 deleteCommand.ExecuteNonQuery();
                 transaction.Commit();
 
@@ -209,7 +216,8 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
                 DbCommand deleteCommand = CommandList["Delete"];
 
                 deleteCommand.Connection = database;
-                deleteCommand.CommandText = string.Format(mDeleteSql);
+                var ids = jobHistoryIds.Where(i => { long id; return long.TryParse(i, out id); }).ToArray();
+                deleteCommand.CommandText = string.Format(mDeleteSql, string.Join(",", ids));
                 deleteCommand.ExecuteNonQuery();
                 transaction.Commit();
 
