@@ -39,6 +39,21 @@ namespace TaldaVo.ConnectLink.Common.Tests
         }
 
         [Fact]
+        public void WorkspaceListWithoutAJobsWorkspaceIsSaved()
+        {
+            WorkSpace ws = WorkSpace.CreateWorkSpace(new DirectoryInfo(TestEnvironment.NewFolder("nojobs")), "", "", null, false, WorkspaceType.Default);
+            var helper = new WorkSpaceHelper();
+            helper.AddWorkspace(ws, Dispatcher.CurrentDispatcher);
+            helper.SelectedWorkSpace = WorkSpace.CreateWorkSpace(new DirectoryInfo(TestEnvironment.NewFolder("gone")), "", "", null, false, WorkspaceType.Default);
+
+            var values = helper.GetPropertyValues();
+
+            Assert.DoesNotContain(values, v => v.Key == null);
+            // The selection not in the list falls back to the first workspace written.
+            Assert.Equal(ws.Location, values.Single(v => v.Key == "&last_selected").Value);
+        }
+
+        [Fact]
         public void UnreadableJobFolderIsReportedAndSkipped()
         {
             string folder = TestEnvironment.NewFolder("disk");

@@ -412,7 +412,8 @@ namespace TaldaVo.ConnectLink.Common.JobLocation
             KeyValuePair<string, string> jobWs = (from space in m_workspaces where space.Type == WorkspaceType.Jobs select new { space, locationString = string.Format("{0}?{1}", space.Location, space.DriveId) }
                                         into a select new { a, nameString = string.Format("{0}?{1}?{2}", a.space.Name, a.space.DriveName, a.space.Type) }
                                             into a select new KeyValuePair<string, string>(a.nameString, a.a.locationString)).FirstOrDefault();
-            returnvalues.Add(jobWs);
+            if (jobWs.Key != null)
+                returnvalues.Add(jobWs);
             // Add the archive workspaces 
             returnvalues.AddRange(from space in m_workspaces where space.Type == WorkspaceType.Archive select new { space, locationString = string.Format("{0}?{1}", space.Location, space.DriveId) }
                                         into a select new { a, nameString = string.Format("{0}?{1}?{2}", a.space.Name, a.space.DriveName, a.space.Type) }
