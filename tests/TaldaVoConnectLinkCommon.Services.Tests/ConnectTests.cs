@@ -66,6 +66,19 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
         }
 
         [Fact]
+        public void BookmarkUploadToAnUnknownJobIsReportedAsFailed()
+        {
+            string video = mServers.NewFile("unfiled.mp4", 1024);
+            CompletedEventArgs result = null;
+            var done = new ManualResetEventSlim();
+            new ConnectBookmark(SignedIn()).UploadBookmarkAsync(video, "Root intrusion", "at 12 m", 999,
+                (sender, args) => { }, (sender, args) => { result = args; done.Set(); });
+            Assert.True(done.Wait(30000), "upload did not end");
+            Assert.False(result.SuccessfullyUploaded);
+            Assert.NotNull(result.Exception);
+        }
+
+        [Fact]
         public void SaveAndListContacts()
         {
             var contacts = new ConnectContact(SignedIn());

@@ -304,7 +304,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix {
         try {
           fc.CompleteUpload(file, item.FileInfo.Name, item.FileInfo.CreationTime,
             item.ConnectJobId, item.Title, item.Note, this.Token);
-          break;
+          return;
         } catch {
           bool needsUserName, needsPassword;
           if(!mCreator.TryVerifyCredentials(out needsPassword, out needsUserName)) {
@@ -314,6 +314,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Galberix {
           }
         }
       }
+      throw new Exception("Unable to complete file upload");
     }
 
     private class UploadItem {
