@@ -207,7 +207,6 @@ namespace TaldaVo.ConnectLink.ImageEditor
 			{
 				mUndoStack.Push(item);
 			}
-			OnStackChanged();
 			// Purge all redo items if any new operation is done.
 			if (mRedoStack.Count > 0)
 			{
@@ -219,6 +218,7 @@ namespace TaldaVo.ConnectLink.ImageEditor
 				}
 				mRedoStack.Clear();
 			}
+			OnStackChanged();
 		}
 		#endregion
 	}

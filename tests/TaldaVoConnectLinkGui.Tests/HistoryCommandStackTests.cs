@@ -107,5 +107,20 @@ namespace TaldaVoConnectLinkGui.Tests
             Assert.False(stack.CanUndo);
             Assert.Empty(document);
         }
+
+        [Fact]
+        public void NewEditTellsListenersThatRedoIsGone()
+        {
+            var stack = new HistoryCommandStack();
+            var document = new List<string>();
+            stack.Enqueue(new Edit(stack, document, "a"));
+            stack.Undo();
+            bool canRedoSeen = true;
+            stack.StackChanged += (s, e) => canRedoSeen = stack.CanRedo;
+
+            stack.Enqueue(new Edit(stack, document, "b"));
+
+            Assert.False(canRedoSeen);
+        }
     }
 }
