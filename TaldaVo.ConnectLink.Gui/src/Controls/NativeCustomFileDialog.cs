@@ -224,7 +224,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
             private static extern IntPtr SetWindowLongPtr64(IntPtr hWnd, int nIndex, IntPtr dwNewLong);
 
             [DllImport("user32.dll", EntryPoint = "CallWindowProc", CharSet = CharSet.Unicode)]
-            internal static extern IntPtr CallWindowProc(IntPtr lpPrevWndFunc, IntPtr hWnd, uint Msg, uint wParam, uint lParam);
+            internal static extern IntPtr CallWindowProc(IntPtr lpPrevWndFunc, IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
             [DllImport("kernel32.dll", EntryPoint = "GetModuleHandle", CharSet = CharSet.Auto)]
             public static extern IntPtr GetModuleHandle(string lpModuleName);
             /// <summary>
@@ -249,7 +249,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
         /// delegates behind these pointers must stay referenced for as long as native code may call
         /// them.
         /// </summary>
-        internal delegate IntPtr OfnHookProc(IntPtr hWnd, uint msg, uint wParam, uint lParam);
+        internal delegate IntPtr OfnHookProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 
         [StructLayout(LayoutKind.Explicit)]
         internal struct NMHDR
@@ -465,18 +465,18 @@ namespace TaldaVo.ConnectLink.Gui.Controls
         /// Replacement window procedure for the places bar. It logs WM_COMMAND and hands every
         /// message to the previous procedure.
         /// </summary>
-        public IntPtr TopToolBarProc(IntPtr hWnd, uint msg, uint wParam, uint lParam)
+        public IntPtr TopToolBarProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
             if (hWnd == IntPtr.Zero)
                 return IntPtr.Zero;
 
             // Both words come from wParam: the low word is the command id and the high word is the
             // notification code.
-            uint lParamLo = WindowMessage.LOWORD(wParam);
-            uint lParamHi = WindowMessage.HIWORD(wParam);
+            uint lParamLo = WindowMessage.LOWORD((uint)wParam.ToInt64());
+            uint lParamHi = WindowMessage.HIWORD((uint)wParam.ToInt64());
             if (msg == 0x0111) // WM_COMMAND
             {
-                Trace.WriteLine(string.Format("Cmd Msg: 0x{0:X}, 0x{1:X}, 0x{2:X}.", lParamLo, lParamHi, lParam));
+                Trace.WriteLine(string.Format("Cmd Msg: 0x{0:X}, 0x{1:X}, 0x{2:X}.", lParamLo, lParamHi, lParam.ToInt64()));
             }
 
             if (mOldToolBarProc != IntPtr.Zero)
@@ -494,7 +494,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
         /// real dialog are reached through GetParent. Returning zero leaves each message to the
         /// dialog's default handling.
         /// </summary>
-        public IntPtr MyHookProc(IntPtr hWnd, uint msg, uint wParam, uint lParam)
+        public IntPtr MyHookProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
             if (hWnd == IntPtr.Zero)
                 return IntPtr.Zero;
@@ -510,7 +510,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls
                 case WindowMessage.Notify:
                     // lParam points at an OFNOTIFY owned by the dialog; its contents are copied
                     // out, not kept.
-                    IntPtr lpOfNotify = new IntPtr((long)lParam);
+                    IntPtr lpOfNotify = lParam;
                     OfNotify ofNotify = (OfNotify)Marshal.PtrToStructure(lpOfNotify, typeof(OfNotify));
                     ushort code = IntPtr.Size == 8 ? (ushort)Marshal.ReadInt16(lpOfNotify, 16) : ofNotify.hdr.code;
                     IntPtr hwndParent = FileDialogNativeMethods.GetParent(hWnd);
