@@ -226,9 +226,10 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
         #endregion
 
         private void OverrideVideoData() {
-            // This runs only when the player reports no time per frame. The casts need
-            // MediaFileInfo to be a VideoFileInfo. Any other type throws InvalidCastException.
+            // This runs only when the player reports no time per frame. A MediaFileInfo that is
+            // not a VideoFileInfo, or none, leaves the player's own values.
             if (Player.MediaTimePerFrame > 0) { return; }
+            if (!(_bookmark.MediaFileInfo is VideoFileInfo)) { return; }
             if (((VideoFileInfo)_bookmark.MediaFileInfo).VideoStreams.Count <= 0) { return; }
 
             double fps = 0;
