@@ -682,6 +682,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
                 if (_dataFile == null) { return; }
                 _dataFile.ClearData();
                 _dataFile = null;
+                _dataFileLoaded = false;
             }
         }
 
