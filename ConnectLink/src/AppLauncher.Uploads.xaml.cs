@@ -57,8 +57,8 @@ namespace ConnectLink
                         LocalFilePath = filePath,
                         DestinationSubfolder = folderName,
                         Url = Utilities.FtpAddress,
-                        Username = "ftp-user",
-                        Password = "<FTP_PASSWORD>"
+                        Username = System.Configuration.ConfigurationManager.AppSettings["FtpUsername"],
+                        Password = System.Configuration.ConfigurationManager.AppSettings["FtpPassword"]
                     }
                 });
             }
