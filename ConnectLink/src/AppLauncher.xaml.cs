@@ -410,9 +410,6 @@ namespace ConnectLink
                         sLists.Add(sList);
                     }
                 }
-                // Each source job's record is deleted before the copy runs; if the copy then
-                // fails, the method returns with those records already gone.
-                jobs[i].Delete();
             }
 
             if (!CopyDirectory.Copy(sLists, true, LocaleSelector.GetValue("MergingJobs"), this))
@@ -421,8 +418,8 @@ namespace ConnectLink
                 return;
             }
 
-            // Source folders are removed only after every copy succeeds. A locked file is logged
-            // and skipped, so leftover folders can remain.
+            // Source job records and folders are removed only after every copy succeeds. A locked
+            // file is logged and skipped, so leftover folders can remain.
             for (int i = jobs.Count - 1; i > -1; i--)
             {
                 try
@@ -431,6 +428,7 @@ namespace ConnectLink
                     {
                         continue;
                     }
+                    jobs[i].Delete();
                     Directory.Delete(jobs[i].AbsoluteFolderPath, true);
                 }
                 catch (Exception ex)
