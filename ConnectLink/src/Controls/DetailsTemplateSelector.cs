@@ -73,6 +73,9 @@ namespace ConnectLink.Controls
       if (dvd != null)
         return DvdTemplate;
 
+      if (tab.Type == TabType.Jobs)
+        return JobsTemplate;
+
       return UnknownTemplate;
     }
   }
