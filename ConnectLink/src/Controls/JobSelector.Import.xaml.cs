@@ -123,9 +123,9 @@ namespace ConnectLink.Controls
                 bool doAll = false;
                 int selection = 0;
                 string v = string.Empty;
-                // This loop runs over list, not jobList, so jobs removed by the merge or
-                // existing-job checks are still prompted for and get rename values.
-                foreach (var job in list)
+                // This loop runs over jobList, so jobs removed by the merge or existing-job
+                // checks are not prompted for.
+                foreach (var job in jobList)
                 {
                     string res;
                     switch (SystemData.Preferences.RenameImportString)
@@ -166,7 +166,7 @@ namespace ConnectLink.Controls
                                 index0Val = string.Format(LocaleSelector.GetValue("RenameSelectionEmpty_Message"), LocaleSelector.GetValue(SystemData.Preferences.RenameImportString));
                             }
 
-                            string[] ret = StringSelectionWindow.ShowWin(Window.GetWindow(this), true, true, true, list.Count > 1, true, true, string.Format(LocaleSelector.GetValue("RenameSelection_Title"), job.JobName), LocaleSelector.GetValue("RenameSelection_Header"),
+                            string[] ret = StringSelectionWindow.ShowWin(Window.GetWindow(this), true, true, true, jobList.Count > 1, true, true, string.Format(LocaleSelector.GetValue("RenameSelection_Title"), job.JobName), LocaleSelector.GetValue("RenameSelection_Header"),
                                 index0Val, new List<string> { string.Format("{0},{1}", LocaleSelector.GetValue("field_datetime"), job.StartTime.ToString("yyyy-MM-dd@hh-mm-ss").Replace('/', '-')),
                                     string.Format("{0},{1}", LocaleSelector.GetValue("field_customer"), job.Customer.FullName),
                                     string.Format("{0},{1}", LocaleSelector.GetValue("field_address"), job.Location.Street),
@@ -228,10 +228,9 @@ namespace ConnectLink.Controls
                     }
                 }
             }
-            // The action runs on the full synced list, not on jobList, so jobs dropped by the
-            // merge or existing-job checks are still passed in. History and flagging below use
-            // only jobList.
-            var success = JobAction.PerformJobAction(new ObservableCollection<Job>(list), selected.Location,
+            // The action runs on jobList, so jobs dropped by the merge or existing-job checks are
+            // not imported. History and flagging below use jobList too.
+            var success = JobAction.PerformJobAction(new ObservableCollection<Job>(jobList), selected.Location,
                 ActionType.Import, AppLauncher.Instance);
 
             AppLauncher.Instance.ExternalWorkspaceManager.Suspend = false;
