@@ -86,6 +86,19 @@ namespace TaldaVo.Data.UnitTests
         }
 
         [Fact]
+        public void FirmwareCollectionFindsAVersionByItsIdAndByItsNumber()
+        {
+            Firmware firmware = new Firmware(7, "LT1000", "Locator firmware");
+            firmware.AddVersion(new FirmwareVersion(31, "LT1000 3", "", 3, "lt1000-3.pkg", ""));
+            FirmwareCollection collection = new FirmwareCollection { firmware };
+
+            Assert.True(collection.ContainsFirmwareVersionById(7, 31));
+            Assert.False(collection.ContainsFirmwareVersionById(7, 3));
+            Assert.True(collection.ContainsFirmwareVersion(7, 3));
+            Assert.False(collection.ContainsFirmwareVersion(7, 31));
+        }
+
+        [Fact]
         public void ResultTitlesCanBeCopied()
         {
             ResultTitle copy = new ResultTitle(3, 12, "Estimated Values").Copy();

@@ -111,7 +111,7 @@ namespace TaldaVo.Data.Hardware
             if (contains)
             {
                 Firmware firmware = this[firmwareId];
-                contains = firmware.ContainsVersion(firmwareVersionId);
+                contains = firmware.ContainsVersionById(firmwareVersionId);
             }
             return contains;
         }
