@@ -284,8 +284,9 @@ CREATE PROCEDURE usp_GetLocatorDspCodeVersions @DspCodeFirmwareId INT AS
     FROM FirmwareVersion v WHERE v.FirmwareId = @DspCodeFirmwareId;
 GO
 CREATE PROCEDURE usp_GetDspProgrammablePicVersions @DspCodeFirmwareVersionId INT AS
-    SELECT d.DspCodeFirmwareVersionId AS FirmwareVersionId, d.PicFirmwareVersionId, p.Name AS PicProgrammerName
+    SELECT d.DspCodeFirmwareVersionId AS FirmwareVersionId, v.FirmwareId AS PicFirmwareId, d.PicFirmwareVersionId, p.Name AS PicProgrammerName
     FROM DspProgrammablePicVersion d JOIN PicProgrammer p ON p.PicProgrammerId = d.PicProgrammerId
+    JOIN FirmwareVersion v ON v.FirmwareVersionId = d.PicFirmwareVersionId
     WHERE d.DspCodeFirmwareVersionId = @DspCodeFirmwareVersionId;
 GO
 CREATE PROCEDURE usp_GetPicCodeProgrammers @PicCodeFirmwareId INT AS

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TaldaVo.Common;
 using TaldaVo.Data.Calibration;
@@ -96,6 +97,23 @@ namespace TaldaVo.Data.UnitTests
             Assert.False(collection.ContainsFirmwareVersionById(7, 3));
             Assert.True(collection.ContainsFirmwareVersion(7, 3));
             Assert.False(collection.ContainsFirmwareVersion(7, 31));
+        }
+
+        [Fact]
+        public void DspVersionsGetThePicVersionsOfTheirProgrammers()
+        {
+            DataRow row = Row("FirmwareVersionId", 31, "PicFirmwareId", 12, "PicFirmwareVersionId", 40, "PicProgrammerName", "ICD");
+            var version = new LocatorDspFirmwareVersion(31, "DSP 3", "", 3, "dsp-3.bin", "");
+            using (var adapter = new LocatorDspPicProgramFilesAdapter("Server=127.0.0.1;Database=TaldaVoConnected", 31))
+            {
+                // The table the stored procedure would return, put where Execute puts it.
+                typeof(TaldaVo.Data.Base.ObjectAdapterBase).GetField("m_resultTable", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(adapter, row.Table);
+                adapter.AddPicCodeVersions(version);
+            }
+
+            Assert.Equal(12, version.GetPicProgrammableFirmwareId(PicProgrammerType.ICD));
+            Assert.Equal(40, version.GetPicProgrammableFirmwareVersionId(PicProgrammerType.ICD));
         }
 
         [Fact]

@@ -45,11 +45,14 @@ namespace TaldaVo.Data.Hardware
 
     /// <summary>
     /// Builds a DataTable filter string from the firmware item id, so only rows for that version
-    /// are scanned. Each row's programmer name is parsed into PicProgrammerType.
+    /// are scanned. Each row's programmer name is parsed into PicProgrammerType, and its PIC
+    /// firmware and version ids are added to the version under that type.
     /// </summary>
     public void AddPicCodeVersions(LocatorDspFirmwareVersion firmwareVersion)
     {
       const string picProgrammerNameName = "PicProgrammerName";
+      const string picFirmwareIdName = "PicFirmwareId";
+      const string picFirmwareVersionIdName = "PicFirmwareVersionId";
       DataTable results = ResultsTable;
       DataRow[] rows = results.Select("FirmwareVersionId = " + firmwareVersion.ItemId);
       PicProgrammerType picProgrammerType;
@@ -75,6 +78,10 @@ namespace TaldaVo.Data.Hardware
         {
           string message = string.Format("Pic programmer type {0} is not recognized.", picProgrammerTypeName);
           CreateLogEntry(ErrorSeverity.Warning, "AddPicCodeVersions", message, message);
+        }
+        else
+        {
+          firmwareVersion.AddPicProgrammableFirmware(picProgrammerType, (int)row[picFirmwareIdName], (int)row[picFirmwareVersionIdName]);
         }
       }
     }
