@@ -1211,13 +1211,18 @@ namespace TaldaVo.Squid
 
                 // The echo handler signals this AutoResetEvent, and this wait consumes that
                 // signal. Getters then wait on the same event again for the data handler's second
-                // signal.
+                // signal; a data reply already stored before this wait woke shared the echo's
+                // signal, so it is signalled again for the getter.
                 if (eventData.ResetEvent.WaitOne(Squid.WAIT_TIME_MS))
                 {
                     if (eventData.CommandStatus.GetValueOrDefault())
                     {
                         success = true;
                         retry = false;
+                        if (eventData.Data != null)
+                        {
+                            eventData.ResetEvent.Set();
+                        }
                     }
                 }
 

@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using TaldaVo.DeviceCommunications;
 using Xunit;
@@ -66,6 +69,30 @@ namespace TaldaVo.Squid.Tests
             });
 
             Assert.Equal(75, level);
+        }
+
+        [Fact]
+        public void GetBatteryLevelReadsADataReportHandledRightAfterItsEcho()
+        {
+            var hid = new ReportingHid();
+            using (var squid = new Squid(hid))
+            {
+                Assert.False(squid.Connect());
+                var pending = (ICollection)typeof(Squid).GetField("m_commandEvents", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(squid);
+                for (int id = 1; id <= 3; id++)
+                {
+                    Task<int> level = Task.Run(() => squid.GetBatteryLevel());
+                    while (pending.Count == 0)
+                    {
+                        Thread.Sleep(0);
+                    }
+                    // The device answers once: the echo and the data report back to back.
+                    hid.Receive(Report(id + ",SUCCEED,", null, 0));
+                    hid.Receive(Report("\0\0" + id + "\0BAT", new byte[] { 75, 0 }, 0));
+
+                    Assert.Equal(75, level.Result);
+                }
+            }
         }
 
         [Fact]
