@@ -157,7 +157,7 @@ public class UploadServiceConnector
     }
 
     /// <summary>
-    /// This event will be raised when a client (server) connects
+    /// This event will be raised when a client (server) connects; the server is the sender
     /// </summary>
     public event EventHandler Connected;
     /// <summary>
@@ -179,7 +179,7 @@ public class UploadServiceConnector
                 {
                     try
                     {
-                        handler(this, args);
+                        handler(s, args);
                     }
                     catch { /* consume it */ }
                 }
@@ -189,7 +189,7 @@ public class UploadServiceConnector
     }
 
     /// <summary>
-    /// This event will be raised when a client (server) disconnects
+    /// This event will be raised when a client (server) disconnects; the server is the sender
     /// </summary>
     public event EventHandler Disconnected;
     /// <summary>
@@ -209,7 +209,7 @@ public class UploadServiceConnector
                 {
                     try
                     {
-                        handler(this, args);
+                        handler(s, args);
                     }
                     catch { /* consume it */ }
                 }
