@@ -29,7 +29,7 @@ namespace SyviVex.Uploader
                 command.CommandText = "Queue";
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.MessageId, new CommandScope()
                 {
-                    Text = new Random(6969).Next(0, int.MaxValue).ToString()
+                    Text = new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue).ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueId, new CommandScope()
                 {
@@ -108,7 +108,7 @@ namespace SyviVex.Uploader
                 command.CommandText = "Queue";
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.MessageId, new CommandScope()
                 {
-                    Text = new Random(6969).Next(0, int.MaxValue).ToString()
+                    Text = new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue).ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueId, new CommandScope()
                 {
@@ -132,7 +132,7 @@ namespace SyviVex.Uploader
                 command.CommandText = "Queue";
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.MessageId, new CommandScope()
                 {
-                    Text = new Random(6969).Next(0, int.MaxValue).ToString()
+                    Text = new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue).ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueId, new CommandScope()
                 {
@@ -156,7 +156,7 @@ namespace SyviVex.Uploader
                 command.CommandText = "QueueItem";
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.MessageId, new CommandScope()
                 {
-                    Text = new Random(6969).Next(0, int.MaxValue).ToString()
+                    Text = new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue).ToString()
                 });
                 command.PrimaryScope.Commands.AddCmdScopeChild(Keys.QueueId, new CommandScope()
                 {

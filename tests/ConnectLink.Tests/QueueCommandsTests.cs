@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -88,6 +89,29 @@ namespace ConnectLink.Tests
 
             var entry = mService.WaitForQueue(queueId, Status.WaitingForReview, Status.Failed, Status.Canceled);
             Assert.Equal(Status.Canceled.ToString(), Item(entry, itemId).Commands.GetFirstCmdItemText(QueueItem.Keys.Status, false));
+        }
+
+        [Fact]
+        public void EachCommandHasItsOwnMessageId()
+        {
+            var acknowledged = new List<string>();
+            CommunicationEventHandler record = (sender, e) =>
+            {
+                if (e.Command.CommandText == "Acknowledged")
+                    lock (acknowledged) acknowledged.Add(Text(e.Command, UploadServiceCommon.Queue.Keys.MessageId));
+            };
+            ServiceInterface.Connector.IncomingCommunication += record;
+            try
+            {
+                QueueFile(mService.NewFile("hq-id-a.bin", 1000));
+                QueueFile(mService.NewFile("hq-id-b.bin", 1000));
+                WaitUntil(() => { lock (acknowledged) return acknowledged.Count >= 2; }, "the service did not acknowledge both commands");
+                lock (acknowledged) Assert.Equal(acknowledged.Count, acknowledged.Distinct().Count());
+            }
+            finally
+            {
+                ServiceInterface.Connector.IncomingCommunication -= record;
+            }
         }
 
         [Fact]

@@ -33,6 +33,18 @@ namespace UploadService.Tests
         }
 
         [Fact]
+        public void StatusUpdates_EachHaveTheirOwnMessageId()
+        {
+            string queueId = mService.QueueFiles(QueueType.NullService, "", "", null, mService.NewFile("null-ids.bin", 250000));
+
+            mService.WaitForQueue(queueId, Status.WaitingForReview, Status.Failed, Status.Errored);
+            var ids = mService.Received(c => c.CommandText == "StatusUpdate" && Text(c, Queue.Keys.QueueId) == queueId)
+                              .Select(c => Text(c, Queue.Keys.MessageId)).ToList();
+            Assert.True(ids.Count > 1, "fewer than two status updates");
+            Assert.Equal(ids.Count, ids.Distinct().Count());
+        }
+
+        [Fact]
         public void Ftp_UploadsQueuedFile()
         {
             string file = mService.NewFile("ftp-" + System.Guid.NewGuid().ToString("N") + ".bin", 300000);

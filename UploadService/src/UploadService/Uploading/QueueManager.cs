@@ -500,7 +500,7 @@ namespace UploadService.Uploading
         /// </summary>
         public void SendQueueItemUpdate(Queue owner, QueueItem item)
         {
-            Command command = QueueCommunicationHandler.CreateQueueItemEntryResponse((uint)new Random(6969).Next(0, int.MaxValue), owner, item);
+            Command command = QueueCommunicationHandler.CreateQueueItemEntryResponse((uint)new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue), owner, item);
             ServiceEntry.Instance.CommunicationManager.Broadcast(command);
 
             ClassLogger log = new ClassLogger(LoggingLibrary.UploadService, "UploadService.Uploading.QueueManager");
@@ -509,7 +509,7 @@ namespace UploadService.Uploading
 
         public void SendQueueUpdate(Queue queue)
         {
-            Command command = QueueCommunicationHandler.CreateQueueCommand((uint)new Random(6969).Next(0, int.MaxValue), queue);
+            Command command = QueueCommunicationHandler.CreateQueueCommand((uint)new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue), queue);
             ServiceEntry.Instance.CommunicationManager.Broadcast(command);
 
             ClassLogger log = new ClassLogger(LoggingLibrary.UploadService, "UploadService.Uploading.QueueManager");
@@ -528,7 +528,7 @@ namespace UploadService.Uploading
             Command command = new Command();
             command.CommandText = "StatusUpdate";
 
-            command.PrimaryScope.Commands.AddCmdScopeChild("MessageId", new CommandScope { Text = new Random(6969).Next(0, int.MaxValue).ToString() });
+            command.PrimaryScope.Commands.AddCmdScopeChild("MessageId", new CommandScope { Text = new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue).ToString() });
             command.PrimaryScope.Commands.AddCmdScopeChild(Queue.Keys.QueueId, new CommandScope { Text = owner.QueueId });
             command.PrimaryScope.Commands.AddCmdScopeChild(Queue.Keys.QueueType, new CommandScope { Text = owner.QueueType.ToString() });
             command.PrimaryScope.Commands.AddCmdScopeChild(Queue.Keys.Status, new CommandScope { Text = owner.Status.ToString() });
@@ -547,7 +547,7 @@ namespace UploadService.Uploading
             Command command = new Command();
             command.CommandText = "StatusUpdate";
 
-            command.PrimaryScope.Commands.AddCmdScopeChild("MessageId", new CommandScope { Text = new Random(6969).Next(0, int.MaxValue).ToString() });
+            command.PrimaryScope.Commands.AddCmdScopeChild("MessageId", new CommandScope { Text = new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue).ToString() });
             command.PrimaryScope.Commands.AddCmdScopeChild(Queue.Keys.QueueId, new CommandScope { Text = owner.QueueId });
             command.PrimaryScope.Commands.AddCmdScopeChild(Queue.Keys.QueueType, new CommandScope { Text = owner.QueueType.ToString() });
             command.PrimaryScope.Commands.AddCmdScopeChild(StatusUpdate.Keys.Error, new CommandScope { Text = true.ToString() });
@@ -566,7 +566,7 @@ namespace UploadService.Uploading
             Command command = new Command();
             command.CommandText = "StatusUpdate";
 
-            command.PrimaryScope.Commands.AddCmdScopeChild("MessageId", new CommandScope { Text = new Random(6969).Next(0, int.MaxValue).ToString() });
+            command.PrimaryScope.Commands.AddCmdScopeChild("MessageId", new CommandScope { Text = new Random(Guid.NewGuid().GetHashCode()).Next(0, int.MaxValue).ToString() });
             command.PrimaryScope.Commands.AddCmdScopeChild(Queue.Keys.QueueId, new CommandScope { Text = owner.QueueId });
             command.PrimaryScope.Commands.AddCmdScopeChild(Queue.Keys.QueueType, new CommandScope { Text = owner.QueueType.ToString() });
             command.PrimaryScope.Commands.AddCmdScopeChild(StatusUpdate.Keys.Error, new CommandScope { Text = true.ToString() });
