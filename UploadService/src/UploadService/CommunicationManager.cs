@@ -338,8 +338,18 @@ namespace UploadService
             Socket socket = (Socket)ar.AsyncState;
 
             SocketError err;
-            // Zero bytes read means the peer closed the connection.
-            int read = socket.EndReceive(ar, out err);
+            int read;
+            try
+            {
+                // Zero bytes read means the peer closed the connection.
+                read = socket.EndReceive(ar, out err);
+            }
+            catch (ObjectDisposedException)
+            {
+                // Stop closed the socket while this receive was pending.
+                RemoveClient(socket);
+                return;
+            }
 
             if (!socket.Connected || err != SocketError.Success || read == 0)
             {
