@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using System.Linq;
 using TaldaVo.Common.Exceptions;
 using TaldaVo.Common;
 using TaldaVo.ConnectLink.Common.Jobs;
@@ -38,9 +37,9 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
         private List<JobHistory> mJobHistory;
 
         /// <summary>
-        /// The delete format; both delete methods fill {0} with the ids to delete.
+        /// The delete command; both delete methods run it once for each id to delete.
         /// </summary>
-        private const string mDeleteSql = "DELETE FROM History WHERE Id IN( {0} );";
+        private const string mDeleteSql = "DELETE FROM History WHERE Id = @Id;";
         #endregion
 
         #region Methods
@@ -121,9 +120,15 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
             CommandList.Add("Find", findCommand);
 
             //
-            // Deletes History, its text is set by the delete methods
+            // Deletes History
             //
-            CommandList.Add("Delete", CreateCommand());
+            DbCommand deleteCommand = CreateCommand();
+
+            deleteCommand.CommandText = mDeleteSql;
+
+            deleteCommand.Parameters.Add(CreateParameter(deleteCommand, "@Id"));
+
+            CommandList.Add("Delete", deleteCommand);
         }
 
         /// <summary>
@@ -196,10 +201,12 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
                 DbCommand deleteCommand = CommandList["Delete"];
 
                 deleteCommand.Connection = database;
-                var ids = mJobHistory.Select(i => i.ItemId.ToString()).ToArray();
 
-                deleteCommand.CommandText = string.Format(mDeleteSql, string.Join(",", ids));
-                deleteCommand.ExecuteNonQuery();
+                foreach (JobHistory jobHistory in mJobHistory)
+                {
+                    deleteCommand.Parameters["@Id"].Value = jobHistory.ItemId;
+                    deleteCommand.ExecuteNonQuery();
+                }
                 transaction.Commit();
 
             }
@@ -216,9 +223,11 @@ namespace TaldaVo.ConnectLink.Common.Database.Writers
                 DbCommand deleteCommand = CommandList["Delete"];
 
                 deleteCommand.Connection = database;
-                var ids = jobHistoryIds.Where(i => { long id; return long.TryParse(i, out id); }).ToArray();
-                deleteCommand.CommandText = string.Format(mDeleteSql, string.Join(",", ids));
-                deleteCommand.ExecuteNonQuery();
+                foreach (string jobHistoryId in jobHistoryIds)
+                {
+                    deleteCommand.Parameters["@Id"].Value = jobHistoryId;
+                    deleteCommand.ExecuteNonQuery();
+                }
                 transaction.Commit();
 
             }
