@@ -349,7 +349,7 @@ namespace TaldaVo.ConnectLink.Gui.Controls {
                 }
 
                 // Display the video time
-                if (bookmark.MediaFileInfo == null) { return; }
+                if (!(bookmark.MediaFileInfo is VideoFileInfo)) { return; }
 
                 DateTime recordStart = bookmark.TimeStamp;
                 VideoFileInfo mediaInfo = (VideoFileInfo)bookmark.MediaFileInfo;
