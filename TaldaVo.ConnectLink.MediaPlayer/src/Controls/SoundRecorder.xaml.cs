@@ -107,9 +107,6 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
                 double dretval = 0;
                 if (!String.IsNullOrEmpty(InputSoundFile))
                 {
-                    // This blocks the calling thread for half a second. MediaPlayer.Open is
-                    // asynchronous, so the duration can still be unknown, and 0 is returned then.
-                    System.Threading.Thread.Sleep(500);
                     dretval = GetPlayerTime(InputSoundFile);
                 }
                 return dretval;
@@ -539,6 +536,10 @@ namespace TaldaVo.ConnectLink.MediaPlayer.Controls
             if (!String.IsNullOrEmpty(fileName) && File.Exists(fileName))
             {
                 m_mediaPlayer.Open(new Uri(fileName));
+                // This blocks the calling thread for half a second, after the open so the player
+                // can read the file. MediaPlayer.Open is asynchronous, so the duration can still
+                // be unknown, and 0 is returned then.
+                System.Threading.Thread.Sleep(500);
                 if (m_mediaPlayer.NaturalDuration.HasTimeSpan)
                     dretval = m_mediaPlayer.NaturalDuration.TimeSpan.TotalMilliseconds;
             }
