@@ -99,7 +99,7 @@ namespace ConnectLink.Controls
             }
             // An inactive workspace, whether chosen or default, falls back to the workspace of the
             // save folder.
-            if (selected.Status != WorkspaceStatus.Online)
+            if (selected != null && selected.Status != WorkspaceStatus.Online)
                 selected = null;
             if (selected == null)//fall back to the save folder workspace if the selected workspace is not valid
                 selected = FindWorkspace(AppLauncher.Instance.SaveFolder);
