@@ -427,10 +427,10 @@ namespace ConnectLink.Controls
                     if (!string.IsNullOrEmpty(regProd.LatestSoftwareVersion) && regProd.LatestSoftwareVersion != regProd.SoftwareVersion && regProd.ProductType.Model.ToLowerInvariant() != SystemData.HqProductModel)
                     {
                         
-                        // If the registered version is greater than the job's version, the
-                        // registration is set to the job's version and the device is not reported
-                        // as out of date.
-                        if (ProductVersion.VersionCompareResult.FirstIsGreater == ProductVersion.CompareVersions(regProd.SoftwareVersion, job.Version))
+                        // If the job's version is greater than the registered version, the device
+                        // was updated: the registration is set to the job's version and the device
+                        // is not reported as out of date.
+                        if (ProductVersion.VersionCompareResult.SecondIsGreater == ProductVersion.CompareVersions(regProd.SoftwareVersion, job.Version))
                         {
                             regProd.SoftwareVersion = job.Version;
                             regProd.PendingVersion = string.Empty;
