@@ -1069,9 +1069,10 @@ namespace ConnectLink.Windows
             string[] ar1 = first.Split('#');
             string[] ar2 = second.Split('#');
 
+            string[] sub1 = ar1[2].Split('&');
             string[] sub2 = ar2[2].Split('&');
 
-            if (ar1[1].ToLower() == ar2[1].ToLower() && ar1[3].ToLower() == ar2[3].ToLower() && sub2[1].ToLower() == "25583b4")
+            if (ar1[1].ToLower() == ar2[1].ToLower() && ar1[3].ToLower() == ar2[3].ToLower() && sub2[1].ToLower() == sub1[1].ToLower())
                 isSame = true;
 
             return isSame;
