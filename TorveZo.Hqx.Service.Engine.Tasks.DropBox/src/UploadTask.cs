@@ -69,9 +69,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
 
             using (var fileStream = new FileStream(_startData.LocalFilePath, FileMode.Open, FileAccess.Read))
             {
-                // Length is cast to int, so the size arithmetic below assumes the file fits in an
-                // int.
-                int fileSize = (int)Math.Ceiling((double)fileStream.Length);
+                long fileSize = fileStream.Length;
                 int chunkSizeMb = 1;
                 int BufferChunkSize = chunkSizeMb * 1024 * 1024;
 
@@ -81,7 +79,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                 {
                     // chunkSizeMb is never read after this, so files of 1 MB and more always go up
                     // in 1 MB buffers.
-                    chunkSizeMb = fileSizeMB / 10;
+                    chunkSizeMb = (int)(fileSizeMB / 10);
 
                 }
                 // Below 1 MB the chunk is a tenth of the size in KB, at least 1 KB; e.g. 500,000
@@ -92,7 +90,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                     var fileSizeKB = fileSize / (1024);
                     if (fileSizeKB > 10)
                     {
-                        chunkSizeKb = fileSizeKB / 10;
+                        chunkSizeKb = (int)(fileSizeKB / 10);
 
                     }
                     BufferChunkSize = chunkSizeKb * 1024;
@@ -117,7 +115,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                     {
                         TaskId = Id,
                         ItemsDone = 0,
-                        ItemsTotal = (uint)fileSize
+                        ItemsTotal = (ulong)fileSize
                     });
                 }
                 catch (Exception )
@@ -189,7 +187,7 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                         using (BinaryReader br = new BinaryReader(fileStream))
                         {
 
-                            var fileContent = br.ReadBytes((int)fileStream.Length);
+                            var fileContent = br.ReadBytes((int)(fileStream.Length - fileStream.Position));
 
 
                         }
@@ -349,15 +347,15 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
         /// Progress is in bytes; the last chunk reports the full total, since it may be shorter
         /// than chunkSize.
         /// </summary>
-        private void CalculatePercentage(UInt64 index, UInt64 numChunk, int chunkSize, int total)
+        private void CalculatePercentage(UInt64 index, UInt64 numChunk, int chunkSize, long total)
         {
             if (index == numChunk - 1)
             {
                 InvokeProgressEvent(new ThreadTaskProgress()
                 {
                     TaskId = Id,
-                    ItemsDone = (uint)total,
-                    ItemsTotal = (uint)total
+                    ItemsDone = (ulong)total,
+                    ItemsTotal = (ulong)total
                 });
             }
             else
@@ -366,8 +364,8 @@ namespace TorveZo.Hqx.Service.Engine.Tasks.DropBox
                 InvokeProgressEvent(new ThreadTaskProgress()
                 {
                     TaskId=Id,
-                    ItemsDone = (uint)((index + 1) * (UInt64)chunkSize),
-                    ItemsTotal = (uint)total
+                    ItemsDone = (index + 1) * (UInt64)chunkSize,
+                    ItemsTotal = (ulong)total
                 });
 
 
