@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -58,6 +59,21 @@ namespace TaldaVoConnectLinkCommon.Media.Tests
                 Assert.Same(bad, Assert.Single(maker.FailedFeatures));
                 Assert.Equal(1, Assert.Single(maker.DvdBuilder.Features).SegmentIndex);
                 Assert.Single(maker.DvdBuilder.MenuPages);
+            }
+        }
+
+        [Fact]
+        public void CancelLeavesAnFfmpegThatAnotherProgramRuns()
+        {
+            string work = MediaTools.NewTempFolder();
+            string otherFfmpeg = Path.Combine(work, "ffmpeg");
+            File.Copy("/bin/sleep", otherFfmpeg);
+            using (Process other = Process.Start(otherFfmpeg, "30"))
+            using (var maker = new DvdReportMaker(new Job(), MediaTools.ToolsFolder(), work, CultureInfo.InvariantCulture))
+            {
+                maker.CancelProcessJob();
+                Assert.False(other.WaitForExit(1000));
+                other.Kill();
             }
         }
 

@@ -304,13 +304,15 @@ namespace TaldaVo.ConnectLink.Common.Video
 			{
                 m_worker.CancelAsync();
 			}
-            // Every running process named ffmpeg is ended, whether or not this instance started
-            // it. Kill failures, such as a process that has already exited, are ignored.
+            // Every running ffmpeg started from the transcoders' tool path is ended; one that
+            // another program runs is left. Failures, such as a process that has already exited
+            // or whose module can't be read, are ignored.
             foreach (System.Diagnostics.Process proc in Process.GetProcesses().Where(proc => proc.ProcessName.ToLowerInvariant() == "ffmpeg"))
             {
                 try
                 {
-                    proc.Kill();
+                    if (string.Equals(proc.MainModule.FileName, Path.GetFullPath(Transcoder.ToolPath), StringComparison.OrdinalIgnoreCase))
+                        proc.Kill();
                 }
                 catch { }
             }
