@@ -481,7 +481,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
 					task.StreamResponse.BeginRead(task.ReadBuffer, 0, task.ReadBuffer.Length, ReadCallBack, task);
 				}
 			}
-			catch (WebException error)
+			catch (Exception error)
 			{
 				task.IsCompleted = true;
 				task.Error = error;
@@ -530,7 +530,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
 					}
 				}
 			}
-			catch (WebException error)
+			catch (Exception error)
 			{
 				task.IsCompleted = true;
 				task.Error = error;
