@@ -1,6 +1,7 @@
 // Stand-in for the HQ OTRS support services (OtrsService.pl, OtrsFeatureService.pl). It reads the
-// multipart form that the support clients post, checks it, keeps each bug report or feature
-// request with its attached files as a ticket, and answers with the XML Result they look for.
+// multipart form that the support clients post, decoding each field by the charset its part
+// declares as a real multipart server does, checks it, keeps each bug report or feature request
+// with its attached files as a ticket, and answers with the XML Result they look for.
 // A customer exists once a ticket came from its login.
 using System;
 using System.Collections.Generic;
@@ -99,7 +100,8 @@ namespace HqSupportServer
         }
 
         /// <summary>
-        /// Splits the body at the boundary lines; a part with a filename is a file, else a field.
+        /// Splits the body at the boundary lines; a part with a filename is a file, else a field,
+        /// whose text is decoded by the charset of its part's Content-Type (UTF-8 if none).
         /// Lines may end with CR LF or LF alone.
         /// </summary>
         private static void ReadParts(byte[] body, string boundary, Ticket ticket)
@@ -123,11 +125,12 @@ namespace HqSupportServer
                 int headerBytes = Encoding.UTF8.GetByteCount(text.Substring(0, headerEnd.Index + headerEnd.Length));
                 Match name = Regex.Match(headers, "name=\"([^\"]*)\"");
                 Match file = Regex.Match(headers, "filename=\"([^\"]*)\"");
+                Match charset = Regex.Match(headers, @"charset=([^;\s]+)", RegexOptions.IgnoreCase);
                 byte[] content = body.Skip(start + headerBytes).Take(end - start - headerBytes).ToArray();
                 if (file.Success)
                     ticket.Files.Add(new KeyValuePair<string, byte[]>(file.Groups[1].Value, content));
                 else if (name.Success)
-                    ticket.Fields[name.Groups[1].Value] = Encoding.UTF8.GetString(content);
+                    ticket.Fields[name.Groups[1].Value] = (charset.Success ? Encoding.GetEncoding(charset.Groups[1].Value) : Encoding.UTF8).GetString(content);
             }
         }
 

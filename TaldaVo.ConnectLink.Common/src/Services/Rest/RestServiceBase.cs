@@ -151,7 +151,7 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
 		{
 			w.WriteLine("--" + Boundary);
 			w.WriteLine("Content-Disposition: form-data; name=\"{0}\"", name);
-			w.WriteLine("Content-Type: {0}", TextContentTypeUtf16);
+			w.WriteLine("Content-Type: {0}", TextContentTypeUtf8);
 			w.WriteLine();
 			w.WriteLine(value);
 		}
