@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using HqSupportServer;
 using TaldaVo.ConnectLink.Common.Services.Rest;
 using Xunit;
@@ -17,6 +20,17 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
         public SupportTests(Servers servers)
         {
             mServers = servers;
+        }
+
+        /// <summary>
+        /// A proxy for every address, loopback ones too, which Mono's WebProxy leaves out.
+        /// </summary>
+        private class Proxy : IWebProxy
+        {
+            public Uri Address;
+            public ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return Address; }
+            public bool IsBypassed(Uri host) { return false; }
         }
 
         /// <summary>
@@ -67,6 +81,38 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
             Assert.Equal(ProgressStatus.Success, Send(user, () => user.QueryUserExistsAsync("ann@hq.example", "en-US")));
             var other = new OtrsUser();
             Assert.Equal(ProgressStatus.Error, Send(other, () => other.QueryUserExistsAsync("nobody@hq.example", "en-US")));
+        }
+
+        /// <summary>
+        /// An upload cancelled part way closes its connection, so the server is not left waiting
+        /// for the rest of the body.
+        /// </summary>
+        [Fact]
+        public void CancelledUploadClosesTheConnection()
+        {
+            // The ticket still goes to the OTRS address of the settings, but through a proxy that only reads it.
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            IWebProxy systemProxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new Proxy { Address = new Uri("http://" + proxy.LocalEndpoint) };
+            try
+            {
+                var otrs = new OtrsTicket();
+                otrs.ProgressReport += (sender, args) => { if (args.Status == ProgressStatus.Uploading) args.Task.Cancel(); };
+                otrs.SendAsync(new Ticket("", "Long log", "Slow", null, mServers.NewFile("long.log", 1 << 20)), "en-US");
+                Task<TcpClient> accepted = proxy.AcceptTcpClientAsync();
+                Assert.True(accepted.Wait(30000), "no connection");
+                using (TcpClient client = accepted.Result)
+                {
+                    var closed = Task.Run(() => { try { while (client.GetStream().Read(new byte[4096], 0, 4096) > 0) { } } catch (IOException) { } });
+                    Assert.True(closed.Wait(5000), "the connection was left open");
+                }
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = systemProxy;
+                proxy.Stop();
+            }
         }
     }
 }

@@ -315,6 +315,9 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
 			{
 				task.IsCompleted = true;
 				task.Error = ex;
+				// Aborting also releases the request stream and connection, which Dispose leaves held.
+				if (task.HttpWebRequest != null)
+					task.HttpWebRequest.Abort();
 
 				//if the upload was aborted
 				if (ex.Message == "ABORT")
