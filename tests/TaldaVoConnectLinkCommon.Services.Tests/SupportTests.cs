@@ -71,6 +71,11 @@ namespace TaldaVo.ConnectLink.Common.Services.Tests
             Assert.Equal(File.ReadAllBytes(log), sent.Files[1].Value);
             Assert.Equal(File.ReadAllBytes(picture), sent.Files[2].Value);
 
+            // One-byte attachments go up whole too.
+            var shortTicket = new OtrsTicket();
+            Assert.Equal(ProgressStatus.Success, Send(shortTicket, () => shortTicket.SendAsync(new Ticket("Ann Lee <ann@hq.example>", "Short", "Crash", "X", mServers.NewFile("one.log", 1)), "en-US")));
+            Assert.Equal(new[] { 1, 1 }, mServers.Otrs.Tickets.Last().Files.Select(f => f.Value.Length));
+
             var feature = new OtrsFeature();
             Assert.Equal(ProgressStatus.Success, Send(feature, () => feature.SendAsync(new Feature("", "Dark mode", "Please", null), "en-US")));
             Assert.Equal("anonymous", mServers.Otrs.Tickets.Last().Fields["login"]);

@@ -553,10 +553,9 @@ namespace TaldaVo.ConnectLink.Common.Services.Rest
 		private long WriteData(Stream output, Stream input, long numberOfBytesToWrite,
 		                       long totalSize, long startPosition, ITask task)
 		{
-			// Nothing is written when either stream is null or the count is zero or less. The
-			// check on Length - 1 also treats a stream with just one byte left as already
-			// finished.
-			if (output == null || input == null || numberOfBytesToWrite <= 0 || input.Position == input.Length - 1)
+			// Nothing is written when either stream is null, the count is zero or less, or the
+			// stream is already at its end.
+			if (output == null || input == null || numberOfBytesToWrite <= 0 || input.Position == input.Length)
 				return 0;
 
 			// The count is clamped to what the input still holds, so a shorter stream sends fewer
