@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using UploadServiceCommon;
@@ -16,10 +17,10 @@ namespace UploadService.Tests
             mService = service;
         }
 
-        void Cancel(string command, string id)
+        string Cancel(string command, string id)
         {
             // For an item the SyviVex client sends its id under the key QueueId.
-            mService.Send(command, new Dictionary<string, string> { { Queue.Keys.QueueId, id }, { Queue.Keys.Action, QueueAction.Cancel.ToString() } });
+            return mService.Send(command, new Dictionary<string, string> { { Queue.Keys.QueueId, id }, { Queue.Keys.Action, QueueAction.Cancel.ToString() } });
         }
 
         [Fact]
@@ -66,6 +67,43 @@ namespace UploadService.Tests
             Assert.Equal(Status.Canceled.ToString(), Item(entry, "cancel-item-b.bin").Commands.GetFirstCmdItemText(QueueItem.Keys.Status, false));
             Assert.True(File.Exists(a + ".test"));
             Assert.False(File.Exists(b + ".test"));
+        }
+
+        [Fact]
+        public void CancelQueue_WhileAnItemAwaitsRetry_EndsCanceled()
+        {
+            // The server has a folder of the first file's name, so that item fails and asks for a retry.
+            string retry = mService.NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000), folder = Path.Combine("/tmp/ftptest", Path.GetFileName(retry));
+            Directory.CreateDirectory(folder);
+            string pipe = mService.NewPipe("cancel-retry-pipe.bin");
+            string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, retry, pipe);
+            mService.WaitFor(c => c.CommandText == "StatusUpdate" && Text(c, Queue.Keys.QueueId) == queueId && Text(c, StatusUpdate.Keys.Error) == "True");
+
+            string cancel = Cancel("Queue", queueId);
+            mService.WaitFor(c => c.CommandText == "Acknowledged" && Text(c, "MessageId") == cancel);
+            OpenPipe(pipe);
+            string next = mService.QueueFiles(QueueType.NullService, "", "", null, mService.NewFile("after-cancel-retry.bin", 1000));
+            mService.WaitForQueue(next, Status.WaitingForReview);
+
+            mService.WaitForQueue(queueId, Status.Canceled);
+            Directory.Delete(folder);
+        }
+
+        [Fact]
+        public void DeleteQueue_WhileUploading_StaysDeleted()
+        {
+            string pipe = mService.NewPipe("delete-running-pipe.bin");
+            string queueId = mService.QueueFiles(QueueType.NullService, "", "", null, pipe);
+            mService.WaitForQueue(queueId, Status.Active);
+
+            string delete = mService.Send("Queue", new Dictionary<string, string> { { Queue.Keys.QueueId, queueId }, { Queue.Keys.Action, QueueAction.Delete.ToString() } });
+            mService.WaitFor(c => c.CommandText == "Acknowledged" && Text(c, "MessageId") == delete);
+            OpenPipe(pipe);
+            string next = mService.QueueFiles(QueueType.NullService, "", "", null, mService.NewFile("after-delete.bin", 1000));
+            mService.WaitForQueue(next, Status.WaitingForReview);
+
+            var entry = mService.WaitForQueue(queueId, Status.Deleted, Status.Canceled);
+            Assert.Equal(Status.Deleted.ToString(), Text(entry, Queue.Keys.Status));
         }
 
         [Fact]

@@ -84,6 +84,21 @@ namespace UploadService.Tests
         }
 
         /// <summary>
+        /// Makes a named pipe: an upload that reads it waits until OpenPipe lets it go on.
+        /// </summary>
+        public string NewPipe(string name)
+        {
+            string path = Path.Combine(Folder, name);
+            System.Diagnostics.Process.Start("mkfifo", path).WaitForExit();
+            return path;
+        }
+
+        public static void OpenPipe(string path)
+        {
+            File.OpenWrite(path).Dispose();
+        }
+
+        /// <summary>
         /// Sends a command built as the SyviVex client builds its "Queue" command; returns its MessageId.
         /// </summary>
         public string Send(string commandText, IDictionary<string, string> fields, params IDictionary<string, string>[] items)

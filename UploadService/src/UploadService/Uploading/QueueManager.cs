@@ -334,7 +334,7 @@ namespace UploadService.Uploading
                                     service.UploadQueueItem(item, this);
                                     // The service reports its result through item.Status. Errored
                                     // makes the queue fail, and AwaitingRetry makes the whole
-                                    // queue retry.
+                                    // queue retry unless it was cancelled or deleted.
                                     if (item.Status == Status.Errored)
                                         success = false;
                                     else if (item.Status == Status.AwaitingRetry)
@@ -376,9 +376,10 @@ namespace UploadService.Uploading
                         }
                     }
 
-                    // Set queue status to final state
-                    status = (p2pRetry) ? Status.AwaitingRetry :
-                           ((mCancelSet == true)   ? Status.Canceled : 
+                    // Set queue status to final state. A cancel wins over a retry, and a queue
+                    // that DeleteQueueId marked Deleted stays Deleted.
+                    status = (mCancelSet == true)  ? ((mCurrentQueueTask.Status == Status.Deleted) ? Status.Deleted : Status.Canceled) :
+                           ((p2pRetry)             ? Status.AwaitingRetry :
                            ((success)              ? Status.WaitingForReview :
                                                      Status.Failed));
                     WriteQueueStatus(mCurrentQueueTask, status);
@@ -751,7 +752,7 @@ namespace UploadService.Uploading
 
         /// <summary>
         /// Marks every matching queue Deleted, whatever its status, and stops the running upload
-        /// through the same cancel flag as CancelQueueId.
+        /// through the same cancel flag as CancelQueueId; the running queue then ends Deleted.
         /// </summary>
         public void DeleteQueueId(string queueId)
         {
@@ -789,9 +790,12 @@ namespace UploadService.Uploading
                     writer.Execute(updated);
                 }
 
-                // signal the cancel in the thread
+                // signal the cancel in the thread; Deleted is set first, so it is seen with the flag
                 if (mCurrentQueueTask != null && mCurrentQueueTask.QueueId == queueId)
+                {
+                    mCurrentQueueTask.Status = Status.Deleted;
                     mCancelSet = true;
+                }
             }
         }
 
