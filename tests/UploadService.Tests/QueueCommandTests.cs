@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using UploadServiceCommon;
+using UploadServiceCommon.Service;
 using Xunit;
 using static UploadService.Tests.ServiceFixture;
 
@@ -29,6 +31,23 @@ namespace UploadService.Tests
             var info = mService.WaitFor(c => c.CommandText == "Info");
             Assert.Equal("UploadService", Text(info, "ServiceName"));
             Assert.Equal(typeof(ServiceEntry).Assembly.GetName().Version.ToString(), Text(info, "ServiceVersion"));
+        }
+
+        [Fact]
+        public void ClosedClients_LeaveNoSendQueueBehind()
+        {
+            int before = mService.SendQueueCount();
+            for (int i = 0; i < 3; i++)
+            {
+                var connector = new UploadServiceConnector();
+                bool greeted = false;
+                connector.IncomingCommunication += (sender, e) => greeted |= e.Command.CommandText == "Info";
+                connector.ConectToServer(IPAddress.Loopback, 12922);
+                WaitUntil(() => greeted, "no greeting from the service");
+                connector.Shutdown();
+            }
+
+            WaitUntil(() => mService.SendQueueCount() == before, "send queues of closed clients are kept", 10000);
         }
 
         [Fact]

@@ -84,6 +84,16 @@ namespace UploadService.Tests
         }
 
         /// <summary>
+        /// Counts the clients the service's CommunicationManager holds a send queue for.
+        /// </summary>
+        public int SendQueueCount()
+        {
+            mServiceDomain.DoCallBack(() => AppDomain.CurrentDomain.SetData("SendQueueCount", ((System.Collections.IDictionary)typeof(CommunicationManager)
+                .GetField("mSendQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ServiceEntry.Instance.CommunicationManager)).Count));
+            return (int)mServiceDomain.GetData("SendQueueCount");
+        }
+
+        /// <summary>
         /// Makes a named pipe: an upload that reads it waits until OpenPipe lets it go on.
         /// </summary>
         public string NewPipe(string name)

@@ -239,10 +239,14 @@ namespace UploadService
         {
             lock (mClients)
             {
-                // Removing the socket from the list does not clear its queue; the send loop drops
-                // that queue once it sees the socket disconnected.
+                // The client's send queue is removed with it, under mSendLockObject taken inside
+                // mClients as Broadcast does, so no queue is left behind for a gone client.
                 if (mClients.ContainsKey(socket))
+                {
+                    lock (mSendLockObject)
+                        mSendQueue.Remove(mClients[socket]);
                     mClients.Remove(socket);
+                }
             }
             socket.Close();
         }
