@@ -109,6 +109,21 @@ namespace UploadService.Tests
         }
 
         [Fact]
+        public void CancelQueue_AwaitingRetry_IsCanceled()
+        {
+            // The server has a folder of the file's name, so the upload fails and the queue waits for a retry.
+            string file = mService.NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000), folder = Path.Combine("/tmp/ftptest", Path.GetFileName(file));
+            Directory.CreateDirectory(folder);
+            string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, file);
+            mService.WaitForQueue(queueId, Status.AwaitingRetry);
+
+            Cancel("Queue", queueId);
+
+            mService.WaitForQueue(queueId, Status.Canceled);
+            Directory.Delete(folder);
+        }
+
+        [Fact]
         public void DeleteQueue_WhileUploading_StaysDeleted()
         {
             string pipe = mService.NewPipe("delete-running-pipe.bin");

@@ -660,10 +660,10 @@ namespace UploadService.Uploading
                         item.Status = Status.Canceled;
                     }
 
-                    // Only queues that are still running or waiting for a connection are written
-                    // back. Item statuses are changed in memory only, and only the listed queues
-                    // are passed to the writer.
-                    if (queue.Status == Status.Active || queue.Status == Status.Pending)
+                    // Only queues that are still running, waiting for a connection or marked for
+                    // retry are written back. Item statuses are changed in memory only, and only
+                    // the listed queues are passed to the writer.
+                    if (queue.Status == Status.Active || queue.Status == Status.Pending || queue.Status == Status.AwaitingRetry)
                     {
                         queue.Status = Status.Canceled;
                         queue.LastStatusDate = DateTime.Now;
