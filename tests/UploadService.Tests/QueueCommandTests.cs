@@ -111,16 +111,19 @@ namespace UploadService.Tests
         [Fact]
         public void CancelQueue_AwaitingRetry_IsCanceled()
         {
-            // The server has a folder of the file's name, so the upload fails and the queue waits for a retry.
+            // The first file goes up. The server has a folder of the second file's name, so that upload fails and the queue waits for a retry.
+            string done = mService.NewFile("done-" + Guid.NewGuid().ToString("N") + ".bin", 1000);
             string file = mService.NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000), folder = Path.Combine("/tmp/ftptest", Path.GetFileName(file));
             Directory.CreateDirectory(folder);
-            string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, file);
+            string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, done, file);
             mService.WaitForQueue(queueId, Status.AwaitingRetry);
 
             Cancel("Queue", queueId);
 
-            mService.WaitForQueue(queueId, Status.Canceled);
+            var entry = mService.WaitForQueue(queueId, Status.Canceled);
+            Assert.Equal(Status.Completed.ToString(), Item(entry, Path.GetFileName(done)).Commands.GetFirstCmdItemText(QueueItem.Keys.Status, false));
             Directory.Delete(folder);
+            File.Delete(Path.Combine("/tmp/ftptest", Path.GetFileName(done)));
         }
 
         [Fact]

@@ -657,7 +657,8 @@ namespace UploadService.Uploading
                 {
                     foreach (QueueItem item in queue.Items)
                     {
-                        item.Status = Status.Canceled;
+                        if (item.Status == Status.Active || item.Status == Status.Pending || item.Status == Status.AwaitingRetry)
+                            item.Status = Status.Canceled;
                     }
 
                     // Only queues that are still running, waiting for a connection or marked for
