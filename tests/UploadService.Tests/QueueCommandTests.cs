@@ -127,6 +127,24 @@ namespace UploadService.Tests
         }
 
         [Fact]
+        public void CancelItem_AwaitingRetry_IsNotUploaded()
+        {
+            // The server has a folder of the file's name, so the upload fails and the queue waits for a retry.
+            string file = mService.NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000), folder = Path.Combine("/tmp/ftptest", Path.GetFileName(file));
+            Directory.CreateDirectory(folder);
+            string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, file);
+            mService.WaitForQueue(queueId, Status.AwaitingRetry);
+            // Without the folder the retry, which the cancel starts, would upload the file.
+            Directory.Delete(folder);
+
+            Cancel("QueueItem", Path.GetFileName(file));
+
+            var entry = mService.WaitForQueue(queueId, Status.WaitingForReview);
+            Assert.Equal(Status.Canceled.ToString(), Item(entry, Path.GetFileName(file)).Commands.GetFirstCmdItemText(QueueItem.Keys.Status, false));
+            Assert.False(File.Exists(folder));
+        }
+
+        [Fact]
         public void DeleteQueue_WhileUploading_StaysDeleted()
         {
             string pipe = mService.NewPipe("delete-running-pipe.bin");

@@ -715,9 +715,9 @@ namespace UploadService.Uploading
                 List<QueueItem> updated = new List<QueueItem>(items.Count);
                 foreach (QueueItem item in items)
                 {
-                    // Only items still pending are written as Canceled. Finished or errored items
-                    // keep their status.
-                    if (item.Status == Status.Active || item.Status == Status.Pending)
+                    // Only items still to do, including one awaiting a retry, are written as
+                    // Canceled. Finished or errored items keep their status.
+                    if (item.Status == Status.Active || item.Status == Status.Pending || item.Status == Status.AwaitingRetry)
                     {
                         item.Status = Status.Canceled;
                         updated.Add(item);
