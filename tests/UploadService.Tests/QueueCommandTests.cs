@@ -92,8 +92,8 @@ namespace UploadService.Tests
         public void CancelQueue_WhileAnItemAwaitsRetry_EndsCanceled()
         {
             // The server has a folder of the first file's name, so that item fails and asks for a retry.
-            string retry = mService.NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000), folder = Path.Combine("/tmp/ftptest", Path.GetFileName(retry));
-            Directory.CreateDirectory(folder);
+            string folder;
+            string retry = mService.NewFileRefusedByFtp(out folder);
             string pipe = mService.NewPipe("cancel-retry-pipe.bin");
             string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, retry, pipe);
             mService.WaitFor(c => c.CommandText == "StatusUpdate" && Text(c, Queue.Keys.QueueId) == queueId && Text(c, StatusUpdate.Keys.Error) == "True");
@@ -113,8 +113,8 @@ namespace UploadService.Tests
         {
             // The first file goes up. The server has a folder of the second file's name, so that upload fails and the queue waits for a retry.
             string done = mService.NewFile("done-" + Guid.NewGuid().ToString("N") + ".bin", 1000);
-            string file = mService.NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000), folder = Path.Combine("/tmp/ftptest", Path.GetFileName(file));
-            Directory.CreateDirectory(folder);
+            string folder;
+            string file = mService.NewFileRefusedByFtp(out folder);
             string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, done, file);
             mService.WaitForQueue(queueId, Status.AwaitingRetry);
 
@@ -130,8 +130,8 @@ namespace UploadService.Tests
         public void CancelItem_AwaitingRetry_IsNotUploaded()
         {
             // The server has a folder of the file's name, so the upload fails and the queue waits for a retry.
-            string file = mService.NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000), folder = Path.Combine("/tmp/ftptest", Path.GetFileName(file));
-            Directory.CreateDirectory(folder);
+            string folder;
+            string file = mService.NewFileRefusedByFtp(out folder);
             string queueId = mService.QueueFiles(QueueType.Ftp, "ftptest@127.0.0.1", "ftptest", null, file);
             mService.WaitForQueue(queueId, Status.AwaitingRetry);
             // Without the folder the retry, which the cancel starts, would upload the file.

@@ -84,6 +84,18 @@ namespace UploadService.Tests
         }
 
         /// <summary>
+        /// Makes a file whose FTP upload fails and asks for a retry: the FTP server holds a folder
+        /// of its name, returned in folder.
+        /// </summary>
+        public string NewFileRefusedByFtp(out string folder)
+        {
+            string path = NewFile("retry-" + Guid.NewGuid().ToString("N") + ".bin", 1000);
+            folder = Path.Combine("/tmp/ftptest", Path.GetFileName(path));
+            Directory.CreateDirectory(folder);
+            return path;
+        }
+
+        /// <summary>
         /// Counts the clients the service's CommunicationManager holds a send queue for.
         /// </summary>
         public int SendQueueCount()
